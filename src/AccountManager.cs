@@ -48,6 +48,7 @@ public class AccountManager : MonoBehaviour {
 		ACCOUNTMGR_STATE_WAITING_FOR_NEW_USER,
 		ACCOUNTMGR_STATE_READY_TO_LOAD,
 		ACCOUNTMGR_STATE_LOADED,
+		ACCOUNTMGR_STATE_COOKIE_CHECKED = ACCOUNTMGR_STATE_WAITING_FOR_NEW_USER,
 	}
 
 	public AccountManagerState	State { get; protected set; }
@@ -122,6 +123,7 @@ public class AccountManager : MonoBehaviour {
 		ELITE,
 		GODLY,
 		MAX_DIFF,
+		MAIN_CAMPAIGN = NORMAL,
 	}
 	public enum LevelType {
 		CAMPAIGN,
@@ -436,7 +438,7 @@ public class AccountManager : MonoBehaviour {
             }
             
 			Debug.LogWarning( "Paused application, saving timestamp!" );
-			if (LevelLoader.Level != null && GameManager.Instance != null && GameManager.Instance.CurrentGameState != GameState.NOT_PLAYING) {
+			if (LevelLoader.Level != null && GameManager.Instance != null && GameManager.Instance.CurrentGameState != GameManager.GameState.NOT_PLAYING) {
 				GameManager.Instance.PauseGame();
 			}
 			pauseStartTime = System.DateTime.Now;

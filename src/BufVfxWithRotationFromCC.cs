@@ -1,5 +1,4 @@
 using UnityEngine;
-using JetpackDataAccess;
 
 public class BufVfxWithRotationFromCC : BufVFX
 {

@@ -1,6 +1,4 @@
 using UnityEngine;
-using Pathfinding.Serialization.JsonFx;
-using JetpackDataAccess;
 
 /// <summary>
 /// A buf that owns a weapon. SetOwner spawns it under the owner, Apply fires it, Remove stops it

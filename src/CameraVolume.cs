@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using PathologicalGames;
 
 /// <summary>
 /// One fog preset; Start picks one by the level's FogIndex.

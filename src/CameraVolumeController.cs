@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using PowerUpdate;
 
 // controls how the camera works for PlayerControllers
 public partial class CameraVolumeController : MonoBehaviour 
@@ -170,7 +169,7 @@ public partial class CameraVolumeController : MonoBehaviour
 		return screenMoveDir;
 	}
 
-	public Vector3 GetWorldMove(Vector2 moveDir, float moveDist)
+	public Vector3 GetWorldMove(Vector2 moveDir, float moveDist = 1f)
 	{
 		if (!HasActiveCameraVolume)
 		{

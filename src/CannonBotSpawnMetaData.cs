@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using com.ootii.Messages;
-using BehaviorDesigner;
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
 

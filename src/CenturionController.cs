@@ -1,6 +1,4 @@
 using UnityEngine;
-using com.ootii.Messages;
-using BehaviorDesigner;
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
 

@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using System;
 using System.Xml.Serialization;
-using JsonFx.Json;
 using UnityEngine.EventSystems;
-using JsonFx.Serialization.Resolvers;
-using P31RestKit;
 using UnityEngine.UI;
 
 [System.Serializable]

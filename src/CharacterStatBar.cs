@@ -1,4 +1,3 @@
-using BrimeLin.Localization;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -39,6 +39,8 @@ public class ClientRequests : MonoBehaviour {
     private const string developmentServer = "http://203.0.113.187:5001";
     private const string localUrl = "http://localhost:5000";
     private const string conventionUrl = "http://192.168.28.65:5001";
+    // The server every request goes to: liveServer unless set otherwise (e.g. to a local stand-in).
+    public static string serverUrlSetting = liveServer;
 #endregion
 
 #region Header
@@ -159,19 +161,19 @@ public class ClientRequests : MonoBehaviour {
     }
 
     /// <summary>
-    /// Every request goes to liveServer, whatever the other URI constants hold. For example,
-    /// CreateBasicUrl("GetPlayer") yields liveServer + "/GetPlayer".
+    /// Every request goes to serverUrlSetting (liveServer by default), whatever the other URI
+    /// constants hold. For example, CreateBasicUrl("GetPlayer") yields serverUrlSetting + "/GetPlayer".
     /// </summary>
     public static string CreateBasicUrl(string command) {
 
-        string serverName = liveServer;
+        string serverName = serverUrlSetting;
 
         return serverName + "/" + command;
     }
 
     private static string CreateAnalyticUrl() {
 
-        string serverName = liveServer;
+        string serverName = serverUrlSetting;
 
         return serverName + "/SendAnalytics";
     }

@@ -13,11 +13,11 @@ public class ComponentFactory<BaseClassType> where BaseClassType : Component
 	protected Dictionary<string, AddComponentDelegate> delegateDictionary = new Dictionary<string, AddComponentDelegate>();
 	protected Dictionary<string, bool> neededForStatsDictionary = new Dictionary<string, bool>();
 
-	public void RegisterComponentType<FinalClassType>(bool neededForStats = true) where FinalClassType : BaseClassType
+	public void RegisterComponentType<FinalClassType>(bool managed = true) where FinalClassType : BaseClassType
 	{
 		RegisterComponentType(typeof(FinalClassType).Name,
 							  delegate(GameObject gameObject) { return gameObject.AddComponent<FinalClassType>(); },
-							  neededForStats);
+							  managed);
 	}
 
 	public bool ValidateComponentTypeRegistered(string typeName)

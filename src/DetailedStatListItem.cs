@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using MissionControl;
 
 public class DetailedStatListItem : ListItemBase 
 {

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Scripting;
 
 /// <summary>
 /// Inventory row for equipment: stat summary, element and damage type, comparison against the item

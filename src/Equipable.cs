@@ -8,6 +8,10 @@ public class Equipable : MonoBehaviour {
     public event OnEquipEvent OnEquipped;
     public event OnEquipEvent OnUnequipped;
 
+    public enum SubTypes {
+        MELEE = 2
+    }
+
     protected BufGroupInstance[] bufGroupInstances;
 
     protected int currentSlot = -1;

@@ -200,6 +200,7 @@ public static class EventManager {
 		CAMPAIGN_MAP,
 		ENDLESS,
 		RELAY,
+		NONE,
 	}
 	
 	public enum BufLocations {

@@ -195,7 +195,7 @@ public class GhostController : EntityController
             bool lastGroundedState = charController.isGrounded;
             if (!lastGroundedState)
             {
-                int worldCollisionMask  = 1 << LayerMask.NameToLayer("WorldCollision");
+                int worldCollisionMask  = 1 << UnityEngine.LayerMask.NameToLayer("WorldCollision");
                 if (Physics.Raycast(transform.position, -Vector3.up, 10.0f, worldCollisionMask))
                 {
                     if (animControllerParent != null)

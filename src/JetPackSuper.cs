@@ -191,7 +191,7 @@ public class JetPackSuper : JetPackBasic
 		return base.Interrupt(triggerCooldown);
 	}
 
-	public void FinishChargeUp(float chargeTime)
+	public void FinishChargeUp(float chargeTime = 0f)
 	{
 		// Cleared even when not charging, so a late call still restores time.
 		TimeScaleManager.ClearTimeScale(TimeScaleGroup.JetpackSuper);

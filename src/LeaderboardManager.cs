@@ -10,7 +10,8 @@ public class LeaderboardManager : MonoBehaviour
 		ENDLESS,
 		DAILY_CHALLENGE,
 		RELAY,
-		INVALID
+		INVALID,
+		GLOBAL
 	}
 
 	/// <summary>
@@ -60,7 +61,7 @@ public class LeaderboardManager : MonoBehaviour
 		List<string> list2 = new List<string>();
 		LeaderboardManager.LeaderboardMeta item = new LeaderboardManager.LeaderboardMeta(LeaderboardManager.LeaderboardType.CAMPAIGN, null, null);
 		list.Add(item);
-		foreach (EventManager.DisplayEvent current in EventManager.GetDisplayReadyEvents(EventManager.EventMode.NONE))
+		foreach (EventManager.DisplayEvent current in EventManager.GetDisplayReadyEvents((int)EventManager.EventMode.NONE))
 		{
 			if (current.eventType == EventManager.EventMode.ENDLESS && current.IsInTimeWindow())
 			{
@@ -69,7 +70,7 @@ public class LeaderboardManager : MonoBehaviour
 				list2.Add(current.levelKey);
 			}
 		}
-		foreach (EventManager.DisplayEvent current2 in EventManager.GetDisplayReadyEvents(EventManager.EventMode.NONE))
+		foreach (EventManager.DisplayEvent current2 in EventManager.GetDisplayReadyEvents((int)EventManager.EventMode.NONE))
 		{
 			if (current2.eventType == EventManager.EventMode.CAMPAIGN_MAP && current2.IsInTimeWindow())
 			{

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using GalnezaDialogsart;
 using UnityEngine.UI;
 
 /// <summary>
@@ -78,7 +77,9 @@ public class LevelMeta : MonoBehaviour
         EliteNotCompletedNormalLevel,
         NotEnoughStamina,
         EventNotActive,
-        RelayNotActive
+        RelayNotActive,
+        NotReady,
+        OK = Available
     }
 
     public delegate void LevelMetaEvent(LevelDetails _level, LevelLoader.ZoneDetails _zone);

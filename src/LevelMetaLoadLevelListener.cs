@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using GalnezaDialogsart;
 
 /// <summary>
 /// Handles load requests from map nodes and daily quest Go presses. It pushes the mission scene

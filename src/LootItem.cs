@@ -24,7 +24,12 @@ public class LootItem : System.IComparable
         STAMINA,
         CONSUMABLE_XP,
 
-        UNKNOWN
+        UNKNOWN,
+        AMMO
+    }
+
+    public enum LootType {
+        PET = 7
     }
 
     public enum Rarity {

@@ -1,5 +1,7 @@
 using UnityEngine;
 using System;
+using System.Collections;
+using System.Collections.Generic;
 
 /// <summary>
 /// World-space pickup that stays still until attracted, then drifts to the player's center and is
@@ -492,5 +494,236 @@ public class LootDropController : MonoBehaviour
 		{
 			LootManager.Instance.CreateItem(Item, playerTarget.gameObject);
 		}
+	}
+}
+
+/// <summary>
+/// Loads the recipe, loot table and loot chest tables at start, and keeps the loot of the current
+/// mission: the results rolled (SavedLoot) and the rolls the server replays when the mission is
+/// complete (ServerLootRecord). One lives in each scene: it is made on first use and goes with the
+/// scene, so every mission starts with no loot.
+/// </summary>
+public class LootManager : MonoBehaviour
+{
+	/// <summary>
+	/// One roll of a loot table, as sent with UpdateMissionStatus: the server rolls tableId again
+	/// with the same combo count.
+	/// </summary>
+	public class SavedLootRecord
+	{
+		public int tableId;
+		public int comboCount;
+
+		public SavedLootRecord(int tableId, int comboCount)
+		{
+			this.tableId = tableId;
+			this.comboCount = comboCount;
+		}
+	}
+
+	public const string RECIPE_TABLE_FILE = "RecipeDb.csv";
+	public const string LOOT_TABLE_FILE = "LootTableDb.csv";
+	public const string LOOT_CHEST_TABLE_FILE = "LootChestDb.csv";
+
+	protected static LootManager instance;
+
+	public static LootManager Instance
+	{
+		get
+		{
+			if (instance == null)
+			{
+				instance = new GameObject("LootManager").AddComponent<LootManager>();
+			}
+			return instance;
+		}
+	}
+
+	public List<LootTable.LootResult> SavedLoot = new List<LootTable.LootResult>();
+	public List<SavedLootRecord> ServerLootRecord = new List<SavedLootRecord>();
+
+	/// <summary>
+	/// Bot levels added by endless checkpoints; used as the level modifier of loot rolls.
+	/// </summary>
+	protected int endlessBotLevel;
+
+	/// <summary>
+	/// The saved loot as stat items, one entry per unit (a result of 3 gives three entries), so
+	/// lists that stack equal items show the counts. Items the inventory does not know are left out.
+	/// </summary>
+	public List<StatItemJaltaria> SavedLootAsStatItems
+	{
+		get
+		{
+			List<StatItemJaltaria> items = new List<StatItemJaltaria>();
+			foreach (LootTable.LootResult result in SavedLoot)
+			{
+				StatItemJaltaria item = InventoryManager.GetItemById(result.itemId);
+				if (item != null)
+				{
+					for (int i = 0; i < result.count; i++)
+					{
+						items.Add(item);
+					}
+				}
+			}
+			return items;
+		}
+	}
+
+	protected void Awake()
+	{
+		if (instance == null)
+		{
+			instance = this;
+		}
+	}
+
+	protected void OnDestroy()
+	{
+		if (instance == this)
+		{
+			instance = null;
+		}
+	}
+
+	public void AdvanceEndlessLevelBotLevel(int levels)
+	{
+		endlessBotLevel += levels;
+	}
+
+	/// <summary>
+	/// Rolls the named loot table with the combo count as bonus, keeps the results and the roll for
+	/// the server, and returns the results (for drops to show). An unknown table gives nothing and
+	/// records nothing.
+	/// </summary>
+	public List<LootTable.LootResult> RollLoot(string lootTableName, int comboCount)
+	{
+		int tableId = -1;
+		if (LootTable.masterLootTableDictByHash != null && !string.IsNullOrEmpty(lootTableName))
+		{
+			tableId = LootTable.GetLootTableIdByName(lootTableName);
+		}
+		if (tableId < 0)
+		{
+			return new List<LootTable.LootResult>();
+		}
+
+		List<LootTable.LootResult> results = LootTable.RollLootTable(tableId, comboCount, endlessBotLevel);
+		ServerLootRecord.Add(new SavedLootRecord(tableId, comboCount));
+		SavedLoot.AddRange(results);
+		return results;
+	}
+
+	/// <summary>
+	/// A drop has reached the target: an item with a prefab gets it spawned on the target (loaded
+	/// first when needed). Items without a prefab have nothing to show.
+	/// </summary>
+	public void CreateItem(LootItem item, GameObject target)
+	{
+		if (item == null || target == null || string.IsNullOrEmpty(item.prefab))
+		{
+			return;
+		}
+		StartCoroutine(CreateItemWhenLoaded(item, target));
+	}
+
+	protected IEnumerator CreateItemWhenLoaded(LootItem item, GameObject target)
+	{
+		if (item.prefabObj == null)
+		{
+			item.LoadResource();
+			yield return StartCoroutine(item.WaitForResource());
+		}
+
+		if (item.prefabObj != null && target != null)
+		{
+			GameObject spawned = (GameObject)Instantiate(item.prefabObj);
+			spawned.transform.parent = target.transform;
+			spawned.transform.localPosition = Vector3.zero;
+			spawned.transform.localRotation = Quaternion.identity;
+		}
+	}
+
+	/// <summary>
+	/// For drops that came from no pool.
+	/// </summary>
+	public void Despawn(Transform drop)
+	{
+		if (drop != null)
+		{
+			Destroy(drop.gameObject);
+		}
+	}
+
+	public static void LoadRecipes()
+	{
+		string recipeTable = StaticDataManager.LoadDataFile(RECIPE_TABLE_FILE);
+		if (recipeTable != null)
+		{
+			LoadRecipesFromString(recipeTable);
+		}
+		else
+		{
+			StaticDataManager.OnDataReady -= LoadRecipesCallback;
+			StaticDataManager.OnDataReady += LoadRecipesCallback;
+		}
+	}
+
+	public static void LoadRecipesCallback()
+	{
+		StaticDataManager.OnDataReady -= LoadRecipesCallback;
+
+		string recipeTable = StaticDataManager.LoadDataFile(RECIPE_TABLE_FILE);
+		if (recipeTable != null)
+		{
+			LoadRecipesFromString(recipeTable);
+		}
+	}
+
+	public static void LoadRecipesFromString(string recipeTable)
+	{
+		Crafter.CreateRecipes(new RecipeReader(recipeTable));
+		Crafter.ClearCanCraftResursiveCache();
+		StaticDataManager.SetDataLoadedFlag("RecipeDb", true);
+	}
+
+	/// <summary>
+	/// Loads the loot tables first, because chests name the tables they drop from.
+	/// </summary>
+	public static void LoadLootChests()
+	{
+		string lootTables = StaticDataManager.LoadDataFile(LOOT_TABLE_FILE);
+		string lootChests = StaticDataManager.LoadDataFile(LOOT_CHEST_TABLE_FILE);
+		if (lootTables != null && lootChests != null)
+		{
+			LoadLootChestsFromString(lootTables, lootChests);
+		}
+		else
+		{
+			StaticDataManager.OnDataReady -= LoadLootChestsCallback;
+			StaticDataManager.OnDataReady += LoadLootChestsCallback;
+		}
+	}
+
+	public static void LoadLootChestsCallback()
+	{
+		StaticDataManager.OnDataReady -= LoadLootChestsCallback;
+
+		string lootTables = StaticDataManager.LoadDataFile(LOOT_TABLE_FILE);
+		string lootChests = StaticDataManager.LoadDataFile(LOOT_CHEST_TABLE_FILE);
+		if (lootTables != null && lootChests != null)
+		{
+			LoadLootChestsFromString(lootTables, lootChests);
+		}
+	}
+
+	public static void LoadLootChestsFromString(string lootTables, string lootChests)
+	{
+		LootTable.CreateLootTables(new LootReader(lootTables));
+		StaticDataManager.SetDataLoadedFlag("LootTableDb", true);
+
+		LootChest.CreateLootChests(new LootChestReader(lootChests));
+		StaticDataManager.SetDataLoadedFlag("LootChestDb", true);
 	}
 }

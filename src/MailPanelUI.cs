@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using I2.Loc;
 using UnityEngine.UI;
 
 public class MailPanelUI : BaseWindow

@@ -23,7 +23,7 @@ public class MenuFactory
     #endregion
 
     #region Public Methods
-    public void SpawnMenu(string menuName, OnMenuSpawned callback, int callbackIndex)
+    public void SpawnMenu(string menuName, OnMenuSpawned callback, int callbackIndex = 0)
     {
         MenuSpawnRequest request = new MenuSpawnRequest();
         request.menuName = menuName;

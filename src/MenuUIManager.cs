@@ -304,7 +304,7 @@ public class MenuUIManager : MonoBehaviour
     }
   }
 
-  public void ShowYesNoBox(string msg, MsgBoxCallback yesCB, MsgBoxCallback noCB)
+  public void ShowYesNoBox(string msg, MsgBoxCallback yesCB, MsgBoxCallback noCB = null)
   {
     if (yesNoBox != null)
     {

@@ -41,7 +41,7 @@ public class MineController : NPCController
 			if (weapon != null)
 			{
 				weapon.volume.ForceUpdateTargets();
-				weapon.FireWeapon(null);
+				weapon.FireWeapon((StatBase)null);
 			}
 		}
 		

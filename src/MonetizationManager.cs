@@ -116,7 +116,7 @@ public class Crafter
     /// Checks one level only: sub-components that would have to be crafted first are not
     /// considered. An item missing from the inventory counts as zero, so it fails.
     /// </summary>
-    public static bool CanCraftRecipe(RecipeRecord recipe, Dictionary<StatItemJaltaria, int> inventory, int gameMoneyBalance, int craftCount)
+    public static bool CanCraftRecipe(RecipeRecord recipe, Dictionary<StatItemJaltaria, int> inventory, int gameMoneyBalance, int craftCount = 1)
     {
         if (!recipe.Validate())
         {
@@ -154,7 +154,7 @@ public class Crafter
         canCraftRecursiveCache.Clear();
     }
 
-    public static bool CanCraftRecipeRecursive(RecipeRecord recipe, Dictionary<StatItemJaltaria, int> inventory, int craftCount)
+    public static bool CanCraftRecipeRecursive(RecipeRecord recipe, Dictionary<StatItemJaltaria, int> inventory, int craftCount = 1)
     {
         if (!recipe.Validate())
         {

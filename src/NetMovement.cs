@@ -4,7 +4,7 @@ using System.IO;
 
 public class NetMovement : MonoBehaviour
 {
-	public enum MovementState { JETPACK = 0, JETPACK_DEFLECTED, SUPERJETPACK, SUPERJETPACK_DEFLECTED, WALL_SLIDING, FALLING }
+	public enum MovementState { JETPACK = 0, JETPACK_DEFLECTED, SUPERJETPACK, SUPERJETPACK_DEFLECTED, WALL_SLIDING, FALLING, SLAMMING, NORMAL = JETPACK, DASHING = JETPACK }
 
 	/// <summary>
 	/// Longest gap, in seconds, between recorded packets when nothing else forces one.

@@ -1,4 +1,3 @@
-using Brainiac.Design.Modules.PersistData;
 using System;
 using System.Collections.Generic;
 using UnityEngine; //need this line to use a unity script

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using P31RestKit;
 
 /// <summary>
 /// Simple version of PlayerPreviewWidget - Displays a character.

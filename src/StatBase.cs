@@ -484,6 +484,10 @@ public abstract class StatBase : MonoBehaviour, ISerializationCallbackReceiver {
 		FRIENDS_AND_ENEMY_TARGET = 10,
 		[XmlEnum]
 		SELF_FRIENDS_AND_ENEMY_TARGET = 11,
+		ENEMIES_IN_ZONE = ENEMIES,
+		OWNER = FRIENDS,
+		PLAYERS = ENEMIES,
+		TARGET_LIST = ENEMY_TARGET,
 	};
 
 	/// <summary>

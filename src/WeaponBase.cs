@@ -21,7 +21,10 @@ public class WeaponBase : MonoBehaviour
 		FIRING,
 		EXITING_FIRE,
 		COOLDOWN,
-		IDLE
+		IDLE,
+		TRACKING = CHARGE_UP,
+		BLAST_OFF = EXITING_FIRE,
+		EXIT_FIRING = EXITING_FIRE
 	}
 
 	protected bool initialized;
@@ -347,7 +350,7 @@ public class WeaponBase : MonoBehaviour
 			OnWeaponFiring(this);
 	}
 
-	public void NotifyShot(int prevShotCount)
+	public void NotifyShot(int prevShotCount = 0)
 	{
 		if (OnWeaponShot != null)
 			OnWeaponShot(this, prevShotCount);
@@ -492,7 +495,7 @@ public class WeaponBase : MonoBehaviour
 	}
 
 
-	protected virtual void SelectTargets(List<StatBase> _targets)
+	protected virtual void SelectTargets(List<StatBase> _targets = null)
 	{
 		// This is just it updates the Target List UI with the passed targets.
 		// Make sure the GetMyTargets takes into account the _targets.

@@ -1,0 +1,3 @@
+using System.Collections.Generic;
+
+public delegate void OnBundleLoadEvent(List<string> listOfAssetBundles, BundleType bundleType);

@@ -1,0 +1,4 @@
+/// <summary>
+/// A character's equipment has finished spawning.
+/// </summary>
+public delegate void OnEquipmentSpawned();

@@ -1,0 +1,1 @@
+public delegate void OnInAppPurchaseConfirmed(string productId, string transactionId, string receipt, JSONObject reply, bool isError);

@@ -1,0 +1,1 @@
+public delegate void OnLootChestResponse(LootChestRecord lootChestRecord, bool success);

@@ -1,0 +1,1 @@
+public delegate void OnMoneyChanged(int newValue, int delta);

@@ -1,0 +1,1 @@
+public delegate void OnPurchaseCompleted(int itemId, bool usedGameMoney, JSONObject reply);

@@ -1,0 +1,1 @@
+public delegate void OnSellItemCompleted(int itemId, int count, JSONObject reply);

@@ -1,0 +1,15 @@
+// Replacement for the Behavior Designer runtime (called members only): a shared Quaternion variable.
+using UnityEngine;
+
+namespace BehaviorDesigner.Runtime
+{
+	public class SharedQuaternion : SharedVariable<Quaternion>
+	{
+		public static implicit operator SharedQuaternion(Quaternion value)
+		{
+			SharedQuaternion variable = new SharedQuaternion();
+			variable.mValue = value;
+			return variable;
+		}
+	}
+}

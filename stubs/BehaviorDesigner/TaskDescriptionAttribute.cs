@@ -1,0 +1,16 @@
+// Replacement for the Behavior Designer runtime (called members only): a task's description.
+using System;
+
+namespace BehaviorDesigner.Runtime.Tasks
+{
+	[AttributeUsage(AttributeTargets.Class)]
+	public class TaskDescriptionAttribute : Attribute
+	{
+		private readonly string value;
+
+		public TaskDescriptionAttribute(string value)
+		{
+			this.value = value;
+		}
+	}
+}

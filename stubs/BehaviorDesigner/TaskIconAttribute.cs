@@ -1,0 +1,16 @@
+// Replacement for the Behavior Designer runtime (called members only): a task's icon.
+using System;
+
+namespace BehaviorDesigner.Runtime.Tasks
+{
+	[AttributeUsage(AttributeTargets.Class)]
+	public class TaskIconAttribute : Attribute
+	{
+		private readonly string value;
+
+		public TaskIconAttribute(string value)
+		{
+			this.value = value;
+		}
+	}
+}

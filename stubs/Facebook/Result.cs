@@ -1,0 +1,16 @@
+// Plain stand-in for the Facebook SDK: the result handed to a login or Graph callback.
+namespace Facebook.Unity
+{
+	internal class Result : ILoginResult, IGraphResult
+	{
+		public string Error { get; private set; }
+		public string RawResult { get; private set; }
+		public bool Cancelled { get; private set; }
+
+		public Result(string error, bool cancelled)
+		{
+			Error = error;
+			Cancelled = cancelled;
+		}
+	}
+}

@@ -1,0 +1,50 @@
+// Stand-in for the Unity engine API (UnityEngine.Animation).
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	// Nothing is animated: Play succeeds and the clip (of no length) is over at once.
+	public sealed class Animation : Behaviour
+	{
+		private readonly Dictionary<string, AnimationState> m_States = new Dictionary<string, AnimationState>();
+		private AnimationClip m_Clip;
+
+		public AnimationClip clip
+		{
+			get { return m_Clip; }
+			set { m_Clip = value; }
+		}
+
+		public AnimationState this[string name]
+		{
+			get
+			{
+				AnimationState state;
+				if (!m_States.TryGetValue(name ?? "", out state))
+				{
+					state = new AnimationState();
+					m_States[name ?? ""] = state;
+				}
+				return state;
+			}
+		}
+
+		public bool Play()
+		{
+			return true;
+		}
+
+		public bool Play(string animation)
+		{
+			return true;
+		}
+
+		public void Stop()
+		{
+		}
+
+		public void Rewind()
+		{
+		}
+	}
+}

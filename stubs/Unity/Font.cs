@@ -1,0 +1,15 @@
+// Stand-in for the Unity engine API (UnityEngine.Font).
+namespace UnityEngine
+{
+	public sealed class Font : Object
+	{
+		public Font()
+		{
+		}
+
+		// No glyph atlas: nothing to prepare.
+		public void RequestCharactersInTexture(string characters, int size, FontStyle style)
+		{
+		}
+	}
+}

@@ -1,0 +1,10 @@
+// Stand-in for the Unity engine API (UnityEngine.Motion).
+namespace UnityEngine
+{
+	public class Motion : Object
+	{
+		internal Motion()
+		{
+		}
+	}
+}

@@ -1,0 +1,29 @@
+// Stand-in for the Unity engine API (UnityEngine.ParticleSystem, the pre-5.5 API).
+namespace UnityEngine
+{
+	// No particles are simulated; the system's settings keep Unity's defaults.
+	public sealed class ParticleSystem : Component
+	{
+		private bool m_Playing;
+
+		public float duration
+		{
+			get { return 5f; }
+		}
+
+		public bool loop
+		{
+			get { return true; }
+		}
+
+		public void Play()
+		{
+			m_Playing = true;
+		}
+
+		public void Stop()
+		{
+			m_Playing = false;
+		}
+	}
+}

@@ -1,0 +1,16 @@
+// Stand-in for the Unity engine API (TMPro.TMP_Text).
+using UnityEngine.UI;
+
+namespace TMPro
+{
+	public class TMP_Text : MaskableGraphic
+	{
+		string m_Text = "";
+
+		public virtual string text
+		{
+			get { return m_Text; }
+			set { m_Text = value; }
+		}
+	}
+}

@@ -1,0 +1,10 @@
+// Stand-in for the Unity engine API (UnityEngine.WaitForEndOfFrame).
+namespace UnityEngine
+{
+	public sealed class WaitForEndOfFrame : YieldInstruction
+	{
+		public WaitForEndOfFrame()
+		{
+		}
+	}
+}

@@ -1,0 +1,10 @@
+// Stand-in for the Unity engine API (UnityEngine.WaitForFixedUpdate).
+namespace UnityEngine
+{
+	public sealed class WaitForFixedUpdate : YieldInstruction
+	{
+		public WaitForFixedUpdate()
+		{
+		}
+	}
+}
