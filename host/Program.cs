@@ -33,7 +33,7 @@ namespace Host
 				serverUrl = server.Url;
 			}
 			Console.WriteLine("host: game server at " + serverUrl);
-			//ClientRequests.serverUrlSetting = serverUrl;
+			ClientRequests.serverUrlSetting = serverUrl;
 
 			Scenes.Register();
 			EngineHost.LoadFirstScene(Scenes.First);

@@ -279,7 +279,7 @@ public class CannonBotController : NPCController
 	{
 		// The bot refuses to disable mid-launch or while moving, so the launch flags and trigger
 		// are never left half set.
-		if((launchingStarted == true && launchingFinished == false) || MovementState != MovementState.INACTIVE)
+		if((launchingStarted == true && launchingFinished == false) || MovementState != MovementStates.INACTIVE)
 		{
 			return false;
 		}

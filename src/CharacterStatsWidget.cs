@@ -104,9 +104,8 @@ public class CharacterStatsWidget : BaseWidget
 	/// <summary>
 	/// Equips copies of the character's equipped items (those whose prefab is loaded; the others
 	/// are queued for loading) under a container on the stat components' object, so their bufs
-	/// apply to characterStats and weaponStats; the weapon's own stats are read into weaponStats.
-	/// The caller reads the stats, then unequips and destroys the returned items and the
-	/// container.
+	/// apply to characterStats and weaponStats. The caller reads the stats, then unequips and
+	/// destroys the returned items and the container.
 	/// </summary>
 	public static List<EquipableJaltaria> GetStatDataForCharacter(CharacterJaltaria character, StatCharacterJaltaria characterStats, StatWeaponJaltaria weaponStats, out Transform statsContainer)
 	{
@@ -127,15 +126,6 @@ public class CharacterStatsWidget : BaseWidget
 			if (item == null)
 			{
 				continue;
-			}
-
-			if (slot == (int)EquipSlot.WEAPON)
-			{
-				JSONObject weaponJSON = EquipableJaltaria.GetEquipableJSONById(item.id);
-				if (weaponJSON != null)
-				{
-					weaponStats.FromJSON(weaponJSON, true);
-				}
 			}
 
 			if (item.prefabObj == null)

@@ -105,7 +105,7 @@ public class ChomperFishController : NPCController
 			{
 				// The grab lasts only while the dash weapon is between TRACKING and EXIT_FIRING.
 				// Any other state spits with full velocity.
-				if(dashWeapon.CurrentState < WeaponState.TRACKING || dashWeapon.CurrentState > WeaponState.EXIT_FIRING)
+				if(dashWeapon.CurrentState < WeaponBase.WeaponState.TRACKING || dashWeapon.CurrentState > WeaponBase.WeaponState.EXIT_FIRING)
 				{
 					SpitPlayer();
 				}

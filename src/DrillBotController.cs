@@ -106,7 +106,7 @@ public class DrillBotController : NPCController
         // If the drillbot is going through the launch or catch sequence and already started but hasn't finished, don't reset drill bot yet.
         if ((launchingStarted && !launchingFinished) || 
             (catchingStarted && !catchingFinished) ||
-            MovementState != NavAgentMover.MovementState.Idle)
+            MovementState != NPCMovementState.IDLE)
         {
             return false;
         }

@@ -47,6 +47,11 @@ public class ImageJaltaria : Image
 			}
 		}
 
-		return new Vector4(x, y, x + width, y + height);
+		Vector4 dimensions = Vector4.zero;
+		dimensions.x = x;
+		dimensions.y = y;
+		dimensions.z = x + width;
+		dimensions.w = y + height;
+		return dimensions;
 	}
 }

@@ -324,7 +324,7 @@ public class MenuMapUI : BaseWindow
 					{
                         int tempOuter;
                         bool tempBool;
-                        CantPlayLevelResults availability = LevelMeta.CheckLevelAvailability(unlockLevel, 
+                        CantPlayLevelResults availability = (CantPlayLevelResults)LevelMeta.CheckLevelAvailability(unlockLevel, 
                                                              out tempOuter, 
                                                              out tempBool, 
                                                              AccountManager.Instance.Arduousness);

@@ -11,7 +11,7 @@ public class RecipeListTTC : MonoBehaviour
 	public RecipeItemList productList;
 
 	/// <summary>
-	/// anchor is the rect the content belongs to; the lists are laid out inside this component.
+	/// anchor is the rect of the panel showing this content; the lists keep their own layout.
 	/// Items without a known recipe leave both lists empty.
 	/// </summary>
 	public void PopulateTooltipData(StatItemJaltaria recipeItem, RectTransform anchor, bool showProducts)

@@ -264,8 +264,8 @@ public class VendorManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Fetches one vendor's current state; the reply has the form of the account's "vendors" and
-	/// updates only the vendors it names.
+	/// Fetches one vendor's current state. The reply's "vendors" (the account's form, e.g. the
+	/// whole account) updates only the vendors it names.
 	/// </summary>
 	public void RequestVendorInventory(string vendorID)
 	{
@@ -278,7 +278,7 @@ public class VendorManager : MonoBehaviour
 		{
 			return;
 		}
-		ReadVendorStates(new JSONObject(request.text, false));
+		ReadVendorStates(new JSONObject(request.text, false).GetField("vendors"));
 	}
 
 	/// <summary>

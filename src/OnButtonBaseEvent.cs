@@ -1,0 +1,4 @@
+/// <summary>
+/// A ButtonBase (or ButtonToggle) was clicked.
+/// </summary>
+public delegate void OnButtonBaseEvent(ButtonBase button);
