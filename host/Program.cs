@@ -35,16 +35,15 @@ namespace Host
 			Console.WriteLine("host: game server at " + serverUrl);
 			ClientRequests.serverUrlSetting = serverUrl;
 
+			Trace trace = new Trace();
 			Scenes.Register();
 			EngineHost.LoadFirstScene(Scenes.First);
-			if (frames > 0) {
-				for (int i = 0; i < frames && !EngineHost.QuitRequested; i++) {
-					EngineHost.Step();
-				}
-			}
-			else {
-				EngineHost.RunUntil(() => false, seconds);
-			}
+			trace.Frame();
+			int frame = 0;
+			EngineHost.RunUntil(() => {
+				trace.Frame();
+				return frames > 0 && frame++ >= frames;
+			}, frames > 0 ? float.MaxValue : seconds);
 			Console.WriteLine("host: stopped at frame " + Time.frameCount + ", game time " + Time.time.ToString("0.00", CultureInfo.InvariantCulture) + " s" + (EngineHost.QuitRequested ? ", the game quit" : ""));
 			if (server != null) {
 				server.Dispose();

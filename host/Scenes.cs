@@ -1,12 +1,18 @@
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
 namespace Host
 {
 	// The scene builders: for each scene the code loads, the root objects and project components
-	// the code requires that scene to hold. No art, no layouts.
+	// that the code requires the scene to hold, with the inspector references it dereferences set
+	// to blank placeholders. No art, no layouts, no game logic.
 	public static class Scenes
 	{
 		public const string First = "Launch";
+
+		// The 3D menus MenuManager spawns from Resources/Menus (Autorun walks these names).
+		public static readonly string[] MenuPrefabNames = { "Menu_Missions", "Menu_Characters", "Menu_Map" };
 
 		public static void Register()
 		{
@@ -16,20 +22,118 @@ namespace Host
 			EngineHost.RegisterScene("Game", Game);
 		}
 
+		// Launch: the launch mode creates the managers; its LoadingScreen loads the master bundle
+		// and hands on to the menu.
 		static void Launch()
 		{
+			Mode<LaunchManager>("LaunchManager");
+			new GameObject("LoadingScreen").AddComponent<LoadingScreen>();
 		}
 
 		static void Loading()
 		{
+			new GameObject("LoadingScreen").AddComponent<LoadingScreen>();
 		}
 
+		// Menu: MenuManager wakes first (script execution order) and finds the player.
 		static void Menu()
 		{
+			foreach (string name in MenuPrefabNames) {
+				MenuPrefab(name);
+			}
+			Common();
+			GameObject player = Player();
+			MenuManager menu = Mode<MenuManager>("MenuManager", go => {
+				MenuManager m = go.GetComponent<MenuManager>();
+				m.menuPrefabNames = MenuPrefabNames;
+			});
+			Ui("Menu");
 		}
 
+		// Game: "The Game scene must contain a GameManager" (LevelLoader).
 		static void Game()
 		{
+			Common();
+			Mode<GameManager>("GameManager");
+			Ui("Game");
+		}
+
+		// A 3D menu: the camera volume the player's camera moves into when the menu is current.
+		static void MenuPrefab(string name)
+		{
+			Menu menu = Resources.Load<Menu>("Menus/" + name);
+			if (menu.GetComponentInChildren<CameraVolume>() == null) {
+				GameObject volume = EngineHost.CreateAsset("CameraVolume");
+				volume.AddComponent<BoxCollider>();
+				volume.AddComponent<CameraVolume>();
+				volume.transform.SetParent(menu.transform, false);
+			}
+		}
+
+		static void Common()
+		{
+			GameObject camera = new GameObject("Main Camera");
+			camera.tag = "MainCamera";
+			camera.AddComponent<Camera>();
+			new GameObject("EventSystem").AddComponent<EventSystem>();
+			SoundManager sound = new GameObject("SoundManager").AddComponent<SoundManager>();
+		}
+
+		// The player object of the menu: MenuManager and MenuUIManager find it, and the camera
+		// controller sits on it.
+		static GameObject Player()
+		{
+			GameObject player = new GameObject("Player");
+			player.SetActive(false);
+			player.AddComponent<CharacterController>();
+			player.AddComponent<StatCharacterJaltaria>();
+			player.AddComponent<CameraController>();
+			player.AddComponent<PlayerController>();
+			player.SetActive(true);
+			return player;
+		}
+
+		// The UI canvas: MenuUIManager with its message boxes, and the window factory of the scene.
+		static void Ui(string sceneKey)
+		{
+			GameObject canvas = new GameObject("Canvas");
+			canvas.AddComponent<Canvas>();
+			canvas.SetActive(false);
+			MenuUIManager ui = canvas.AddComponent<MenuUIManager>();
+			ui.msgBox = Child<MessageBoxUI>(canvas, "MessageBox");
+			ui.yesNoBox = Child<YesNoBoxUI>(canvas, "YesNoBox");
+			RectTransform windows = new GameObject("Windows").AddComponent<RectTransform>();
+			windows.SetParent(canvas.transform, false);
+			BaseWindowFactory factory = canvas.AddComponent<BaseWindowFactory>();
+			factory.sceneKey = sceneKey;
+			factory.windowParent = windows;
+			canvas.SetActive(true);
+		}
+
+		// A mode manager with the prefab references ModeManager.Awake dereferences.
+		static T Mode<T>(string name, System.Action<GameObject> dress = null) where T : ModeManager
+		{
+			GameObject go = new GameObject(name);
+			go.SetActive(false);
+			T mode = go.AddComponent<T>();
+			mode.characterIconsPrefab = Resources.Load<SpriteList>("Placeholders/CharacterIcons");
+			mode.itemIconsPrefab = Resources.Load<SpriteList>("Placeholders/ItemIcons");
+			mode.statIconsPrefab = Resources.Load<SpriteList>("Placeholders/StatIcons");
+			mode.botMetaDataPrefab = Resources.Load<BotMetaData>("Placeholders/BotMetaData");
+			mode.waitingBox = Child<WaitingBoxUI>(go, "WaitingBox");
+			mode.precacheFontPrefabs = new GameObject[0];
+			if (dress != null) {
+				dress(go);
+			}
+			go.SetActive(true);
+			return mode;
+		}
+
+		static T Child<T>(GameObject parent, string name) where T : Component
+		{
+			GameObject child = new GameObject(name);
+			child.transform.SetParent(parent.transform, false);
+			return child.AddComponent<T>();
 		}
 	}
 }

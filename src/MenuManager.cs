@@ -102,6 +102,7 @@ public class MenuManager : ModeManager
 
 	void Start()
 	{
+        LevelLoader.OnMenuSceneLoaded();
         MenuFactory = new MenuFactory();
 
         // Prefabs 0 and 1 go into slots 1 and 2, leaving slot 0 empty with index -1. Nothing

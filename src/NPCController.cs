@@ -90,7 +90,7 @@ public class NPCController : EntityController
 	[HideInInspector]
 	public string lootTableOverride = string.Empty;
 	[HideInInspector]
-	public NPCController.PatrolPointTraversal patrolPointTraversal = NPCController.PatrolPointTraversal.OSCILLATE;
+	public PatrolPointTraversal patrolPointTraversal = PatrolPointTraversal.OSCILLATE;
 
 	public OnNPCPhaseChangedHandler onPhaseChanged;
 	public OnNPCDestroyHandler onNPCDestroy;

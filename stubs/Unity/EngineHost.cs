@@ -29,6 +29,13 @@ namespace UnityEngine
 		}
 
 		// The builder creates the scene's root objects.
+		// A GameObject that is an asset, like a Resources prefab: in no scene, it receives no
+		// messages until it is instantiated. The host builds the parts of placeholder prefabs with it.
+		public static GameObject CreateAsset(string name)
+		{
+			return new GameObject(name, true);
+		}
+
 		public static void RegisterScene(string name, Action build)
 		{
 			Engine.s_SceneBuilders[name] = build;
@@ -73,6 +80,12 @@ namespace UnityEngine
 		}
 
 		// Set by Application.Quit.
+		// The name of the scene loaded last.
+		public static string ActiveScene
+		{
+			get { return Engine.s_ActiveScene; }
+		}
+
 		public static bool QuitRequested
 		{
 			get { return s_QuitRequested; }
@@ -97,10 +110,13 @@ namespace UnityEngine
 
 		static string FindResourcesRoot()
 		{
-			for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+			foreach (string start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
 			{
-				if (Directory.Exists(Path.Combine(dir.FullName, "Resources")) && Directory.Exists(Path.Combine(dir.FullName, "src")))
-					return Path.Combine(dir.FullName, "Resources");
+				for (DirectoryInfo dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
+				{
+					if (Directory.Exists(Path.Combine(dir.FullName, "Resources")) && Directory.Exists(Path.Combine(dir.FullName, "src")))
+						return Path.Combine(dir.FullName, "Resources");
+				}
 			}
 			return Path.Combine(AppContext.BaseDirectory, "Resources");
 		}

@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+
+namespace Host
+{
+	// Blank placeholders for what a scene or a prefab would hold: the inspector references of a
+	// component (public or [SerializeField] fields of a GameObject or Component type left empty)
+	// get a blank child carrying that component, as an asset under an asset and as a scene object
+	// under a scene object. No art, no layout.
+	public static class Placeholders
+	{
+		const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+		// Fills the empty references of every project component on the object, and of the
+		// components put on the children it makes, down to the given depth.
+		public static void Fill(GameObject go, bool asset, int depth = 2)
+		{
+			foreach (MonoBehaviour mb in go.transform.GetComponents<MonoBehaviour>()) {
+				Fill(mb, asset, depth);
+			}
+		}
+
+		public static void Fill(Component owner, bool asset, int depth = 2)
+		{
+			if (depth <= 0 || owner == null) {
+				return;
+			}
+			for (Type t = owner.GetType(); t != null && t.Assembly != typeof(GameObject).Assembly; t = t.BaseType) {
+				foreach (FieldInfo f in t.GetFields(Fields)) {
+					if (f.IsStatic || f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsDefined(typeof(NonSerializedAttribute), false)) {
+						continue;
+					}
+					Type ft = f.FieldType;
+					if (!(ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft)) || ft.IsAbstract) {
+						continue;
+					}
+					UnityEngine.Object current = f.GetValue(owner) as UnityEngine.Object;
+					if (current != null) {
+						continue;
+					}
+					GameObject child = asset ? EngineHost.CreateAsset(f.Name) : new GameObject(f.Name);
+					child.transform.SetParent(owner.transform, false);
+					if (ft == typeof(GameObject)) {
+						f.SetValue(owner, child);
+						continue;
+					}
+					Component c = ft == typeof(Transform) ? child.transform : (Generic("GetComponent", child, ft) ?? Generic("AddComponent", child, ft));
+					f.SetValue(owner, c);
+					Fill(c, asset, depth - 1);
+				}
+			}
+		}
+
+		static Component Generic(string method, GameObject go, Type t)
+		{
+			Component c = (Component)typeof(GameObject).GetMethod(method, Type.EmptyTypes).MakeGenericMethod(t).Invoke(go, null);
+			return c != null ? c : null;
+		}
+
+		// A Resources prefab placeholder carrying the component, its references filled.
+		public static T Prefab<T>(string path) where T : Component
+		{
+			T prefab = Resources.Load<T>(path);
+			Fill(prefab.gameObject, true);
+			return prefab;
+		}
+	}
+}
