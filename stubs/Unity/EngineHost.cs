@@ -28,7 +28,6 @@ namespace UnityEngine
 				s_Log.Clear();
 		}
 
-		// The builder creates the scene's root objects.
 		// A GameObject that is an asset, like a Resources prefab: in no scene, it receives no
 		// messages until it is instantiated. The host builds the parts of placeholder prefabs with it.
 		public static GameObject CreateAsset(string name)
@@ -36,6 +35,7 @@ namespace UnityEngine
 			return new GameObject(name, true);
 		}
 
+		// The builder creates the scene's root objects.
 		public static void RegisterScene(string name, Action build)
 		{
 			Engine.s_SceneBuilders[name] = build;

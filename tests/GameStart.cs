@@ -1,0 +1,63 @@
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+
+// Starts the game the way the program does: the host's scene builders, the game-server stand-in
+// on 127.0.0.1, a fresh device (no cookie), LevelLoader.ReLaunch to the Launch scene; then runs
+// frames until the menu's player holds the loaded account's character.
+public static class GameStart
+{
+	static GameServer.Server server;
+
+	// The checkout: Resources/ beside src/, found from this file's place.
+	public static readonly string RepoRoot = Path.GetDirectoryName(Path.GetDirectoryName(ThisFile()));
+
+	static string ThisFile([CallerFilePath] string path = "")
+	{
+		return path;
+	}
+
+	public static GameServer.Server Server
+	{
+		get {
+			if (server == null) {
+				server = new GameServer.Server(0, RepoRoot);
+				server.Start();
+			}
+			return server;
+		}
+	}
+
+	// A new engine and a new device: nothing of an earlier test is left.
+	public static void Fresh()
+	{
+		EngineHost.Reset();
+		EngineHost.ResourcesRoot = Path.Combine(RepoRoot, "Resources");
+		EngineHost.PersistentDataPath = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(EngineHost.PersistentDataPath);
+		ClientRequests.serverUrlSetting = Server.Url;
+		Host.Scenes.Register();
+	}
+
+	public static void ToMenu()
+	{
+		Fresh();
+		LevelLoader.ReLaunch();
+		bool ready = EngineHost.RunUntil(() => AccountManager.Instance != null
+			&& AccountManager.Instance.State == AccountManager.AccountManagerState.ACCOUNTMGR_STATE_LOADED
+			&& MenuManager.Instance != null && MenuManager.Instance.Player != null
+			&& MenuManager.Instance.Player.CurrentCharacter != null, 20f);
+		if (!ready) {
+			throw new InvalidOperationException("the menu did not load an account:\n" + string.Join("\n", EngineHost.Log));
+		}
+	}
+
+	// Runs frames until the condition holds; fails the test with the log when it doesn't.
+	public static void Until(Func<bool> condition, float seconds = 20f)
+	{
+		if (!EngineHost.RunUntil(condition, seconds)) {
+			throw new TimeoutException("condition not reached in " + seconds + " s:\n" + string.Join("\n", EngineHost.Log));
+		}
+	}
+}
