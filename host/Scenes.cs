@@ -20,6 +20,7 @@ namespace Host
 			EngineHost.RegisterScene("Loading", Loading);
 			EngineHost.RegisterScene("Menu", Menu);
 			EngineHost.RegisterScene("Game", Game);
+			Bundles.Install();
 		}
 
 		// Launch: the launch mode creates the managers; its LoadingScreen loads the master bundle
@@ -50,12 +51,21 @@ namespace Host
 			Ui("Menu");
 		}
 
-		// Game: "The Game scene must contain a GameManager" (LevelLoader).
+		// Game: "The Game scene must contain a GameManager" (LevelLoader); the level it loads comes
+		// from the level assets. The mission's panels, the pause menu and the mission summary, wait
+		// for the game's states; their references are blank.
 		static void Game()
 		{
+			Levels.Provide();
 			Common();
 			Mode<GameManager>("GameManager");
 			Ui("Game");
+			GameObject panels = new GameObject("MissionPanels");
+			panels.AddComponent<Canvas>();
+			panels.SetActive(false);
+			Placeholders.Fill(Child<PauseMenu>(panels, "PauseMenu"), false);
+			Placeholders.Fill(Child<MissionSummary>(panels, "MissionSummary"), false);
+			panels.SetActive(true);
 		}
 
 		// A 3D menu: the camera volume the player's camera moves into when the menu is current.
@@ -104,10 +114,35 @@ namespace Host
 			ui.yesNoBox = Child<YesNoBoxUI>(canvas, "YesNoBox");
 			RectTransform windows = new GameObject("Windows").AddComponent<RectTransform>();
 			windows.SetParent(canvas.transform, false);
+			Windows.Dress();
 			BaseWindowFactory factory = canvas.AddComponent<BaseWindowFactory>();
 			factory.sceneKey = sceneKey;
 			factory.windowParent = windows;
+			if (sceneKey == "Menu") {
+				Hud(canvas, sceneKey);
+				MapCamera();
+			}
 			canvas.SetActive(true);
+		}
+
+		// The world map's camera (MenuMapUI finds it) and the anchor the map is put under.
+		static void MapCamera()
+		{
+			GameObject camera = new GameObject("MapCamera");
+			camera.AddComponent<Camera>();
+			MenuCameraManager manager = camera.AddComponent<MenuCameraManager>();
+			manager.meshAnchorParent = new GameObject("MapAnchor").transform;
+		}
+
+		// The menu's HUD: the buttons' handlers and the currency counters.
+		static void Hud(GameObject canvas, string sceneKey)
+		{
+			GameObject hud = Child<SimpleMenuHUDController>(canvas, "HUD").gameObject;
+			hud.AddComponent<MenuHUDButtonFuncs>().sceneKey = sceneKey;
+			MenuCurrencyIndicatorMgr currency = hud.AddComponent<MenuCurrencyIndicatorMgr>();
+			currency.energyText = Child<Text>(hud, "Stamina");
+			currency.gameCurrencyText = Child<Text>(hud, "GameMoney");
+			currency.premiumCurrencyText = Child<Text>(hud, "PremiumMoney");
 		}
 
 		// A mode manager with the prefab references ModeManager.Awake dereferences.

@@ -705,6 +705,11 @@ public class AccountManager : MonoBehaviour {
 		if (user == null) {
 			JSONObject altAccounts = result.GetField( "AltAccounts" );
 			if ( altAccounts ) {
+				// No account for this device yet: waiting for a new user, the name prompt opens.
+				State = AccountManagerState.ACCOUNTMGR_STATE_WAITING_FOR_NEW_USER;
+				if ( OnAccountCookieChecked != null ) {
+					OnAccountCookieChecked();
+				}
 				VerifyLogin.IterateThroughOldAccountsForNewUser( altAccounts, VerifyLogin.SocialSystem.GOOGLEPLAY );
 			}
 			else {

@@ -111,15 +111,15 @@ public static class JsonUtils
 	}
 
 	/// <summary>
-	/// Dates of the level records: a string in DateTime's own format, or a number of seconds since
-	/// 1970-01-01 UTC. Anything else gives DateTime.MinValue.
+	/// Dates of the level records, in UTC: a date string (one without a zone counts as UTC), or a
+	/// number of seconds since 1970-01-01 UTC. Anything else gives DateTime.MinValue.
 	/// </summary>
 	public static DateTime ConvertBulkToDate(JSONObject json)
 	{
 		if (json != null) {
 			if (json.type == JSONObject.Type.STRING) {
 				DateTime date;
-				if (DateTime.TryParse(json.str, out date)) return date;
+				if (DateTime.TryParse(json.str, CultureInfo.CurrentCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out date)) return date;
 			}
 			else if (json.type == JSONObject.Type.NUMBER) {
 				return new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(json.n);

@@ -7,7 +7,7 @@ using System.Collections.Generic;
 /// its activatables and event monitors and activates its factories; CleanUp takes the factories'
 /// objects back; ResetRuntime puts the room back to its starting state (a revive runs CleanUp,
 /// ResetRuntime and Init(true) on the furthest room). The player entering and leaving it is
-/// followed through GameManager's segment events.
+/// followed through GameManager's segment events, which turn its bots' AI on and off.
 /// </summary>
 public class LevelSegment : MonoBehaviour
 {
@@ -98,6 +98,11 @@ public class LevelSegment : MonoBehaviour
 			{
 				factory.Activate();
 			}
+		}
+		// Bots spawned while the player is already here (a revive) get their AI at once.
+		if (PlayerIsInSegment)
+		{
+			EnableBotAI(true);
 		}
 	}
 
@@ -223,6 +228,7 @@ public class LevelSegment : MonoBehaviour
 		{
 			PlayerIsInSegment = true;
 			PlayerHasEntered = true;
+			EnableBotAI(true);
 		}
 	}
 
@@ -231,6 +237,20 @@ public class LevelSegment : MonoBehaviour
 		if (segment == this)
 		{
 			PlayerIsInSegment = false;
+			EnableBotAI(false);
+		}
+	}
+
+	// The segment's bots think only while the player is in it.
+	protected void EnableBotAI(bool enable)
+	{
+		foreach (GameObjectFactory factory in factories)
+		{
+			BotFactory botFactory = factory as BotFactory;
+			if (botFactory != null)
+			{
+				botFactory.EnableAI(enable);
+			}
 		}
 	}
 

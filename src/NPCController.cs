@@ -502,6 +502,12 @@ public class NPCController : EntityController
 			deathMeshRenderer.enabled = false;
 		}
 
+		// On the first Init the bot's and its weapons' stats come from BotDb by the bot's name
+		// (once, so a pooled bot's bufs don't pile up); base.Init then fills health to that max.
+		if (!initialized && GetComponent<StatCharacter>() != null)
+		{
+			BotDatabase.LoadBotData(this);
+		}
 		base.Init();
 
 		if (GameManager.Instance != null)

@@ -200,8 +200,9 @@ public class SettingsPageUI : BaseWindow {
 
 	private void OnAccountResetAcknowledged()
 	{
-		LevelLoader.ReLaunch();
+		// Closed first: ReLaunch destroys the UIStateManager that closing pops.
 		OnClose();
+		LevelLoader.ReLaunch();
 	}
 
 	public void OnCreditsClick()

@@ -14,6 +14,7 @@ public class SocialGooglePlay : MonoBehaviour
 	/// <summary>
 	/// The signed-in player; null while not signed in.
 	/// </summary>
+	[System.NonSerialized]
 	public PlayGamesPlayer playerInfo;
 	public string authToken;
 	public bool anErrorHasOccured;

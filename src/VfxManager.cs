@@ -162,7 +162,10 @@ public class VfxManager : SmartMonoBehaviour
 			// matched. Example: 2 particle systems and 3 xffects give 5 entries, with the xffects
 			// at indexes 2 to 4.
 			System.Array.Resize<Component>(ref existingFXObjs, (existingFXObjs.Length + xFXObjs.Length));
-			System.Array.Copy(xFXObjs, 0, existingFXObjs, existingSize, xFXObjs.Length);
+			// With no xffects the array keeps its ParticleSystem[] type, which .NET's Array.Copy
+			// refuses even for zero elements.
+			if (xFXObjs.Length > 0)
+				System.Array.Copy(xFXObjs, 0, existingFXObjs, existingSize, xFXObjs.Length);
 			
 			InstantiateFx(startingFxPrefab, ref startingFx, existingFXObjs);
 			InstantiateFx(loopingFxPrefab, ref loopingFx, existingFXObjs);

@@ -23,6 +23,9 @@ namespace GameServer
 		public string ZenlefenId;
 		public string ZenlefenPasswordHash;
 
+		/// <summary>The starting fighter's first-tier default equipment (CharacterDb t1DefEquipped).</summary>
+		public static JsonArray StartingEquipped;
+
 		public Account(long id, int startingCharacterId)
 		{
 			Id = id;
@@ -36,7 +39,12 @@ namespace GameServer
 		public static JsonObject NewUser(long id, string nameBase64, int startingCharacterId)
 		{
 			JsonObject characters = new JsonObject();
-			characters[startingCharacterId.ToString()] = Character(startingCharacterId, 0);
+			JsonObject starting = Character(startingCharacterId, 0);
+			if (StartingEquipped != null)
+			{
+				starting["equipped"] = StartingEquipped.DeepClone();
+			}
+			characters[startingCharacterId.ToString()] = starting;
 			return new JsonObject
 			{
 				["UserAccountID"] = id,

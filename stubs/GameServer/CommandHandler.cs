@@ -1,6 +1,7 @@
 // Plain stand-in for the game's server: the accounts it has made, and an answer to each command.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 
@@ -32,12 +33,15 @@ namespace GameServer
 		readonly Dictionary<string, long> devices = new Dictionary<string, long>();
 		readonly Dictionary<string, Func<Request, Account, (int, JsonNode)>> commands;
 		readonly JsonObject dataVersions;
+		readonly string resources;
 		readonly int startingCharacterId;
 		long nextAccountId = 1;
 
-		public CommandHandler(JsonObject dataVersions, int startingCharacterId)
+		/// <param name="resources">The folder of the data files GetStaticDataFiles serves.</param>
+		public CommandHandler(JsonObject dataVersions, int startingCharacterId, string resources = null)
 		{
 			this.dataVersions = dataVersions ?? new JsonObject();
+			this.resources = resources;
 			this.startingCharacterId = startingCharacterId;
 			commands = new Dictionary<string, Func<Request, Account, (int, JsonNode)>>
 			{
@@ -45,7 +49,7 @@ namespace GameServer
 				["GetPlayer"] = AnswerAccount,
 				["ResetAccount"] = ResetAccount,
 				["UpdateSocialAutoLogins"] = AnswerEmpty,
-				["GetStaticDataFiles"] = AnswerEmpty,
+				["GetStaticDataFiles"] = GetStaticDataFiles,
 				["UpdateCharacter"] = UpdateCharacter,
 				["UpdateGlobalEquipped"] = UpdateGlobalEquipped,
 				["CharacterTierUnlocked"] = CharacterTierUnlocked,
@@ -245,6 +249,41 @@ namespace GameServer
 				["User"] = AccountJson(account),
 				["DataVersions"] = dataVersions.DeepClone(),
 			});
+		}
+
+		/// <summary>
+		/// Each data key the client names in a header (its value the client's version) whose version
+		/// here is higher: {"<key>": {"FileName", "Version", "Data": Base64 of the file}}.
+		/// </summary>
+		(int, JsonNode) GetStaticDataFiles(Request request, Account account)
+		{
+			JsonObject files = new JsonObject();
+			foreach (var version in dataVersions)
+			{
+				int serverVersion = Json.Int(version.Value, 0);
+				int clientVersion = request.HeaderInt(version.Key, int.MaxValue);
+				string path = serverVersion > clientVersion ? DataFile(version.Key) : null;
+				if (path != null)
+				{
+					files[version.Key] = new JsonObject
+					{
+						["FileName"] = Path.GetFileName(path),
+						["Version"] = serverVersion,
+						["Data"] = Convert.ToBase64String(File.ReadAllBytes(path)),
+					};
+				}
+			}
+			return Ok(files);
+		}
+
+		// The data file of a key: its name before the first '.', without '_', is the key.
+		string DataFile(string dataKey)
+		{
+			if (resources == null || !Directory.Exists(resources))
+			{
+				return null;
+			}
+			return Directory.GetFiles(resources).FirstOrDefault(path => Path.GetFileName(path).Split('.')[0].Replace("_", "") == dataKey);
 		}
 
 		// Back to a starting account, keeping its id and name.

@@ -12,8 +12,8 @@ namespace GameServer
 {
 	/// <summary>
 	/// Listens on http://127.0.0.1:&lt;port&gt;/ and answers each request through CommandHandler,
-	/// one at a time. The data versions it reports are the client's installed
-	/// Resources/DataVersions.json, so no newer data is fetched.
+	/// one at a time. The data versions it reports, and the data files it serves, are those of
+	/// its Resources folder (by default the client's installed ones, so no newer data is fetched).
 	/// </summary>
 	public sealed class Server : IDisposable
 	{
@@ -31,7 +31,7 @@ namespace GameServer
 			Url = "http://127.0.0.1:" + Port;
 			listener.Prefixes.Add(Url + "/");
 			string resources = Path.Combine(repoRoot ?? FindRepoRoot() ?? ".", "Resources");
-			handler = new CommandHandler(ReadObject(Path.Combine(resources, "DataVersions.json")), FirstCharacterId(Path.Combine(resources, "CharacterDb.json")));
+			handler = new CommandHandler(ReadObject(Path.Combine(resources, "DataVersions.json")), FirstCharacterId(Path.Combine(resources, "CharacterDb.json")), resources);
 		}
 
 		public int Port { get; }
@@ -164,6 +164,13 @@ namespace GameServer
 				{
 					int id = Json.Int(Json.Get(meta.Value as JsonObject, "id"), int.MaxValue);
 					first = Math.Min(first, id);
+				}
+			}
+			foreach (var meta in metas ?? new JsonObject())
+			{
+				if (Json.Int(Json.Get(meta.Value as JsonObject, "id"), int.MaxValue) == first)
+				{
+					Account.StartingEquipped = Json.Get(meta.Value as JsonObject, "t1DefEquipped") as JsonArray;
 				}
 			}
 			return first == int.MaxValue ? 0 : first;

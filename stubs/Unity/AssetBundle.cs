@@ -6,7 +6,7 @@ using System.Text;
 namespace UnityEngine
 {
 	// A bundle file is read as plain text: the names of the assets it holds, one a line. Each asset is
-	// a blank placeholder prefab named after it.
+	// a blank placeholder prefab named after it, which the host may dress (EngineHost.BundleAssetDresser).
 	public class AssetBundle : Object
 	{
 		readonly List<string> m_Names = new List<string>();
@@ -42,8 +42,13 @@ namespace UnityEngine
 			{
 				asset = new GameObject(name, true);
 				m_Loaded[name] = asset;
+				if (EngineHost.BundleAssetDresser != null)
+					EngineHost.BundleAssetDresser(name, asset);
 			}
-			return new Object[] { asset };
+			// the prefab, then its components
+			List<Object> assets = new List<Object> { asset };
+			assets.AddRange(asset.transform.GetComponents<Component>());
+			return assets.ToArray();
 		}
 
 		public AssetBundleRequest LoadAssetWithSubAssetsAsync(string name)

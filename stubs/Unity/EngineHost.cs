@@ -35,6 +35,10 @@ namespace UnityEngine
 			return new GameObject(name, true);
 		}
 
+		// Called when an asset of a loaded bundle is first made: the host puts on the blank
+		// placeholder prefab the components the code expects it to carry.
+		public static Action<string, GameObject> BundleAssetDresser;
+
 		// The builder creates the scene's root objects.
 		public static void RegisterScene(string name, Action build)
 		{

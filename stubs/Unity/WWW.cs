@@ -19,6 +19,8 @@ namespace UnityEngine
 		readonly string m_Url;
 		readonly CancellationTokenSource m_Cancel = new CancellationTokenSource();
 		volatile bool m_Done;
+		// like Unity's, a request is not done on the frame it was made (a file read neither)
+		int m_ReadyFrame;
 		string m_Error;
 		byte[] m_Bytes = new byte[0];
 		bool m_WantsBundle;
@@ -49,12 +51,12 @@ namespace UnityEngine
 
 		public bool isDone
 		{
-			get { return m_Done; }
+			get { return m_Done && Time.frameCount >= m_ReadyFrame; }
 		}
 
 		public override bool keepWaiting
 		{
-			get { return !m_Done; }
+			get { return !isDone; }
 		}
 
 		public float progress
@@ -121,6 +123,7 @@ namespace UnityEngine
 		void Begin(byte[] postData, Dictionary<string, string> headers)
 		{
 			string path = LocalPath(m_Url);
+			m_ReadyFrame = Time.frameCount + 1;
 			if (path != null)
 			{
 				try

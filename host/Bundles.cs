@@ -1,0 +1,76 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+
+namespace Host
+{
+	// The master asset bundle the LoadingScreen loads (StreamingAssets/Android/Master.unity3d):
+	// blank placeholder prefabs for the sample data's items and fighter meshes, carrying the
+	// components the code looks for on them. No meshes, no art.
+	public static class Bundles
+	{
+		static readonly Type[] Weapon = { typeof(EquipableJaltaria), typeof(StatItemJaltaria), typeof(StatWeaponJaltaria), typeof(JetPackWeapon) };
+
+		// The equipment type each item prefab is authored with (EquipableJaltaria.type).
+		static readonly Dictionary<string, EquipableType> Types = new Dictionary<string, EquipableType> {
+			{ "Unarmed", EquipableType.WEAPON },
+			{ "TrainingBlaster", EquipableType.WEAPON },
+			{ "Blaster", EquipableType.WEAPON },
+			{ "JetPack", EquipableType.JETPACK },
+			{ "SuperJet", EquipableType.JETPACK },
+			{ "LightPlating", EquipableType.ARMOR },
+			{ "AnnouncerVoice", EquipableType.ANNOUNCER_VOICE_PACK },
+		};
+
+		static readonly Dictionary<string, Type[]> Prefabs = new Dictionary<string, Type[]> {
+			{ "Unarmed", Weapon },
+			{ "TrainingBlaster", Weapon },
+			{ "Blaster", Weapon },
+			{ "JetPack", new[] { typeof(EquipableJaltaria), typeof(StatItemJaltaria), typeof(StatWeaponJaltaria), typeof(JetPackBasic) } },
+			{ "SuperJet", new[] { typeof(EquipableJaltaria), typeof(StatItemJaltaria), typeof(StatWeaponJaltaria), typeof(JetPackSuper) } },
+			{ "LightPlating", new[] { typeof(EquipableJaltaria), typeof(StatItemJaltaria) } },
+			{ "AnnouncerVoice", new[] { typeof(SoundPackEquipable), typeof(StatItemJaltaria) } },
+			{ "ScoutT1", new[] { typeof(Animator) } },
+			{ "ScoutT2", new[] { typeof(Animator) } },
+			{ "ScoutT3", new[] { typeof(Animator) } },
+			{ "HeavyT1", new[] { typeof(Animator) } },
+			{ "HeavyT2", new[] { typeof(Animator) } },
+			{ "HeavyT3", new[] { typeof(Animator) } },
+		};
+
+		// Writes the master bundle into the streaming assets and dresses its assets when loaded.
+		public static void Install()
+		{
+			string folder = Path.Combine(EngineHost.StreamingAssetsPath, "Android");
+			Directory.CreateDirectory(folder);
+			List<string> names = new List<string>();
+			foreach (string name in Prefabs.Keys) {
+				names.Add(name + ".prefab");
+			}
+			File.WriteAllLines(Path.Combine(folder, "Master.unity3d"), names);
+			EngineHost.BundleAssetDresser = Dress;
+		}
+
+		static void Dress(string assetName, GameObject asset)
+		{
+			Type[] components;
+			if (Prefabs.TryGetValue(Path.GetFileNameWithoutExtension(assetName), out components)) {
+				foreach (Type t in components) {
+					typeof(GameObject).GetMethod("AddComponent", Type.EmptyTypes).MakeGenericMethod(t).Invoke(asset, null);
+				}
+				EquipableType type;
+				if (Types.TryGetValue(Path.GetFileNameWithoutExtension(assetName), out type)) {
+					asset.GetComponent<EquipableJaltaria>().type = type;
+				}
+				if (asset.GetComponent<Animator>() != null) {
+					// a fighter mesh: the skinned mesh the player shows is under the animator
+					GameObject mesh = EngineHost.CreateAsset("Mesh");
+					mesh.AddComponent<SkinnedMeshRenderer>();
+					mesh.transform.SetParent(asset.transform, false);
+				}
+				Placeholders.Fill(asset, true);
+			}
+		}
+	}
+}

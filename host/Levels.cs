@@ -1,0 +1,105 @@
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+
+namespace Host
+{
+	// The level assets a build holds: a level prefab for each prefab name of the level db, listed in
+	// Resources/Levels/LevelsList, and the zone bundle its segments come from (StreamingAssets). The
+	// segments, door set and player are blank but for the parts the level code reads: two rooms, the
+	// first with the start point and a door to the second, the second ending in a checkpoint.
+	public static class Levels
+	{
+		public const string Bundle = "Rooms";
+		public static readonly string[] SegmentNames = { "Room1", "Room2" };
+
+		// Room size along x; the next room is placed at the first room's doorway.
+		const float RoomLength = 20f;
+
+		public static void Provide()
+		{
+			LevelLoader.LoadLevelDb();
+			LevelsList list = Resources.Load<LevelsList>(LevelLoader.levelsListPrefabPath);
+			foreach (LevelLoader.ZoneDetails zone in LevelLoader.Zones) {
+				WriteBundle(zone.name);
+				foreach (LevelDetails details in zone.levels) {
+					LevelCampaign level = Resources.Load<LevelCampaign>("Levels/" + details.prefabName);
+					if (list.levelsList.Contains(level)) {
+						continue;
+					}
+					level.zoneName = zone.name;
+					level.levelSegmentNames = SegmentNames;
+					level.requiredAssetBundles = new List<string> { BundleLoader.masterBundleFileName, Bundle };
+					level.playerPrefab = PlayerPrefab();
+					list.levelsList.Add(level);
+				}
+			}
+			// A loaded bundle's assets are blank: the rooms are put together when they are made.
+			EngineHost.BundleAssetDresser -= DressRoom;
+			EngineHost.BundleAssetDresser += DressRoom;
+		}
+
+		// The bundle file lists the names of the assets it holds.
+		static void WriteBundle(string zoneName)
+		{
+			string folder = Path.Combine(EngineHost.StreamingAssetsPath, "Android", zoneName);
+			Directory.CreateDirectory(folder);
+			List<string> names = new List<string> { zoneName + "DoorSet_Merged.prefab" };
+			foreach (string segment in SegmentNames) {
+				names.Add(Level.GetMergedLevelSegmentName(segment) + ".prefab");
+			}
+			File.WriteAllLines(Path.Combine(folder, Bundle + ".unity3d"), names);
+		}
+
+		static void DressRoom(string assetName, GameObject asset)
+		{
+			int i = System.Array.IndexOf(SegmentNames, Path.GetFileNameWithoutExtension(assetName).Replace("_Merged", ""));
+			if (i >= 0) {
+				Room(asset, i == 0, i == SegmentNames.Length - 1);
+			}
+		}
+
+		static void Room(GameObject room, bool first, bool last)
+		{
+			LevelSegment segment = room.AddComponent<LevelSegment>();
+			segment.isStartSegment = first;
+			segment.startPoint = Part(room, "StartPoint", new Vector3(2f, 1f, 0f)).transform;
+			Doorway door = new Doorway();
+			door.locationMarker = Part(room, "Exit", new Vector3(RoomLength, 0f, 0f)).transform;
+			door.type = DoorType.OPEN;
+			segment.doorways = new Doorway[] { door };
+
+			GameObject volume = Part(room, "CameraVolume", new Vector3(RoomLength / 2f, 0f, 0f));
+			volume.AddComponent<BoxCollider>().size = new Vector3(RoomLength, RoomLength, RoomLength);
+			volume.AddComponent<CameraVolume>();
+
+			if (last) {
+				GameObject end = Part(room, "Checkpoint", new Vector3(RoomLength - 2f, 1f, 0f));
+				end.AddComponent<BoxCollider>().isTrigger = true;
+				Checkpoint checkpoint = end.AddComponent<Checkpoint>();
+				checkpoint.activateList = new Activatable[0];
+				checkpoint.colliderList = new Collider[0];
+				checkpoint.soundEffects = new AudioClip[0];
+			}
+		}
+
+		static GameObject Part(GameObject parent, string name, Vector3 position)
+		{
+			GameObject part = EngineHost.CreateAsset(name);
+			part.transform.SetParent(parent.transform, false);
+			part.transform.localPosition = position;
+			return part;
+		}
+
+		// The mission's player: the components the menu's player has, tagged as the player.
+		static PlayerController PlayerPrefab()
+		{
+			GameObject player = EngineHost.CreateAsset("Player");
+			player.tag = "Player";
+			player.AddComponent<CharacterController>();
+			player.AddComponent<StatCharacterJaltaria>();
+			player.AddComponent<CameraController>();
+			return player.AddComponent<PlayerController>();
+		}
+	}
+}

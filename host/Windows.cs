@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+
+namespace Host
+{
+	// The window and widget prefabs of the UI: for each entry of WindowSet.json and WidgetSet.json,
+	// a blank Resources placeholder carrying the class its path ends with (Windows/MenuMapUI carries
+	// MenuMapUI), its inspector references filled with blank children, and each list's row prefab
+	// carrying the row class the list casts its rows to. No layout, no art.
+	public static class Windows
+	{
+		// Lists whose row class is not named "<list>Item" (the class their InitListEntry casts to).
+		static readonly Dictionary<string, string> Rows = new Dictionary<string, string> {
+			{ "FriendsList", "FriendListUserEntryListItem" },
+			{ "AlternateLeaderboardRewardsList", "LeaderboardRewardsListItem" },
+			{ "BotPreviewList", "BotListItem" },
+			{ "DetailedStatsList", "DetailedStatListItem" },
+			{ "LootList", "InventoryListItem" },
+			{ "TypeFilteredItemList", "InventoryListItem" },
+			{ "ScalingLootList", "ScalingInventoryListItem" },
+			{ "GemPackageList", "GemStoreListItem" },
+			{ "LootDropSourcesList", "LootDropSourcesListEntry" },
+			{ "InventorySimpleList", "StatItemListItem" },
+			{ "ItemNavigationChainList", "StatItemListItem" },
+			{ "LootPreviewList", "StatItemListItem" },
+			{ "PetInventoryList", "StatItemListItem" },
+			{ "VoicePackList", "StatItemListItem" },
+		};
+
+		public static void Dress()
+		{
+			Dress("WindowSet", typeof(BaseWindow));
+			Dress("WidgetSet", typeof(BaseWidget));
+		}
+
+		static void Dress(string setName, Type baseType)
+		{
+			TextAsset set = Resources.Load<TextAsset>(setName);
+			if (set == null) {
+				return;
+			}
+			JSONObject entries = new JSONObject(set.text, false);
+			MethodInfo prefab = typeof(Placeholders).GetMethod("Prefab");
+			foreach (JSONObject entry in entries.list) {
+				string path = entry.str;
+				Type type = baseType.Assembly.GetType(path.Substring(path.LastIndexOf('/') + 1));
+				if (type == null || !baseType.IsAssignableFrom(type)) {
+					Debug.LogError("Host.Windows: no " + baseType.Name + " class for " + path);
+					continue;
+				}
+				Component c = (Component)prefab.MakeGenericMethod(type).Invoke(null, new object[] { path });
+				foreach (ListBase list in c.GetComponentsInChildren<ListBase>(true)) {
+					DressRows(list);
+				}
+			}
+		}
+
+		static void DressRows(ListBase list)
+		{
+			if (list.listItemPrefab != null && list.listItemPrefab.GetType() != typeof(ListItemBase)) {
+				return;
+			}
+			string name;
+			if (!Rows.TryGetValue(list.GetType().Name, out name)) {
+				name = list.GetType().Name + "Item";
+			}
+			Type row = typeof(ListBase).Assembly.GetType(name);
+			if (row == null || !typeof(ListItemBase).IsAssignableFrom(row)) {
+				return;
+			}
+			GameObject go = EngineHost.CreateAsset(name);
+			go.transform.SetParent(list.transform, false);
+			list.listItemPrefab = (ListItemBase)typeof(GameObject).GetMethod("AddComponent", Type.EmptyTypes).MakeGenericMethod(row).Invoke(go, null);
+			Placeholders.Fill(go, true);
+		}
+	}
+}
