@@ -49,7 +49,8 @@ namespace Host
 				names.Add(name + ".prefab");
 			}
 			File.WriteAllLines(Path.Combine(folder, "Master.unity3d"), names);
-			EngineHost.BundleAssetDresser = Dress;
+			EngineHost.BundleAssetDresser -= Dress;
+			EngineHost.BundleAssetDresser += Dress;
 		}
 
 		static void Dress(string assetName, GameObject asset)

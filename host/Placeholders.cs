@@ -6,7 +6,8 @@ using UnityEngine;
 namespace Host
 {
 	// Blank placeholders for what a scene or a prefab would hold: the inspector references of a
-	// component (public or [SerializeField] fields of a GameObject or Component type left empty)
+	// component (public or [SerializeField] fields of a GameObject or Component type left empty and
+	// shown in the inspector)
 	// get a blank child carrying that component, as an asset under an asset and as a scene object
 	// under a scene object. No art, no layout.
 	public static class Placeholders
@@ -29,7 +30,7 @@ namespace Host
 			}
 			for (Type t = owner.GetType(); t != null && t.Assembly != typeof(GameObject).Assembly; t = t.BaseType) {
 				foreach (FieldInfo f in t.GetFields(Fields)) {
-					if (f.IsStatic || f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsDefined(typeof(NonSerializedAttribute), false)) {
+					if (f.IsStatic || f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsDefined(typeof(HideInInspector), false)) {
 						continue;
 					}
 					Type ft = f.FieldType;

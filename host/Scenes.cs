@@ -52,19 +52,20 @@ namespace Host
 		}
 
 		// Game: "The Game scene must contain a GameManager" (LevelLoader); the level it loads comes
-		// from the level assets. The mission's panels, the pause menu and the mission summary, wait
-		// for the game's states; their references are blank.
+		// from the level assets. The mission's music and panels (the pause menu and the mission summary)
+		// wait for the game's states; their references are blank.
 		static void Game()
 		{
 			Levels.Provide();
 			Common();
 			Mode<GameManager>("GameManager");
 			Ui("Game");
+			Placeholders.Fill(new GameObject("MusicManager").AddComponent<MusicManager>(), false);
 			GameObject panels = new GameObject("MissionPanels");
 			panels.AddComponent<Canvas>();
 			panels.SetActive(false);
 			Placeholders.Fill(Child<PauseMenu>(panels, "PauseMenu"), false);
-			Placeholders.Fill(Child<MissionSummary>(panels, "MissionSummary"), false);
+			Placeholders.Fill(Child<MissionSummary>(panels, "MissionSummary"), false, 3);
 			panels.SetActive(true);
 		}
 
@@ -128,6 +129,12 @@ namespace Host
 		// The world map's camera (MenuMapUI finds it) and the anchor the map is put under.
 		static void MapCamera()
 		{
+			// The touch input sits on the player (PlayerController.Start subscribes to its own);
+			// the map listens to it too.
+			PlayerController player = Object.FindObjectOfType<PlayerController>();
+			if (player != null && player.GetComponent<SwipeManager>() == null) {
+				player.gameObject.AddComponent<SwipeManager>();
+			}
 			GameObject camera = new GameObject("MapCamera");
 			camera.AddComponent<Camera>();
 			MenuCameraManager manager = camera.AddComponent<MenuCameraManager>();
@@ -143,6 +150,10 @@ namespace Host
 			currency.energyText = Child<Text>(hud, "Stamina");
 			currency.gameCurrencyText = Child<Text>(hud, "GameMoney");
 			currency.premiumCurrencyText = Child<Text>(hud, "PremiumMoney");
+			// The room titles MenuManager hides while a 3D menu is open.
+			if (MenuManager.Instance != null && MenuManager.Instance.roomTitles == null) {
+				MenuManager.Instance.roomTitles = new GameObject("RoomTitles");
+			}
 		}
 
 		// A mode manager with the prefab references ModeManager.Awake dereferences.

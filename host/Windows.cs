@@ -54,6 +54,32 @@ namespace Host
 				foreach (ListBase list in c.GetComponentsInChildren<ListBase>(true)) {
 					DressRows(list);
 				}
+				foreach (MonoBehaviour mb in c.GetComponentsInChildren<MonoBehaviour>(true)) {
+					DressIcons(mb);
+				}
+			}
+		}
+
+		// An icon prefab reference ("lootIconPrefab", "singleCharacterIconPrefab") gets the icon
+		// class its instances are asked for (LootIcon, CharacterIcon).
+		static void DressIcons(MonoBehaviour owner)
+		{
+			for (Type t = owner.GetType(); t != null && t.Assembly == typeof(ListBase).Assembly; t = t.BaseType) {
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly)) {
+					GameObject prefab = f.FieldType == typeof(GameObject) ? f.GetValue(owner) as GameObject : null;
+					if (prefab == null || !f.Name.EndsWith("IconPrefab") || prefab.GetComponent<IconBase>() != null) {
+						continue;
+					}
+					string words = f.Name.Substring(0, f.Name.Length - "IconPrefab".Length);
+					for (int i = 0; i < words.Length; i++) {
+						Type icon = i > 0 && !char.IsUpper(words[i]) ? null : t.Assembly.GetType(char.ToUpper(words[i]) + words.Substring(i + 1) + "Icon");
+						if (icon != null && typeof(IconBase).IsAssignableFrom(icon)) {
+							typeof(GameObject).GetMethod("AddComponent", Type.EmptyTypes).MakeGenericMethod(icon).Invoke(prefab, null);
+							Placeholders.Fill(prefab, true);
+							break;
+						}
+					}
+				}
 			}
 		}
 
@@ -74,6 +100,9 @@ namespace Host
 			go.transform.SetParent(list.transform, false);
 			list.listItemPrefab = (ListItemBase)typeof(GameObject).GetMethod("AddComponent", Type.EmptyTypes).MakeGenericMethod(row).Invoke(go, null);
 			Placeholders.Fill(go, true);
+			foreach (ListBase inner in go.GetComponentsInChildren<ListBase>(true)) {
+				DressRows(inner);
+			}
 		}
 	}
 }

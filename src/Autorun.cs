@@ -99,7 +99,9 @@ public class Autorun : MonoBehaviour
 			MenuOrder mo = orders[progressIndex];
 			switch (mo.type) {
 				case AutorunCommandType.MENU_SELECT:
+					// Advances, so the next menu stop runs the following order.
 					ActivateMenu(mo.gameObjectName);
+					++progressIndex;
 					break;
 				case AutorunCommandType.BUTTON_SELECT:
 					Debug.Log("Autorun BUTTON_SELECT: " + mo.gameObjectName);

@@ -13,6 +13,10 @@ public class LeaderboardModeSelectionWindow : BaseWindow
 		if(!StaticDataManager.IsDataLoaded("JALTARIALeaderboardRewardsDB")) {
 			LeaderboardManager.LoadLeaderboardRewardData();
 		}   
+		// The boards to show come from the events, so the event data is loaded too.
+		if(!StaticDataManager.IsDataLoaded("EventDb")) {
+			EventManager.LoadEventData();
+		}
 
 		leaderboards.Init();
 		// Removing first keeps repeated Init calls from adding the handler twice.

@@ -430,6 +430,7 @@ public static class LevelLoader
         // ClearLevelDb resets levelDbLoaded, so the catalogue is read again on next use.
         ClearLevelDb();
         BotDatabase.OnRelaunch();
+        LootItem.OnRelaunch();
         WindowDB.OnRelaunch();
         WidgetDB.OnRelaunch();
         StaticDataManager.OnRelaunch();

@@ -325,6 +325,12 @@ public class LootItem : System.IComparable
         }
     }
 
+    // The loads run on InventoryManager, which a relaunch destroys: items it left queued would
+    // hold up every later load.
+    public static void OnRelaunch() {
+        loadResourceQueue.Clear();
+    }
+
     public void LoadResource() {
         // Skips items with no prefab, items already loaded and items already queued.
         if( prefab != null && prefab.Length > 0 && prefabObj == null && !loadResourceQueue.Contains(this) ) {

@@ -388,9 +388,10 @@ public class MenuManager : ModeManager
 		if (menu != null)
 		{
 			// The field is assigned directly. This skips the property's deactivate call and the
-			// forced camera move, because the camera is already at this volume.
+			// forced camera move, because the camera is already at this volume. It is assigned after
+			// opening, because reopening an active menu closes it, which clears the current menu.
+			OpenParticularMenu(menu);
 			currentMenu = menu;
-			OpenParticularMenu(currentMenu);
 		}
 	}
 

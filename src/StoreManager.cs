@@ -128,8 +128,8 @@ public class StoreManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Real-money items start the in-app purchase; any other item is bought as PurchaseItem(item)
-	/// does.
+	/// Real-money items start the in-app purchase (none while the billing service has not reported
+	/// the product); any other item is bought as PurchaseItem(item) does.
 	/// </summary>
 	public void PurchaseItem(int itemId)
 	{
@@ -144,7 +144,7 @@ public class StoreManager : MonoBehaviour
 		{
 			InAppPurchaseManager.Instance.PurchaseProduct(iapItem);
 		}
-		else
+		else if (!productIdsByItemId.ContainsKey(itemId))
 		{
 			PurchaseItem(item);
 		}

@@ -127,9 +127,13 @@ namespace UnityEngine
 			return result;
 		}
 
+		// like Unity's, the array is of the type asked for, so "as T[]" casts it
 		public static Object[] FindObjectsOfType(Type type)
 		{
-			return Engine.FindObjectsOfType(type).ToArray();
+			List<Object> found = Engine.FindObjectsOfType(type);
+			Object[] result = (Object[])Array.CreateInstance(type, found.Count);
+			found.CopyTo(result);
+			return result;
 		}
 	}
 }

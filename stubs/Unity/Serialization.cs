@@ -240,13 +240,31 @@ namespace UnityEngine
 				object value = f.GetValue(target);
 				if (value != null)
 				{
-					if (depth < kMaxDepth && !(value is Object) && !(value is string) && !(value is IList))
+					if (value is IList)
+						FillElements((IList)value, depth);
+					else if (depth < kMaxDepth && !(value is Object) && !(value is string))
 						Fill(value, depth + 1);
 					continue;
 				}
 				object made = MakeDefault(f.FieldType, depth);
 				if (made != null)
 					f.SetValue(target, made);
+			}
+		}
+
+		// nor a null element in a serialized array or list (new T[1] loads as one default T)
+		static void FillElements(IList items, int depth)
+		{
+			Type t = items.GetType();
+			Type element = t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0];
+			if (element.IsValueType || depth >= kMaxDepth)
+				return;
+			for (int i = 0; i < items.Count; i++)
+			{
+				if (items[i] == null)
+					items[i] = MakeDefault(element, depth + 1);
+				else if (!(items[i] is Object) && !(items[i] is string))
+					Fill(items[i], depth + 1);
 			}
 		}
 

@@ -1,0 +1,289 @@
+using System.Collections.Generic;
+using System.Reflection;
+using BehaviorDesigner.Runtime;
+using BehaviorDesigner.Runtime.Tasks;
+using BehaviorDesigner.Runtime.Tasks.Basic.Math;
+using BehaviorDesigner.Runtime.Tasks.Basic.UnityCharacterController;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+// The bots job: a room's BotFactory spawns its bots (stats from BotDb), the player entering the
+// room turns their AI on, their behaviour-tree tasks act on them, and they die, score and go back
+// to the "Bots" pool.
+public class BotTests
+{
+	[Fact]
+	public void ARoomsBotFollowsItsTreeWhileThePlayerIsInTheRoomAndDespawnsWhenKilled()
+	{
+		StartGame();
+		int exceptions = EngineHost.ExceptionCount;
+		GameObject room = Room(out CameraVolume volume);
+		BotFactory factory = Factory(room, BotPrefab("Grunt", Team.BOT), Vector3.zero);
+		int died = 0;
+		factory.onDied += () => died++;
+		LevelSegment segment = room.AddComponent<LevelSegment>();
+		segment.Init(false);
+		NPCController bot = factory.gameObjectList[0].GetComponent<NPCController>();
+		Assert.Equal(40, bot.Health); // Grunt's maxHealth in BotDb
+		Vector3 point = new Vector3(3f, 0f, 0f);
+		BehaviorTree tree = bot.GetComponent<BehaviorTree>();
+		tree.AddTask(NewTask<MoveToPoint>());
+		tree.SetVariableValue("point", point);
+
+		EngineHost.RunFrames(30);
+		Assert.False(bot.IsAIEnabled);
+		Assert.Equal(Vector3.zero, bot.transform.position);
+		PlayerMoves(null, volume);
+		GameStart.Until(() => bot.MovementState == NPCController.NPCMovementState.IDLE && Vector3.Distance(bot.transform.position, point) <= 0.2f, 5f);
+
+		bot.TakeDamage(null, StatWeapon.DamageTypes.NONE, 40);
+		Assert.True(bot.IsDead);
+		Assert.False(bot.IsAIEnabled);
+		Assert.Equal(1, died);
+		Assert.Empty(factory.gameObjectList);
+		GameStart.Until(() => !bot.gameObject.activeSelf);
+		Assert.Equal("Bots", bot.transform.parent.name);
+		Assert.Equal(1, GameManager.Instance.BotsKilled);
+
+		// A revive plays the room again as PlayerController.OnRevive does: the kill is taken back
+		// and the new bot, whole, thinks at once while the player is in the room, until he leaves.
+		GameManager.Instance.ResetFurtherestRoomBotKills();
+		segment.CleanUp();
+		segment.ResetRuntime();
+		segment.Init(true);
+		Assert.Equal(0, GameManager.Instance.BotsKilled);
+		NPCController again = factory.gameObjectList[0].GetComponent<NPCController>();
+		Assert.Equal(40, again.Health);
+		Assert.True(again.IsAIEnabled);
+		PlayerMoves(volume, null);
+		Assert.False(again.IsAIEnabled);
+		Assert.Equal(exceptions, EngineHost.ExceptionCount);
+	}
+
+	// A weapon's hit falls off with range; unhittable takes nothing unless resistances are
+	// skipped; only a bot that counts as a kill adds to the score.
+	[Fact]
+	public void DamageFallsOffWithRangeSparesTheUnhittableAndOnlyCountedKillsScore()
+	{
+		StartGame();
+		Transform gunner = BotPrefab("Grunt", Team.BOT);
+		GameObject gun = EngineHost.CreateAsset("GruntGun");
+		gun.transform.SetParent(gunner, false);
+		gun.AddComponent<StatWeaponJaltaria>();
+		gunner.GetComponent<NPCController>().weaponSlots = new WeaponBase[] { gun.AddComponent<WeaponBase>() };
+		NPCController shooter = Spawn(gunner, Vector3.zero);
+		NPCController target = Spawn(BotPrefab("Grunt", Team.BOT), new Vector3(6f, 0f, 0f));
+		NPCController minion = Spawn(BotPrefab("Grunt", Team.BOT), new Vector3(0f, 0f, 6f));
+		minion.countsAsBotKill = false;
+
+		// GruntGun: damage 5, range 12, no effective range: at 6 units half of it, rounded up.
+		Assert.Equal(3, shooter.weaponSlots[0].CalcDamage(target.Stats, 1f));
+		Assert.Equal(37, target.Health);
+		Assert.Equal(3, target.DamageCounter);
+		target.Stats.unhittable.IntAdd = 1;
+		target.TakeDamage(null, StatWeapon.DamageTypes.NONE, 10);
+		Assert.Equal(37, target.Health);
+		target.TakeDamage(null, StatWeapon.DamageTypes.NONE, 50, true);
+		Assert.Equal(0, target.Health);
+		Assert.True(target.IsDead);
+		target.TakeDamage(null, StatWeapon.DamageTypes.NONE, 5, true); // the dead don't die twice
+		minion.Kill();
+
+		GameManager game = GameManager.Instance;
+		Assert.Equal(1, game.BotsKilled);
+		Assert.Equal(game.botScorePerLevel * (1 + target.Stats.level), game.BotScore);
+	}
+
+	// SelectCombatTarget takes, among the enemy team in sight, the highest priority, then the
+	// nearest; DistanceFromCombatTarget reads the chosen one.
+	[Fact]
+	public void TheBotTargetsTheSeenEnemyOfHighestPriorityThenTheNearest()
+	{
+		StartGame();
+		NPCController bot = Spawn(BotPrefab("Grunt", Team.BOT), Vector3.zero);
+		NPCController far = Spawn(BotPrefab("Brute", Team.PLAYER), new Vector3(0f, 0f, 8f));
+		NPCController near = Spawn(BotPrefab("Brute", Team.PLAYER), new Vector3(0f, 0f, 5f));
+		Spawn(BotPrefab("Grunt", Team.BOT), new Vector3(0f, 0f, 1f)); // a fellow bot is no target
+		NPCController behind = Spawn(BotPrefab("Brute", Team.PLAYER), new Vector3(0f, 0f, -5f));
+		behind.targetPriority = 5; // out of aggro range and behind: not seen
+		SelectCombatTarget select = Add<SelectCombatTarget>(bot);
+		DistanceFromCombatTarget within6 = Add<DistanceFromCombatTarget>(bot);
+		within6.operation = FloatComparison.Operation.LessThan;
+		bot.GetComponent<BehaviorTree>().SetVariableValue("value", 6f);
+		bot.GetComponent<BehaviorTree>().EnableBehavior();
+
+		Assert.Equal(TaskStatus.Success, select.OnUpdate());
+		Assert.Same(near, bot.CombatTarget);
+		Assert.Equal(TaskStatus.Success, within6.OnUpdate());
+
+		far.targetPriority = 1;
+		Assert.Equal(TaskStatus.Success, select.OnUpdate());
+		Assert.Same(far, bot.CombatTarget);
+		Assert.Equal(TaskStatus.Failure, within6.OnUpdate());
+
+		far.Kill();
+		near.Kill();
+		Assert.Equal(TaskStatus.Failure, select.OnUpdate());
+		Assert.False(bot.HasCombatTarget);
+		Assert.Equal(TaskStatus.Failure, within6.OnUpdate());
+	}
+
+	// A room's BotEventActivator sends its event to the factory's bots as a tree variable; the
+	// phase conditionals read the phase and the time in it, which runs only with the AI on.
+	[Fact]
+	public void PhaseConditionalsReadThePhaseAndItsTimeSetThroughABotEvent()
+	{
+		StartGame();
+		GameObject room = Room(out CameraVolume volume);
+		BotFactory factory = Factory(room, BotPrefab("Grunt", Team.BOT), Vector3.zero);
+		GameObject switchObject = new GameObject("Switch");
+		switchObject.SetActive(false);
+		switchObject.transform.SetParent(room.transform, false);
+		BotEventActivator activator = switchObject.AddComponent<BotEventActivator>();
+		activator.targetFactory = factory;
+		activator.activateSounds = new SoundCue[0];
+		activator.dectivateSounds = new SoundCue[0];
+		activator.activateBotEvent = "value";
+		activator.activateBotEventParam = 1f;
+		switchObject.SetActive(true);
+		room.AddComponent<LevelSegment>().Init(false);
+		NPCController bot = factory.gameObjectList[0].GetComponent<NPCController>();
+		IsInPhase inPhase = Add<IsInPhase>(bot);
+		IsInPhase otherPhase = Add<IsInPhase>(bot);
+		otherPhase.invertedCheck = true;
+		CheckTimeInPhase settled = Add<CheckTimeInPhase>(bot);
+		settled.operation = FloatComparison.Operation.GreaterThanOrEqualTo;
+		BehaviorTree tree = bot.GetComponent<BehaviorTree>();
+		tree.SetVariableValue("phase", 2);
+		tree.SetVariableValue("value", 100f);
+		activator.Activate();
+		tree.EnableBehavior();
+
+		Assert.Equal(TaskStatus.Failure, inPhase.OnUpdate());
+		Assert.Equal(TaskStatus.Success, otherPhase.OnUpdate());
+		bot.CurrentPhase = 2;
+		Assert.Equal(TaskStatus.Success, inPhase.OnUpdate());
+		Assert.Equal(TaskStatus.Failure, otherPhase.OnUpdate());
+
+		EngineHost.RunFrames(70);
+		Assert.Equal(TaskStatus.Failure, settled.OnUpdate());
+		PlayerMoves(null, volume);
+		EngineHost.RunFrames(70);
+		Assert.Equal(TaskStatus.Success, settled.OnUpdate());
+		bot.CurrentPhase = 3;
+		Assert.Equal(TaskStatus.Failure, settled.OnUpdate());
+	}
+
+	// A beetle hit while the player's super jetpack fires flips over (phase 3) and ends with
+	// Success the Interrupt tasks its tree registered, so the tree goes on.
+	[Fact]
+	public void ABeetleHitByTheFiringSuperJetpackFlipsAndEndsItsTreesInterrupts()
+	{
+		GameStart.ToMenu();
+		PlayerController player = MenuManager.Instance.Player;
+		GameStart.Until(() => player.JetPackSuper != null);
+		BotFactory factory = Factory(new GameObject("Spawn"), BotPrefab<BeetleBotController>("Grunt", Team.BOT), Vector3.zero);
+		factory.Activate();
+		BeetleBotController beetle = factory.gameObjectList[0].GetComponent<BeetleBotController>();
+		Interrupt guard = new Interrupt();
+		Add<BeetleBotSetFlipInteruptions>(beetle).interruptTasks = new Interrupt[] { guard };
+		beetle.GetComponent<BehaviorTree>().AddTask(guard);
+		Reached after = Add<Reached>(beetle);
+		factory.EnableAI(true);
+
+		beetle.TakeDamage(player.Stats, StatWeapon.DamageTypes.NONE, 1);
+		EngineHost.RunFrames(5);
+		Assert.Equal(0, beetle.CurrentPhase);
+		Assert.False(after.started);
+		Assert.True(player.JetPackSuper.FireWeapon());
+		beetle.TakeDamage(player.Stats, StatWeapon.DamageTypes.NONE, 1);
+		Assert.Equal(3, beetle.CurrentPhase);
+		GameStart.Until(() => after.started, 1f);
+		Assert.Equal(38, beetle.Health);
+	}
+
+	// ---- helpers ----
+
+	class Reached : Action
+	{
+		public bool started;
+		public override void OnStart() { started = true; }
+	}
+
+	// The menu, then the Game scene (its GameManager); no level is loaded.
+	static void StartGame()
+	{
+		GameStart.ToMenu();
+		SceneManager.LoadScene("Game");
+		GameStart.Until(() => GameManager.Instance != null && EngineHost.ActiveScene == "Game");
+	}
+
+	// A bot prefab named after its BotDb entry; the prefab's own stats make it float.
+	static Transform BotPrefab(string name, Team team)
+	{
+		return BotPrefab<BoatBotController>(name, team);
+	}
+
+	static Transform BotPrefab<T>(string name, Team team) where T : NPCController
+	{
+		GameObject prefab = EngineHost.CreateAsset(name);
+		prefab.AddComponent<CharacterController>();
+		StatCharacterJaltaria stats = prefab.AddComponent<StatCharacterJaltaria>();
+		stats.statFloatSerializable = new List<StatBase.SerializableFloatStat> {
+			new StatBase.SerializableFloatStat(StatCharacter.gravityScaleLabel.hash, 0f, 0f),
+		};
+		prefab.AddComponent<T>().team = team;
+		prefab.AddComponent<BehaviorTree>();
+		return prefab.transform;
+	}
+
+	// A room with a camera volume; a LevelSegment added after its factories finds them.
+	static GameObject Room(out CameraVolume volume)
+	{
+		GameObject room = new GameObject("Room");
+		GameObject volumeObject = new GameObject("CameraVolume");
+		volumeObject.transform.SetParent(room.transform, false);
+		volumeObject.AddComponent<BoxCollider>();
+		volume = volumeObject.AddComponent<CameraVolume>();
+		return room;
+	}
+
+	static BotFactory Factory(GameObject parent, Transform prefab, Vector3 position)
+	{
+		GameObject factoryObject = new GameObject("BotFactory");
+		factoryObject.transform.SetParent(parent.transform, false);
+		factoryObject.transform.position = position;
+		BotFactory factory = factoryObject.AddComponent<BotFactory>();
+		factory.prefab = prefab;
+		factory.patrolLocations = new NavPoint[0];
+		return factory;
+	}
+
+	static NPCController Spawn(Transform prefab, Vector3 position)
+	{
+		BotFactory factory = Factory(new GameObject("Spawn"), prefab, position);
+		factory.Activate();
+		return factory.gameObjectList[0].GetComponent<NPCController>();
+	}
+
+	// Task classes have private constructors: the tree designer makes them.
+	static T NewTask<T>() where T : Task
+	{
+		return (T)System.Activator.CreateInstance(typeof(T), true);
+	}
+
+	static T Add<T>(NPCController bot) where T : Task
+	{
+		T task = NewTask<T>();
+		bot.GetComponent<BehaviorTree>().AddTask(task);
+		return task;
+	}
+
+	// The player's camera volume controller reports that the player crossed into another volume.
+	static void PlayerMoves(CameraVolume from, CameraVolume to)
+	{
+		typeof(GameManager).GetMethod("OnPlayerCameraVolumeChanged", BindingFlags.Instance | BindingFlags.NonPublic)
+			.Invoke(GameManager.Instance, new object[] { from, to });
+	}
+}
