@@ -50,6 +50,8 @@ namespace Host
 					Debug.LogError("Host.Windows: no " + baseType.Name + " class for " + path);
 					continue;
 				}
+				// A window's panels hold lists and their own parts: one level deeper than a prefab's.
+				Placeholders.Fill((Component)Resources.Load(path, type), true, 3);
 				Component c = (Component)prefab.MakeGenericMethod(type).Invoke(null, new object[] { path });
 				foreach (ListBase list in c.GetComponentsInChildren<ListBase>(true)) {
 					DressRows(list);

@@ -93,6 +93,8 @@ public class MenuHUDButtonFuncs : MonoBehaviour
 
     public void OpenVendorSelectWindow()
     {
+        // The vendors screen is visited (the vendor call-to-action listens for it).
+        AccountManager.Instance.VisitedVendor();
         this.OpenWin("VendorSelectWindow");
     }
 

@@ -279,7 +279,9 @@ public class MenuUIManager : MonoBehaviour
   
   protected void HandleMenuClose(MenuUIBase mnu)
   {
-    if (Player != null && CharacterManager.Instance != null && GameManager.Instance == null)
+    // Before the account has loaded no character is selected yet (the name prompt closes then).
+    if (Player != null && CharacterManager.Instance != null && GameManager.Instance == null
+        && AccountManager.Instance != null && AccountManager.Instance.State == AccountManager.AccountManagerState.ACCOUNTMGR_STATE_LOADED)
     {
       // Check if any character is not represented on the player model...
       bool characterChanged = Player.CheckUpdateCharacter(CharacterManager.Instance.SelectedCharacter);

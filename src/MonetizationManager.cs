@@ -288,9 +288,10 @@ public class Crafter
                             string subRecipeID = recipeItem.LootItem.recipeID;
                             RecipeRecord subRecipe = GetRecipeByID(subRecipeID);
 
+                            // One sub-craft per missing unit ("no" already counts craftCount).
                             for (int i = 0; i < no; ++i)
                             {
-                                if (CollectTotalComponentsRequiredToCraft(subRecipe, craftCount, ref required, visited) == false)
+                                if (CollectTotalComponentsRequiredToCraft(subRecipe, 1, ref required, visited) == false)
                                 {
                                     // The failed recursive call already popped its own entry; this
                                     // removes the current recipe.

@@ -44,8 +44,10 @@ public static class GameStart
 	{
 		Fresh();
 		LevelLoader.ReLaunch();
+		// ReLaunch asks the menu for a server update of its own: wait for its reply too.
 		bool ready = EngineHost.RunUntil(() => AccountManager.Instance != null
 			&& AccountManager.Instance.State == AccountManager.AccountManagerState.ACCOUNTMGR_STATE_LOADED
+			&& !LevelLoader.NeedsServerUpdate && !ClientRequests.Instance.IsWaitingOnResponses()
 			&& MenuManager.Instance != null && MenuManager.Instance.Player != null
 			&& MenuManager.Instance.Player.CurrentCharacter != null, 20f);
 		if (!ready) {
