@@ -91,7 +91,8 @@ namespace Host
 			return part;
 		}
 
-		// The mission's player: the components the menu's player has, tagged as the player.
+		// The mission's player: the components the menu's player has, with its touch input, tagged
+		// as the player.
 		static PlayerController PlayerPrefab()
 		{
 			GameObject player = EngineHost.CreateAsset("Player");
@@ -99,6 +100,7 @@ namespace Host
 			player.AddComponent<CharacterController>();
 			player.AddComponent<StatCharacterJaltaria>();
 			player.AddComponent<CameraController>();
+			player.AddComponent<SwipeManager>();
 			return player.AddComponent<PlayerController>();
 		}
 	}

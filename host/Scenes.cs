@@ -49,11 +49,12 @@ namespace Host
 				m.menuPrefabNames = MenuPrefabNames;
 			});
 			Ui("Menu");
+			new GameObject("PopupWindowSequencer").AddComponent<PopupWindowSequencer>().sceneKey = "Menu";
 		}
 
 		// Game: "The Game scene must contain a GameManager" (LevelLoader); the level it loads comes
-		// from the level assets. The mission's music and panels (the pause menu and the mission summary)
-		// wait for the game's states; their references are blank.
+		// from the level assets. The mission's music and panels (the pause menu and the mission
+		// summary) wait for the game's states; their references are blank.
 		static void Game()
 		{
 			Levels.Provide();

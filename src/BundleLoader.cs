@@ -163,6 +163,13 @@ public class BundleLoader
 		yield break;
 	}
 
+	// The loads run as coroutines on objects a relaunch destroys: one cut off there would leave the
+	// count up, and every later LoadAssetFromBundles would wait on it for ever.
+	public static void OnRelaunch()
+	{
+		loadingCount = 0;
+	}
+
 	//need to dump *all* bundles for a level when exiting the game.
 	public static void DumpAssetBundles(params BundleType [] bundleTypes)
 	{

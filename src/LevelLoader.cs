@@ -431,6 +431,7 @@ public static class LevelLoader
         ClearLevelDb();
         BotDatabase.OnRelaunch();
         LootItem.OnRelaunch();
+        BundleLoader.OnRelaunch();
         WindowDB.OnRelaunch();
         WidgetDB.OnRelaunch();
         StaticDataManager.OnRelaunch();

@@ -332,8 +332,10 @@ public class LootItem : System.IComparable
     }
 
     public void LoadResource() {
-        // Skips items with no prefab, items already loaded and items already queued.
-        if( prefab != null && prefab.Length > 0 && prefabObj == null && !loadResourceQueue.Contains(this) ) {
+        // Skips items with no prefab, items already loaded and items already queued; and any while
+        // there is no InventoryManager to run the loads (a relaunch destroyed it), since a queued
+        // item would then hold up every later load.
+        if( prefab != null && prefab.Length > 0 && prefabObj == null && !loadResourceQueue.Contains(this) && InventoryManager.Instance != null ) {
             loadResourceQueue.Add(this);
             // A count of 1 means no load is running, so a new chain is started. Otherwise the
             // running load starts this item when its turn comes.

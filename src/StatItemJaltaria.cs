@@ -4,9 +4,9 @@ using UnityEngine;
 
 /// <summary>
 /// Item stats of this game: the loot item it stands for, its charges and its store prices.
-/// Inventories key their counts by this object.
+/// Inventories key their counts by this object; item lists sort it in its loot item's order.
 /// </summary>
-public class StatItemJaltaria : StatItem
+public class StatItemJaltaria : StatItem, IComparable
 {
 	public static readonly StatInfo chargesLabel = new StatInfo("charges", TypeCode.Int32);
 	public static readonly StatInfo gamePriceLabel = new StatInfo("gamePrice", TypeCode.Int32);
@@ -37,5 +37,11 @@ public class StatItemJaltaria : StatItem
 		charges = GetIntStatValue(chargesLabel);
 		gamePrice = GetIntStatValue(gamePriceLabel);
 		premiumPrice = GetIntStatValue(premiumPriceLabel);
+	}
+
+	int IComparable.CompareTo(object obj)
+	{
+		StatItemJaltaria other = obj as StatItemJaltaria;
+		return LootItem == null || other == null || other.LootItem == null ? 0 : ((IComparable)LootItem).CompareTo(other.LootItem);
 	}
 }

@@ -3,9 +3,9 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 
-// Starts the game the way the program does: the host's scene builders, the game-server stand-in
-// on 127.0.0.1, a fresh device (no cookie), LevelLoader.ReLaunch to the Launch scene; then runs
-// frames until the menu's player holds the loaded account's character.
+// Starts the game the way the program does: the host's scene builders, a game-server stand-in
+// on 127.0.0.1, a fresh device (no cookie, no account on the server), LevelLoader.ReLaunch to the
+// Launch scene; then runs frames until the menu's player holds the loaded account's character.
 public static class GameStart
 {
 	static GameServer.Server server;
@@ -18,15 +18,11 @@ public static class GameStart
 		return path;
 	}
 
+	// The server stand-in of the current test: each test's device gets a server of its own, so no
+	// account of an earlier test is found under the machine's device id.
 	public static GameServer.Server Server
 	{
-		get {
-			if (server == null) {
-				server = new GameServer.Server(0, RepoRoot);
-				server.Start();
-			}
-			return server;
-		}
+		get { return server; }
 	}
 
 	// A new engine and a new device: nothing of an earlier test is left.
@@ -36,6 +32,11 @@ public static class GameStart
 		EngineHost.ResourcesRoot = Path.Combine(RepoRoot, "Resources");
 		EngineHost.PersistentDataPath = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(EngineHost.PersistentDataPath);
+		if (server != null) {
+			server.Dispose();
+		}
+		server = new GameServer.Server(0, RepoRoot);
+		server.Start();
 		ClientRequests.serverUrlSetting = Server.Url;
 		Host.Scenes.Register();
 	}

@@ -108,7 +108,6 @@ public class MetaTests
 	public void AFightersTierIsUnlockedAndAnXPBoosterSpentThroughTheServer()
 	{
 		ToMenu();
-		Sequencer();
 		Hud().OpenCharactersWindow();
 		MenuCryoPanelUI fighters = Shown<MenuCryoPanelUI>();
 		CharacterJaltaria fighter = CharacterManager.Instance.SelectedCharacter;
@@ -387,13 +386,6 @@ public class MetaTests
 			return (JsonObject)JsonNode.Parse(http.Send(request).Content.ReadAsStringAsync().Result)["User"];
 		}
 	}
-	// The Menu scene's popup sequencer (a scene object the host's Menu builder doesn't make yet).
-	static void Sequencer()
-	{
-		new GameObject("PopupWindowSequencer").AddComponent<PopupWindowSequencer>().sceneKey = "Menu";
-		EngineHost.RunFrames(1);
-	}
-
 	// An input field of a window's placeholder gets the text label a prefab's field has.
 	static void TextOf(UnityEngine.UI.InputField field)
 	{

@@ -1,0 +1,301 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using UnityEngine;
+using Xunit;
+
+// The menu's jobs, from the HUD's buttons and the windows they open.
+public class MenuTests
+{
+	// Job 4: a horizontal swipe moves to the next 3D menu; the HUD shows the account's counters.
+	[Fact]
+	public void SwipesMoveBetweenTheMenusAndTheHudShowsTheAccount()
+	{
+		ToMenu();
+		GameStart.Until(() => MenuManager.Instance.CurrentMenu != null && !MenuManager.Instance.CurrentMenu.Loading);
+		Menu first = MenuManager.Instance.CurrentMenu;
+
+		Assert.True(MenuManager.Instance.HandleSwipe(new Vector3(-1f, 0f, 0f)));
+		Assert.NotSame(first, MenuManager.Instance.CurrentMenu);
+		Assert.StartsWith("Menu_Characters", MenuManager.Instance.CurrentMenu.name);
+		GameStart.Until(() => !MenuManager.Instance.CurrentMenu.Loading);
+		Assert.True(MenuManager.Instance.HandleSwipe(new Vector3(1f, 0f, 0f)));
+		Assert.Same(first, MenuManager.Instance.CurrentMenu);
+
+		EngineHost.RunFrames(1);
+		MenuCurrencyIndicatorMgr hud = UnityEngine.Object.FindObjectOfType<MenuCurrencyIndicatorMgr>();
+		Assert.Equal(AccountManager.Instance.GameMoney.ToString("N0"), hud.gameCurrencyText.text);
+		Assert.Equal(AccountManager.Instance.PremiumMoney.ToString("N0"), hud.premiumCurrencyText.text);
+		Assert.Equal(((int)AccountManager.Instance.Stamina).ToString("N0"), hud.energyText.text);
+	}
+
+	// Job 15: claiming a daily quest from the quests window reaches the server and opens the
+	// received-items popup.
+	[Fact]
+	public void ClaimingADailyQuestReachesTheServer()
+	{
+		ToMenu();
+		Hud().OpenQuestWin();
+		Assert.Equal("Quests", Top());
+		EngineHost.RunFrames(2);
+		int from = GameStart.Server.Commands.Count;
+		DailyQuests.GetCurrentActiveQuests().First().ClaimQuest();
+		Assert.Equal("ReceivedItem", Top());
+		GameStart.Until(() => !DailyQuests.IsWaitingOnServerClaim);
+		Assert.Contains("ClaimDailyQuest", Since(from));
+	}
+
+	// Job 16: picking today's reward in the sign-in calendar claims it at the server and shows
+	// what was received.
+	[Fact]
+	public void ClaimingTheDailySignInRewardReachesTheServer()
+	{
+		ToMenu();
+		Hud().OpenDailyRewardsWin();
+		Assert.Equal("DailyRewards", Top());
+		// This month's calendar row (the sample data need not cover the month the test runs in).
+		DailyRewardList list = Window<DailyRewardsMenuUI>().dailyRewardList;
+		list.UpdateList(new System.Collections.Generic.List<DailyRewardRecord> {
+			new DailyRewardRecord { itemID = 1001, quantity = 500, monthOfYearIndex = DateTime.Now.Month, dayOfMonthIndex = DateTime.Now.Day } });
+		int from = GameStart.Server.Commands.Count;
+		list.ListItems[0].Selected();
+		GameStart.Until(() => Top() == "ReceivedItem");
+		Assert.Contains("ClaimDailySignInReward", Since(from));
+	}
+
+	// Jobs 27 and 29: the leaderboard shows the rows the server sends; following a player there
+	// makes the map show that friend's progress.
+	[Fact]
+	public void TheLeaderboardShowsTheServersRowsAndAFollowedPlayerShowsOnTheMap()
+	{
+		ToMenu();
+		long other = OtherPlayerWithAScore();
+		Hud().OpenLeaderboardFromHUD();
+		Assert.Equal("LeaderboardsModeSelection", Top());
+		LeaderboardsList boards = Window<LeaderboardModeSelectionWindow>().leaderboards;
+		GameStart.Until(() => boards.ListItems.Count > 0);
+		boards.ListItems.Cast<LeaderboardsListItem>().First(x => x.type == LeaderboardManager.LeaderboardType.CAMPAIGN).Selected();
+		Assert.Equal("Leaderboard", Top());
+		FriendsList rows = Window<LeaderboardWindow>().friendsList;
+		GameStart.Until(() => rows.ListItems.Count > 0);
+		FriendListUserEntryListItem row = rows.ListItems.Cast<FriendListUserEntryListItem>().First(x => x.userInfo.userAccountID == other);
+
+		row.Selected();
+		Assert.Equal("LeaderboardPlayerDetailsPopup", Top());
+		int from = GameStart.Server.Commands.Count;
+		Window<LeaderboardPlayerDetailsPopupWindow>().OnFollowClick();
+		GameStart.Until(() => Since(from).Contains("AddFriendByUserID"));
+		Hud().OpenMap();
+		GameStart.Until(() => MenuMapUI.Instance.friendsProgress != null && MenuMapUI.Instance.friendsProgress.Count > 0);
+		Assert.Contains(other, MenuMapUI.Instance.friendsProgress.Select(x => x.userAccountId));
+	}
+
+	// Job 30: a message in the account opens from the mail window; claiming it reaches the server.
+	// The server stand-in has no way to put mail in its accounts, so the message is only in the
+	// client's mailbox (as an account reply would load it) and the server answers "no such message".
+	[Fact]
+	public void OpeningAndClaimingMailReachesTheServer()
+	{
+		ToMenu();
+		InGameMail.LoadMessages(new JSONObject("[{\"messageid\":7,\"claimed\":false,\"read\":0,\"messagetype\":0,"
+			+ "\"subject\":\"" + B64("Hi") + "\",\"message\":\"" + B64("A gift") + "\",\"items\":[[1501,5]]}]"));
+		Hud().OpenMailWin();
+		Assert.Equal("Mail", Top());
+		MailMessageList list = Window<MailPanelUI>().mailMessageList;
+		GameStart.Until(() => list.ListItems.Count == 1);
+
+		((MailMessageListItem)list.ListItems[0]).OnButtonOpen();
+		Assert.Equal("MailDisplay", Top());
+		MailDisplayPanelUI display = Window<MailDisplayPanelUI>();
+		Assert.Equal("A gift", display.message.text);
+		Assert.True(display.claimButton.gameObject.activeSelf);
+		int from = GameStart.Server.Commands.Count;
+		display.OnButtonClaim();
+		Assert.Equal("Mail", Top());
+		GameStart.Until(() => Since(from).Contains("ClaimMail"));
+		Assert.True(InGameMail.GetMessageByID(7) == null || InGameMail.GetMessageByID(7).claimed);
+	}
+
+	// Job 31: the sound toggle mutes and unmutes, each saved in the cookie; closing the settings
+	// sends the global equipment.
+	[Fact]
+	public void SettingsSaveTheSoundToggleInTheCookieAndSendTheEquipmentOnClose()
+	{
+		ToMenu();
+		Hud().OpenSettingsWin();
+		Assert.Equal("Settings", Top());
+		SettingsPageUI settings = Window<SettingsPageUI>();
+
+		settings.soundToggle.isOn = true;
+		settings.OnSoundFxToggleValueChanged(true);
+		Assert.Equal(0f, SoundManager.SoundVolume);
+		Assert.Equal(0f, CookieVolume());
+		settings.soundToggle.isOn = false;
+		settings.OnSoundFxToggleValueChanged(false);
+		Assert.Equal(1f, CookieVolume());
+
+		int from = GameStart.Server.Commands.Count;
+		settings.OnClose();
+		Assert.Null(UIStateManager.Instance.PeekWindow("Menu"));
+		GameStart.Until(() => Since(from).Contains("UpdateGlobalEquipped"));
+	}
+
+	// Job 35: a cue played through the sound manager comes from the "SoundCues" pool, plays on a
+	// pooled audio source, and goes back to the pool when it stops.
+	[Fact]
+	public void APooledCuePlaysAndReturnsToTheSoundCuesPool()
+	{
+		ToMenu();
+		SoundManager sound = SoundManager.Instance;
+		// The scene's audio source prefab, which the host leaves blank.
+		sound.audioSourcePrefab = Resources.Load<AudioSource>("Sounds/AudioSource");
+		SoundCue beep = EngineHost.CreateAsset("Beep").AddComponent<SoundCue>();
+		beep.sfxList = new[] { new SoundCue.AudioParams { audioclip = Resources.Load<AudioClip>("Sounds/Beep") } };
+		beep.isLooping = true;
+
+		SoundCue cue = sound.PlayPooledCue(beep);
+		EngineHost.RunFrames(2);
+		Assert.True(cue.IsPlaying);
+		Assert.Same(sound.transform, cue.transform.parent);
+		cue.Stop();
+		GameStart.Until(() => !cue.gameObject.activeSelf);
+		Assert.Same(PrefabSpawnPool.GetSpawnPoolIfExists(SoundManager.SoundCuePoolName).transform, cue.transform.parent);
+		Assert.Same(cue, sound.PlayPooledCue(beep));
+	}
+
+	// Job 42: a tutorial is shown once, and the server keeps the tracking in the account.
+	[Fact]
+	public void ATutorialIsShownOnceAndTheServerKeepsTheTracking()
+	{
+		ToMenu();
+		// The test device's account is shared with other tests, which may have seen it.
+		TutorialManager.ClearTutorialShown(TutorialId.LootScreen);
+		int from = GameStart.Server.Commands.Count;
+		TutorialManager.ShowTutorialIfNeeded(TutorialId.LootScreen);
+		TutorialManager.ShowTutorialIfNeeded(TutorialId.LootScreen);
+		Assert.True(TutorialManager.HasTutorialShown(TutorialId.LootScreen));
+		GameStart.Until(() => Since(from).Contains("UpdateTutorialStatus"));
+		EngineHost.RunFrames(30);
+		Assert.Single(Since(from), "UpdateTutorialStatus");
+
+		JSONObject shown = StoredAccount().GetField("playerflags").GetField("shown");
+		Assert.Contains(shown.list, x => (int)x.n == (int)TutorialId.LootScreen);
+	}
+
+	// Job 44: "where to find" lists the replayable levels whose loot drops the item.
+	[Fact]
+	public void WhereToFindListsTheLevelsThatDropTheItem()
+	{
+		ToMenu();
+		var levels = LevelLoader.GetLevelsWhereItemDrops(3001, true);
+		Assert.Equal(new[] { "city1", "city2" }, levels.Select(x => x.levelDetails.key).OrderBy(x => x));
+		Assert.All(levels, x => Assert.Equal(0.6f, x.dropChance, 3));
+		Assert.Empty(LevelLoader.GetLevelsWhereItemDrops(999999, true));
+	}
+
+	// Job 46: the automated walk runs its menu steps, one per menu stop, up to pressing the map's
+	// first level button. The host's menus have no UI panels that move, so the test reports each
+	// stop the way the menus do.
+	[Fact]
+	public void AutorunWalksTheMenusUpToTheMapsLevelButton()
+	{
+		ToMenu();
+		new GameObject("Autorun").AddComponent<Autorun>();
+		for (int i = 0; i < 10 && !EngineHost.Log.Any(x => x.Contains("Autorun BUTTON_SELECT: CampaignLevelButton1")); i++) {
+			MenuManager.Instance.NotifyStopped();
+			EngineHost.RunFrames(70);
+		}
+		Assert.Equal(4, EngineHost.Log.Count(x => x.StartsWith("Log: ActivateMenu3")));
+		Assert.Contains(EngineHost.Log, x => x.Contains("Autorun BUTTON_SELECT: CampaignLevelButton1"));
+	}
+
+	// Jobs 5 and 47: the HUD's map button opens the map, which asks the server for the friends'
+	// progress; its mission hacks list every level, and Go loads the selected one.
+	[Fact]
+	public void TheMapOpensFromTheHudAndItsMissionHacksLoadAnyLevel()
+	{
+		ToMenu();
+		int from = GameStart.Server.Commands.Count;
+		Hud().OpenMap();
+		Assert.Equal("Map", Top());
+		MenuMapUI map = MenuMapUI.Instance;
+		GameStart.Until(() => map.friendsProgress != null);
+		Assert.Contains("GetFriendInfo", Since(from));
+
+		// The hidden panel shown (the placeholder list is not under the panel's root).
+		map.missionHacksRoot.SetActive(true);
+		map.missionHacksList.gameObject.SetActive(false);
+		map.missionHacksList.gameObject.SetActive(true);
+		Assert.Equal(LevelLoader.Zones.Sum(x => x.levels.Count), map.missionHacksList.ListItems.Count);
+		map.missionHacksList.ListItems[1].Selected();
+		Assert.Equal("city1", map.missionHacksList.selectedItem.LevelDetails.key);
+		map.OnMissionHacksGoButton();
+		GameStart.Until(() => EngineHost.ActiveScene == "Game");
+	}
+
+	// The menu with its window factory open for pushes (it waits for the player's jetpacks).
+	static void ToMenu()
+	{
+		GameStart.ToMenu();
+		PlayerController player = MenuManager.Instance.Player;
+		GameStart.Until(() => player.JetPackBasic != null && player.JetPackSuper != null && player.JetPackSword != null);
+		// The HUD's start-up tutorial pass (0.25 s in) and its replies land before the test acts.
+		EngineHost.RunFrames(30);
+	}
+
+	static MenuHUDButtonFuncs Hud()
+	{
+		return UnityEngine.Object.FindObjectOfType<MenuHUDButtonFuncs>();
+	}
+
+	static string Top()
+	{
+		WindowStackEntry top = UIStateManager.Instance.PeekWindow("Menu");
+		return top == null ? null : top.windowKey;
+	}
+
+	static T Window<T>() where T : BaseWindow
+	{
+		return UnityEngine.Object.FindObjectsOfType<T>().Single(x => x.IsTopWindow());
+	}
+
+	static string[] Since(int from)
+	{
+		return GameStart.Server.Commands.Skip(from).ToArray();
+	}
+
+	static float CookieVolume()
+	{
+		JSONObject cookie = new JSONObject(File.ReadAllText(Path.Combine(EngineHost.PersistentDataPath, "JALTARIACookie.json")));
+		return cookie.GetField("SoundVolume").f;
+	}
+
+	static string B64(string text)
+	{
+		return Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
+	}
+
+	// The account the server stand-in stored for this device, through its own protocol.
+	static JSONObject StoredAccount()
+	{
+		using (HttpClient http = new HttpClient()) {
+			http.DefaultRequestHeaders.Add("DeviceID", AccountManager.Instance.DeviceID);
+			http.DefaultRequestHeaders.Add("ClientAccountID", AccountManager.Instance.AccountID.ToString());
+			return new JSONObject(http.GetStringAsync(GameStart.Server.Url + "/GetPlayer").Result);
+		}
+	}
+
+	// Another device's account that has completed city0, through the stand-in's own protocol.
+	static long OtherPlayerWithAScore()
+	{
+		using (HttpClient http = new HttpClient()) {
+			http.DefaultRequestHeaders.Add("DeviceID", "menu-tests-" + Guid.NewGuid().ToString("N"));
+			JSONObject login = new JSONObject(http.GetStringAsync(GameStart.Server.Url + "/ServerUpdate").Result);
+			string body = "{\"mission\":{\"MissionStatus\":\"complete\",\"LevelKey\":\"city0\"},\"levels\":{\"city0\":{\"scoreStats\":{\"Score\":1234}}}}";
+			http.PostAsync(GameStart.Server.Url + "/UpdateMissionStatus", new StringContent(body)).Result.EnsureSuccessStatusCode();
+			return (long)login.GetField("User").GetField("UserAccountID").n;
+		}
+	}
+}
