@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -48,6 +49,7 @@ namespace Host
 				MenuManager m = go.GetComponent<MenuManager>();
 				m.menuPrefabNames = MenuPrefabNames;
 			});
+			new GameObject("SocialFacebook").AddComponent<SocialFacebook>();
 			Ui("Menu");
 			new GameObject("PopupWindowSequencer").AddComponent<PopupWindowSequencer>().sceneKey = "Menu";
 		}
@@ -89,6 +91,7 @@ namespace Host
 			camera.AddComponent<Camera>();
 			new GameObject("EventSystem").AddComponent<EventSystem>();
 			SoundManager sound = new GameObject("SoundManager").AddComponent<SoundManager>();
+			sound.audioSourcePrefab = Resources.Load<AudioSource>("Sounds/AudioSource");
 		}
 
 		// The player object of the menu: MenuManager and MenuUIManager find it, and the camera
@@ -114,6 +117,17 @@ namespace Host
 			MenuUIManager ui = canvas.AddComponent<MenuUIManager>();
 			ui.msgBox = Child<MessageBoxUI>(canvas, "MessageBox");
 			ui.yesNoBox = Child<YesNoBoxUI>(canvas, "YesNoBox");
+			// The canvas's menus, which MenuUIManager initialises: the message boxes, and in the
+			// menu the name prompt, the rename popup and the purchase confirmation.
+			ui.menusToInit = new List<MenuUIBase> { ui.msgBox, ui.yesNoBox };
+			if (sceneKey == "Menu") {
+				ui.menusToInit.Add(Child<NamePromptDialogUI>(canvas, "NamePromptDialog"));
+				ui.menusToInit.Add(Child<ChangeNamePopup>(canvas, "ChangeNamePopup"));
+				ui.menusToInit.Add(Child<PurchaseConfirmationUI>(canvas, "PurchaseConfirmation"));
+			}
+			foreach (MenuUIBase menu in ui.menusToInit) {
+				Placeholders.Fill(menu, false);
+			}
 			RectTransform windows = new GameObject("Windows").AddComponent<RectTransform>();
 			windows.SetParent(canvas.transform, false);
 			Windows.Dress();

@@ -46,6 +46,13 @@ public class AsyncAssetRequest
 	/// </summary>
 	static protected Dictionary<System.Type, Queue<AsyncAssetRequest>> activeRequests = new Dictionary<Type, Queue<AsyncAssetRequest>>();
 
+	// The queues are drained on AccountManager, which a relaunch destroys: a request it left at a
+	// head would hold up every later one of its type.
+	public static void OnRelaunch()
+	{
+		activeRequests.Clear();
+	}
+
 	protected AsyncAssetRequest()
 	{
 

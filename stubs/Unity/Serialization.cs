@@ -84,7 +84,8 @@ namespace UnityEngine
 				return allowContainer && IsSerializableType(t.GetGenericArguments()[0], false);
 			if (t.IsInterface || t.IsAbstract || t.IsGenericType || t.IsPointer || typeof(Delegate).IsAssignableFrom(t))
 				return false;
-			if (IsStandIn(t))
+			// the engine's own value types and classes; the outside libraries' follow the rule below
+			if (IsStandIn(t) && t.Namespace != null && (t.Namespace.StartsWith("UnityEngine") || t.Namespace.StartsWith("TMPro")))
 				return true;
 			if (t.Namespace != null && t.Namespace.StartsWith("System"))
 				return false;
