@@ -21,6 +21,7 @@ namespace Host
 			{ "SuperJet", EquipableType.JETPACK },
 			{ "LightPlating", EquipableType.ARMOR },
 			{ "AnnouncerVoice", EquipableType.ANNOUNCER_VOICE_PACK },
+			{ "ScrapDrone", EquipableType.PET },
 		};
 
 		static readonly Dictionary<string, Type[]> Prefabs = new Dictionary<string, Type[]> {
@@ -31,6 +32,7 @@ namespace Host
 			{ "SuperJet", new[] { typeof(EquipableJaltaria), typeof(StatItemJaltaria), typeof(StatWeaponJaltaria), typeof(JetPackSuper) } },
 			{ "LightPlating", new[] { typeof(EquipableJaltaria), typeof(StatItemJaltaria) } },
 			{ "AnnouncerVoice", new[] { typeof(SoundPackEquipable), typeof(StatItemJaltaria) } },
+			{ "ScrapDrone", new[] { typeof(EquipableJaltaria), typeof(StatItemJaltaria), typeof(PetController) } },
 			{ "ScoutT1", new[] { typeof(Animator) } },
 			{ "ScoutT2", new[] { typeof(Animator) } },
 			{ "ScoutT3", new[] { typeof(Animator) } },

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using UnityEngine;
 
 namespace Host
@@ -7,11 +9,16 @@ namespace Host
 	// The level assets a build holds: a level prefab for each prefab name of the level db, listed in
 	// Resources/Levels/LevelsList, and the zone bundle its segments come from (StreamingAssets). The
 	// segments, door set and player are blank but for the parts the level code reads: two rooms, the
-	// first with the start point and a door to the second, the second ending in a checkpoint.
+	// first with the start point and a door to the second, the second ending in a checkpoint. An
+	// endless level picks its segments from name lists: a start room, runs to the right (three, as
+	// it keeps the last two picked from coming again) and a checkpoint room.
 	public static class Levels
 	{
 		public const string Bundle = "Rooms";
 		public static readonly string[] SegmentNames = { "Room1", "Room2" };
+		public const string EndlessStart = "EndlessStart";
+		public static readonly string[] EndlessRuns = { "EndlessRun1", "EndlessRun2", "EndlessRun3" };
+		public const string EndlessCheckpoint = "EndlessCheckpoint";
 
 		// Room size along x; the next room is placed at the first room's doorway.
 		const float RoomLength = 20f;
@@ -23,12 +30,17 @@ namespace Host
 			foreach (LevelLoader.ZoneDetails zone in LevelLoader.Zones) {
 				WriteBundle(zone.name);
 				foreach (LevelDetails details in zone.levels) {
-					LevelCampaign level = Resources.Load<LevelCampaign>("Levels/" + details.prefabName);
+					bool endless = details.levelType == AccountManager.LevelType.ENDLESS;
+					Level level = endless ? Resources.Load<LevelEndless>("Levels/" + details.prefabName) : Resources.Load<LevelCampaign>("Levels/" + details.prefabName);
 					if (list.levelsList.Contains(level)) {
 						continue;
 					}
 					level.zoneName = zone.name;
-					level.levelSegmentNames = SegmentNames;
+					if (endless) {
+						Endless((LevelEndless)level);
+					} else {
+						((LevelCampaign)level).levelSegmentNames = SegmentNames;
+					}
 					level.requiredAssetBundles = new List<string> { BundleLoader.masterBundleFileName, Bundle };
 					level.playerPrefab = PlayerPrefab();
 					list.levelsList.Add(level);
@@ -45,21 +57,38 @@ namespace Host
 			string folder = Path.Combine(EngineHost.StreamingAssetsPath, "Android", zoneName);
 			Directory.CreateDirectory(folder);
 			List<string> names = new List<string> { zoneName + "DoorSet_Merged.prefab" };
-			foreach (string segment in SegmentNames) {
+			foreach (string segment in SegmentNames.Concat(EndlessRuns).Append(EndlessStart).Append(EndlessCheckpoint)) {
 				names.Add(Level.GetMergedLevelSegmentName(segment) + ".prefab");
 			}
 			File.WriteAllLines(Path.Combine(folder, Bundle + ".unity3d"), names);
 		}
 
+		// The endless level's name lists, in the merged form the level keeps its recent picks in;
+		// those it has none for are empty, as the inspector leaves them.
+		static void Endless(LevelEndless level)
+		{
+			foreach (FieldInfo f in typeof(LevelEndless).GetFields()) {
+				if (f.FieldType == typeof(string[])) {
+					f.SetValue(level, new string[0]);
+				}
+			}
+			level.startSegmentNames = new[] { Level.GetMergedLevelSegmentName(EndlessStart) };
+			level.rightLevelSegmentNames = EndlessRuns.Select(Level.GetMergedLevelSegmentName).ToArray();
+			level.rightCheckpointSegmentNames = new[] { Level.GetMergedLevelSegmentName(EndlessCheckpoint) };
+		}
+
 		static void DressRoom(string assetName, GameObject asset)
 		{
-			int i = System.Array.IndexOf(SegmentNames, Path.GetFileNameWithoutExtension(assetName).Replace("_Merged", ""));
+			string name = Path.GetFileNameWithoutExtension(assetName).Replace("_Merged", "");
+			int i = System.Array.IndexOf(SegmentNames, name);
 			if (i >= 0) {
 				Room(asset, i == 0, i == SegmentNames.Length - 1);
+			} else if (name == EndlessStart || name == EndlessCheckpoint || EndlessRuns.Contains(name)) {
+				Room(asset, name == EndlessStart, name == EndlessCheckpoint).isCheckpointSegment = name == EndlessCheckpoint;
 			}
 		}
 
-		static void Room(GameObject room, bool first, bool last)
+		static LevelSegment Room(GameObject room, bool first, bool last)
 		{
 			LevelSegment segment = room.AddComponent<LevelSegment>();
 			segment.isStartSegment = first;
@@ -81,6 +110,7 @@ namespace Host
 				checkpoint.colliderList = new Collider[0];
 				checkpoint.soundEffects = new AudioClip[0];
 			}
+			return segment;
 		}
 
 		static GameObject Part(GameObject parent, string name, Vector3 position)

@@ -23,8 +23,8 @@ namespace GameServer
 		public string ZenlefenId;
 		public string ZenlefenPasswordHash;
 
-		/// <summary>The starting fighter's first-tier default equipment (CharacterDb t1DefEquipped).</summary>
-		public static JsonArray StartingEquipped;
+		/// <summary>Each fighter's default equipment by tier (CharacterDb t1DefEquipped .. t3DefEquipped).</summary>
+		public static readonly Dictionary<int, JsonArray[]> DefaultEquipped = new Dictionary<int, JsonArray[]>();
 
 		public Account(long id, int startingCharacterId)
 		{
@@ -39,12 +39,7 @@ namespace GameServer
 		public static JsonObject NewUser(long id, string nameBase64, int startingCharacterId)
 		{
 			JsonObject characters = new JsonObject();
-			JsonObject starting = Character(startingCharacterId, 0);
-			if (StartingEquipped != null)
-			{
-				starting["equipped"] = StartingEquipped.DeepClone();
-			}
-			characters[startingCharacterId.ToString()] = starting;
+			characters[startingCharacterId.ToString()] = Character(startingCharacterId, 0);
 			return new JsonObject
 			{
 				["UserAccountID"] = id,
@@ -72,9 +67,19 @@ namespace GameServer
 				["xp"] = 0,
 				["selectedtier"] = unlockedTier,
 				["unlockedtier"] = unlockedTier,
-				["equipped"] = new JsonArray(),
+				["equipped"] = DefaultEquipment(characterId, unlockedTier),
 				["characterid"] = characterId,
 			};
+		}
+
+		static JsonArray DefaultEquipment(int characterId, int tier)
+		{
+			JsonArray[] byTier;
+			if (DefaultEquipped.TryGetValue(characterId, out byTier) && tier >= 0 && tier < byTier.Length && byTier[tier] != null)
+			{
+				return (JsonArray)byTier[tier].DeepClone();
+			}
+			return new JsonArray();
 		}
 
 		public string Name

@@ -152,7 +152,8 @@ namespace GameServer
 
 		/// <summary>
 		/// The starting fighter: the lowest id in the installed CharacterDb ({"metas": {..: {"id": n}}}),
-		/// else 0.
+		/// else 0. Each fighter's default equipment by tier is recorded on the way, for the fighters
+		/// an account gets.
 		/// </summary>
 		static int FirstCharacterId(string characterDbPath)
 		{
@@ -168,10 +169,13 @@ namespace GameServer
 			}
 			foreach (var meta in metas ?? new JsonObject())
 			{
-				if (Json.Int(Json.Get(meta.Value as JsonObject, "id"), int.MaxValue) == first)
+				JsonObject m = meta.Value as JsonObject;
+				JsonArray[] byTier = new JsonArray[3];
+				for (int tier = 0; tier < byTier.Length; tier++)
 				{
-					Account.StartingEquipped = Json.Get(meta.Value as JsonObject, "t1DefEquipped") as JsonArray;
+					byTier[tier] = Json.Get(m, "t" + (tier + 1) + "DefEquipped") as JsonArray;
 				}
+				Account.DefaultEquipped[Json.Int(Json.Get(m, "id"), -1)] = byTier;
 			}
 			return first == int.MaxValue ? 0 : first;
 		}
