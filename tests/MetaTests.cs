@@ -9,7 +9,7 @@ using UnityEngine;
 using Xunit;
 
 // The meta jobs (loot chests, crafting, equipping, fighters, item store, gems, gold, stamina,
-// vendors) from the menu, and the rules they rest on. Pets have no item in the data yet.
+// vendors) from the menu, and the rules they rest on. Pets are in PetTests.
 public class MetaTests
 {
 	static AccountManager Account { get { return AccountManager.Instance; } }

@@ -1,0 +1,92 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Job 21, pets: the pets menu (MenuPetsUI) buys a pet through the store and the server, equips
+// it to the pet slot, and the menu's player spawns with it.
+public class PetTests
+{
+	const int Pet = 20001; // the sample data's pet (Resources/InventoryDb.csv)
+
+	// Tapping the unowned pet previews it; Buy and Yes send PurchaseItem; the reply puts the pet in
+	// the inventory and the store's purchase event equips it in slot 7. Closing the menu sends
+	// UpdateCharacter and the player respawns its equipment with the pet.
+	[Fact]
+	public void ABoughtPetIsEquippedAndSpawnsWithThePlayer()
+	{
+		StatItemListItem row;
+		MenuPetsUI pets = OpenPetsMenu(out row);
+		Assert.Equal(Pet, row.Item.itemId);
+		row.Selected();
+		GameStart.Until(() => pets.buyButton.interactable);
+
+		int gold = AccountManager.Instance.GameMoney, bought = Sent("PurchaseItem"), updates = Sent("UpdateCharacter");
+		pets.HandleBuyPetClick();
+		Assert.Equal("Buy Scrap Drone?", MenuUIManager.Instance.yesNoBox.msgText.text);
+		MenuUIManager.Instance.yesNoBox.HandleYesClick();
+		CharacterJaltaria fighter = CharacterManager.Instance.SelectedCharacter;
+		GameStart.Until(() => fighter.EquippedIds[(int)EquipSlot.PET] == Pet);
+		Assert.Equal(bought + 1, Sent("PurchaseItem"));
+		Assert.Equal(1, AccountManager.Instance.GetInventoryQuantityByItemId(Pet));
+		Assert.Equal(gold - InventoryManager.GetItemById(Pet).gamePrice.IntValue, AccountManager.Instance.GameMoney);
+
+		pets.Close();
+		PlayerController player = MenuManager.Instance.Player;
+		GameStart.Until(() => Sent("UpdateCharacter") == updates + 1 && player.CurrentCharacter.EquipSlots[(int)EquipSlot.PET] != null);
+		Assert.NotNull(player.CurrentCharacter.EquipSlots[(int)EquipSlot.PET].GetComponent<PetController>());
+		Assert.Equal(Pet, player.CurrentCharacter.EquipSlots[(int)EquipSlot.PET].ItemID);
+		Assert.Equal(0, EngineHost.ExceptionCount);
+	}
+
+	// The menu's rules: a pet the gold does not pay for can't be bought (its button stays off and
+	// Buy asks nothing, sends nothing); tapping a pet the account owns equips it without buying and
+	// hides the button.
+	[Fact]
+	public void ThePetsMenuBuysNoPetItCantPayForAndEquipsAnOwnedOne()
+	{
+		StatItemListItem row;
+		MenuPetsUI pets = OpenPetsMenu(out row);
+		AccountManager.Instance.GameMoney = InventoryManager.GetItemById(Pet).gamePrice.IntValue - 1;
+		row.Selected();
+		GameStart.Until(() => pets.petMeshLocationMarker.GetComponentInChildren<PetController>() != null);
+		Assert.False(pets.buyButton.interactable);
+		int bought = Sent("PurchaseItem");
+		pets.HandleBuyPetClick();
+		EngineHost.RunFrames(5);
+		Assert.False(MenuUIManager.Instance.yesNoBox.gameObject.activeSelf);
+		Assert.Equal(bought, Sent("PurchaseItem"));
+
+		AccountManager.Instance.Inventory[InventoryManager.GetItemById(Pet)] = 1;
+		row.Selected();
+		Assert.Equal(Pet, CharacterManager.Instance.SelectedCharacter.EquippedIds[(int)EquipSlot.PET]);
+		Assert.False(pets.buyButton.gameObject.activeSelf);
+	}
+
+	#region Helpers
+	static int Sent(string command)
+	{
+		return GameStart.Server.Commands.Count(c => c == command);
+	}
+
+	// The menu after the start's requests are answered (a late account reply rebuilds the pets
+	// list), with the pets menu of the canvas (no scene holds one: blank references, pet rows that
+	// are StatItemListItems) initialised as MenuUIManager does and opened; row is the pet's row.
+	static MenuPetsUI OpenPetsMenu(out StatItemListItem row)
+	{
+		GameStart.ToMenu();
+		EngineHost.RunFrames(15);
+		GameStart.Until(() => !LevelLoader.NeedsServerUpdate && !ClientRequests.Instance.IsWaitingOnResponses());
+		GameObject go = new GameObject("MenuPets");
+		go.transform.SetParent(MenuUIManager.Instance.transform, false);
+		MenuPetsUI pets = go.AddComponent<MenuPetsUI>();
+		Host.Placeholders.Fill(pets, false);
+		pets.petList.listItemPrefab = EngineHost.CreateAsset("PetRow").AddComponent<StatItemListItem>();
+		pets.Init();
+		pets.Open();
+		StatItemListItem shown = null;
+		GameStart.Until(() => (shown = pets.petList.ListItems.OfType<StatItemListItem>().FirstOrDefault()) != null);
+		row = shown;
+		return pets;
+	}
+	#endregion
+}
