@@ -60,7 +60,7 @@ namespace Host
 			Type[] components;
 			if (Prefabs.TryGetValue(Path.GetFileNameWithoutExtension(assetName), out components)) {
 				foreach (Type t in components) {
-					typeof(GameObject).GetMethod("AddComponent", Type.EmptyTypes).MakeGenericMethod(t).Invoke(asset, null);
+					Placeholders.Add(asset, t);
 				}
 				EquipableType type;
 				if (Types.TryGetValue(Path.GetFileNameWithoutExtension(assetName), out type)) {

@@ -121,17 +121,12 @@ namespace Host
 			return part;
 		}
 
-		// The mission's player: the components the menu's player has, with its touch input, tagged
-		// as the player.
+		// The mission's player: the parts of the menu's player, tagged as the player.
 		static PlayerController PlayerPrefab()
 		{
 			GameObject player = EngineHost.CreateAsset("Player");
 			player.tag = "Player";
-			player.AddComponent<CharacterController>();
-			player.AddComponent<StatCharacterJaltaria>();
-			player.AddComponent<CameraController>();
-			player.AddComponent<SwipeManager>();
-			return player.AddComponent<PlayerController>();
+			return Scenes.PlayerParts(player);
 		}
 	}
 }

@@ -47,11 +47,17 @@ namespace Host
 						f.SetValue(owner, child);
 						continue;
 					}
-					Component c = ft == typeof(Transform) ? child.transform : (Generic("GetComponent", child, ft) ?? Generic("AddComponent", child, ft));
+					Component c = ft == typeof(Transform) ? child.transform : (Generic("GetComponent", child, ft) ?? Add(child, ft));
 					f.SetValue(owner, c);
 					Fill(c, asset, depth - 1);
 				}
 			}
+		}
+
+		// GameObject.AddComponent of a type known only at run time.
+		public static Component Add(GameObject go, Type t)
+		{
+			return Generic("AddComponent", go, t);
 		}
 
 		static Component Generic(string method, GameObject go, Type t)

@@ -100,12 +100,20 @@ namespace Host
 		{
 			GameObject player = new GameObject("Player");
 			player.SetActive(false);
+			PlayerParts(player);
+			player.SetActive(true);
+			return player;
+		}
+
+		// What a player object carries: its mover, stats, camera controller, touch input (the
+		// player and the map listen to it) and the controller.
+		public static PlayerController PlayerParts(GameObject player)
+		{
 			player.AddComponent<CharacterController>();
 			player.AddComponent<StatCharacterJaltaria>();
 			player.AddComponent<CameraController>();
-			player.AddComponent<PlayerController>();
-			player.SetActive(true);
-			return player;
+			player.AddComponent<SwipeManager>();
+			return player.AddComponent<PlayerController>();
 		}
 
 		// The UI canvas: MenuUIManager with its message boxes, and the window factory of the scene.
@@ -144,12 +152,6 @@ namespace Host
 		// The world map's camera (MenuMapUI finds it) and the anchor the map is put under.
 		static void MapCamera()
 		{
-			// The touch input sits on the player (PlayerController.Start subscribes to its own);
-			// the map listens to it too.
-			PlayerController player = Object.FindObjectOfType<PlayerController>();
-			if (player != null && player.GetComponent<SwipeManager>() == null) {
-				player.gameObject.AddComponent<SwipeManager>();
-			}
 			GameObject camera = new GameObject("MapCamera");
 			camera.AddComponent<Camera>();
 			MenuCameraManager manager = camera.AddComponent<MenuCameraManager>();

@@ -76,7 +76,7 @@ namespace Host
 					for (int i = 0; i < words.Length; i++) {
 						Type icon = i > 0 && !char.IsUpper(words[i]) ? null : t.Assembly.GetType(char.ToUpper(words[i]) + words.Substring(i + 1) + "Icon");
 						if (icon != null && typeof(IconBase).IsAssignableFrom(icon)) {
-							typeof(GameObject).GetMethod("AddComponent", Type.EmptyTypes).MakeGenericMethod(icon).Invoke(prefab, null);
+							Placeholders.Add(prefab, icon);
 							Placeholders.Fill(prefab, true);
 							break;
 						}
@@ -100,7 +100,7 @@ namespace Host
 			}
 			GameObject go = EngineHost.CreateAsset(name);
 			go.transform.SetParent(list.transform, false);
-			list.listItemPrefab = (ListItemBase)typeof(GameObject).GetMethod("AddComponent", Type.EmptyTypes).MakeGenericMethod(row).Invoke(go, null);
+			list.listItemPrefab = (ListItemBase)Placeholders.Add(go, row);
 			Placeholders.Fill(go, true);
 			foreach (ListBase inner in go.GetComponentsInChildren<ListBase>(true)) {
 				DressRows(inner);

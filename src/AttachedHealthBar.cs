@@ -1,4 +1,3 @@
-using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -30,21 +29,11 @@ public class AttachedHealthBar : MonoBehaviour
 		DelayedDestroy();
 	}
 
+	/// <summary>
+	/// Destroy takes effect at the end of the frame.
+	/// </summary>
 	public void DelayedDestroy()
 	{
-		if (gameObject.activeInHierarchy)
-		{
-			StartCoroutine(DestroyNextFrame());
-		}
-		else
-		{
-			Destroy(gameObject);
-		}
-	}
-
-	protected IEnumerator DestroyNextFrame()
-	{
-		yield return null;
 		Destroy(gameObject);
 	}
 

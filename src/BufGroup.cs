@@ -79,7 +79,6 @@ public class BufGroup : MonoBehaviour
 	{
 		private static Dictionary<string, BufCategory> categories = new Dictionary<string, BufCategory>();
 
-		public string name;
 		public int hash;
 		public ApplicationType appType;
 		/// <summary>
@@ -89,7 +88,6 @@ public class BufGroup : MonoBehaviour
 
 		public BufCategory(string _name, ApplicationType _appType, int _maxStack = 0)
 		{
-			name = _name;
 			hash = _name.GetHashCode();
 			appType = _appType;
 			maxStack = _maxStack;
@@ -153,12 +151,7 @@ public class BufGroup : MonoBehaviour
 	[NonSerialized] public BufCategory bufCategory;
 	[NonSerialized] public BufCategory specialBufCategoryConditions;
 
-	private bool isBufGroupEnabled = true;
-	public bool IsBufGroupEnabled
-	{
-		get { return isBufGroupEnabled; }
-		set { isBufGroupEnabled = value; }
-	}
+	public bool IsBufGroupEnabled { get; set; } = true;
 
 	protected BufBase[] Bufs
 	{

@@ -12,11 +12,6 @@ public static class BufGroupUtils
 	/// </summary>
 	public static void ApplyBufGroupsJSONArray(JSONObject bufGroupsJson, Component target, bool skipExisting = false, bool fetchingStats = false)
 	{
-		if (bufGroupsJson == null || target == null || bufGroupsJson.type != JSONObject.Type.ARRAY)
-		{
-			return;
-		}
-
 		GameObject targetObject = target.gameObject;
 		if (targetObject.GetComponent<BufManager>() == null)
 		{
@@ -26,26 +21,10 @@ public static class BufGroupUtils
 		BufGroup[] existing = targetObject.GetComponentsInChildren<BufGroup>(true);
 		foreach (JSONObject groupJson in bufGroupsJson.list)
 		{
-			if (groupJson.type != JSONObject.Type.OBJECT)
-			{
-				continue;
-			}
 			if (skipExisting)
 			{
 				JSONObject nameField = JsonUtils.FindKeyInJSON(groupJson, "name", JSONObject.Type.STRING);
-				bool found = false;
-				if (nameField)
-				{
-					foreach (BufGroup group in existing)
-					{
-						if (group.name == nameField.str)
-						{
-							found = true;
-							break;
-						}
-					}
-				}
-				if (found)
+				if (nameField && System.Array.Exists(existing, group => group.name == nameField.str))
 				{
 					continue;
 				}

@@ -1,7 +1,7 @@
 /// <summary>
 /// Names for the codes LevelMeta.CheckLevelAvailability returns (LevelMeta.AvailabilityCode).
-/// CAN_PLAY is Available. HAS_PLAYED is NotReplayable, the code given for a level the player has
-/// already played to the end of its stock.
+/// CAN_PLAY is Available. HAS_PLAYED is NotReplayable, the code given for a level that cannot be
+/// replayed and has been played.
 /// </summary>
 public enum CantPlayLevelResults
 {

@@ -22,13 +22,7 @@ public class IconBase : MonoBehaviour
 	/// </summary>
 	protected bool isTooltipDisplaying;
 
-	protected bool isSelected;
-
-	public virtual bool IsSelected
-	{
-		get { return isSelected; }
-		set { isSelected = value; }
-	}
+	public bool IsSelected { get; set; }
 
 	/// <summary>
 	/// The icon is parented into parent without keeping its world position, so it takes the

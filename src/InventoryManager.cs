@@ -51,7 +51,7 @@ public class InventoryManager : MonoBehaviour
 		return item;
 	}
 
-	public static void LoadItemDb()
+	private static void LoadItemDb()
 	{
 		string itemTable = StaticDataManager.LoadDataFile(ITEM_TABLE_FILE);
 		if (itemTable != null)
@@ -65,7 +65,7 @@ public class InventoryManager : MonoBehaviour
 		}
 	}
 
-	public static void LoadItemDbCallback()
+	private static void LoadItemDbCallback()
 	{
 		StaticDataManager.OnDataReady -= LoadItemDbCallback;
 
@@ -82,7 +82,7 @@ public class InventoryManager : MonoBehaviour
 	/// read by StatBase.FromJSON ("stats" and the non-stat fields); items it does not name keep
 	/// zero stats.
 	/// </summary>
-	public static void LoadItemDbFromString(string itemTable, string itemStats)
+	private static void LoadItemDbFromString(string itemTable, string itemStats)
 	{
 		new ItemReader(itemTable).Process(typeof(StatItemJaltaria).Name);
 

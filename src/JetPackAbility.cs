@@ -1,5 +1,4 @@
 using UnityEngine;
-using System.Collections;
 
 /// <summary>
 /// An ability slot jetpack. PlayerController offers it every touch, swipe and tap first; the
@@ -16,7 +15,6 @@ public class JetPackAbility : JetPackBasic
 	}
 
 	public ActivationInput activationInput = ActivationInput.TAP;
-	public bool timeDilationOnHit = true;
 
 	/// <summary>
 	/// Hits made through this ability go through the sword with the ability as time-dilation
@@ -33,12 +31,11 @@ public class JetPackAbility : JetPackBasic
 	}
 
 	/// <summary>
-	/// Slows time after a hit of this ability, unless forceOff is set or the ability does not
-	/// dilate.
+	/// Slows time after a hit of this ability, unless forceOff is set.
 	/// </summary>
 	public void StartTimeDilation(bool hitKilledTarget, bool forceOff)
 	{
-		if (!forceOff && timeDilationOnHit && EquippedWeapon != null)
+		if (!forceOff && EquippedWeapon != null)
 		{
 			EquippedWeapon.StartTimeDilation(hitKilledTarget);
 		}

@@ -193,13 +193,8 @@ public static class JsonUtils
 	/// </summary>
 	public static JSONObject FindKeyInJSON(JSONObject json, string fieldName, JSONObject.Type type)
 	{
-		if (json == null || json.type != JSONObject.Type.OBJECT || json.keys == null || fieldName == null) return null;
-		for (int i = 0; i < json.keys.Count; i++) {
-			if (json.list[i] != null && json.list[i].type == type && string.Equals(json.keys[i], fieldName, StringComparison.OrdinalIgnoreCase)) {
-				return json.list[i];
-			}
-		}
-		return null;
+		JSONObject field = GetFieldWithoutCase(json, fieldName);
+		return (field != null && field.type == type) ? field : null;
 	}
 
 	/// <summary>
@@ -277,21 +272,17 @@ public static class JsonUtils
 	}
 
 	/// <summary>
-	/// {"key": value, ...} with each key as its ToString(); numbers, bools and strings keep their
-	/// JSON type, anything else is written as its ToString().
+	/// {"key": value, ...} with each key as its ToString(); int values stay numbers, anything else
+	/// is written as its ToString().
 	/// </summary>
 	public static JSONObject DictToJSON<K, V>(Dictionary<K, V> dict)
 	{
 		JSONObject json = new JSONObject(JSONObject.Type.OBJECT);
 		if (dict == null) return json;
 		foreach (KeyValuePair<K, V> kvp in dict) {
-			string key = kvp.Key.ToString();
 			object value = kvp.Value;
-			if (value is int) json.AddField(key, (int)value);
-			else if (value is float) json.AddField(key, (float)value);
-			else if (value is bool) json.AddField(key, (bool)value);
-			else if (value is JSONObject) json.AddField(key, (JSONObject)value);
-			else json.AddField(key, value == null ? null : value.ToString());
+			if (value is int) json.AddField(kvp.Key.ToString(), (int)value);
+			else json.AddField(kvp.Key.ToString(), value == null ? null : value.ToString());
 		}
 		return json;
 	}

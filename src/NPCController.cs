@@ -1364,19 +1364,9 @@ public class NPCController : EntityController
 		}
 	}
 
+	// Editor drawing; subclasses add theirs.
 	protected virtual void OnDrawGizmos()
 	{
-		if (HasPatrolPoint)
-		{
-			Gizmos.color = Color.cyan;
-			foreach (NavPoint point in patrolLocations)
-			{
-				if (point != null)
-				{
-					Gizmos.DrawWireSphere(point.transform.position, 0.25f);
-				}
-			}
-		}
 	}
 
 	#endregion

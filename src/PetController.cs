@@ -89,7 +89,7 @@ public class PetController : MonoBehaviour
 			transform.rotation = Quaternion.LookRotation(Vector3.Dot(toPoint, faceAxis) >= 0 ? faceAxis : -faceAxis);
 		}
 
-		transform.position = StepTowards(transform.position, point, speed * Time.deltaTime);
+		transform.position = Vector3.MoveTowards(transform.position, point, speed * Time.deltaTime);
 
 		return (point - transform.position).sqrMagnitude <= arriveDistance * arriveDistance;
 	}
@@ -105,19 +105,6 @@ public class PetController : MonoBehaviour
 		return current == Animator.StringToHash(stateName) || current == Animator.StringToHash("Base Layer." + stateName);
 	}
 
-	// From current toward target by at most maxStep, without passing it.
-	protected static Vector3 StepTowards(Vector3 current, Vector3 target, float maxStep)
-	{
-		Vector3 toTarget = target - current;
-		float distance = toTarget.magnitude;
-		if (distance <= maxStep || distance <= 0)
-		{
-			return target;
-		}
-
-		return current + toTarget / distance * maxStep;
-	}
-
 	protected virtual void Update()
 	{
 		// Follows the owner unless an ability moved the pet this frame or the last.
@@ -126,6 +113,6 @@ public class PetController : MonoBehaviour
 			return;
 		}
 
-		transform.position = StepTowards(transform.position, FollowPosition, followSpeed * Time.deltaTime);
+		transform.position = Vector3.MoveTowards(transform.position, FollowPosition, followSpeed * Time.deltaTime);
 	}
 }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 /// <summary>
 /// Reads the recipe table: one recipe per row, "id,name,cost,products,components", where products
 /// and components are "itemId:amount" pairs separated by ';' (e.g. "2001:1" and "3001:2;3002:1").
-/// A row whose cost is not a number, such as the header, is skipped.
+/// A row whose cost is not a number, such as the header, or whose pairs do not parse is skipped.
 /// </summary>
 public class RecipeReader : CsvReader
 {
@@ -41,22 +41,16 @@ public class RecipeReader : CsvReader
 				continue;
 			}
 
-			recipe.parsed = true;
-
 			List<KeyValuePair<int, int>> products = ReadPairs(line[PRODUCTS_COL]);
 			List<KeyValuePair<int, int>> components = ReadPairs(line[COMPONENTS_COL]);
 			if (products == null || components == null)
 			{
-				// Kept, so the row is still found by id, but Validate fails it.
-				recipe.parsed = false;
 				Debug.LogWarning(string.Format("RecipeReader: bad item pair on line {0}", lineNumber));
-			}
-			else
-			{
-				AddPairs(recipe.products, products);
-				AddPairs(recipe.components, components);
+				continue;
 			}
 
+			AddPairs(recipe.products, products);
+			AddPairs(recipe.components, components);
 			recipes.Add(recipe);
 		}
 

@@ -13,17 +13,12 @@ public class RecipeRecord
 	public Dictionary<int, int> components = new Dictionary<int, int>();
 
 	/// <summary>
-	/// Set by the reader when the row parsed.
-	/// </summary>
-	public bool parsed;
-
-	/// <summary>
-	/// True for a parsed row with an id, a name, a cost of 0 or more, at least one product and
+	/// True for a recipe with an id, a name, a cost of 0 or more, at least one product and
 	/// one component, positive amounts, and only items the item table knows.
 	/// </summary>
 	public bool Validate()
 	{
-		if (!parsed || string.IsNullOrEmpty(id) || string.IsNullOrEmpty(name) || cost < 0)
+		if (string.IsNullOrEmpty(id) || string.IsNullOrEmpty(name) || cost < 0)
 		{
 			return false;
 		}

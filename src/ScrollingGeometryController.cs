@@ -17,11 +17,6 @@ public class ScrollingGeometryController : MonoBehaviour
 	public event Action OnScrollingFinished;
 
 	public Vector3 scrollDirection = Vector3.back;
-	/// <summary>
-	/// A child that has moved further than this along scrollDirection is put back by this
-	/// distance, so the scenery repeats. 0 means it never repeats.
-	/// </summary>
-	public float wrapLength = 0f;
 
 	/// <summary>
 	/// This frame's move of the children, in the controller's local space.
@@ -94,20 +89,13 @@ public class ScrollingGeometryController : MonoBehaviour
 
 		// A non-positive acceleration changes speed at once.
 		speed = acceleration > 0f ? Mathf.MoveTowards(speed, targetSpeed, acceleration * Time.deltaTime) : targetSpeed;
-		Vector3 direction = scrollDirection.normalized;
-		LastMoveVector = direction * speed * Time.deltaTime;
-		for (int i = 0; i < pieces.Count; i++)
+		LastMoveVector = scrollDirection.normalized * speed * Time.deltaTime;
+		foreach (Transform piece in pieces)
 		{
-			if (pieces[i] == null)
+			if (piece != null)
 			{
-				continue;
+				piece.localPosition += LastMoveVector;
 			}
-			Vector3 position = pieces[i].localPosition + LastMoveVector;
-			if (wrapLength > 0f && Vector3.Dot(position - startPositions[i], direction) > wrapLength)
-			{
-				position -= direction * wrapLength;
-			}
-			pieces[i].localPosition = position;
 		}
 
 		if (targetSpeed <= 0f && speed <= 0f)

@@ -55,15 +55,6 @@ public class StatCharacter : StatBase
 	[NonSerialized] public StatIntValue castingCostReductionFlat;
 	[NonSerialized] public StatIntValueTransient stunCounter;
 
-	public Bounds bounds
-	{
-		get
-		{
-			Collider col = GetComponent<Collider>();
-			return col != null ? col.bounds : new Bounds(transform.position, Vector3.zero);
-		}
-	}
-
 	protected override void Awake()
 	{
 		base.Awake();

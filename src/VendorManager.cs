@@ -19,7 +19,6 @@ public class VendorManager : MonoBehaviour
 	{
 		public int itemId;
 		public int count;
-		public int price;
 		public bool useGameMoney;
 		public bool purchased;
 	}
@@ -28,8 +27,6 @@ public class VendorManager : MonoBehaviour
 	{
 		public string vendorID;
 		public string nameKey;
-		public string descKey;
-		public string icon;
 
 		/// <summary>
 		/// UTC. Open from openTime until closeTime; MinValue and MaxValue leave a side open.
@@ -114,7 +111,7 @@ public class VendorManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// {"vendors":[{"id", "nameKey", "descKey", "icon"}, ...]}; the table's order is the list order.
+	/// {"vendors":[{"id", "nameKey"}, ...]}; the table's order is the list order.
 	/// </summary>
 	public static void LoadVendorDbFromString(string vendorTable)
 	{
@@ -131,8 +128,6 @@ public class VendorManager : MonoBehaviour
 				}
 				VendorInstance vendor = GetOrAddVendor(id);
 				vendor.nameKey = JsonUtils.GetFieldStringFromJSON(entry, "nameKey", null);
-				vendor.descKey = JsonUtils.GetFieldStringFromJSON(entry, "descKey", null);
-				vendor.icon = JsonUtils.GetFieldStringFromJSON(entry, "icon", null);
 			}
 		}
 		StaticDataManager.SetDataLoadedFlag("VendorDb", true);
@@ -140,7 +135,7 @@ public class VendorManager : MonoBehaviour
 
 	/// <summary>
 	/// The account's "vendors": {"&lt;vendorID&gt;": {"openTime", "closeTime" (ISO UTC),
-	/// "inventory": [{"itemId", "count", "price", "useGameMoney", "purchased"}, ...]}}. Vendors the
+	/// "inventory": [{"itemId", "count", "useGameMoney", "purchased"}, ...]}}. Vendors the
 	/// state leaves out are closed.
 	/// </summary>
 	public static void LoadVendorState(JSONObject vendorsJSON)
@@ -181,7 +176,6 @@ public class VendorManager : MonoBehaviour
 					VendorItem stock = new VendorItem();
 					stock.itemId = JsonUtils.GetFieldIntFromJSON(stockJSON, "itemId", 0);
 					stock.count = JsonUtils.GetFieldIntFromJSON(stockJSON, "count", 1);
-					stock.price = JsonUtils.GetFieldIntFromJSON(stockJSON, "price", 0);
 					JSONObject useGameMoney = stockJSON.GetField("useGameMoney");
 					stock.useGameMoney = useGameMoney != null && useGameMoney.type == JSONObject.Type.BOOL && useGameMoney.b;
 					JSONObject purchased = stockJSON.GetField("purchased");

@@ -16,18 +16,17 @@ public static class VerifyLogin
 
 	static JSONObject accounts;
 	static int accountIndex;
-	static SocialSystem socialSystem;
 	static long pendingAccountID;
 	static string pendingAccountName;
 
 	/// <summary>
-	/// altAccounts is a list (array or object) of {UserAccountID, UserAccountName (Base64)}.
+	/// altAccounts is a list (array or object) of {UserAccountID, UserAccountName (Base64)}. Google
+	/// Play is the only social system that offers accounts.
 	/// </summary>
 	public static void IterateThroughOldAccountsForNewUser(JSONObject altAccounts, SocialSystem system)
 	{
 		accounts = altAccounts;
 		accountIndex = 0;
-		socialSystem = system;
 		AskAboutNextAccount();
 	}
 
@@ -66,10 +65,7 @@ public static class VerifyLogin
 
 	static void ConnectToPendingAccount()
 	{
-		if (socialSystem == SocialSystem.GOOGLEPLAY)
-		{
-			ClientRequests.Instance.ConnectDeviceByGoogle(ConnectDeviceCallback, pendingAccountID);
-		}
+		ClientRequests.Instance.ConnectDeviceByGoogle(ConnectDeviceCallback, pendingAccountID);
 	}
 
 	/// <summary>

@@ -20,12 +20,8 @@ namespace BehaviorDesigner.Runtime
 		private readonly List<Task> tasks = new List<Task>();
 		private readonly Dictionary<string, SharedVariable> variables = new Dictionary<string, SharedVariable>();
 		private int activeIndex = -1;
-		private bool paused;
 		// Counts starts and stops, so Update sees when a task stopped or restarted the tree itself.
 		private int run;
-
-		/// <summary>Kept as set; this runner does not load tasks from it.</summary>
-		public ExternalBehavior ExternalBehavior { get; set; }
 
 		/// <summary>Appends a task to the sequence this Behavior runs.</summary>
 		public void AddTask(Task task)
@@ -35,7 +31,7 @@ namespace BehaviorDesigner.Runtime
 			BindVariables(task);
 		}
 
-		public SharedVariable GetVariable(string name)
+		private SharedVariable GetVariable(string name)
 		{
 			SharedVariable variable;
 			variables.TryGetValue(name, out variable);
@@ -44,7 +40,7 @@ namespace BehaviorDesigner.Runtime
 
 		/// <summary>
 		/// Sets the variable called name; when there is none yet, one of the value's shared type is
-		/// made (float, int, bool, string, Vector2, Vector3, Quaternion or GameObject values).
+		/// made (float, int, bool or Vector3 values, the ones the callers set).
 		/// </summary>
 		public void SetVariableValue(string name, object value)
 		{
@@ -57,11 +53,7 @@ namespace BehaviorDesigner.Runtime
 			if (value is float) variable = new SharedFloat();
 			else if (value is int) variable = new SharedInt();
 			else if (value is bool) variable = new SharedBool();
-			else if (value is string) variable = new SharedString();
-			else if (value is Vector2) variable = new SharedVector2();
 			else if (value is Vector3) variable = new SharedVector3();
-			else if (value is Quaternion) variable = new SharedQuaternion();
-			else if (value is GameObject) variable = new SharedGameObject();
 			else
 			{
 				Debug.LogWarning("Behavior.SetVariableValue: no shared variable type for the value of " + name);
@@ -76,18 +68,9 @@ namespace BehaviorDesigner.Runtime
 			}
 		}
 
-		/// <summary>Starts the tree from its first task, or resumes it when paused.</summary>
+		/// <summary>Starts the tree from its first task, unless it is running.</summary>
 		public void EnableBehavior()
 		{
-			if (paused)
-			{
-				paused = false;
-				if (activeIndex >= 0)
-				{
-					tasks[activeIndex].OnPause(false);
-				}
-				return;
-			}
 			if (activeIndex >= 0)
 			{
 				return;
@@ -109,37 +92,22 @@ namespace BehaviorDesigner.Runtime
 			}
 		}
 
-		public void DisableBehavior()
-		{
-			DisableBehavior(false);
-		}
-
-		/// <summary>Pauses the tree (the active task gets OnPause(true)) or stops it (OnEnd).</summary>
-		public void DisableBehavior(bool pause)
+		/// <summary>Stops the tree (the active task gets OnEnd). The callers never pause it (pause is false).</summary>
+		public void DisableBehavior(bool pause = false)
 		{
 			if (activeIndex < 0)
 			{
 				return;
 			}
-			if (pause)
-			{
-				if (!paused)
-				{
-					paused = true;
-					tasks[activeIndex].OnPause(true);
-				}
-				return;
-			}
 			Task active = tasks[activeIndex];
 			run++;
 			activeIndex = -1;
-			paused = false;
 			active.OnEnd();
 		}
 
 		protected void Update()
 		{
-			while (activeIndex >= 0 && !paused)
+			while (activeIndex >= 0)
 			{
 				Task active = tasks[activeIndex];
 				int thisRun = run;

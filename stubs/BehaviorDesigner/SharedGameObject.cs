@@ -5,11 +5,5 @@ namespace BehaviorDesigner.Runtime
 {
 	public class SharedGameObject : SharedVariable<GameObject>
 	{
-		public static implicit operator SharedGameObject(GameObject value)
-		{
-			SharedGameObject variable = new SharedGameObject();
-			variable.mValue = value;
-			return variable;
-		}
 	}
 }

@@ -5,11 +5,5 @@ namespace BehaviorDesigner.Runtime
 {
 	public class SharedQuaternion : SharedVariable<Quaternion>
 	{
-		public static implicit operator SharedQuaternion(Quaternion value)
-		{
-			SharedQuaternion variable = new SharedQuaternion();
-			variable.mValue = value;
-			return variable;
-		}
 	}
 }

@@ -5,11 +5,5 @@ namespace BehaviorDesigner.Runtime
 {
 	public class SharedVector2 : SharedVariable<Vector2>
 	{
-		public static implicit operator SharedVector2(Vector2 value)
-		{
-			SharedVector2 variable = new SharedVector2();
-			variable.mValue = value;
-			return variable;
-		}
 	}
 }

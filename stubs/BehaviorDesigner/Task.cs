@@ -6,7 +6,8 @@ namespace BehaviorDesigner.Runtime.Tasks
 	/// <summary>
 	/// A node run by a Behavior: OnAwake once when the tree is first enabled, OnStart each time the
 	/// task becomes active, OnUpdate every tick until it returns Success or Failure, then OnEnd.
-	/// OnPause is called when the tree is paused and resumed.
+	/// OnPause and OnReset are only there for the tasks that override them: the tree is never
+	/// paused or reset.
 	/// </summary>
 	public abstract class Task
 	{

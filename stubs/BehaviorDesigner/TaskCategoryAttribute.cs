@@ -6,11 +6,8 @@ namespace BehaviorDesigner.Runtime.Tasks
 	[AttributeUsage(AttributeTargets.Class)]
 	public class TaskCategoryAttribute : Attribute
 	{
-		private readonly string value;
-
 		public TaskCategoryAttribute(string value)
 		{
-			this.value = value;
 		}
 	}
 }

@@ -6,11 +6,8 @@ namespace BehaviorDesigner.Runtime.Tasks
 	[AttributeUsage(AttributeTargets.Class)]
 	public class TaskDescriptionAttribute : Attribute
 	{
-		private readonly string value;
-
 		public TaskDescriptionAttribute(string value)
 		{
-			this.value = value;
 		}
 	}
 }

@@ -6,11 +6,8 @@ namespace BehaviorDesigner.Runtime.Tasks
 	[AttributeUsage(AttributeTargets.Class)]
 	public class TaskIconAttribute : Attribute
 	{
-		private readonly string value;
-
 		public TaskIconAttribute(string value)
 		{
-			this.value = value;
 		}
 	}
 }

@@ -6,11 +6,8 @@ namespace BehaviorDesigner.Runtime.Tasks
 	[AttributeUsage(AttributeTargets.Field)]
 	public class TooltipAttribute : Attribute
 	{
-		private readonly string value;
-
 		public TooltipAttribute(string value)
 		{
-			this.value = value;
 		}
 	}
 }

@@ -13,8 +13,6 @@ namespace DeltaDNA
 			get { return instance; }
 		}
 
-		private Func<DateTime?> timestampFunc;
-
 		public bool HasStarted { get; private set; }
 
 		/// <summary>A new id for each StartSDK; null while stopped.</summary>
@@ -43,16 +41,13 @@ namespace DeltaDNA
 			SessionID = null;
 		}
 
+		/// <summary>Events are not stamped here, so the clock is not used.</summary>
 		public void SetTimestampFunc(Func<DateTime?> func)
 		{
-			timestampFunc = func;
 		}
 
-		/// <summary>Stamps the event (with the timestamp function when one is set) and keeps it.</summary>
 		public void RecordEvent(GameEvent gameEvent)
 		{
-			DateTime? time = timestampFunc != null ? timestampFunc() : null;
-			gameEvent.Timestamp = time ?? DateTime.UtcNow;
 			RecordedEvents.Add(gameEvent);
 		}
 	}

@@ -1,5 +1,4 @@
 // Plain stand-in for the deltaDNA analytics SDK: one analytics event with its parameters.
-using System;
 using System.Collections.Generic;
 
 namespace DeltaDNA
@@ -9,9 +8,6 @@ namespace DeltaDNA
 		public string Name { get; private set; }
 
 		public Dictionary<string, object> Parameters { get; private set; }
-
-		/// <summary>Set by DDNA.RecordEvent.</summary>
-		public DateTime Timestamp { get; internal set; }
 
 		public GameEvent(string name)
 		{

@@ -19,12 +19,12 @@ namespace Facebook.Unity
 			}
 		}
 
-		/// <summary>Every login is reported as cancelled by the user.</summary>
+		/// <summary>Every login ends without an error and without logging in, as when the user cancels.</summary>
 		public static void LogInWithReadPermissions(List<string> permissions, FacebookDelegate<ILoginResult> callback)
 		{
 			if (callback != null)
 			{
-				callback(new Result(null, true));
+				callback(new Result(null));
 			}
 		}
 
@@ -33,7 +33,7 @@ namespace Facebook.Unity
 		{
 			if (callback != null)
 			{
-				callback(new Result("Not logged in to Facebook", false));
+				callback(new Result("Not logged in to Facebook"));
 			}
 		}
 	}

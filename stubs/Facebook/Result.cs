@@ -5,12 +5,10 @@ namespace Facebook.Unity
 	{
 		public string Error { get; private set; }
 		public string RawResult { get; private set; }
-		public bool Cancelled { get; private set; }
 
-		public Result(string error, bool cancelled)
+		public Result(string error)
 		{
 			Error = error;
-			Cancelled = cancelled;
 		}
 	}
 }

@@ -38,9 +38,9 @@ namespace GameServer
 		long nextAccountId = 1;
 
 		/// <param name="resources">The folder of the data files GetStaticDataFiles serves.</param>
-		public CommandHandler(JsonObject dataVersions, int startingCharacterId, string resources = null)
+		public CommandHandler(JsonObject dataVersions, int startingCharacterId, string resources)
 		{
-			this.dataVersions = dataVersions ?? new JsonObject();
+			this.dataVersions = dataVersions;
 			this.resources = resources;
 			this.startingCharacterId = startingCharacterId;
 			commands = new Dictionary<string, Func<Request, Account, (int, JsonNode)>>
@@ -279,7 +279,7 @@ namespace GameServer
 		// The data file of a key: its name before the first '.', without '_', is the key.
 		string DataFile(string dataKey)
 		{
-			if (resources == null || !Directory.Exists(resources))
+			if (!Directory.Exists(resources))
 			{
 				return null;
 			}

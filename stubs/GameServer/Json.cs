@@ -1,4 +1,4 @@
-// Plain stand-in for the game's server: small JSON helpers for reading what the client sends.
+// Plain stand-in for the game's server: small JSON helpers for the requests and the replies.
 using System;
 using System.Globalization;
 using System.Text;
@@ -34,8 +34,7 @@ namespace GameServer
 
 		public static int Int(JsonNode node, int fallback)
 		{
-			double value = Number(node, fallback);
-			return (int)value;
+			return (int)Number(node, fallback);
 		}
 
 		public static double Number(JsonNode node, double fallback)

@@ -20,7 +20,7 @@ namespace GameServer
 		public string Command;
 		public int CharacterId = -1;
 		public NameValueCollection Headers;
-		public JsonObject Body = new JsonObject();
+		public JsonObject Body;
 
 		public static Request Read(HttpListenerRequest http)
 		{
@@ -42,7 +42,7 @@ namespace GameServer
 			return request;
 		}
 
-		public static JsonObject ParseBody(string text)
+		static JsonObject ParseBody(string text)
 		{
 			JsonObject body = new JsonObject();
 			if (string.IsNullOrWhiteSpace(text))
@@ -86,7 +86,7 @@ namespace GameServer
 
 		public string Header(string name)
 		{
-			return Headers == null ? null : Headers[name];
+			return Headers[name];
 		}
 
 		public int HeaderInt(string name, int fallback)

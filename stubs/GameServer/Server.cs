@@ -27,14 +27,11 @@ namespace GameServer
 		/// <param name="repoRoot">The folder holding Resources; found from the working or program folder when null.</param>
 		public Server(int port = 0, string repoRoot = null)
 		{
-			Port = port == 0 ? FreePort() : port;
-			Url = "http://127.0.0.1:" + Port;
+			Url = "http://127.0.0.1:" + (port == 0 ? FreePort() : port);
 			listener.Prefixes.Add(Url + "/");
 			string resources = Path.Combine(repoRoot ?? FindRepoRoot() ?? ".", "Resources");
 			handler = new CommandHandler(ReadObject(Path.Combine(resources, "DataVersions.json")), FirstCharacterId(Path.Combine(resources, "CharacterDb.json")), resources);
 		}
-
-		public int Port { get; }
 
 		/// <summary>"http://127.0.0.1:&lt;port&gt;"</summary>
 		public string Url { get; }
@@ -158,24 +155,17 @@ namespace GameServer
 		static int FirstCharacterId(string characterDbPath)
 		{
 			int first = int.MaxValue;
-			JsonObject metas = Json.Get(ReadObject(characterDbPath), "metas") as JsonObject;
-			if (metas != null)
-			{
-				foreach (var meta in metas)
-				{
-					int id = Json.Int(Json.Get(meta.Value as JsonObject, "id"), int.MaxValue);
-					first = Math.Min(first, id);
-				}
-			}
-			foreach (var meta in metas ?? new JsonObject())
+			foreach (var meta in Json.Get(ReadObject(characterDbPath), "metas") as JsonObject ?? new JsonObject())
 			{
 				JsonObject m = meta.Value as JsonObject;
+				int id = Json.Int(Json.Get(m, "id"), int.MaxValue);
+				first = Math.Min(first, id);
 				JsonArray[] byTier = new JsonArray[3];
 				for (int tier = 0; tier < byTier.Length; tier++)
 				{
 					byTier[tier] = Json.Get(m, "t" + (tier + 1) + "DefEquipped") as JsonArray;
 				}
-				Account.DefaultEquipped[Json.Int(Json.Get(m, "id"), -1)] = byTier;
+				Account.DefaultEquipped[id] = byTier;
 			}
 			return first == int.MaxValue ? 0 : first;
 		}

@@ -51,25 +51,13 @@ public class JSONObject
 		SetType(t);
 	}
 
-	/// <summary>
-	/// Parses str. Empty or malformed text gives a NULL object; with strict, malformed text is also
-	/// reported in the log.
-	/// </summary>
+	/// <summary>Parses str. Empty or malformed text gives a NULL object (the callers pass no strict).</summary>
 	public JSONObject(string str, bool strict = false)
 	{
-		if (string.IsNullOrEmpty(str))
-		{
-			return;
-		}
-		Parser parser = new Parser(str);
 		JSONObject parsed;
-		if (parser.TryParseDocument(out parsed))
+		if (!string.IsNullOrEmpty(str) && new Parser(str).TryParseDocument(out parsed))
 		{
 			CopyFrom(parsed);
-		}
-		else if (strict)
-		{
-			Debug.LogWarning("JSONObject: malformed JSON text at character " + parser.pos);
 		}
 	}
 
@@ -358,7 +346,7 @@ public class JSONObject
 	private class Parser
 	{
 		private readonly string text;
-		public int pos;
+		private int pos;
 
 		public Parser(string text)
 		{
@@ -396,11 +384,11 @@ public class JSONObject
 			char c = text[pos];
 			if (c == '{')
 			{
-				return TryParseObject(out result);
+				return TryParseList(Type.OBJECT, '}', out result);
 			}
 			if (c == '[')
 			{
-				return TryParseArray(out result);
+				return TryParseList(Type.ARRAY, ']', out result);
 			}
 			if (c == '"')
 			{
@@ -440,12 +428,13 @@ public class JSONObject
 			return false;
 		}
 
-		private bool TryParseObject(out JSONObject result)
+		// An OBJECT ({"name": value, ...}) or an ARRAY ([value, ...]); pos is at its opening bracket.
+		private bool TryParseList(Type t, char close, out JSONObject result)
 		{
-			result = new JSONObject(Type.OBJECT);
-			pos++; // '{'
+			result = new JSONObject(t);
+			pos++;
 			SkipWhite();
-			if (pos < text.Length && text[pos] == '}')
+			if (pos < text.Length && text[pos] == close)
 			{
 				pos++;
 				return true;
@@ -453,57 +442,22 @@ public class JSONObject
 			while (true)
 			{
 				SkipWhite();
-				string key;
-				if (pos >= text.Length || text[pos] != '"' || !TryParseString(out key))
+				if (t == Type.OBJECT)
 				{
-					return false;
-				}
-				SkipWhite();
-				if (pos >= text.Length || text[pos] != ':')
-				{
-					return false;
-				}
-				pos++;
-				SkipWhite();
-				JSONObject val;
-				if (!TryParseValue(out val))
-				{
-					return false;
-				}
-				result.keys.Add(key);
-				result.list.Add(val);
-				SkipWhite();
-				if (pos >= text.Length)
-				{
-					return false;
-				}
-				if (text[pos] == ',')
-				{
+					string key;
+					if (pos >= text.Length || text[pos] != '"' || !TryParseString(out key))
+					{
+						return false;
+					}
+					SkipWhite();
+					if (pos >= text.Length || text[pos] != ':')
+					{
+						return false;
+					}
 					pos++;
-					continue;
+					SkipWhite();
+					result.keys.Add(key);
 				}
-				if (text[pos] == '}')
-				{
-					pos++;
-					return true;
-				}
-				return false;
-			}
-		}
-
-		private bool TryParseArray(out JSONObject result)
-		{
-			result = new JSONObject(Type.ARRAY);
-			pos++; // '['
-			SkipWhite();
-			if (pos < text.Length && text[pos] == ']')
-			{
-				pos++;
-				return true;
-			}
-			while (true)
-			{
-				SkipWhite();
 				JSONObject val;
 				if (!TryParseValue(out val))
 				{
@@ -515,17 +469,11 @@ public class JSONObject
 				{
 					return false;
 				}
-				if (text[pos] == ',')
+				char c = text[pos++];
+				if (c != ',')
 				{
-					pos++;
-					continue;
+					return c == close;
 				}
-				if (text[pos] == ']')
-				{
-					pos++;
-					return true;
-				}
-				return false;
 			}
 		}
 

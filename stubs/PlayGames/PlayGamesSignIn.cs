@@ -9,7 +9,6 @@ namespace PlayGames
 	public class PlayGamesPlayer
 	{
 		public string playerId;
-		public string name;
 	}
 
 	public static class PlayGamesSignIn

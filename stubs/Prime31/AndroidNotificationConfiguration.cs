@@ -3,17 +3,9 @@ namespace Prime31
 {
 	public class AndroidNotificationConfiguration
 	{
-		public long secondsFromNow;
-		public string title;
-		public string subtitle;
-		public string tickerText;
-
+		/// <summary>Nothing is shown, so the settings are not kept.</summary>
 		public AndroidNotificationConfiguration(long secondsFromNow, string title, string subtitle, string tickerText)
 		{
-			this.secondsFromNow = secondsFromNow;
-			this.title = title;
-			this.subtitle = subtitle;
-			this.tickerText = tickerText;
 		}
 	}
 }

@@ -7,12 +7,10 @@ namespace UnityEngine
 	public sealed class Animation : Behaviour
 	{
 		private readonly Dictionary<string, AnimationState> m_States = new Dictionary<string, AnimationState>();
-		private AnimationClip m_Clip;
 
 		public AnimationClip clip
 		{
-			get { return m_Clip; }
-			set { m_Clip = value; }
+			get { return null; }
 		}
 
 		public AnimationState this[string name]

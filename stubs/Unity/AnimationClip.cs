@@ -2,7 +2,7 @@
 namespace UnityEngine
 {
 	// No keys: a clip has no length.
-	public sealed class AnimationClip : Motion
+	public sealed class AnimationClip : Object
 	{
 		internal AnimationClip()
 		{

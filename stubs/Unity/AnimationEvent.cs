@@ -3,11 +3,7 @@ namespace UnityEngine
 {
 	public sealed class AnimationEvent
 	{
-		public AnimationEvent()
-		{
-		}
-
-		public float floatParameter { get; set; }
-		public int intParameter { get; set; }
+		public float floatParameter { get; }
+		public int intParameter { get; }
 	}
 }

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine API (UnityEngine.AnimationState).
 namespace UnityEngine
 {
-	public sealed class AnimationState : TrackedReference
+	public sealed class AnimationState
 	{
 		private float m_NormalizedTime;
 

@@ -4,13 +4,12 @@ using System.Text;
 
 namespace UnityEngine
 {
-	// Nothing is animated. Parameters are kept as set; the state last played on a layer is
-	// reported as current, and as already played through (the clips have no length).
+	// Nothing is animated and the parameters drive nothing, so they are not kept. The state last
+	// played on a layer is reported as current, and as already played through (the clips have no length).
 	public class Animator : Behaviour
 	{
 		private const string baseLayerName = "Base Layer";
 
-		private readonly Dictionary<int, object> m_Parameters = new Dictionary<int, object>();
 		private readonly Dictionary<int, int> m_StateHashes = new Dictionary<int, int>();
 		private readonly Dictionary<int, string> m_StateNames = new Dictionary<int, string>();
 		private RuntimeAnimatorController m_Controller;
@@ -61,12 +60,12 @@ namespace UnityEngine
 		{
 		}
 
-		public void SetBool(string name, bool value) { m_Parameters[StringToHash(name)] = value; }
-		public void SetBool(int id, bool value) { m_Parameters[id] = value; }
-		public void SetFloat(string name, float value) { m_Parameters[StringToHash(name)] = value; }
-		public void SetFloat(int id, float value) { m_Parameters[id] = value; }
-		public void SetInteger(string name, int value) { m_Parameters[StringToHash(name)] = value; }
-		public void SetTrigger(string name) { m_Parameters[StringToHash(name)] = true; }
+		public void SetBool(string name, bool value) { }
+		public void SetBool(int id, bool value) { }
+		public void SetFloat(string name, float value) { }
+		public void SetFloat(int id, float value) { }
+		public void SetInteger(string name, int value) { }
+		public void SetTrigger(string name) { }
 
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
 		{

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine API (UnityEngine.AsyncOperation).
 namespace UnityEngine
 {
-	public class AsyncOperation : YieldInstruction
+	public class AsyncOperation
 	{
 		internal bool m_IsDone;
 		// frame from which the operation counts as done (-1: done when m_IsDone is set)

@@ -6,9 +6,6 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
 	public abstract class PropertyAttribute : Attribute
 	{
-		protected PropertyAttribute()
-		{
-		}
 	}
 
 	[AttributeUsage(AttributeTargets.Field)]

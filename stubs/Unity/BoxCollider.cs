@@ -3,13 +3,12 @@ namespace UnityEngine
 {
 	public class BoxCollider : Collider
 	{
-		private Vector3 m_Center = Vector3.zero;
+		private readonly Vector3 m_Center = Vector3.zero;
 		private Vector3 m_Size = Vector3.one;
 
 		public Vector3 center
 		{
 			get { return m_Center; }
-			set { m_Center = value; }
 		}
 
 		public Vector3 size

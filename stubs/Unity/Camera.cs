@@ -9,9 +9,8 @@ namespace UnityEngine
 	{
 		private const float nearClipPlane = 0.3f;
 
-		private float m_FieldOfView = 60f;
-		private Rect m_Rect = new Rect(0f, 0f, 1f, 1f);
-		private RenderTexture m_TargetTexture;
+		private readonly float m_FieldOfView = 60f;
+		private readonly Rect m_Rect = new Rect(0f, 0f, 1f, 1f);
 
 		// The first enabled camera tagged MainCamera, else the first enabled camera.
 		public static Camera main
@@ -37,19 +36,16 @@ namespace UnityEngine
 		public float fieldOfView
 		{
 			get { return m_FieldOfView; }
-			set { m_FieldOfView = value; }
 		}
 
 		public Rect rect
 		{
 			get { return m_Rect; }
-			set { m_Rect = value; }
 		}
 
 		public RenderTexture targetTexture
 		{
-			get { return m_TargetTexture; }
-			set { m_TargetTexture = value; }
+			get { return null; }
 		}
 
 		public int pixelWidth
@@ -134,14 +130,15 @@ namespace UnityEngine
 			return h > 0f ? TargetWidth() * m_Rect.width / h : 1f;
 		}
 
+		// no target texture is set: the camera renders to the screen
 		private float TargetWidth()
 		{
-			return m_TargetTexture != null ? m_TargetTexture.width : Screen.width;
+			return Screen.width;
 		}
 
 		private float TargetHeight()
 		{
-			return m_TargetTexture != null ? m_TargetTexture.height : Screen.height;
+			return Screen.height;
 		}
 	}
 }

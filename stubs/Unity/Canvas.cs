@@ -3,12 +3,9 @@ namespace UnityEngine
 {
 	public sealed class Canvas : Behaviour
 	{
-		bool m_PixelPerfect;
-
 		public bool pixelPerfect
 		{
-			get { return m_PixelPerfect; }
-			set { m_PixelPerfect = value; }
+			get { return false; }
 		}
 
 		// Nothing is drawn, so there is no pending canvas work to flush.

@@ -4,34 +4,30 @@ namespace UnityEngine
 	// No collision world: Move moves the transform by the whole motion and touches nothing.
 	public class CharacterController : Collider
 	{
-		private float m_Radius = 0.5f;
-		private float m_Height = 2f;
-		private Vector3 m_Center = Vector3.zero;
-		private float m_SlopeLimit = 45f;
+		private readonly float m_Radius = 0.5f;
+		private readonly float m_Height = 2f;
+		private readonly Vector3 m_Center = Vector3.zero;
+		private readonly float m_SlopeLimit = 45f;
 		private Vector3 m_Velocity = Vector3.zero;
 
 		public float radius
 		{
 			get { return m_Radius; }
-			set { m_Radius = value; }
 		}
 
 		public float height
 		{
 			get { return m_Height; }
-			set { m_Height = value; }
 		}
 
 		public Vector3 center
 		{
 			get { return m_Center; }
-			set { m_Center = value; }
 		}
 
 		public float slopeLimit
 		{
 			get { return m_SlopeLimit; }
-			set { m_SlopeLimit = value; }
 		}
 
 		// Velocity of the last Move (motion over that frame's delta time).

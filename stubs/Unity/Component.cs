@@ -80,10 +80,11 @@ namespace UnityEngine
 			return list.ToArray();
 		}
 
+		// The code sends only with DontRequireReceiver: a missing receiver is not reported.
 		public void SendMessage(string methodName, SendMessageOptions options)
 		{
 			if (m_GameObject != null)
-				Engine.SendMessage(m_GameObject, methodName, options);
+				Engine.SendMessage(m_GameObject, methodName);
 		}
 	}
 }

@@ -1,24 +1,8 @@
 // Stand-in for the Unity engine API (UnityEngine.CustomYieldInstruction).
-using System.Collections;
-
 namespace UnityEngine
 {
-	public abstract class CustomYieldInstruction : IEnumerator
+	public abstract class CustomYieldInstruction
 	{
 		public abstract bool keepWaiting { get; }
-
-		public object Current
-		{
-			get { return null; }
-		}
-
-		public bool MoveNext()
-		{
-			return keepWaiting;
-		}
-
-		public void Reset()
-		{
-		}
 	}
 }

@@ -12,32 +12,32 @@ namespace UnityEngine
 
 		public static void Log(object message)
 		{
-			Write(LogType.Log, message, null);
+			Write(LogType.Log, message);
 		}
 
 		public static void Log(object message, Object context)
 		{
-			Write(LogType.Log, message, context);
+			Write(LogType.Log, message);
 		}
 
 		public static void LogWarning(object message)
 		{
-			Write(LogType.Warning, message, null);
+			Write(LogType.Warning, message);
 		}
 
 		public static void LogWarning(object message, Object context)
 		{
-			Write(LogType.Warning, message, context);
+			Write(LogType.Warning, message);
 		}
 
 		public static void LogError(object message)
 		{
-			Write(LogType.Error, message, null);
+			Write(LogType.Error, message);
 		}
 
 		public static void LogError(object message, Object context)
 		{
-			Write(LogType.Error, message, context);
+			Write(LogType.Error, message);
 		}
 
 		public static void LogException(Exception exception)
@@ -55,7 +55,7 @@ namespace UnityEngine
 		{
 		}
 
-		static void Write(LogType type, object message, Object context)
+		static void Write(LogType type, object message)
 		{
 			string text = message == null ? "Null" : message.ToString();
 			Emit(type, text, Application.HasLogListeners ? Environment.StackTrace : "", null);

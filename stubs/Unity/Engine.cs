@@ -151,22 +151,6 @@ namespace UnityEngine
 			return true;
 		}
 
-		static Type s_RectTransformType;
-		static bool s_RectTransformLooked;
-
-		internal static Type RectTransformType
-		{
-			get
-			{
-				if (!s_RectTransformLooked)
-				{
-					s_RectTransformType = typeof(Object).Assembly.GetType("UnityEngine.RectTransform");
-					s_RectTransformLooked = true;
-				}
-				return s_RectTransformType;
-			}
-		}
-
 		// UI components live on a RectTransform, as in the editor
 		static bool NeedsRectTransform(Type type)
 		{
@@ -175,7 +159,7 @@ namespace UnityEngine
 				string ns = t.Namespace;
 				if (t.Assembly == typeof(Object).Assembly && (ns == "UnityEngine.UI" || ns == "TMPro"))
 					return true;
-				if (t.Assembly == typeof(Object).Assembly && ns == "UnityEngine" && (t.Name == "Canvas" || t.Name == "CanvasRenderer"))
+				if (t == typeof(Canvas))
 					return true;
 			}
 			return false;
@@ -185,7 +169,7 @@ namespace UnityEngine
 		internal static Transform ReplaceTransform(GameObject go, Type type)
 		{
 			Transform old = go.m_Transform;
-			if (old.GetType() == type || type.IsInstanceOfType(old))
+			if (type.IsInstanceOfType(old))
 				return old;
 			Transform t = (Transform)CreateInstance(type, go);
 			if (t == null)
@@ -254,8 +238,8 @@ namespace UnityEngine
 					return go.m_Transform;
 				return ReplaceTransform(go, type);
 			}
-			if (RectTransformType != null && NeedsRectTransform(type))
-				ReplaceTransform(go, RectTransformType);
+			if (NeedsRectTransform(type))
+				ReplaceTransform(go, typeof(RectTransform));
 			foreach (RequireComponent required in type.GetCustomAttributes(typeof(RequireComponent), true))
 			{
 				Type rt = required.requiredType;
@@ -310,23 +294,24 @@ namespace UnityEngine
 				CollectInChildren(child.m_GameObject, type, list, includeInactive);
 		}
 
-		internal static Component GetComponentInChildren(GameObject go, Type type, bool includeInactive)
+		// active objects only
+		internal static Component GetComponentInChildren(GameObject go, Type type)
 		{
-			if (!includeInactive && !IsActiveInHierarchy(go))
+			if (!IsActiveInHierarchy(go))
 				return null;
-			return FindInChildren(go, type, includeInactive);
+			return FindInChildren(go, type);
 		}
 
-		static Component FindInChildren(GameObject go, Type type, bool includeInactive)
+		static Component FindInChildren(GameObject go, Type type)
 		{
-			if (!includeInactive && !go.m_ActiveSelf)
+			if (!go.m_ActiveSelf)
 				return null;
 			Component c = GetComponent(go, type);
 			if (c != null)
 				return c;
 			foreach (Transform child in go.m_Transform.m_Children)
 			{
-				c = FindInChildren(child.m_GameObject, type, includeInactive);
+				c = FindInChildren(child.m_GameObject, type);
 				if (c != null)
 					return c;
 			}
@@ -356,25 +341,19 @@ namespace UnityEngine
 			}
 		}
 
-		internal static void SendMessage(GameObject go, string methodName, SendMessageOptions options)
+		internal static void SendMessage(GameObject go, string methodName)
 		{
-			bool received = false;
-			if (IsActiveInHierarchy(go))
+			if (!IsActiveInHierarchy(go))
+				return;
+			foreach (Component c in go.m_Components.ToArray())
 			{
-				foreach (Component c in go.m_Components.ToArray())
-				{
-					MonoBehaviour mb = c as MonoBehaviour;
-					if (mb == null || mb.m_Destroyed)
-						continue;
-					MethodInfo m = FindMessage(mb.GetType(), methodName, typeof(Object), s_NoTypes);
-					if (m == null)
-						continue;
-					received = true;
+				MonoBehaviour mb = c as MonoBehaviour;
+				if (mb == null || mb.m_Destroyed)
+					continue;
+				MethodInfo m = FindMessage(mb.GetType(), methodName, typeof(Object), s_NoTypes);
+				if (m != null)
 					Call(mb, m, null);
-				}
 			}
-			if (!received && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
 
 		// ---------------------------------------------------------------- activation
@@ -776,7 +755,7 @@ namespace UnityEngine
 
 		// ---------------------------------------------------------------- instantiate
 
-		internal static Object Instantiate(Object original, Transform parent, bool worldSpace, bool hasPose, Vector3 position, Quaternion rotation)
+		internal static Object Instantiate(Object original, bool hasPose, Vector3 position, Quaternion rotation)
 		{
 			if (!Object.IsAlive(original))
 				throw new ArgumentException("The Object you want to instantiate is null.");
@@ -804,17 +783,6 @@ namespace UnityEngine
 			{
 				t.m_LocalPosition = srcT.position;
 				t.m_LocalRotation = srcT.rotation;
-			}
-			if (parent != null)
-			{
-				if (hasPose || worldSpace)
-					SetParent(t, parent, true);
-				else
-				{
-					SetParent(t, parent, false);
-					t.m_LocalPosition = srcT.m_LocalPosition;
-					t.m_LocalRotation = srcT.m_LocalRotation;
-				}
 			}
 			SetActive(clone, activeSelf);
 			Object result;
@@ -937,7 +905,7 @@ namespace UnityEngine
 			if (wait != null)
 				co.m_WaitUntil = Time.s_Time + wait.m_Seconds;
 			Coroutine inner = y as Coroutine;
-			if (inner == null && y is IEnumerator && !(y is CustomYieldInstruction))
+			if (inner == null && y is IEnumerator)
 			{
 				inner = StartCoroutine(co.m_Owner, (IEnumerator)y, null);
 				co.m_Waiting = inner;
@@ -1129,7 +1097,6 @@ namespace UnityEngine
 				deltaTime = 0f;
 			Time.s_FrameCount++;
 			Time.s_UnscaledDeltaTime = deltaTime;
-			Time.s_UnscaledTime += deltaTime;
 			float scaled = deltaTime * Time.s_TimeScale;
 			Time.s_DeltaTime = scaled;
 			Time.s_Time += scaled;
@@ -1199,7 +1166,6 @@ namespace UnityEngine
 						DestroyImmediate(root);
 			}
 			s_ActiveScene = name;
-			Time.s_LevelLoadTime = Time.s_Time;
 			try
 			{
 				build();

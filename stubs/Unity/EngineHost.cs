@@ -51,14 +51,9 @@ namespace UnityEngine
 			Engine.LoadSceneNow(name, false);
 		}
 
-		// One frame: Time advances by deltaTime * timeScale (unscaled by deltaTime); FixedUpdate (per
+		// Each frame: Time advances by deltaTime * timeScale (unscaled by deltaTime); FixedUpdate (per
 		// fixedDeltaTime of game time), Start, Update, coroutines, Invoke, LateUpdate, end of frame
 		// (WaitForEndOfFrame, pending Destroy, pending scene load).
-		public static void Step(float deltaTime = 1f / 60f)
-		{
-			Engine.Step(deltaTime);
-		}
-
 		public static void RunFrames(int count, float deltaTime = 1f / 60f)
 		{
 			for (int i = 0; i < count; i++)
@@ -83,13 +78,13 @@ namespace UnityEngine
 			}
 		}
 
-		// Set by Application.Quit.
 		// The name of the scene loaded last.
 		public static string ActiveScene
 		{
 			get { return Engine.s_ActiveScene; }
 		}
 
+		// Set by Application.Quit.
 		public static bool QuitRequested
 		{
 			get { return s_QuitRequested; }
@@ -146,7 +141,6 @@ namespace UnityEngine
 					s_StreamingAssetsPath = MakeTempFolder("streaming");
 				return s_StreamingAssetsPath;
 			}
-			set { s_StreamingAssetsPath = value; }
 		}
 
 		static string MakeTempFolder(string kind)

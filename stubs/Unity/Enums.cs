@@ -17,7 +17,6 @@ namespace UnityEngine
 	{
 		KeyDown = 4,
 		KeyUp = 5,
-		Repaint = 7,
 		Layout = 8,
 		// Old lower-case names, same values.
 		keyDown = 4,
@@ -108,7 +107,6 @@ namespace UnityEngine
 
 	public enum SendMessageOptions
 	{
-		RequireReceiver = 0,
 		DontRequireReceiver = 1
 	}
 

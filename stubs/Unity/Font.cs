@@ -3,10 +3,6 @@ namespace UnityEngine
 {
 	public sealed class Font : Object
 	{
-		public Font()
-		{
-		}
-
 		// No glyph atlas: nothing to prepare.
 		public void RequestCharactersInTexture(string characters, int size, FontStyle style)
 		{

@@ -3,7 +3,7 @@ namespace UnityEngine
 {
 	public sealed class GUISkin : ScriptableObject
 	{
-		private GUIStyle m_Box = new GUIStyle();
+		private readonly GUIStyle m_Box = new GUIStyle();
 
 		internal GUISkin()
 		{
@@ -12,7 +12,6 @@ namespace UnityEngine
 		public GUIStyle box
 		{
 			get { return m_Box; }
-			set { m_Box = value; }
 		}
 	}
 }

@@ -11,7 +11,6 @@ namespace UnityEngine
 		internal bool m_ActiveSelf = true;
 		// an asset (a Resources prefab placeholder): in no scene, receives no messages
 		internal bool m_IsAsset;
-		internal bool m_InScene;
 		string m_Tag = "Untagged";
 		int m_Layer;
 
@@ -80,7 +79,7 @@ namespace UnityEngine
 
 		public T GetComponentInChildren<T>()
 		{
-			return (T)(object)Engine.GetComponentInChildren(this, typeof(T), false);
+			return (T)(object)Engine.GetComponentInChildren(this, typeof(T));
 		}
 
 		public T[] GetComponentsInChildren<T>()

@@ -10,8 +10,6 @@ namespace UnityEngine.UI
 	{
 		Color m_Color = Color.white;
 		Material m_Material;
-		// the alpha a cross-fade ends at, taken at once (no tween runs)
-		float m_CrossFadeAlpha = 1f;
 
 		public virtual Color color
 		{
@@ -36,9 +34,9 @@ namespace UnityEngine.UI
 			get { return GetComponentInParent<Canvas>(); }
 		}
 
+		// Nothing is drawn, so there is nothing to fade.
 		public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
 		{
-			m_CrossFadeAlpha = alpha;
 		}
 
 		public virtual void SetAllDirty()

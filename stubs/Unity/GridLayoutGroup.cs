@@ -3,27 +3,23 @@ namespace UnityEngine.UI
 {
 	public class GridLayoutGroup : LayoutGroup
 	{
-		Vector2 m_CellSize = new Vector2(100f, 100f);
-		Vector2 m_Spacing = Vector2.zero;
-		int m_ConstraintCount = 2;
+		readonly Vector2 m_CellSize = new Vector2(100f, 100f);
+		readonly Vector2 m_Spacing = Vector2.zero;
+		readonly int m_ConstraintCount = 2;
 
 		public Vector2 cellSize
 		{
 			get { return m_CellSize; }
-			set { m_CellSize = value; }
 		}
 
 		public Vector2 spacing
 		{
 			get { return m_Spacing; }
-			set { m_Spacing = value; }
 		}
 
-		// at least 1
 		public int constraintCount
 		{
 			get { return m_ConstraintCount; }
-			set { m_ConstraintCount = Mathf.Max(1, value); }
 		}
 	}
 }

@@ -1,12 +1,10 @@
 // Stand-in for the Unity engine API (UnityEngine.UI.Image).
 namespace UnityEngine.UI
 {
-	public class Image : MaskableGraphic
+	public class Image : Graphic
 	{
 		Sprite m_Sprite;
-		Sprite m_OverrideSprite;
 		float m_FillAmount = 1f;
-		bool m_PreserveAspect;
 
 		public Sprite sprite
 		{
@@ -14,11 +12,10 @@ namespace UnityEngine.UI
 			set { m_Sprite = value; }
 		}
 
-		// the sprite drawn: the override when one is set, otherwise sprite
+		// the sprite drawn: no override is set, so it is sprite
 		public Sprite overrideSprite
 		{
-			get { return m_OverrideSprite == null ? m_Sprite : m_OverrideSprite; }
-			set { m_OverrideSprite = value; }
+			get { return m_Sprite; }
 		}
 
 		public float fillAmount
@@ -29,8 +26,7 @@ namespace UnityEngine.UI
 
 		public bool preserveAspect
 		{
-			get { return m_PreserveAspect; }
-			set { m_PreserveAspect = value; }
+			get { return false; }
 		}
 	}
 }

@@ -6,12 +6,11 @@ namespace UnityEngine.UI
 	// Children are not moved: the settings are kept for the code that reads them.
 	public abstract class LayoutGroup : UIBehaviour
 	{
-		RectOffset m_Padding = new RectOffset();
+		readonly RectOffset m_Padding = new RectOffset();
 
 		public RectOffset padding
 		{
 			get { return m_Padding; }
-			set { m_Padding = value; }
 		}
 	}
 }

@@ -36,10 +36,9 @@ namespace UnityEngine
 
 		public override bool Equals(object other)
 		{
-			Object o = other as Object;
-			if (o == null && other != null && !(other is Object))
+			if (other != null && !(other is Object))
 				return false;
-			return this == o;
+			return this == (Object)other;
 		}
 
 		public override int GetHashCode()
@@ -90,22 +89,17 @@ namespace UnityEngine
 
 		public static Object Instantiate(Object original)
 		{
-			return Engine.Instantiate(original, null, false, false, default(Vector3), default(Quaternion));
-		}
-
-		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-		{
-			return Engine.Instantiate(original, parent, instantiateInWorldSpace, false, default(Vector3), default(Quaternion));
+			return Engine.Instantiate(original, false, default(Vector3), default(Quaternion));
 		}
 
 		public static T Instantiate<T>(T original) where T : Object
 		{
-			return (T)Engine.Instantiate(original, null, false, false, default(Vector3), default(Quaternion));
+			return (T)Engine.Instantiate(original, false, default(Vector3), default(Quaternion));
 		}
 
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
 		{
-			return (T)Engine.Instantiate(original, null, false, true, position, rotation);
+			return (T)Engine.Instantiate(original, true, position, rotation);
 		}
 
 		public static T FindObjectOfType<T>() where T : Object

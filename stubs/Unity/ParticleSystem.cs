@@ -4,8 +4,6 @@ namespace UnityEngine
 	// No particles are simulated; the system's settings keep Unity's defaults.
 	public sealed class ParticleSystem : Component
 	{
-		private bool m_Playing;
-
 		public float duration
 		{
 			get { return 5f; }
@@ -18,12 +16,10 @@ namespace UnityEngine
 
 		public void Play()
 		{
-			m_Playing = true;
 		}
 
 		public void Stop()
 		{
-			m_Playing = false;
 		}
 	}
 }

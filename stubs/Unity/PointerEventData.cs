@@ -1,10 +1,7 @@
 // Stand-in for the Unity engine API (UnityEngine.EventSystems.PointerEventData).
 namespace UnityEngine.EventSystems
 {
-	public class PointerEventData : BaseEventData
+	public class PointerEventData
 	{
-		public PointerEventData(EventSystem eventSystem) : base(eventSystem)
-		{
-		}
 	}
 }

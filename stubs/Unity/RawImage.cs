@@ -1,14 +1,11 @@
 // Stand-in for the Unity engine API (UnityEngine.UI.RawImage).
 namespace UnityEngine.UI
 {
-	public class RawImage : MaskableGraphic
+	public class RawImage : Graphic
 	{
-		Texture m_Texture;
-
 		public Texture texture
 		{
-			get { return m_Texture; }
-			set { m_Texture = value; }
+			get { return null; }
 		}
 	}
 }

@@ -93,8 +93,7 @@ namespace UnityEngine
 					if (!Object.IsAlive(prefab))
 					{
 						prefab = new GameObject(LastPart(path), true);
-						if (Engine.RectTransformType != null)
-							Engine.ReplaceTransform(prefab, Engine.RectTransformType);
+						Engine.ReplaceTransform(prefab, typeof(RectTransform));
 						s_Assets[key] = prefab;
 					}
 					if (!component)

@@ -3,20 +3,17 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-	// Nothing is laid out or dragged: the scroll positions are kept as set (0 = left/bottom,
-	// 1 = right/top), starting at the top left, and the layout passes do nothing.
+	// Nothing is laid out or dragged: the scroll positions (0 = left/bottom, 1 = right/top) start
+	// at the top left, the vertical one is kept as set, and the layout passes do nothing.
 	public class ScrollRect : UIBehaviour
 	{
-		RectTransform m_Content;
 		bool m_Horizontal = true;
 		bool m_Vertical = true;
-		float m_HorizontalNormalizedPosition = 0f;
 		float m_VerticalNormalizedPosition = 1f;
 
 		public RectTransform content
 		{
-			get { return m_Content; }
-			set { m_Content = value; }
+			get { return null; }
 		}
 
 		public bool horizontal
@@ -33,8 +30,7 @@ namespace UnityEngine.UI
 
 		public float horizontalNormalizedPosition
 		{
-			get { return m_HorizontalNormalizedPosition; }
-			set { m_HorizontalNormalizedPosition = value; }
+			get { return 0f; }
 		}
 
 		public float verticalNormalizedPosition

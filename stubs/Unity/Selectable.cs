@@ -4,23 +4,12 @@ using UnityEngine.EventSystems;
 namespace UnityEngine.UI
 {
 	// No transitions are played: the colors are kept, and pointer events change nothing here.
-	public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler
+	public class Selectable : UIBehaviour
 	{
-		ColorBlock m_Colors = DefaultColors();
+		// of the colors only normalColor is read back; it starts white
+		ColorBlock m_Colors = new ColorBlock { normalColor = Color.white };
 		bool m_Interactable = true;
 		Graphic m_TargetGraphic;
-
-		static ColorBlock DefaultColors()
-		{
-			ColorBlock cb = new ColorBlock();
-			cb.normalColor = new Color(1f, 1f, 1f, 1f);
-			cb.highlightedColor = new Color(245f / 255f, 245f / 255f, 245f / 255f, 1f);
-			cb.pressedColor = new Color(200f / 255f, 200f / 255f, 200f / 255f, 1f);
-			cb.disabledColor = new Color(200f / 255f, 200f / 255f, 200f / 255f, 128f / 255f);
-			cb.colorMultiplier = 1f;
-			cb.fadeDuration = 0.1f;
-			return cb;
-		}
 
 		public ColorBlock colors
 		{

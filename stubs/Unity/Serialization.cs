@@ -55,19 +55,11 @@ namespace UnityEngine
 			}
 		}
 
-		static bool HasAttribute(MemberInfo m, string name)
-		{
-			foreach (object a in m.GetCustomAttributes(true))
-				if (a.GetType().Name == name)
-					return true;
-			return false;
-		}
-
 		static bool IsSerialized(FieldInfo f)
 		{
 			if (f.IsNotSerialized)
 				return false;
-			if (!f.IsPublic && !HasAttribute(f, "SerializeField") && !HasAttribute(f, "SerializeFieldAttribute"))
+			if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true))
 				return false;
 			return IsSerializableType(f.FieldType, true);
 		}
@@ -180,7 +172,7 @@ namespace UnityEngine
 				return map.TryGetValue(o, out mapped) ? mapped : o;
 			}
 			Type t = value.GetType();
-			if (t.IsPrimitive || t.IsEnum || value is string || t.IsValueType)
+			if (t.IsValueType || value is string)
 				return value;
 			if (depth >= kMaxDepth)
 				return value;

@@ -1,12 +1,10 @@
 // Stand-in for the Unity engine API (UnityEngine.UI.Text).
 namespace UnityEngine.UI
 {
-	public class Text : MaskableGraphic
+	public class Text : Graphic
 	{
 		string m_Text = "";
-		Font m_Font;
-		int m_FontSize = 14;
-		FontStyle m_FontStyle;
+		readonly int m_FontSize = 14;
 
 		// null is kept as the empty string
 		public virtual string text
@@ -17,20 +15,17 @@ namespace UnityEngine.UI
 
 		public Font font
 		{
-			get { return m_Font; }
-			set { m_Font = value; }
+			get { return null; }
 		}
 
 		public int fontSize
 		{
 			get { return m_FontSize; }
-			set { m_FontSize = value; }
 		}
 
 		public FontStyle fontStyle
 		{
-			get { return m_FontStyle; }
-			set { m_FontStyle = value; }
+			get { return FontStyle.Normal; }
 		}
 	}
 }

@@ -7,12 +7,10 @@ namespace UnityEngine
 	{
 		internal static float s_Time;
 		internal static float s_DeltaTime;
-		internal static float s_UnscaledTime;
 		internal static float s_UnscaledDeltaTime;
 		internal static float s_TimeScale = 1f;
 		internal static float s_FixedDeltaTime = 0.02f;
 		internal static int s_FrameCount;
-		internal static float s_LevelLoadTime;
 		static readonly System.DateTime s_ProcessStart = Process.GetCurrentProcess().StartTime;
 
 		public static float time
@@ -50,12 +48,10 @@ namespace UnityEngine
 		{
 			s_Time = 0f;
 			s_DeltaTime = 0f;
-			s_UnscaledTime = 0f;
 			s_UnscaledDeltaTime = 0f;
 			s_TimeScale = 1f;
 			s_FixedDeltaTime = 0.02f;
 			s_FrameCount = 0;
-			s_LevelLoadTime = 0f;
 		}
 	}
 }

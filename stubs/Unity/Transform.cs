@@ -150,12 +150,10 @@ namespace UnityEngine
 			position = position + rotation * new Vector3(x, y, z);
 		}
 
+		// The code rotates only in Space.Self (about the local axis).
 		public void Rotate(Vector3 axis, float angle, Space relativeTo)
 		{
-			if (relativeTo == Space.Self)
-				m_LocalRotation = m_LocalRotation * Quaternion.AngleAxis(angle, axis);
-			else
-				rotation = Quaternion.AngleAxis(angle, axis) * rotation;
+			m_LocalRotation = m_LocalRotation * Quaternion.AngleAxis(angle, axis);
 		}
 
 		public void LookAt(Vector3 worldPosition, Vector3 worldUp)

@@ -6,22 +6,9 @@ namespace UnityEngine.Events
 	[Serializable]
 	public class UnityEvent : UnityEventBase
 	{
-		public void AddListener(UnityAction call)
-		{
-			m_Calls.Add(call);
-		}
-
-		public void RemoveListener(UnityAction call)
-		{
-			m_Calls.Remove(call);
-		}
-
-		// Listeners added or removed by a listener take effect from the next Invoke.
+		// The code adds no listeners and there are no persistent ones, so there is nothing to call.
 		public void Invoke()
 		{
-			Delegate[] calls = m_Calls.ToArray();
-			for (int i = 0; i < calls.Length; i++)
-				((UnityAction)calls[i])();
 		}
 	}
 }

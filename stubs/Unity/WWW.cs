@@ -23,7 +23,6 @@ namespace UnityEngine
 		int m_ReadyFrame;
 		string m_Error;
 		byte[] m_Bytes = new byte[0];
-		bool m_WantsBundle;
 		AssetBundle m_Bundle;
 		Texture2D m_Texture;
 
@@ -35,13 +34,6 @@ namespace UnityEngine
 		{
 			m_Url = url;
 			Begin(postData, headers);
-		}
-
-		WWW(string url, bool bundle)
-		{
-			m_Url = url;
-			m_WantsBundle = bundle;
-			Begin(null, null);
 		}
 
 		public string url
@@ -105,7 +97,7 @@ namespace UnityEngine
 
 		public static WWW LoadFromCacheOrDownload(string url, int version)
 		{
-			return new WWW(url, true);
+			return new WWW(url);
 		}
 
 		// UTF-8, letters/digits/-_. kept, space as '+', others as %XX

@@ -1,10 +1,7 @@
 // Stand-in for the Unity engine API (UnityEngine.WaitForEndOfFrame).
 namespace UnityEngine
 {
-	public sealed class WaitForEndOfFrame : YieldInstruction
+	public sealed class WaitForEndOfFrame
 	{
-		public WaitForEndOfFrame()
-		{
-		}
 	}
 }

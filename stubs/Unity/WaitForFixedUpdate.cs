@@ -1,10 +1,7 @@
 // Stand-in for the Unity engine API (UnityEngine.WaitForFixedUpdate).
 namespace UnityEngine
 {
-	public sealed class WaitForFixedUpdate : YieldInstruction
+	public sealed class WaitForFixedUpdate
 	{
-		public WaitForFixedUpdate()
-		{
-		}
 	}
 }

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine API (UnityEngine.WaitForSeconds).
 namespace UnityEngine
 {
-	public sealed class WaitForSeconds : YieldInstruction
+	public sealed class WaitForSeconds
 	{
 		internal readonly float m_Seconds;
 

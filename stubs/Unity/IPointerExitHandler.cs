@@ -1,8 +1,0 @@
-// Stand-in for the Unity engine API (UnityEngine.EventSystems.IPointerExitHandler).
-namespace UnityEngine.EventSystems
-{
-	public interface IPointerExitHandler
-	{
-		void OnPointerExit(PointerEventData eventData);
-	}
-}

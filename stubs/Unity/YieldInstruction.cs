@@ -1,7 +1,0 @@
-// Stand-in for the Unity engine API (UnityEngine.YieldInstruction).
-namespace UnityEngine
-{
-	public class YieldInstruction
-	{
-	}
-}
