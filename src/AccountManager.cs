@@ -944,8 +944,11 @@ public class AccountManager : MonoBehaviour {
 			if ( OnAccountNameChanged != null ) {
 				OnAccountNameChanged();
 			}
-			State = AccountManagerState.ACCOUNTMGR_STATE_LOADED;
-			if ( OnAccountLoaded != null ) {
+			if ( State != AccountManagerState.ACCOUNTMGR_STATE_LOADED ) {
+				// A new user's name: the server update loads the account the server made for it.
+				DoServerUpdate();
+			}
+			else if ( OnAccountLoaded != null ) {
 				OnAccountLoaded();
 			}
 		}

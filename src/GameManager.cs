@@ -312,8 +312,6 @@ public class GameManager : ModeManager
 		if (!missionStarted)
 		{
 			missionStarted = true;
-			// Analytics first, so its queued entry goes out with the mission request.
-			Analytics.LogMissionStart(LevelLoader.Level, LevelLoader.Character);
 			if (AccountManager.Instance != null && LevelLoader.Zone != null && LevelLoader.Level != null)
 			{
 				AccountManager.Instance.MissionStart(LevelLoader.Zone, LevelLoader.Level);

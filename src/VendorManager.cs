@@ -258,6 +258,11 @@ public class VendorManager : MonoBehaviour
 	}
 
 	/// <summary>
+	/// Raised when a GetVendorInventory reply has been read.
+	/// </summary>
+	public static event Action OnVendorInventoryReceived;
+
+	/// <summary>
 	/// Fetches one vendor's current state. The reply's "vendors" (the account's form, e.g. the
 	/// whole account) updates only the vendors it names.
 	/// </summary>
@@ -273,6 +278,10 @@ public class VendorManager : MonoBehaviour
 			return;
 		}
 		ReadVendorStates(new JSONObject(request.text, false).GetField("vendors"));
+		if (OnVendorInventoryReceived != null)
+		{
+			OnVendorInventoryReceived();
+		}
 	}
 
 	/// <summary>

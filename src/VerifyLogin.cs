@@ -63,9 +63,27 @@ public static class VerifyLogin
 		}
 	}
 
+	/// <summary>
+	/// Connecting needs a signed-in Google Play player; without one the sign-in failure is shown
+	/// and the name prompt stays open.
+	/// </summary>
 	static void ConnectToPendingAccount()
 	{
+		if (SocialGooglePlay.Instance == null || SocialGooglePlay.Instance.playerInfo == null)
+		{
+			GoogleLoginFailed();
+			return;
+		}
 		ClientRequests.Instance.ConnectDeviceByGoogle(ConnectDeviceCallback, pendingAccountID);
+	}
+
+	static void GoogleLoginFailed()
+	{
+		if (MenuUIManager.Instance != null)
+		{
+			MenuUIManager.Instance.ShowMsgBox(LocalizationManager.Instance.GetLocalizedString("msg_google_login_failed"));
+			Analytics.LogAnalytic("Errors", "Type", "GooglePlayFailed");
+		}
 	}
 
 	/// <summary>
@@ -76,11 +94,7 @@ public static class VerifyLogin
 	{
 		if (ClientRequests.DidRequestError(request, timer, "ConnectDeviceByGoogle"))
 		{
-			if (MenuUIManager.Instance != null)
-			{
-				MenuUIManager.Instance.ShowMsgBox(LocalizationManager.Instance.GetLocalizedString("msg_google_login_failed"));
-				Analytics.LogAnalytic("Errors", "Type", "GooglePlayFailed");
-			}
+			GoogleLoginFailed();
 			return;
 		}
 

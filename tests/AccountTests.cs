@@ -8,7 +8,8 @@ using UnityEngine;
 using Xunit;
 
 // The account jobs: boot and first launch, name, reset, promo code, language, bug report,
-// analytics, push, social logins, Tapjoy, app lifecycle; and the account rules they rest on.
+// analytics, push, social logins, Tapjoy, vendors, the Android build, app lifecycle; and the
+// account rules they rest on.
 public class AccountTests
 {
 	const AccountManager.AccountManagerState Loaded = AccountManager.AccountManagerState.ACCOUNTMGR_STATE_LOADED;
@@ -78,17 +79,20 @@ public class AccountTests
 		Assert.False(settings.ChangeNamePopup.activeSelf);
 	}
 
-	// Job 1: the server can't be reached at boot: the menu waits with a retry box; Retry loads
-	// the account once the server answers again.
+	// Job 1: the server refuses at boot (here at once, as a reply folder without the command
+	// does): the refusal is an error, not a timeout, and the menu waits with a retry box; Retry
+	// loads the account once the server answers again.
 	[Fact]
 	public void BootWithoutTheServerOffersARetryThatLoadsOnceItIsBack()
 	{
 		GameStart.Fresh();
-		ClientRequests.serverUrlSetting = "http://127.0.0.1:" + ClosedPort();
+		ClientRequests.serverUrlSetting = new Uri(EngineHost.PersistentDataPath).AbsoluteUri;
 		LevelLoader.ReLaunch();
 		FillBoxes();
 		GameStart.Until(() => BoxText() != null);
 		Assert.Equal(Text("msg_not_connect_server"), BoxText());
+		Assert.Contains(EngineHost.Log, line => line.Contains("GetServerUpdateCallback encountered an error"));
+		Assert.DoesNotContain(EngineHost.Log, line => line.Contains("timed out"));
 		Assert.True(MenuManager.Instance.waitingBox.gameObject.activeSelf);
 
 		ClientRequests.serverUrlSetting = GameStart.Server.Url;
@@ -120,22 +124,40 @@ public class AccountTests
 	[Fact]
 	public void WithOnlyOldAccountsOfferedTheNamePromptOpensUntilANewAccountLoads()
 	{
-		GameStart.Fresh();
-		string replies = Path.Combine(EngineHost.PersistentDataPath, "replies");
-		Directory.CreateDirectory(replies);
-		File.WriteAllText(Path.Combine(replies, "ServerUpdate"), "{\"AltAccounts\":[{\"UserAccountID\":77,\"UserAccountName\":\"" + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("Old Ace")) + "\"}]}");
-		ClientRequests.serverUrlSetting = new Uri(replies).AbsoluteUri;
-		LevelLoader.ReLaunch();
-		FillBoxes();
-		NamePromptDialogUI prompt = Menu<NamePromptDialogUI>();
-		GameStart.Until(() => Account.State == AccountManager.AccountManagerState.ACCOUNTMGR_STATE_WAITING_FOR_NEW_USER && MenuUIManager.Instance.yesNoBox.gameObject.activeSelf);
-		Assert.True(prompt.IsOpen);
-
-		ClientRequests.serverUrlSetting = GameStart.Server.Url;
+		NamePromptDialogUI prompt = OldAccountOffered();
 		MenuUIManager.Instance.yesNoBox.HandleNoClick();
 		GameStart.Until(() => Account.State == Loaded);
 		Assert.True(Account.TemporaryUser);
 		Assert.False(prompt.IsOpen);
+		Assert.Equal(0, EngineHost.ExceptionCount);
+	}
+
+	// Issue 21: the name entered in the first run's prompt is stored at the server, and the
+	// account the server made for it loads: the menu has that name and a fighter.
+	[Fact]
+	public void TheFirstRunNameEndsInTheMenuWithThatNameAndAFighter()
+	{
+		NamePromptDialogUI prompt = OldAccountOffered();
+		prompt.nameInput.text = "Ace";
+		prompt.ClickOK();
+		GameStart.Until(Settled);
+		Assert.Equal("Ace", Account.AccountName);
+		Assert.False(Account.TemporaryUser);
+		Assert.NotNull(MenuManager.Instance.Player.CurrentCharacter);
+		Assert.False(prompt.IsOpen);
+		Assert.Equal(0, EngineHost.ExceptionCount);
+	}
+
+	// Issue 21: Yes to an old account needs Google Play, which is not signed in: the sign-in
+	// failure is shown, nothing is left waiting, and the name prompt stays open.
+	[Fact]
+	public void YesToAnOldAccountWithoutGooglePlayShowsTheSignInFailure()
+	{
+		NamePromptDialogUI prompt = OldAccountOffered();
+		MenuUIManager.Instance.yesNoBox.HandleYesClick();
+		Assert.Equal(Text("msg_google_login_failed"), BoxText());
+		Assert.False(ClientRequests.Instance.IsWaitingOnResponses());
+		Assert.True(prompt.IsOpen);
 		Assert.Equal(0, EngineHost.ExceptionCount);
 	}
 
@@ -314,6 +336,52 @@ public class AccountTests
 		Assert.Equal(gems, Account.PremiumMoney);
 	}
 
+	// Issue 21: the HUD's free gems → the confirmation → the offer wall's placement is shown
+	// (the Tapjoy stand-in has no content) and the window closes.
+	[Fact]
+	public void FreeGemsShowsTheOfferWallsPlacement()
+	{
+		ToMenu();
+		int before = Tapjoy.TapjoyService.RequestedPlacements.Count;
+		UnityEngine.Object.FindObjectOfType<MenuHUDButtonFuncs>().OpenFreeGemsWindow();
+		Shown<TapJoyConfirmation>().HandleConfirmClick();
+		Assert.Equal(new[] { TapJoyManager.MAIN_MENU_PLACEMENT }, Tapjoy.TapjoyService.RequestedPlacements.Skip(before));
+		Assert.Null(UIStateManager.Instance.PeekWindow("Menu"));
+	}
+
+	// Issue 21: the HUD's vendors → the window lists the vendors; choosing one records the visit,
+	// asks the server for its stock and shows it; a stock line's button buys that slot and the
+	// refresh button restocks, both at the server.
+	[Fact]
+	public void TheVendorWindowListsTheVendorsAndBuysFromOnesStock()
+	{
+		ToMenu();
+		// An open vendor in the account, as the server would give it (its stand-in keeps none).
+		Account.FromJSON(new JSONObject("{\"vendors\":{\"vendor_gunsmith\":{\"openTime\":\"2020-01-01T00:00:00Z\",\"inventory\":[{\"itemId\":3002,\"count\":2,\"useGameMoney\":true}]}}}", false));
+		UnityEngine.Object.FindObjectOfType<MenuHUDButtonFuncs>().OpenVendorSelectWindow();
+		VendorSelectWindow window = Shown<VendorSelectWindow>();
+		Assert.Equal(new[] { "Scrapper", "Gunsmith" }, window.vendorsText.text.TrimEnd().Split('\n'));
+		Assert.Equal(string.Empty, window.stockText.text);
+
+		int before = GameStart.Server.Commands.Count;
+		window.HandleVendorClick(1);
+		Assert.Equal(DateTime.Now.Date, Account.LastVisitToParticularVendor("vendor_gunsmith").Date);
+		LootItem item = InventoryManager.GetItemById(3002).LootItem;
+		Assert.Equal(Text(item.nameKey, item.name) + " x2", window.stockText.text.TrimEnd());
+		window.HandleBuyClick(0);
+		window.HandleRefreshClick();
+		GameStart.Until(() => Account.GetInventoryQuantityByItemId(3002) == 1 && !ClientRequests.Instance.IsWaitingOnResponses());
+		Assert.Equal(new[] { "GetVendorInventory", "PurchaseItemFromVendor", "RefreshVendor" }, GameStart.Server.Commands.Skip(before).Where(c => c.Contains("Vendor")));
+	}
+
+	// Issue 21: the game is an Android build: Settings shows the Google Play button.
+	[Fact]
+	public void TheAndroidBuildShowsTheGooglePlayButton()
+	{
+		ToMenu();
+		Assert.True(Settings().googlePlayButton.gameObject.activeSelf);
+	}
+
 	// Job 45: a short absence keeps the game; more than 30 minutes away relaunches it on resume.
 	[Fact]
 	public void ResumingAfterMoreThanHalfAnHourRelaunches()
@@ -461,13 +529,23 @@ public class AccountTests
 		return UnityEngine.Object.FindObjectOfType<MenuCurrencyIndicatorMgr>();
 	}
 
-	static int ClosedPort()
+	// A new device whose ServerUpdate finds no account but offers an old one (a reply folder):
+	// the account waits for a new user with the name prompt and the yes/no box open; the server
+	// stand-in answers what follows.
+	static NamePromptDialogUI OldAccountOffered()
 	{
-		System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-		probe.Start();
-		int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
-		probe.Stop();
-		return port;
+		GameStart.Fresh();
+		string replies = Path.Combine(EngineHost.PersistentDataPath, "replies");
+		Directory.CreateDirectory(replies);
+		File.WriteAllText(Path.Combine(replies, "ServerUpdate"), "{\"AltAccounts\":[{\"UserAccountID\":77,\"UserAccountName\":\"" + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("Old Ace")) + "\"}]}");
+		ClientRequests.serverUrlSetting = new Uri(replies).AbsoluteUri;
+		LevelLoader.ReLaunch();
+		FillBoxes();
+		NamePromptDialogUI prompt = Menu<NamePromptDialogUI>();
+		GameStart.Until(() => Account.State == AccountManager.AccountManagerState.ACCOUNTMGR_STATE_WAITING_FOR_NEW_USER && MenuUIManager.Instance.yesNoBox.gameObject.activeSelf);
+		Assert.True(prompt.IsOpen);
+		ClientRequests.serverUrlSetting = GameStart.Server.Url;
+		return prompt;
 	}
 
 	// The message boxes of the Menu scene get their text labels, so their message can be read,

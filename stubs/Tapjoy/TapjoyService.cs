@@ -1,5 +1,6 @@
 // Stand-in for the Tapjoy ad and offer-wall service: no ads, no offers, no earnings.
 using System;
+using System.Collections.Generic;
 
 namespace Tapjoy
 {
@@ -19,10 +20,16 @@ namespace Tapjoy
 		}
 
 		/// <summary>
-		/// No content is ever available, so nothing is shown.
+		/// The placements asked for, in order.
+		/// </summary>
+		public static readonly List<string> RequestedPlacements = new List<string>();
+
+		/// <summary>
+		/// No content is ever available, so nothing is shown; the request is kept.
 		/// </summary>
 		public static void ShowPlacement(string placementName)
 		{
+			RequestedPlacements.Add(placementName);
 		}
 	}
 }

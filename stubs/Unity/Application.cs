@@ -1,4 +1,6 @@
 // Stand-in for the Unity engine API (UnityEngine.Application).
+using System.Globalization;
+
 namespace UnityEngine
 {
 	public static class Application
@@ -22,14 +24,22 @@ namespace UnityEngine
 			get { return false; }
 		}
 
+		// The game is an Android build.
 		public static RuntimePlatform platform
 		{
-			get { return RuntimePlatform.LinuxPlayer; }
+			get { return RuntimePlatform.Android; }
 		}
 
+		// The machine's language setting (LANG, LC_MESSAGES, LC_ALL, as .NET reads it into the UI
+		// culture); English when it names none of the SystemLanguage values.
 		public static SystemLanguage systemLanguage
 		{
-			get { return SystemLanguage.English; }
+			get
+			{
+				CultureInfo culture = CultureInfo.CurrentUICulture;
+				SystemLanguage language;
+				return System.Enum.TryParse((culture.IsNeutralCulture ? culture : culture.Parent).EnglishName, out language) ? language : SystemLanguage.English;
+			}
 		}
 
 		public static string persistentDataPath

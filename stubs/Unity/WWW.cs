@@ -56,10 +56,10 @@ namespace UnityEngine
 			get { return m_Done ? 1f : 0f; }
 		}
 
-		// null while in flight and on success; the failure otherwise (e.g. "404 Not Found")
+		// null until isDone and on success; the failure otherwise (e.g. "404 Not Found")
 		public string error
 		{
-			get { return m_Done ? m_Error : null; }
+			get { return isDone ? m_Error : null; }
 		}
 
 		public string text
