@@ -382,6 +382,21 @@ public class AccountTests
 		Assert.True(Settings().googlePlayButton.gameObject.activeSelf);
 	}
 
+	// Issue 21: a completed mission's start is logged once.
+	[Fact]
+	public void ACompletedMissionLogsItsStartOnce()
+	{
+		ToMenu();
+		int starts = DeltaDNA.DDNA.Instance.RecordedEvents.Count(e => e.Name == "missionStart");
+		LevelDetails level = LevelLoader.GetLevelDetailsByKey("city0");
+		LevelLoader.LoadLevel(LevelLoader.GetZoneDetailsFromLevel(level), level, CharacterManager.Instance.SelectedCharacter);
+		GameStart.Until(() => GameManager.Instance != null && GameManager.Instance.CurrentGameState == GameManager.GameState.RUNNING);
+		Checkpoint checkpoint = UnityEngine.Object.FindObjectOfType<Checkpoint>();
+		typeof(Checkpoint).GetMethod("OnTriggerEnter", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(checkpoint, new object[] { GameManager.Instance.Player.GetComponent<Collider>() });
+		Assert.Equal(GameManager.GameState.MISSION_COMPLETE, GameManager.Instance.CurrentGameState);
+		Assert.Equal(starts + 1, DeltaDNA.DDNA.Instance.RecordedEvents.Count(e => e.Name == "missionStart"));
+	}
+
 	// Job 45: a short absence keeps the game; more than 30 minutes away relaunches it on resume.
 	[Fact]
 	public void ResumingAfterMoreThanHalfAnHourRelaunches()
