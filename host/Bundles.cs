@@ -21,6 +21,7 @@ namespace Host
 			{ "SuperJet", EquipableType.JETPACK },
 			{ "LightPlating", EquipableType.ARMOR },
 			{ "AnnouncerVoice", EquipableType.ANNOUNCER_VOICE_PACK },
+			{ "ArcadeVoice", EquipableType.ANNOUNCER_VOICE_PACK },
 			{ "ScrapDrone", EquipableType.PET },
 		};
 
@@ -32,6 +33,7 @@ namespace Host
 			{ "SuperJet", new[] { typeof(EquipableJaltaria), typeof(StatItemJaltaria), typeof(StatWeaponJaltaria), typeof(JetPackSuper) } },
 			{ "LightPlating", new[] { typeof(EquipableJaltaria), typeof(StatItemJaltaria) } },
 			{ "AnnouncerVoice", new[] { typeof(SoundPackEquipable), typeof(StatItemJaltaria) } },
+			{ "ArcadeVoice", new[] { typeof(SoundPackEquipable), typeof(StatItemJaltaria) } },
 			{ "ScrapDrone", new[] { typeof(EquipableJaltaria), typeof(StatItemJaltaria), typeof(PetController) } },
 			{ "ScoutT1", new[] { typeof(Animator) } },
 			{ "ScoutT2", new[] { typeof(Animator) } },

@@ -91,7 +91,7 @@ public class DataTests
 
 		LevelLoader.ZoneDetails city = LevelLoader.GetZoneDetails("City");
 		Assert.True(StaticDataManager.IsDataLoaded("LevelDb"));
-		Assert.Equal(5, city.levels.Count);
+		Assert.Equal(9, city.levels.Count);
 		LevelDetails city2 = LevelLoader.GetLevelDetailsByKey("city2");
 		Assert.Equal("city1", city2.prereqKey);
 		Assert.Equal(2, city2.botStats["Brute"]);
