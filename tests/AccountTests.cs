@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -85,11 +86,7 @@ public class AccountTests
 	[Fact]
 	public void BootWithoutTheServerOffersARetryThatLoadsOnceItIsBack()
 	{
-		GameStart.Fresh();
-		ClientRequests.serverUrlSetting = new Uri(EngineHost.PersistentDataPath).AbsoluteUri;
-		LevelLoader.ReLaunch();
-		FillBoxes();
-		GameStart.Until(() => BoxText() != null);
+		BootRefused();
 		Assert.Equal(Text("msg_not_connect_server"), BoxText());
 		Assert.Contains(EngineHost.Log, line => line.Contains("GetServerUpdateCallback encountered an error"));
 		Assert.DoesNotContain(EngineHost.Log, line => line.Contains("timed out"));
@@ -221,6 +218,23 @@ public class AccountTests
 
 		LocalizationManager.Instance.SetCultureFromLanguage((SystemLanguage)6); // Chinese, which has no culture of its own here
 		Assert.Equal("en-US", LocalizationManager.Instance.CurrentCulture.Name);
+	}
+
+	// Issue 21: the machine's language set to French starts the game in French, where the data
+	// has it: the boot's retry box speaks French.
+	[Fact]
+	public void TheGameStartsInTheMachinesLanguage()
+	{
+		CultureInfo machine = CultureInfo.CurrentUICulture;
+		CultureInfo.CurrentUICulture = new CultureInfo("fr-FR");
+		try {
+			BootRefused();
+			Assert.Equal("fr-FR", LocalizationManager.Instance.CurrentCulture.Name);
+			Assert.Equal("Connexion au serveur impossible. Vérifiez votre connexion et réessayez.", BoxText());
+		}
+		finally {
+			CultureInfo.CurrentUICulture = machine;
+		}
 	}
 
 	// Job 36: Settings → report a bug: both fields are required; then the report goes out and
@@ -382,18 +396,20 @@ public class AccountTests
 		Assert.True(Settings().googlePlayButton.gameObject.activeSelf);
 	}
 
-	// Issue 21: a completed mission's start is logged once.
+	// Issue 21: on the Android build a city20 completion unlocks its achievement at Play Games;
+	// the mission's start is logged once.
 	[Fact]
-	public void ACompletedMissionLogsItsStartOnce()
+	public void ACity20CompletionUnlocksItsAchievement()
 	{
 		ToMenu();
 		int starts = DeltaDNA.DDNA.Instance.RecordedEvents.Count(e => e.Name == "missionStart");
-		LevelDetails level = LevelLoader.GetLevelDetailsByKey("city0");
+		LevelDetails level = LevelLoader.GetLevelDetailsByKey("city20");
 		LevelLoader.LoadLevel(LevelLoader.GetZoneDetailsFromLevel(level), level, CharacterManager.Instance.SelectedCharacter);
 		GameStart.Until(() => GameManager.Instance != null && GameManager.Instance.CurrentGameState == GameManager.GameState.RUNNING);
 		Checkpoint checkpoint = UnityEngine.Object.FindObjectOfType<Checkpoint>();
 		typeof(Checkpoint).GetMethod("OnTriggerEnter", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(checkpoint, new object[] { GameManager.Instance.Player.GetComponent<Collider>() });
 		Assert.Equal(GameManager.GameState.MISSION_COMPLETE, GameManager.Instance.CurrentGameState);
+		Assert.Contains("ACHIEVEMENT_ID_CITY_NORMAL", Prime31.PlayGameServices.UnlockedAchievements);
 		Assert.Equal(starts + 1, DeltaDNA.DDNA.Instance.RecordedEvents.Count(e => e.Name == "missionStart"));
 	}
 
@@ -542,6 +558,17 @@ public class AccountTests
 	static MenuCurrencyIndicatorMgr Hud()
 	{
 		return UnityEngine.Object.FindObjectOfType<MenuCurrencyIndicatorMgr>();
+	}
+
+	// A new device whose server refuses at once (a reply folder without the command), until the
+	// menu's retry box is up.
+	static void BootRefused()
+	{
+		GameStart.Fresh();
+		ClientRequests.serverUrlSetting = new Uri(EngineHost.PersistentDataPath).AbsoluteUri;
+		LevelLoader.ReLaunch();
+		FillBoxes();
+		GameStart.Until(() => BoxText() != null);
 	}
 
 	// A new device whose ServerUpdate finds no account but offers an old one (a reply folder):
