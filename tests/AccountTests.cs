@@ -165,20 +165,28 @@ public class AccountTests
 		Assert.Equal(gems, Account.PremiumMoney);
 	}
 
-	// Job 33: Settings → redeem code: the server's account is applied and the received items
-	// window opens with what came in.
+	// Job 33: Settings → redeem code: a code the server doesn't know is refused ("bad_promocode");
+	// its own code adds its items, which the received items window shows.
 	[Fact]
-	public void PromoCodeOpensTheReceivedItemsWindow()
+	public void PromoCodeAddsItsItemsAndAnUnknownOneIsRefused()
 	{
 		ToMenu();
-		int before = GameStart.Server.Commands.Count;
 		SettingsPageUI settings = Settings();
 		settings.HandleShowRedeemCode();
 		settings.newUserNameInput.text = "SPRING";
 		settings.HandleChangeUsernameClick();
+		GameStart.Until(() => BoxText() != null);
+		Assert.Equal(Text("bad_promocode", "Sorry, that code is not valid."), BoxText());
+		MenuUIManager.Instance.msgBox.HandleOKClick();
+
+		int gems = Account.PremiumMoney;
+		settings.HandleShowRedeemCode();
+		settings.newUserNameInput.text = "WELCOME";
+		settings.HandleChangeUsernameClick();
 		GameStart.Until(() => UIStateManager.Instance.PeekWindow("Menu").windowKey == "ReceivedItem");
-		Assert.Contains("PromoCode", GameStart.Server.Commands.Skip(before));
-		Assert.Equal("{}", UIStateManager.Instance.GetCurrentUIState("Menu")["RIPItems"]);
+		Assert.Equal(JsonUtils.DictToJSON(Account.LastLootChestResults).ToString(), UIStateManager.Instance.GetCurrentUIState("Menu")["RIPItems"]);
+		Assert.Equal(gems + Account.LastLootChestResults[1501], Account.PremiumMoney);
+		Assert.Equal(Account.LastLootChestResults[3001], Account.GetInventoryQuantityByItemId(3001));
 		Assert.False(settings.ChangeNamePopup.activeSelf);
 	}
 

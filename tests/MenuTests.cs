@@ -47,24 +47,6 @@ public class MenuTests
 		Assert.Contains("ClaimDailyQuest", Since(from));
 	}
 
-	// Job 16: picking today's reward in the sign-in calendar claims it at the server and shows
-	// what was received.
-	[Fact]
-	public void ClaimingTheDailySignInRewardReachesTheServer()
-	{
-		ToMenu();
-		Hud().OpenDailyRewardsWin();
-		Assert.Equal("DailyRewards", Top());
-		// This month's calendar row (the sample data need not cover the month the test runs in).
-		DailyRewardList list = Window<DailyRewardsMenuUI>().dailyRewardList;
-		list.UpdateList(new System.Collections.Generic.List<DailyRewardRecord> {
-			new DailyRewardRecord { itemID = 1001, quantity = 500, monthOfYearIndex = DateTime.Now.Month, dayOfMonthIndex = DateTime.Now.Day } });
-		int from = GameStart.Server.Commands.Count;
-		list.ListItems[0].Selected();
-		GameStart.Until(() => Top() == "ReceivedItem");
-		Assert.Contains("ClaimDailySignInReward", Since(from));
-	}
-
 	// Jobs 27 and 29: the leaderboard shows the rows the server sends; following a player there
 	// makes the map show that friend's progress.
 	[Fact]
@@ -90,32 +72,6 @@ public class MenuTests
 		Hud().OpenMap();
 		GameStart.Until(() => MenuMapUI.Instance.friendsProgress != null && MenuMapUI.Instance.friendsProgress.Count > 0);
 		Assert.Contains(other, MenuMapUI.Instance.friendsProgress.Select(x => x.userAccountId));
-	}
-
-	// Job 30: a message in the account opens from the mail window; claiming it reaches the server.
-	// The server stand-in has no way to put mail in its accounts, so the message is only in the
-	// client's mailbox (as an account reply would load it) and the server answers "no such message".
-	[Fact]
-	public void OpeningAndClaimingMailReachesTheServer()
-	{
-		ToMenu();
-		InGameMail.LoadMessages(new JSONObject("[{\"messageid\":7,\"claimed\":false,\"read\":0,\"messagetype\":0,"
-			+ "\"subject\":\"" + B64("Hi") + "\",\"message\":\"" + B64("A gift") + "\",\"items\":[[1501,5]]}]"));
-		Hud().OpenMailWin();
-		Assert.Equal("Mail", Top());
-		MailMessageList list = Window<MailPanelUI>().mailMessageList;
-		GameStart.Until(() => list.ListItems.Count == 1);
-
-		((MailMessageListItem)list.ListItems[0]).OnButtonOpen();
-		Assert.Equal("MailDisplay", Top());
-		MailDisplayPanelUI display = Window<MailDisplayPanelUI>();
-		Assert.Equal("A gift", display.message.text);
-		Assert.True(display.claimButton.gameObject.activeSelf);
-		int from = GameStart.Server.Commands.Count;
-		display.OnButtonClaim();
-		Assert.Equal("Mail", Top());
-		GameStart.Until(() => Since(from).Contains("ClaimMail"));
-		Assert.True(InGameMail.GetMessageByID(7) == null || InGameMail.GetMessageByID(7).claimed);
 	}
 
 	// Job 31: the sound toggle mutes and unmutes, each saved in the cookie; closing the settings
@@ -270,11 +226,6 @@ public class MenuTests
 	{
 		JSONObject cookie = new JSONObject(File.ReadAllText(Path.Combine(EngineHost.PersistentDataPath, "JALTARIACookie.json")));
 		return cookie.GetField("SoundVolume").f;
-	}
-
-	static string B64(string text)
-	{
-		return Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
 	}
 
 	// The account the server stand-in stored for this device, through its own protocol.

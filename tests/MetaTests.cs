@@ -9,7 +9,8 @@ using UnityEngine;
 using Xunit;
 
 // The meta jobs (loot chests, crafting, equipping, fighters, item store, gems, gold, stamina,
-// vendors) from the menu, and the rules they rest on. Pets are in PetTests.
+// vendors, quests, sign-in rewards, mail) from the menu, each read back in the account the
+// server's reply leaves on the device; and the rules they rest on. Pets are in PetTests.
 public class MetaTests
 {
 	static AccountManager Account { get { return AccountManager.Instance; } }
@@ -29,52 +30,68 @@ public class MetaTests
 		Assert.False(Crafter.CanCraftRecipe(blaster, Account.Inventory, Account.GameMoney));
 	}
 
-	// Job 17: the loot chest window's panel opens a chest: OpenLootChest reaches the server, the
-	// reply (account JSON) is applied and the received items window opens with what came in (the
-	// stand-in rolls no loot). A chest refused inside the reply shows the refusal's text and
-	// changes nothing; a failed request shows "msg_failed_open_chest".
+	// Job 17: the loot chest window's panel opens a chest from its stock: the server rolls the
+	// chest's table, the received items window shows what came in, the account holds it and the
+	// chest has one fewer in stock. Bought chests cost their price; once the coins run short the
+	// server's refusal shows its text and changes nothing.
 	[Fact]
-	public void OpeningALootChestShowsWhatCameInOrWhyNot()
+	public void OpeningALootChestAddsItsLootAndBuyingOneCostsItsPrice()
 	{
 		ToMenu();
 		ChestPanel();
 		Hud().OpenLootChestWin();
 		LootChestPanelBase panel = Shown<LootChestMenuUI>().lootChestPanels[0];
-		int sent = Sent("OpenLootChest");
 		EngineHost.RunFrames(1);
 		panel.HandleOpenButtonClick();
-		GameStart.Until(() => UIStateManager.Instance.PeekWindow("Menu").windowKey == "ReceivedItem");
-		Assert.Equal(sent + 1, Sent("OpenLootChest"));
-		Assert.Equal("{}", UIStateManager.Instance.GetCurrentUIState("Menu")["RIPItems"]);
-		Assert.False(MenuManager.Instance.waitingBox.gameObject.activeSelf);
+		GameStart.Until(() => Top() == "ReceivedItem");
+		Assert.NotEmpty(Account.LastLootChestResults);
+		Assert.Equal(JsonUtils.DictToJSON(Account.LastLootChestResults).ToString(), Received());
+		foreach (KeyValuePair<int, int> item in Account.LastLootChestResults) {
+			Assert.Equal(item.Value, Account.GetInventoryQuantityByItemId(item.Key));
+		}
+		LootChestRecord chest = LootChest.GetLootChestByName("chest_basic");
+		Assert.Equal(chest.restockCount - 1, Account.LootChests[chest.name].inStockCount);
 
 		int gold = Account.GameMoney;
-		Replies("BuyLootChest", "{\"lootchesterrorcode\":\"chest_out_of_stock\",\"gamemoney\":5}");
-		LootChest.BuyLootChest(LootChest.GetLootChestByName("chest_premium"));
+		for (int i = 0; i < gold / chest.cost; i++) {
+			LootChest.BuyLootChest(chest);
+			Idle();
+		}
+		Assert.Equal(gold % chest.cost, Account.GameMoney);
+		LootChest.BuyLootChest(chest);
 		GameStart.Until(() => BoxText() != null);
-		Assert.Equal("ERROR TEXT NOT FOUND", BoxText());
-		Assert.Equal(gold, Account.GameMoney);
-
-		MenuUIManager.Instance.msgBox.HandleOKClick();
-		LootChest.OpenLootChest(LootChest.GetLootChestByName("chest_basic"));
-		GameStart.Until(() => BoxText() != null);
-		Assert.Equal(Text("msg_failed_open_chest"), BoxText());
+		Assert.Equal(Text("loot_error_notenoughgold", "ERROR TEXT NOT FOUND"), BoxText());
+		Assert.Equal(gold % chest.cost, Account.GameMoney);
 	}
 
-	// Job 18: with the crafting window open, the recipe panel's Craft (Crafter.CraftRecipe) sends
-	// CraftRecipe, and on the reply the received items window shows the recipe's products times
-	// the count.
+	// Job 18: with the crafting window open, Craft (Crafter.CraftRecipe) spends the recipe's
+	// components and coins times the count at the server and adds the products, which the
+	// received items window shows; too few components are refused ("msg_crafting_failed"). The
+	// starting equipment is held, so crafting takes none of it.
 	[Fact]
-	public void CraftingFromTheCraftingWindowShowsTheProducts()
+	public void CraftingSpendsTheComponentsAndCoinsAndAddsTheProducts()
 	{
 		ToMenu();
+		Welcome();
 		Hud().OpenCraftingWin();
 		Shown<MenuCraftingUI>();
-		int sent = Sent("CraftRecipe");
-		Crafter.CraftRecipe(Crafter.GetRecipeByID("rcp_blaster"), 2);
-		GameStart.Until(() => UIStateManager.Instance.PeekWindow("Menu").windowKey == "ReceivedItem");
-		Assert.Equal(sent + 1, Sent("CraftRecipe"));
-		Assert.Equal("{\"2001\":2}", UIStateManager.Instance.GetCurrentUIState("Menu")["RIPItems"]);
+		RecipeRecord cell = Crafter.GetRecipeByID("rcp_power_cell"); // 50 coins, 3001 x2 → 3002
+		HashSet<StatItemJaltaria> unequipped;
+		HashSet<CharacterJaltaria> from;
+		Assert.False(Crafter.CraftingWillConsumeEquippedItem(cell, 2, out unequipped, out from));
+		int gold = Account.GameMoney, scrap = Account.GetInventoryQuantityByItemId(3001);
+		Crafter.CraftRecipe(cell, scrap / 2 + 1);
+		GameStart.Until(() => BoxText() != null);
+		Assert.Equal(Text("msg_crafting_failed", string.Empty), BoxText());
+		Assert.Equal(scrap, Account.GetInventoryQuantityByItemId(3001));
+		MenuUIManager.Instance.msgBox.HandleOKClick();
+
+		Crafter.CraftRecipe(cell, 2);
+		GameStart.Until(() => Top() == "ReceivedItem");
+		Assert.Equal("{\"3002\":2}", Received());
+		Assert.Equal(scrap - 4, Account.GetInventoryQuantityByItemId(3001));
+		Assert.Equal(2, Account.GetInventoryQuantityByItemId(3002));
+		Assert.Equal(gold - 2 * cell.cost, Account.GameMoney);
 	}
 
 	// Job 19: an item equipped to the fighter reaches the server when the equip window closes;
@@ -101,55 +118,74 @@ public class MetaTests
 		Assert.Equal(400001, (int)StoredUser()["globalequipped"][0]);
 	}
 
-	// Job 20: in the fighters window, a tier the cards and gold pay for is unlocked and sent
-	// (CharacterTierUnlocked; the server's account comes back with it); an XP booster is spent
-	// through its popup (ConsumeItem) and the level-up window follows the reply.
+	// Job 20: in the fighters window a tier is unlocked at the server, which charges its cards and
+	// coins; one the server finds unpaid shows "msg_lost_con_failed_tier". An XP booster spent
+	// through its popup (ConsumeItem) gives the fighter its XP and levels, and the level-up
+	// window follows the reply.
 	[Fact]
-	public void AFightersTierIsUnlockedAndAnXPBoosterSpentThroughTheServer()
+	public void AFightersTierCostsItsCardsAndCoinsAndAnXPBoosterGivesItsXP()
 	{
 		ToMenu();
+		Welcome();
+		ClientRequests.Instance.BuyGameMoney(Apply, 1);
+		Idle();
 		Hud().OpenCharactersWindow();
 		MenuCryoPanelUI fighters = Shown<MenuCryoPanelUI>();
 		CharacterJaltaria fighter = CharacterManager.Instance.SelectedCharacter;
-		Hold(fighter.Meta.characterCardItemId, fighter.Meta.GetUnlockRequirement(1));
-		Account.GameMoney = fighter.Meta.GetUnlockCost(1);
+		int cards = Account.GetInventoryQuantityByItemId(fighter.Meta.characterCardItemId), gold = Account.GameMoney;
 		fighters.OnSelectedTierChanged(1);
 		Idle();
 		Assert.Equal(1, CharacterManager.Instance.SelectedCharacter.UnlockedTier);
-		Assert.Equal(1, (int)StoredUser()["characters"][fighter.Meta.id.ToString()]["unlockedtier"]);
+		Assert.Equal(cards - fighter.Meta.GetUnlockRequirement(1), Account.GetInventoryQuantityByItemId(fighter.Meta.characterCardItemId));
+		Assert.Equal(gold - fighter.Meta.GetUnlockCost(1), Account.GameMoney);
 
-		int sent = Sent("ConsumeItem");
-		Hold(15001, 1);
+		Hold(fighter.Meta.characterCardItemId, fighter.Meta.GetUnlockRequirement(2)); // the device alone believes it can pay
+		Account.GameMoney = fighter.Meta.GetUnlockCost(2);
+		fighters.OnSelectedTierChanged(2);
+		GameStart.Until(() => BoxText() != null);
+		Assert.Equal(Text("msg_lost_con_failed_tier"), BoxText());
+		MenuUIManager.Instance.msgBox.HandleOKClick();
+
+		int xp = fighter.XP, level = fighter.Level, boosters = Account.GetInventoryQuantityByItemId(15001);
 		TextOf(Resources.Load<ConsumeXPWindow>("Windows/ConsumeXPWindow").consumeQTY);
 		fighters.OnUseXPBoosterClick();
 		Shown<ConsumeXPWindow>().OnClickConfirm();
-		GameStart.Until(() => UIStateManager.Instance.PeekWindow("Menu").windowKey == "CharacterLevelUpInfo");
-		Assert.Equal(sent + 1, Sent("ConsumeItem"));
+		GameStart.Until(() => Top() == "CharacterLevelUpInfo");
+		fighter = CharacterManager.Instance.SelectedCharacter;
+		Assert.Equal(xp + Crafter.GetRecipeByID("rcp_xp_booster").products[1], fighter.XP);
+		Assert.True(fighter.Level > level);
+		Assert.Equal(boosters - 1, Account.GetInventoryQuantityByItemId(15001));
+		Assert.Equal(1, fighter.UnlockedTier);
 	}
 
-	// Job 22: the store buys an item (here with gems) and sells one back; the server's reply sets
-	// the money and inventory, and the store tells its listeners of the purchase.
+	// Job 22: the store buys an item at its price in the money chosen (the Blaster in gems) and
+	// sells one back for its sellPrice; the server's reply sets the money and inventory, and the
+	// store tells its listeners of the purchase. An item without a price in that money is refused
+	// ("msg_lost_con_failed_item_purchase").
 	[Fact]
-	public void TheStoreBuysAndSellsThroughTheServersReply()
+	public void TheStoreBuysAndSellsAtTheItemsPrices()
 	{
 		ToMenu();
 		StatItemJaltaria blaster = InventoryManager.GetItemById(2001);
 		List<StatItemJaltaria> bought = new List<StatItemJaltaria>();
 		StoreManager.Instance.OnItemPurchased += bought.Add;
-		int gems = Account.PremiumMoney;
+		int gems = Account.PremiumMoney, gold = Account.GameMoney;
 		StoreManager.Instance.PurchaseItem(blaster, false);
 		Idle();
 		Assert.Equal(new[] { blaster }, bought);
 		Assert.Equal(1, Account.GetInventoryQuantityByItemId(2001));
-		Assert.True(Account.PremiumMoney < gems);
-		Assert.Equal((int)StoredUser()["premiummoney"], Account.PremiumMoney);
+		Assert.Equal(gems - blaster.premiumPrice.IntValue, Account.PremiumMoney);
 
-		int gold = Account.GameMoney;
 		StoreManager.Instance.SellItem(blaster, 1);
 		Idle();
 		Assert.Equal(0, Account.GetInventoryQuantityByItemId(2001));
-		Assert.True(Account.GameMoney > gold);
-		Assert.Equal((int)StoredUser()["gamemoney"], Account.GameMoney);
+		Assert.Equal(gold + blaster.sellPrice.IntValue, Account.GameMoney);
+
+		StoreManager.Instance.PurchaseItem(InventoryManager.GetItemById(3001), false);
+		GameStart.Until(() => BoxText() != null);
+		Assert.Equal(Text("msg_lost_con_failed_item_purchase"), BoxText());
+		Assert.Equal(gems - blaster.premiumPrice.IntValue, Account.PremiumMoney);
+		Assert.Equal(0, Account.GetInventoryQuantityByItemId(3001));
 	}
 
 	// Job 23: the billing service knows no product (it answers unpaid), so the gem store's pack
@@ -209,36 +245,123 @@ public class MetaTests
 		Assert.True(Account.PremiumMoney < gems);
 	}
 
-	// Job 26: opening the vendors window from the HUD marks the vendors screen visited; an open
-	// vendor (the account's "vendors") counts as new until it is visited. Its stock is bought
-	// (PurchaseItemFromVendor), fetched (GetVendorInventory) and restocked (RefreshVendor) through
-	// the server; the bought item and the money come from the reply.
+	// Job 26: a new account's vendors (its "vendors", made by the server) are open and new until
+	// visited; opening the vendors window marks the screen visited. A stock slot is bought
+	// (PurchaseItemFromVendor): its count of the item for its price, and the slot is sold out, so
+	// buying it again is refused ("msg_lost_con_failed_item_purchase"); RefreshVendor restocks.
 	[Fact]
-	public void AVendorIsVisitedAndItsStockBoughtThroughTheServer()
+	public void AVendorsStockSlotIsBoughtOnceAndRestocked()
 	{
 		ToMenu();
 		int visits = 0;
 		Account.OnVendorsScreenVisited += () => visits++;
+		Assert.True(VendorManager.Instance.NewVendorAvailable());
 		Hud().OpenVendorSelectWindow();
 		Assert.Equal(1, visits);
-
-		Account.FromJSON(new JSONObject("{\"vendors\":{\"vendor_scrapper\":{\"openTime\":\"2020-01-01T00:00:00Z\","
-			+ "\"inventory\":[{\"itemId\":3002,\"count\":1,\"price\":100,\"useGameMoney\":true}]}}}", false));
-		Assert.True(VendorManager.Instance.NewVendorAvailable());
-		Account.VisitedParticularVendor("vendor_scrapper");
+		foreach (VendorManager.VendorInstance vendor in VendorManager.GetVendorsAsList()) {
+			Account.VisitedParticularVendor(vendor.vendorID);
+		}
 		Assert.False(VendorManager.Instance.NewVendorAvailable());
 
-		int bought = Sent("PurchaseItemFromVendor"), fetched = Sent("GetVendorInventory"), refreshed = Sent("RefreshVendor");
-		VendorManager.Instance.PurchaseItemFromVendor("vendor_scrapper", 0);
+		List<VendorManager.VendorItem> stock = VendorManager.GetVendorById("vendor_scrapper").inventory;
+		int slot = stock.FindIndex(x => Price(x) <= (x.useGameMoney ? Account.GameMoney : Account.PremiumMoney));
+		VendorManager.VendorItem item = stock[slot];
+		int money = item.useGameMoney ? Account.GameMoney : Account.PremiumMoney, held = Account.GetInventoryQuantityByItemId(item.itemId);
+		VendorManager.Instance.PurchaseItemFromVendor("vendor_scrapper", slot);
 		Idle();
-		Assert.Equal(bought + 1, Sent("PurchaseItemFromVendor"));
-		Assert.Equal(1, Account.GetInventoryQuantityByItemId(3002));
-		Assert.Equal((int)StoredUser()["gamemoney"], Account.GameMoney);
-		VendorManager.Instance.RequestVendorInventory("vendor_scrapper");
+		Assert.Equal(held + item.count, Account.GetInventoryQuantityByItemId(item.itemId));
+		Assert.Equal(money - Price(item), item.useGameMoney ? Account.GameMoney : Account.PremiumMoney);
+		Assert.True(VendorManager.GetVendorById("vendor_scrapper").inventory[slot].purchased);
+
+		VendorManager.Instance.PurchaseItemFromVendor("vendor_scrapper", slot);
+		GameStart.Until(() => BoxText() != null);
+		Assert.Equal(Text("msg_lost_con_failed_item_purchase"), BoxText());
+		int fetched = Sent("GetVendorInventory");
 		VendorManager.Instance.RefreshVendor("vendor_scrapper");
+		VendorManager.Instance.RequestVendorInventory("vendor_scrapper");
 		Idle();
 		Assert.Equal(fetched + 1, Sent("GetVendorInventory"));
-		Assert.Equal(refreshed + 1, Sent("RefreshVendor"));
+		Assert.DoesNotContain(VendorManager.GetVendorById("vendor_scrapper").inventory, x => x.purchased);
+	}
+
+	// Job 15: a daily quest claimed from the quests window: the server adds its rewards and sets
+	// its bit of the daily quest mask, so it leaves the list, and the received items window shows
+	// the rewards. An achievement claimed adds its rewards and is kept as claimed.
+	[Fact]
+	public void ClaimingAQuestOrAnAchievementAddsItsRewardsOnce()
+	{
+		ToMenu();
+		Hud().OpenQuestWin();
+		DailyQuests.BaseQuest quest = DailyQuests.GetCurrentActiveQuests().First(q => q.HowManyRewardsOfType(DailyQuests.MoneyItemID) > 0);
+		int gold = Account.GameMoney;
+		quest.ClaimQuest();
+		GameStart.Until(() => !DailyQuests.IsWaitingOnServerClaim);
+		Idle();
+		Assert.Equal(gold + quest.HowManyRewardsOfType(DailyQuests.MoneyItemID), Account.GameMoney);
+		Assert.DoesNotContain(quest, DailyQuests.GetCurrentActiveQuests());
+		Assert.Equal("{\"1001\":" + quest.HowManyRewardsOfType(DailyQuests.MoneyItemID) + "}", Received());
+
+		DailyQuests.BaseQuest achievement = DailyQuests.GetCurrentActiveAchievements().First(a => a.HowManyRewardsOfType(DailyQuests.PremiumItemID) > 0);
+		int gems = Account.PremiumMoney, claimed = Account.Achievements.Count;
+		achievement.ClaimQuest();
+		GameStart.Until(() => !DailyQuests.IsWaitingOnServerClaim);
+		Idle();
+		Assert.Equal(gems + achievement.HowManyRewardsOfType(DailyQuests.PremiumItemID), Account.PremiumMoney);
+		Assert.Equal(claimed + 1, Account.Achievements.Count);
+		Assert.DoesNotContain(achievement, DailyQuests.GetCurrentActiveAchievements());
+	}
+
+	// Job 16: the sign-in calendar claims the day it offers (this month's first sign-in is day
+	// 1): the server adds the day's reward and counts the sign-in. Another day is refused
+	// ("loot_error_wrongday"), and so is a second claim the same day ("loot_error_alreadyclaimed").
+	[Fact]
+	public void TheSignInCalendarGivesTheOfferedDaysRewardOnceADay()
+	{
+		ToMenu();
+		Hud().OpenDailyRewardsWin();
+		DailyRewardList list = Shown<DailyRewardsMenuUI>().dailyRewardList;
+		GameStart.Until(() => list.ListItems.Count > 1);
+		list.ListItems[1].Selected();
+		GameStart.Until(() => BoxText() != null);
+		Assert.Equal(Text("loot_error_wrongday", "ERROR TEXT NOT FOUND"), BoxText());
+		MenuUIManager.Instance.msgBox.HandleOKClick();
+
+		DailyRewardRecord day1 = ((DailyRewardListItem)list.ListItems[0]).Item;
+		int held = Account.GetInventoryQuantityByItemId(day1.itemID);
+		list.ListItems[0].Selected();
+		GameStart.Until(() => Top() == "ReceivedItem");
+		Assert.Equal(held + day1.quantity, Account.GetInventoryQuantityByItemId(day1.itemID));
+		Assert.Equal(1, Account.DailyRewardIndex);
+		Assert.False(Account.IsDailyRewardAvailable);
+
+		DailyRewardManager.ClaimDailyReward(((DailyRewardListItem)list.ListItems[1]).Item);
+		GameStart.Until(() => BoxText() != null);
+		Assert.Equal(Text("loot_error_alreadyclaimed", "ERROR TEXT NOT FOUND"), BoxText());
+		Assert.Equal(held + day1.quantity, Account.GetInventoryQuantityByItemId(day1.itemID));
+	}
+
+	// Job 30: a new account holds the stand-in's welcome mail; the message with an attachment
+	// opens from the mail window and is claimed: the server adds its items and keeps it claimed.
+	[Fact]
+	public void TheWelcomeMailsAttachmentIsClaimedIntoTheAccount()
+	{
+		ToMenu();
+		Hud().OpenMailWin();
+		MailMessageList list = Shown<MailPanelUI>().mailMessageList;
+		GameStart.Until(() => list.ListItems.Count > 1);
+		MailMessageListItem gift = list.ListItems.Cast<MailMessageListItem>().First(x => x.mailMessage.attachments.Count > 0);
+		List<KeyValuePair<int, int>> items = gift.mailMessage.attachments;
+		int[] held = items.Select(x => Account.GetInventoryQuantityByItemId(x.Key)).ToArray();
+		gift.OnButtonOpen();
+		MailDisplayPanelUI display = Shown<MailDisplayPanelUI>();
+		Assert.Equal(InGameMail.GetMailMessageTextString(gift.mailMessage), display.message.text);
+		Assert.True(display.claimButton.gameObject.activeSelf);
+		display.OnButtonClaim();
+		Idle();
+		for (int i = 0; i < items.Count; i++) {
+			Assert.Equal(held[i] + items[i].Value, Account.GetInventoryQuantityByItemId(items[i].Key));
+		}
+		Assert.True(InGameMail.GetMessageByID(gift.mailMessage.messageID).claimed);
 	}
 
 	// The crafting rules: CanCraftRecipe checks one level and the gold (cost times count);
@@ -358,9 +481,41 @@ public class MetaTests
 		return box.gameObject.activeSelf ? box.msgText.text : null;
 	}
 
-	static string Text(string key)
+	static string Text(string key, string fallback = "")
 	{
-		return LocalizationManager.Instance.GetLocalizedString(key);
+		return LocalizationManager.Instance.GetLocalizedString(key, fallback);
+	}
+
+	static string Top()
+	{
+		return UIStateManager.Instance.PeekWindow("Menu").windowKey;
+	}
+
+	// The items the received items window was given.
+	static string Received()
+	{
+		return UIStateManager.Instance.GetCurrentUIState("Menu")["RIPItems"];
+	}
+
+	// A server reply's account applied on the device.
+	static void Apply(WWW reply, float timer)
+	{
+		Account.FromJSON(new JSONObject(reply.text, false));
+	}
+
+	// The stand-in's promo code redeemed, as Settings does: 20 gems, 5 scrap, 2 XP boosters and
+	// 20 Scout disks.
+	static void Welcome()
+	{
+		ClientRequests.Instance.RedeemPromoCode("WELCOME", Apply);
+		Idle();
+	}
+
+	// A vendor stock slot's price: its count at the item's price in its money.
+	static int Price(VendorManager.VendorItem slot)
+	{
+		StatItemJaltaria item = InventoryManager.GetItemById(slot.itemId);
+		return slot.count * (slot.useGameMoney ? item.gamePrice.IntValue : item.premiumPrice.IntValue);
 	}
 
 	// The window the Menu scene's factory has built.
@@ -417,16 +572,6 @@ public class MetaTests
 			Host.Placeholders.Fill(go, true);
 		}
 		return prefab.lootChestPanels[0];
-	}
-
-	// From now on the client's requests read their replies from files (the command's name) of a
-	// new folder; the one given is written.
-	static void Replies(string command, string reply)
-	{
-		string folder = Path.Combine(EngineHost.PersistentDataPath, "replies");
-		Directory.CreateDirectory(folder);
-		File.WriteAllText(Path.Combine(folder, command), reply);
-		ClientRequests.serverUrlSetting = new Uri(folder).AbsoluteUri;
 	}
 	#endregion
 }

@@ -22,24 +22,21 @@ namespace GameServer
 		public string GoogleId;
 		public string ZenlefenId;
 		public string ZenlefenPasswordHash;
+		public readonly HashSet<string> PromoCodes = new HashSet<string>();
 
-		/// <summary>Each fighter's default equipment by tier (CharacterDb t1DefEquipped .. t3DefEquipped).</summary>
-		public static readonly Dictionary<int, JsonArray[]> DefaultEquipped = new Dictionary<int, JsonArray[]>();
-
-		public Account(long id, int startingCharacterId)
+		public Account(long id)
 		{
 			Id = id;
-			User = NewUser(id, Json.ToBase64(TemporaryNamePrefix + id), startingCharacterId);
 		}
 
 		/// <summary>
-		/// A starting account: one fighter with its first tier unlocked, starting money and full
-		/// stamina, nothing owned or played yet.
+		/// A starting account: one fighter with its first tier unlocked and its default equipment,
+		/// starting money and full stamina, nothing played yet.
 		/// </summary>
-		public static JsonObject NewUser(long id, string nameBase64, int startingCharacterId)
+		public static JsonObject NewUser(long id, string nameBase64, int startingCharacterId, JsonArray equipped)
 		{
 			JsonObject characters = new JsonObject();
-			characters[startingCharacterId.ToString()] = Character(startingCharacterId, 0);
+			characters[startingCharacterId.ToString()] = Character(startingCharacterId, 0, equipped);
 			return new JsonObject
 			{
 				["UserAccountID"] = id,
@@ -60,26 +57,16 @@ namespace GameServer
 			};
 		}
 
-		public static JsonObject Character(int characterId, int unlockedTier)
+		public static JsonObject Character(int characterId, int unlockedTier, JsonArray equipped)
 		{
 			return new JsonObject
 			{
 				["xp"] = 0,
 				["selectedtier"] = unlockedTier,
 				["unlockedtier"] = unlockedTier,
-				["equipped"] = DefaultEquipment(characterId, unlockedTier),
+				["equipped"] = equipped,
 				["characterid"] = characterId,
 			};
-		}
-
-		static JsonArray DefaultEquipment(int characterId, int tier)
-		{
-			JsonArray[] byTier;
-			if (DefaultEquipped.TryGetValue(characterId, out byTier) && tier >= 0 && tier < byTier.Length && byTier[tier] != null)
-			{
-				return (JsonArray)byTier[tier].DeepClone();
-			}
-			return new JsonArray();
 		}
 
 		public string Name

@@ -1,6 +1,7 @@
 // Plain stand-in for the game's server: the accounts it has made, and an answer to each command.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -8,11 +9,11 @@ using System.Text.Json.Nodes;
 namespace GameServer
 {
 	/// <summary>
-	/// Keeps the accounts it makes (in memory) and answers each command ClientRequests sends, from
-	/// the stored account and the request. What the game's own server decided by its rules (loot
-	/// rolls, crafting, rewards, promo codes, what an item does) is not rebuilt: those commands
-	/// answer the account as it stands. Real-money purchases always answer unpaid. An unknown
-	/// command answers 404.
+	/// Keeps the accounts it makes (in memory) and answers each command ClientRequests sends: it
+	/// does to the stored account what the client reads the reply for, computed from the request
+	/// and the client's own data tables (Tables), and refuses what the account can't pay or hold
+	/// with the answer the client has a text for. No rule the client doesn't show is added.
+	/// Real-money purchases always answer unpaid. An unknown command answers 404.
 	/// </summary>
 	public sealed class CommandHandler
 	{
@@ -24,25 +25,28 @@ namespace GameServer
 		const int MissionRestockGems = 50;       // LevelDetails.GetRestockCost
 		const int RelayResetGems = 200;          // RelayRestockGemsCost
 		const int RenameGems = 250;              // UpdateUserNameGemsCost (free for a temporary user)
-		const int ReviveGems = 10;
-		const int ItemGameMoney = 100;
-		const int ItemGems = 10;
-		const int ItemSellGameMoney = 10;
+		static readonly int[] ReviveGems = { 10, 20, 40 }; // GameManager.payToReviveGemCosts, by revives so far
+		const int VendorSlots = 3;
 
 		readonly Dictionary<long, Account> accounts = new Dictionary<long, Account>();
 		readonly Dictionary<string, long> devices = new Dictionary<string, long>();
 		readonly Dictionary<string, Func<Request, Account, (int, JsonNode)>> commands;
 		readonly JsonObject dataVersions;
 		readonly string resources;
-		readonly int startingCharacterId;
+		readonly Tables tables;
+		readonly JsonObject standIn; // StandInData.json: the promo code and the new account's mail
 		long nextAccountId = 1;
 
-		/// <param name="resources">The folder of the data files GetStaticDataFiles serves.</param>
-		public CommandHandler(JsonObject dataVersions, int startingCharacterId, string resources)
+		/// <param name="resources">The data files the client reads (and GetStaticDataFiles serves).</param>
+		public CommandHandler(JsonObject dataVersions, string resources)
 		{
 			this.dataVersions = dataVersions;
 			this.resources = resources;
-			this.startingCharacterId = startingCharacterId;
+			tables = new Tables(resources);
+			using (Stream data = typeof(CommandHandler).Assembly.GetManifestResourceStream("StandInData.json"))
+			{
+				standIn = JsonNode.Parse(data).AsObject();
+			}
 			commands = new Dictionary<string, Func<Request, Account, (int, JsonNode)>>
 			{
 				["ServerUpdate"] = ServerUpdate,
@@ -56,16 +60,16 @@ namespace GameServer
 				["UpdateTutorialStatus"] = UpdateTutorialStatus,
 				["UpdateMissionStatus"] = UpdateMissionStatus,
 				["UpdateUserName"] = UpdateUserName,
-				["PayToRevive"] = (r, a) => Spend(a, "premiummoney", ReviveGems) ? AnswerAccount(r, a) : Error(400, "not enough gems"),
+				["PayToRevive"] = (r, a) => Spend(a, "premiummoney", ReviveGems[Math.Clamp(Json.Int(r.Field("reviveCount"), 0), 0, ReviveGems.Length - 1)]) ? AnswerAccount(r, a) : Error(400, "not enough gems"),
 				["BuyStamina"] = BuyStamina,
 				["BuyGameMoney"] = BuyGameMoney,
 				["BuyMissionStock"] = BuyMissionStock,
 				["BuyRelayReset"] = BuyRelayReset,
 				["PurchaseItem"] = PurchaseItem,
-				["PurchaseItemFromVendor"] = PurchaseItem,
+				["PurchaseItemFromVendor"] = PurchaseItemFromVendor,
 				["SellItem"] = SellItem,
-				["RefreshVendor"] = AnswerAccount,
-				["GetVendorInventory"] = AnswerAccount,
+				["RefreshVendor"] = RefreshVendor,
+				["GetVendorInventory"] = GetVendorInventory,
 				["ConfirmIAP"] = (r, a) => Error(402, "not paid"),
 				["ReceiptVerify"] = (r, a) => Error(402, "not paid"),
 				["ClientTapjoy"] = (r, a) => Ok(new JsonObject { ["currency"] = 0 }),
@@ -75,14 +79,14 @@ namespace GameServer
 				["SendAnalytics"] = AnswerEmpty,
 				["ClaimMail"] = ClaimMail,
 				["MarkMailRead"] = MarkMailRead,
-				["ClaimAchievement"] = ClaimAchievement,
-				["ClaimDailyQuest"] = AnswerAccount,
-				["CraftRecipe"] = AnswerAccount,
-				["ConsumeItem"] = AnswerAccount,
-				["OpenLootChest"] = AnswerNothingReceived,
-				["BuyLootChest"] = AnswerNothingReceived,
-				["ClaimDailySignInReward"] = AnswerNothingReceived,
-				["PromoCode"] = AnswerNothingReceived,
+				["ClaimAchievement"] = (r, a) => ClaimQuest(r, a, r.Header("achievementKey") ?? string.Empty),
+				["ClaimDailyQuest"] = (r, a) => ClaimQuest(r, a, r.HeaderInt("QuestID", -1).ToString()),
+				["CraftRecipe"] = CraftRecipe,
+				["ConsumeItem"] = ConsumeItem,
+				["OpenLootChest"] = (r, a) => LootChest(r, a, false),
+				["BuyLootChest"] = (r, a) => LootChest(r, a, true),
+				["ClaimDailySignInReward"] = ClaimDailySignInReward,
+				["PromoCode"] = PromoCode,
 				["FindFriendByName"] = FindFriendByName,
 				["AddFriendByUserID"] = (r, a) => ChangeFriend(r, a, true),
 				["RemoveFriendByUserID"] = (r, a) => ChangeFriend(r, a, false),
@@ -148,7 +152,8 @@ namespace GameServer
 			{
 				return accounts[id];
 			}
-			account = new Account(nextAccountId++, startingCharacterId);
+			account = new Account(nextAccountId++);
+			account.User = NewUser(account.Id, Json.ToBase64(Account.TemporaryNamePrefix + account.Id));
 			accounts.Add(account.Id, account);
 			devices[device] = account.Id;
 			return account;
@@ -175,12 +180,10 @@ namespace GameServer
 			return Ok(AccountJson(account));
 		}
 
-		// The account, with an empty list of items received.
-		(int, JsonNode) AnswerNothingReceived(Request request, Account account)
+		// A refusal the client shows by its localisation key (LootChest, DailyRewardManager).
+		static (int, JsonNode) ChestError(string key)
 		{
-			JsonObject json = AccountJson(account);
-			json["lastlootchestresults"] = new JsonObject();
-			return Ok(json);
+			return Ok(new JsonObject { ["lootchesterrorcode"] = key });
 		}
 
 		/// <summary>The account as the client reads it, with the server time and the current rank.</summary>
@@ -238,12 +241,169 @@ namespace GameServer
 				account.SetInt("selectedchar", id);
 			}
 		}
+
+		/// <summary>
+		/// Adds an item as the client counts it (by its InventoryDb type): XP to the fighter named
+		/// (else the selected one), coins, gems and energy to their balances, anything else to the
+		/// inventory. received, when given, lists it as lastlootchestresults does.
+		/// </summary>
+		void Grant(Account account, int itemId, int count, int characterId, JsonObject received)
+		{
+			switch (tables.ItemType(itemId))
+			{
+				case "XP":
+					JsonObject character = account.GetObject("characters")[characterId.ToString()] as JsonObject ?? account.SelectedCharacter();
+					character["xp"] = Json.Int(character["xp"], 0) + count;
+					break;
+				case "MONEY":
+					account.SetInt("gamemoney", account.GetInt("gamemoney") + count);
+					break;
+				case "PREMIUM":
+					account.SetInt("premiummoney", account.GetInt("premiummoney") + count);
+					break;
+				case "STAMINA":
+					account.User["stamina"] = Touch(account) + count;
+					break;
+				default:
+					AddItems(account, itemId, count);
+					break;
+			}
+			if (received != null)
+			{
+				received[itemId.ToString()] = Json.Int(received[itemId.ToString()], 0) + count;
+			}
+		}
+
+		// Each [itemId, count] pair granted; the list of what came in (lastlootchestresults).
+		JsonObject GrantAll(Account account, IEnumerable<(int, int)> items, int characterId)
+		{
+			JsonObject received = new JsonObject();
+			foreach ((int id, int count) in items)
+			{
+				Grant(account, id, count, characterId, received);
+			}
+			account.User["lastlootchestresults"] = received.DeepClone();
+			return received;
+		}
+
+		static IEnumerable<(int, int)> Pairs(JsonNode pairs)
+		{
+			return (pairs as JsonArray ?? new JsonArray()).OfType<JsonArray>().Where(x => x.Count >= 2).Select(x => (Json.Int(x[0], 0), Json.Int(x[1], 0)));
+		}
+
+		/// <summary>
+		/// The energy the client shows (AccountManager.Stamina: the stored amount recharged since
+		/// lastlogindate, up to StaminaMax), stored with the time now; a new day (as the client
+		/// counts it from lastlogindate) clears the daily quest mask, as the client does.
+		/// </summary>
+		double Touch(Account account)
+		{
+			DateTime now = DateTime.UtcNow, last = Time(account.User["lastlogindate"]);
+			double stamina = Json.Number(account.User["stamina"], 0);
+			double max = Json.Number(Json.Get(tables.Constants, "StaminaMax"), 100);
+			double recharge = (now - last).TotalSeconds / (60 * Json.Number(Json.Get(tables.Constants, "StaminaRechargeIntervalMinutes"), 10));
+			if (stamina <= max && recharge > 0)
+			{
+				stamina = Math.Min(max, stamina + recharge);
+			}
+			if (NewInterval(now, last, 24 * 60 * 60))
+			{
+				account.User["dailyquestmask"] = 0;
+			}
+			account.User["stamina"] = stamina;
+			account.User["lastlogindate"] = Json.TimeText(now);
+			return stamina;
+		}
+
+		static DateTime Time(JsonNode node)
+		{
+			DateTime time;
+			return DateTime.TryParse(Json.Str(node), CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out time) ? time : DateTime.MinValue;
+		}
+
+		/// <summary>AccountManager.TimeStampIsInNewInterval: test falls in a later interval, counted from the client's epoch, than last.</summary>
+		static bool NewInterval(DateTime test, DateTime last, double seconds)
+		{
+			DateTime epoch = new DateTime(1970, 1, 1, 8, 0, 0, DateTimeKind.Utc);
+			return (long)(test - epoch).TotalSeconds / (long)seconds > (long)(last - epoch).TotalSeconds / (long)seconds;
+		}
+
+		// A time-divisor design constant as the client applies it to a chest's or reward's delays.
+		double TimeMod(string divisor)
+		{
+			double value = Json.Number(Json.Get(tables.Constants, divisor), 1);
+			return value == 0 ? 1 : 1 / value;
+		}
+
+		/// <summary>
+		/// A starting account (Account.NewUser) and what the server gives it: the loot seed, the
+		/// fighter's default equipment held in the inventory, the vendors' stock, and the mail of
+		/// the stand-in's data.
+		/// </summary>
+		JsonObject NewUser(long id, string nameBase64)
+		{
+			JsonObject user = Account.NewUser(id, nameBase64, tables.StartingCharacterId, DefaultEquipment(tables.StartingCharacterId, 0));
+			Account account = new Account(id) { User = user };
+			Rng rng = new Rng(null);
+			Hold(account, (JsonArray)account.SelectedCharacter()["equipped"]);
+			JsonObject vendors = account.GetObject("vendors");
+			foreach (string vendor in tables.Vendors)
+			{
+				vendors[vendor] = new JsonObject { ["openTime"] = Json.TimeText(DateTime.UtcNow), ["inventory"] = VendorStock(rng) };
+			}
+			user["seed"] = rng.Seed();
+			JsonObject messages = account.GetObject("messages");
+			foreach (JsonObject mail in (standIn["mail"] as JsonArray).OfType<JsonObject>())
+			{
+				int messageId = messages.Count + 1;
+				messages[messageId.ToString()] = new JsonObject
+				{
+					["messageid"] = messageId,
+					["claimed"] = false,
+					["read"] = 0,
+					["messagetype"] = 0,
+					["sentdate"] = Json.TimeText(DateTime.UtcNow),
+					["subject"] = Json.ToBase64(Json.Str(mail["subject"])),
+					["message"] = Json.ToBase64(Json.Str(mail["message"])),
+					["items"] = (mail["items"] ?? new JsonArray()).DeepClone(),
+				};
+			}
+			return user;
+		}
+
+		// CharacterDb's t1DefEquipped .. t3DefEquipped.
+		JsonArray DefaultEquipment(int characterId, int tier)
+		{
+			return (tables.CharacterTier(characterId, "t", "DefEquipped", tier)?.DeepClone() as JsonArray) ?? new JsonArray();
+		}
+
+		// One of each equipped item the account doesn't hold yet (not the hidden ones, which the
+		// client keeps out of the inventory), so equipping and crafting find them held.
+		void Hold(Account account, JsonArray equipped)
+		{
+			foreach (int id in equipped.Select(x => Json.Int(x, 0)).Where(x => x != 0 && tables.ItemType(x) != null && tables.ItemType(x) != "ITEM_HIDDEN"))
+			{
+				if (Json.Int(account.GetObject("inventory")[id.ToString()], 0) < 1)
+				{
+					AddItems(account, id, 1);
+				}
+			}
+		}
+
+		// A rolled number of the account's loot seed; the seed moves on.
+		T WithRng<T>(Account account, Func<Rng, T> roll)
+		{
+			Rng rng = new Rng(account.User["seed"] as JsonArray);
+			T result = roll(rng);
+			account.User["seed"] = rng.Seed();
+			return result;
+		}
 		#endregion
 
 		#region Account
 		(int, JsonNode) ServerUpdate(Request request, Account account)
 		{
-			account.User["lastlogindate"] = Json.TimeText(DateTime.UtcNow);
+			Touch(account);
 			return Ok(new JsonObject
 			{
 				["User"] = AccountJson(account),
@@ -289,8 +449,9 @@ namespace GameServer
 		// Back to a starting account, keeping its id and name.
 		(int, JsonNode) ResetAccount(Request request, Account account)
 		{
-			account.User = Account.NewUser(account.Id, Json.Str(account.User["UserAccountName"]), startingCharacterId);
+			account.User = NewUser(account.Id, Json.Str(account.User["UserAccountName"]));
 			account.Ghosts.Clear();
+			account.PromoCodes.Clear();
 			return AnswerAccount(request, account);
 		}
 
@@ -324,7 +485,8 @@ namespace GameServer
 			{
 				return Error(400, "no character");
 			}
-			JsonObject character = Account.Character(request.CharacterId, Json.Int(Json.Get(sent, "UnlockedTier"), -1));
+			int tier = Json.Int(Json.Get(sent, "UnlockedTier"), -1);
+			JsonObject character = Account.Character(request.CharacterId, tier, DefaultEquipment(request.CharacterId, tier));
 			character["xp"] = Json.Int(Json.Get(sent, "XP"), 0);
 			character["selectedtier"] = Json.Int(Json.Get(sent, "SelectedTier"), 0);
 			JsonArray equipped = Json.Get(sent, "equipped") as JsonArray;
@@ -348,21 +510,44 @@ namespace GameServer
 			return AnswerAccount(request, account);
 		}
 
+		/// <summary>
+		/// The tier's cards and coins (CharacterDb) are charged; the fighter's equipment takes the
+		/// tier's defaults where it holds hidden or unknown items, as CharacterJaltaria.UnlockTier does.
+		/// </summary>
 		(int, JsonNode) CharacterTierUnlocked(Request request, Account account)
 		{
 			int tier = Json.Int(request.Field("tier"), -1);
-			if (request.CharacterId < 0 || tier < 0)
+			if (request.CharacterId < 0 || tier < 0 || !tables.Characters.ContainsKey(request.CharacterId))
 			{
 				return Error(400, "no character or tier");
 			}
 			JsonObject characters = account.GetObject("characters");
-			JsonObject character = characters[request.CharacterId.ToString()] as JsonObject;
-			if (character == null)
+			JsonObject character = characters[request.CharacterId.ToString()] as JsonObject ?? Account.Character(request.CharacterId, -1, new JsonArray());
+			if (tier > Json.Int(character["unlockedtier"], -1))
 			{
-				character = Account.Character(request.CharacterId, tier);
+				int cardItem = Json.Int(Json.Get(tables.Characters[request.CharacterId], "charCardItemId"), -1);
+				int cards = Json.Int(tables.CharacterTier(request.CharacterId, "t", "UnlockReq", tier), 0);
+				int coins = Json.Int(tables.CharacterTier(request.CharacterId, "t", "UnlockCost", tier), 0);
+				if (Json.Int(account.GetObject("inventory")[cardItem.ToString()], 0) < cards || !Spend(account, "gamemoney", coins))
+				{
+					return Error(400, "not enough cards or coins");
+				}
+				AddItems(account, cardItem, -cards);
+				JsonArray equipped = DefaultEquipment(request.CharacterId, tier);
+				JsonArray current = character["equipped"] as JsonArray ?? new JsonArray();
+				for (int i = 0; i < equipped.Count && i < current.Count; i++)
+				{
+					string type = tables.ItemType(Json.Int(current[i], 0));
+					if (type != null && type != "ITEM_HIDDEN")
+					{
+						equipped[i] = current[i].DeepClone();
+					}
+				}
+				character["equipped"] = equipped;
+				character["unlockedtier"] = tier;
 				characters[request.CharacterId.ToString()] = character;
+				Hold(account, equipped);
 			}
-			character["unlockedtier"] = tier;
 			StoreSelections(request, account);
 			return AnswerAccount(request, account);
 		}
@@ -379,50 +564,126 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// On "complete" the sent score stats are kept under levels (keyed by level key, the form
-		/// AccountManager.UnpackLevelScores reads), with the ghost, unless a better score is stored.
+		/// "start" charges the level's staminaCost. "complete" replays the loot rolls sent (table
+		/// id, combo count) from the account's seed, as the client rolled them, and grants the loot
+		/// (XP to the fighter who played); keeps the sent score stats under levels (keyed by level
+		/// key, the form AccountManager.UnpackLevelScores reads) with the ghost unless a better
+		/// score is stored; counts the completion for the day (LastCompleted, DailyCount); and for
+		/// a relay level adds the leg to today's relaymode.
 		/// </summary>
 		(int, JsonNode) UpdateMissionStatus(Request request, Account account)
 		{
 			JsonObject mission = request.Field("mission") as JsonObject;
 			string status = Json.Str(Json.Get(mission, "MissionStatus"));
+			string levelKey = Json.Str(Json.Get(mission, "LevelKey")) ?? string.Empty;
 			StoreSelections(request, account);
+			JsonObject levelRow;
+			tables.Levels.TryGetValue(levelKey, out levelRow);
+			if (status == "start")
+			{
+				double stamina = Touch(account);
+				int cost = Json.Int(Json.Get(levelRow, "staminaCost"), 0);
+				if (stamina < cost)
+				{
+					return Error(400, "not enough stamina");
+				}
+				account.User["stamina"] = stamina - cost;
+			}
 			JsonObject levels = request.Field("levels") as JsonObject;
 			if (status == "complete" && levels != null)
 			{
+				int fighter = account.GetInt("selectedchar");
+				List<(int, int)> loot = WithRng(account, rng =>
+				{
+					List<(int, int)> rolled = new List<(int, int)>();
+					foreach ((int table, int combo) in Pairs(request.Field("rolls")))
+					{
+						tables.Loot.Roll(table, combo, 0, rng, rolled);
+					}
+					return rolled;
+				});
+				foreach ((int id, int count) in loot)
+				{
+					Grant(account, id, count, fighter, null);
+				}
 				foreach (var level in levels)
 				{
-					JsonObject stats = Json.Get(level.Value as JsonObject, "scoreStats") as JsonObject;
-					if (stats == null || Json.Int(Json.Get(stats, "Score"), -1) < account.LevelScore(level.Key))
+					Complete(account, level.Key, level.Value as JsonObject);
+				}
+				if (Json.Str(Json.Get(levelRow, "type")) == "RELAY")
+				{
+					JsonArray legs = new JsonArray(((account.User["relaymode"] as JsonArray) ?? new JsonArray()).Where(x => !NewInterval(DateTime.UtcNow, Time(Json.Get(x as JsonObject, "LastPlayedTime")), 24 * 60 * 60)).Select(x => x.DeepClone()).ToArray());
+					legs.Add(new JsonObject
 					{
-						continue;
-					}
-					JsonObject stored = stats.DeepClone().AsObject();
-					stored["LevelKey"] = level.Key;
-					account.GetObject("levels")[level.Key] = stored;
-					string ghost = Json.Str(Json.Get(level.Value as JsonObject, "ghostData"));
-					if (!string.IsNullOrEmpty(ghost))
-					{
-						account.Ghosts[level.Key] = ghost;
-					}
+						["CharacterType"] = fighter,
+						["LevelKey"] = levelKey,
+						["Score"] = Json.Int(Json.Get(Json.Get(levels[levelKey] as JsonObject, "scoreStats") as JsonObject, "Score"), 0),
+						["LastPlayedTime"] = Json.TimeText(DateTime.UtcNow),
+						["RelayModeID"] = tables.Relays.FindIndex(x => x.Contains(levelKey)),
+					});
+					account.User["relaymode"] = legs;
 				}
 			}
 			return AnswerAccount(request, account);
 		}
 
-		(int, JsonNode) ClaimAchievement(Request request, Account account)
+		// A completion: the score stats kept when not below the stored score; counted for the day.
+		void Complete(Account account, string levelKey, JsonObject sent)
 		{
-			string key = request.Header("achievementKey");
-			JsonArray achievements = account.User["achievements"] as JsonArray;
-			if (achievements == null)
+			JsonObject stats = Json.Get(sent, "scoreStats") as JsonObject;
+			if (stats == null)
 			{
-				achievements = new JsonArray();
+				return;
+			}
+			JsonObject levels = account.GetObject("levels");
+			JsonObject stored = levels[levelKey] as JsonObject;
+			DateTime last = Time(Json.Get(stored, "LastCompleted"));
+			int today = last != DateTime.MinValue && !NewInterval(DateTime.UtcNow, last, 24 * 60 * 60) ? Json.Int(Json.Get(stored, "DailyCount"), 0) : 0;
+			if (Json.Int(Json.Get(stats, "Score"), -1) >= account.LevelScore(levelKey))
+			{
+				stored = stats.DeepClone().AsObject();
+				stored["LevelKey"] = levelKey;
+				levels[levelKey] = stored;
+				string ghost = Json.Str(Json.Get(sent, "ghostData"));
+				if (!string.IsNullOrEmpty(ghost))
+				{
+					account.Ghosts[levelKey] = ghost;
+				}
+			}
+			foreach (string key in stored.Select(x => x.Key).Where(x => x.Equals("LastCompleted", StringComparison.OrdinalIgnoreCase) || x.Equals("DailyCount", StringComparison.OrdinalIgnoreCase)).ToList())
+			{
+				stored.Remove(key);
+			}
+			stored["LastCompleted"] = Json.TimeText(DateTime.UtcNow);
+			stored["DailyCount"] = today + 1;
+		}
+
+		// A daily quest (by its id; its dailyquestmask bit) or an achievement (by its key): its rewards, once.
+		(int, JsonNode) ClaimQuest(Request request, Account account, string quest)
+		{
+			string rewards;
+			if (!tables.QuestRewards.TryGetValue(quest, out rewards))
+			{
+				return Error(404, "no such quest");
+			}
+			JsonArray achievements = account.User["achievements"] as JsonArray ?? new JsonArray();
+			ulong mask = (ulong)Json.Number(account.User["dailyquestmask"], 0);
+			int questId;
+			bool daily = int.TryParse(quest, out questId);
+			if (daily ? (mask & (1UL << questId)) != 0 : achievements.Any(x => Json.Str(x) == quest))
+			{
+				return Error(400, "already claimed");
+			}
+			if (daily)
+			{
+				account.User["dailyquestmask"] = mask | (1UL << questId);
+			}
+			else
+			{
+				achievements.Add(quest);
 				account.User["achievements"] = achievements;
 			}
-			if (!string.IsNullOrEmpty(key) && !achievements.Any(x => Json.Str(x) == key))
-			{
-				achievements.Add(key);
-			}
+			GrantAll(account, tables.Rewards(rewards), account.GetInt("selectedchar"));
 			return AnswerAccount(request, account);
 		}
 		#endregion
@@ -466,13 +727,9 @@ namespace GameServer
 				message["claimed"] = true;
 				message["claimeddate"] = Json.TimeText(DateTime.UtcNow);
 				message["read"] = Math.Max(1, Json.Int(Json.Get(message, "read"), 0));
-				JsonArray items = Json.Get(message, "items") as JsonArray;
-				if (items != null)
+				foreach ((int id, int count) in Pairs(Json.Get(message, "items")))
 				{
-					foreach (JsonArray pair in items.OfType<JsonArray>().Where(x => x.Count >= 2))
-					{
-						AddItems(account, Json.Int(pair[0], 0), Json.Int(pair[1], 0));
-					}
+					Grant(account, id, count, account.GetInt("selectedchar"), null);
 				}
 			}
 			return AnswerAccount(request, account);
@@ -486,7 +743,7 @@ namespace GameServer
 			{
 				return Error(400, "not enough gems");
 			}
-			account.User["stamina"] = Json.Number(account.User["stamina"], 0) + StaminaBought;
+			account.User["stamina"] = Touch(account) + StaminaBought;
 			return AnswerAccount(request, account);
 		}
 
@@ -538,23 +795,22 @@ namespace GameServer
 			return AnswerAccount(request, account);
 		}
 
-		// One of the item, at a flat price in gold or gems.
+		// One of the item at its price in the money asked (InventoryStatsDb gamePrice or
+		// premiumPrice); refused when it has none or the account can't pay it.
 		(int, JsonNode) PurchaseItem(Request request, Account account)
 		{
 			int itemId = Json.Int(request.Field("itemId"), -1);
 			bool useGameMoney = Json.Int(request.Field("useGameMoney"), 0) != 0;
-			if (itemId < 0)
+			int price = tables.Stat(itemId, useGameMoney ? "gamePrice" : "premiumPrice");
+			if (price <= 0 || !Spend(account, useGameMoney ? "gamemoney" : "premiummoney", price))
 			{
-				return Error(400, "no itemId");
+				return Error(400, "not for sale or not enough money");
 			}
-			if (!(useGameMoney ? Spend(account, "gamemoney", ItemGameMoney) : Spend(account, "premiummoney", ItemGems)))
-			{
-				return Error(400, "not enough money");
-			}
-			AddItems(account, itemId, 1);
+			Grant(account, itemId, 1, account.GetInt("selectedchar"), null);
 			return AnswerAccount(request, account);
 		}
 
+		// The items held, for their sellPrice each.
 		(int, JsonNode) SellItem(Request request, Account account)
 		{
 			int itemId = Json.Int(request.Field("itemId"), -1);
@@ -564,7 +820,207 @@ namespace GameServer
 				return Error(400, "not enough items");
 			}
 			AddItems(account, itemId, -count);
-			account.SetInt("gamemoney", account.GetInt("gamemoney") + count * ItemSellGameMoney);
+			account.SetInt("gamemoney", account.GetInt("gamemoney") + count * tables.Stat(itemId, "sellPrice"));
+			return AnswerAccount(request, account);
+		}
+
+		/// <summary>
+		/// A vendor's stock: slots of items that have a price (InventoryStatsDb), one to three of
+		/// each at the item's price times the count, in coins when the item has a coin price.
+		/// </summary>
+		JsonArray VendorStock(Rng rng)
+		{
+			List<int> priced = tables.Items.Keys.Where(x => tables.Stat(x, "gamePrice") > 0 || tables.Stat(x, "premiumPrice") > 0).ToList();
+			JsonArray stock = new JsonArray();
+			for (int i = 0; i < VendorSlots && priced.Count > 0; i++)
+			{
+				int itemId = priced[rng.Range(0, priced.Count)];
+				priced.Remove(itemId);
+				int count = rng.Range(1, 4);
+				bool useGameMoney = tables.Stat(itemId, "gamePrice") > 0;
+				stock.Add(new JsonObject
+				{
+					["itemId"] = itemId,
+					["count"] = count,
+					["price"] = count * tables.Stat(itemId, useGameMoney ? "gamePrice" : "premiumPrice"),
+					["useGameMoney"] = useGameMoney,
+					["purchased"] = false,
+				});
+			}
+			return stock;
+		}
+
+		JsonObject Vendor(Account account, string vendorId)
+		{
+			return account.GetObject("vendors")[vendorId ?? string.Empty] as JsonObject;
+		}
+
+		// {"vendors": {"<vendorID>": its state}}, which VendorManager reads for that vendor.
+		(int, JsonNode) GetVendorInventory(Request request, Account account)
+		{
+			JsonObject vendor = Vendor(account, request.Header("vendorID"));
+			if (vendor == null)
+			{
+				return Error(404, "no such vendor");
+			}
+			return Ok(new JsonObject { ["vendors"] = new JsonObject { [request.Header("vendorID")] = vendor.DeepClone() } });
+		}
+
+		// New stock for the vendor.
+		(int, JsonNode) RefreshVendor(Request request, Account account)
+		{
+			JsonObject vendor = Vendor(account, Json.Str(request.Field("vendorID")));
+			if (vendor == null)
+			{
+				return Error(404, "no such vendor");
+			}
+			vendor["inventory"] = WithRng(account, VendorStock);
+			return AnswerAccount(request, account);
+		}
+
+		// The stock slot flagIndex: its count of the item for its price, once.
+		(int, JsonNode) PurchaseItemFromVendor(Request request, Account account)
+		{
+			JsonArray stock = Json.Get(Vendor(account, Json.Str(request.Field("vendorID"))), "inventory") as JsonArray;
+			int index = Json.Int(request.Field("flagIndex"), -1);
+			JsonObject slot = stock != null && index >= 0 && index < stock.Count ? stock[index] as JsonObject : null;
+			if (slot == null || Json.Int(slot["purchased"], 0) != 0 || Json.Int(slot["itemId"], -1) != Json.Int(request.Field("itemId"), -2)
+				|| !Spend(account, Json.Int(slot["useGameMoney"], 0) != 0 ? "gamemoney" : "premiummoney", Json.Int(slot["price"], 0)))
+			{
+				return Error(400, "not in stock or not enough money");
+			}
+			slot["purchased"] = true;
+			Grant(account, Json.Int(slot["itemId"], -1), Json.Int(slot["count"], 1), account.GetInt("selectedchar"), null);
+			return AnswerAccount(request, account);
+		}
+
+		/// <summary>
+		/// The recipe named (RecipeDb name), CraftCount times: its components and coin cost are
+		/// spent and its products added; refused when the account holds too few or is short.
+		/// </summary>
+		(int, JsonNode) CraftRecipe(Request request, Account account)
+		{
+			string[] recipe = tables.Recipes.FirstOrDefault(x => x[1].Trim() == request.Header("RecipeName"));
+			int times = request.HeaderInt("CraftCount", 1);
+			int cost;
+			if (recipe == null || times < 1 || !int.TryParse(recipe[2], out cost)
+				|| Tables.Pairs(recipe[4]).Any(x => Json.Int(account.GetObject("inventory")[x.Item1.ToString()], 0) < x.Item2 * times)
+				|| !Spend(account, "gamemoney", cost * times))
+			{
+				return Error(400, "can't craft");
+			}
+			foreach ((int id, int amount) in Tables.Pairs(recipe[4]))
+			{
+				AddItems(account, id, -amount * times);
+			}
+			GrantAll(account, Tables.Pairs(recipe[3]).Select(x => (x.Item1, x.Item2 * times)), request.HeaderInt("CharacterID", account.GetInt("selectedchar")));
+			return AnswerAccount(request, account);
+		}
+
+		/// <summary>
+		/// ItemCount of the item are spent and its effect applied: the products of its recipe
+		/// (InventoryDb recipeId), such as an XP booster's XP, to the fighter named.
+		/// </summary>
+		(int, JsonNode) ConsumeItem(Request request, Account account)
+		{
+			int itemId = request.HeaderInt("ItemID", -1), count = request.HeaderInt("ItemCount", 0);
+			string[] item;
+			string[] recipe = tables.Items.TryGetValue(itemId, out item) && item.Length > 9 ? tables.Recipes.FirstOrDefault(x => x[0] == item[9]) : null;
+			if (recipe == null || count < 1 || Json.Int(account.GetObject("inventory")[itemId.ToString()], 0) < count)
+			{
+				return Error(400, "can't consume");
+			}
+			AddItems(account, itemId, -count);
+			GrantAll(account, Tables.Pairs(recipe[3]).Select(x => (x.Item1, x.Item2 * count)), request.HeaderInt("CharacterID", account.GetInt("selectedchar")));
+			return AnswerAccount(request, account);
+		}
+
+		/// <summary>
+		/// A loot chest (LootChestDb, by name) as LootChestPanelBase offers it: opened free while
+		/// in stock (restocked to restockCount each restockDelay; the daily chest once a day), or
+		/// bought at its cost; its table (the first-time table on the first open) rolled. Refusals
+		/// answer a lootchesterrorcode key.
+		/// </summary>
+		(int, JsonNode) LootChest(Request request, Account account, bool buy)
+		{
+			string name = request.Header("LootChestName");
+			string[] chest = tables.Chests.FirstOrDefault(x => x[1] == name);
+			if (chest == null)
+			{
+				return ChestError("loot_error_nochest");
+			}
+			bool daily = chest[11] == "DAILY", gameMoney = chest[9] == "GAME";
+			double timeMod = TimeMod(daily ? "DailyRewardTimeDivisor" : "LootChestTimeDivisor");
+			DateTime now = DateTime.UtcNow;
+			JsonObject status = account.GetObject("lootchests")[name] as JsonObject;
+			bool first = status == null;
+			if (first || NewInterval(now, Time(status["lastRestockTime"]), timeMod * int.Parse(chest[7]) * 60))
+			{
+				status = new JsonObject { ["lastOpenedTime"] = status?["lastOpenedTime"]?.DeepClone() ?? Json.TimeText(DateTime.UnixEpoch), ["lastRestockTime"] = Json.TimeText(now), ["inStockCount"] = int.Parse(chest[6]) };
+			}
+			if (buy)
+			{
+				if (!Spend(account, gameMoney ? "gamemoney" : "premiummoney", int.Parse(chest[10])))
+				{
+					return ChestError(gameMoney ? "loot_error_notenoughgold" : "loot_error_notenoughgems");
+				}
+			}
+			else
+			{
+				DateTime lastDaily = Time(account.User["lastdailychesttime"]);
+				int dailyIndex = lastDaily.Month == now.Month ? account.GetInt("dailyrewardindex") : 0;
+				bool open = daily ? int.Parse(chest[12]) == dailyIndex && NewInterval(now, lastDaily, timeMod * 24 * 60 * 60)
+					: Json.Int(status["inStockCount"], 0) > 0 && now >= Time(status["lastOpenedTime"]).AddMinutes(timeMod * int.Parse(chest[5]));
+				if (!open)
+				{
+					return ChestError("loot_error_nochest");
+				}
+				status["inStockCount"] = Json.Int(status["inStockCount"], 0) - 1;
+				status["lastOpenedTime"] = Json.TimeText(now);
+				if (daily)
+				{
+					account.User["lastdailychesttime"] = Json.TimeText(now);
+				}
+			}
+			account.GetObject("lootchests")[name] = status;
+			int table = tables.Loot.IdOf(first && chest[3].Length > 0 ? chest[3] : chest[4]);
+			GrantAll(account, WithRng(account, rng => { List<(int, int)> loot = new List<(int, int)>(); tables.Loot.Roll(table, 0, 0, rng, loot); return loot; }), request.HeaderInt("CharacterID", account.GetInt("selectedchar")));
+			return AnswerAccount(request, account);
+		}
+
+		/// <summary>
+		/// The sign-in reward of ClaimMonth and ClaimDay (Daily_Sign_In_Rewards_DB), which must be
+		/// the day the calendar offers (this month's sign-ins so far + 1), once a day.
+		/// </summary>
+		(int, JsonNode) ClaimDailySignInReward(Request request, Account account)
+		{
+			DateTime now = DateTime.UtcNow, last = Time(account.User["lastdailychesttime"]);
+			int month = request.HeaderInt("ClaimMonth", -1), day = request.HeaderInt("ClaimDay", -1);
+			int index = last.Month == now.Month ? account.GetInt("dailyrewardindex") : 0;
+			string[] reward = tables.SignInRewards.FirstOrDefault(x => x[2] == month.ToString() && x[3] == day.ToString());
+			if (!NewInterval(now, last, TimeMod("DailyRewardTimeDivisor") * 24 * 60 * 60))
+			{
+				return ChestError("loot_error_alreadyclaimed");
+			}
+			if (reward == null || month != now.Month || day != index + 1)
+			{
+				return ChestError("loot_error_wrongday");
+			}
+			GrantAll(account, new[] { (int.Parse(reward[0]), int.Parse(reward[1])) }, request.HeaderInt("CharacterID", account.GetInt("selectedchar")));
+			account.SetInt("dailyrewardindex", index + 1);
+			account.User["lastdailychesttime"] = Json.TimeText(now);
+			return AnswerAccount(request, account);
+		}
+
+		// The stand-in's one promo code (StandInData.json), once per account; any other is refused.
+		(int, JsonNode) PromoCode(Request request, Account account)
+		{
+			string code = request.Header("code");
+			if (code != Json.Str(standIn["promoCode"]["code"]) || !account.PromoCodes.Add(code))
+			{
+				return Error(400, "bad promo code");
+			}
+			GrantAll(account, Pairs(standIn["promoCode"]["items"]), account.GetInt("selectedchar"));
 			return AnswerAccount(request, account);
 		}
 		#endregion

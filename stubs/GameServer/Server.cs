@@ -30,7 +30,7 @@ namespace GameServer
 			Url = "http://127.0.0.1:" + (port == 0 ? FreePort() : port);
 			listener.Prefixes.Add(Url + "/");
 			string resources = Path.Combine(repoRoot ?? FindRepoRoot() ?? ".", "Resources");
-			handler = new CommandHandler(ReadObject(Path.Combine(resources, "DataVersions.json")), FirstCharacterId(Path.Combine(resources, "CharacterDb.json")), resources);
+			handler = new CommandHandler(ReadObject(Path.Combine(resources, "DataVersions.json")), resources);
 		}
 
 		/// <summary>"http://127.0.0.1:&lt;port&gt;"</summary>
@@ -145,29 +145,6 @@ namespace GameServer
 			{
 				return new JsonObject();
 			}
-		}
-
-		/// <summary>
-		/// The starting fighter: the lowest id in the installed CharacterDb ({"metas": {..: {"id": n}}}),
-		/// else 0. Each fighter's default equipment by tier is recorded on the way, for the fighters
-		/// an account gets.
-		/// </summary>
-		static int FirstCharacterId(string characterDbPath)
-		{
-			int first = int.MaxValue;
-			foreach (var meta in Json.Get(ReadObject(characterDbPath), "metas") as JsonObject ?? new JsonObject())
-			{
-				JsonObject m = meta.Value as JsonObject;
-				int id = Json.Int(Json.Get(m, "id"), int.MaxValue);
-				first = Math.Min(first, id);
-				JsonArray[] byTier = new JsonArray[3];
-				for (int tier = 0; tier < byTier.Length; tier++)
-				{
-					byTier[tier] = Json.Get(m, "t" + (tier + 1) + "DefEquipped") as JsonArray;
-				}
-				Account.DefaultEquipped[id] = byTier;
-			}
-			return first == int.MaxValue ? 0 : first;
 		}
 	}
 }

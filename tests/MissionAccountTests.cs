@@ -1,0 +1,101 @@
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+// What a mission does to the account at the server, read back on the device: the stamina its
+// start costs, the gems each revive costs, and on completion the loot the summary shows, the
+// day's completions and a relay's next leg.
+public class MissionAccountTests
+{
+	static AccountManager Account { get { return AccountManager.Instance; } }
+
+	// Jobs 6, 9 and 11: city1 started from the menu costs its stamina; two revives cost 10 then 20
+	// gems; after the completion's reply the account holds the loot rolled in the run (a loot
+	// tube's table, rolled as the level rolls it), as the summary shows it: XP to the fighter,
+	// coins and items; and the level counts one completion today.
+	[Fact]
+	public void AMissionsStaminaRevivesAndLootLandInTheAccount()
+	{
+		ToMenu();
+		CharacterJaltaria fighter = CharacterManager.Instance.SelectedCharacter;
+		float stamina = Account.Stamina;
+		int gems = Account.PremiumMoney, gold = Account.GameMoney, xp = fighter.XP, scrap = Account.GetInventoryQuantityByItemId(3001);
+		LevelDetails city1 = LevelLoader.GetLevelDetailsByKey("city1");
+		Play(city1);
+		GameStart.Until(() => Account.Stamina < stamina - city1.staminaCost + 0.5f);
+		Assert.InRange(Account.Stamina, stamina - city1.staminaCost - 0.01f, stamina - city1.staminaCost + 0.5f);
+		for (int revive = 0; revive < 2; revive++) {
+			PlayerController player = GameManager.Instance.Player;
+			player.TakeDamage(null, StatWeapon.DamageTypes.NONE, player.MaxHealth, true);
+			GameStart.Until(() => Object.FindObjectOfType<PayToReviveUI>() != null);
+			Object.FindObjectOfType<PayToReviveUI>().HandleYesClick();
+			Running();
+		}
+		LootManager.Instance.RollLoot(city1.lootTubeLootTable, 0);
+		Assert.NotEmpty(LootManager.Instance.SavedLoot);
+		Complete();
+
+		Assert.Equal(gems - 10 - 20, Account.PremiumMoney);
+		Assert.Equal(gold + Looted(LootItem.ItemType.MONEY), Account.GameMoney);
+		Assert.Equal(xp + Looted(LootItem.ItemType.XP), CharacterManager.Instance.characters[fighter.Meta.id].XP);
+		Assert.Equal(scrap + LootManager.Instance.SavedLoot.Where(x => x.itemId == 3001).Sum(x => x.count), Account.GetInventoryQuantityByItemId(3001));
+		Assert.Equal(1, Account.LevelScores["city1"].dailyCount);
+	}
+
+	// Job 13: the relay panel's leg completed with the selected fighter is kept as today's leg
+	// (relaymode), so the relay moves on to its next leg and the first is marked with that
+	// fighter.
+	[Fact]
+	public void ACompletedRelayLegMovesTheRelayToItsNextLeg()
+	{
+		ToMenu();
+		Object.FindObjectOfType<MenuHUDButtonFuncs>().OpenRelayMissionPanel();
+		GameStart.Until(() => Object.FindObjectOfType<RelayModeWindow>() != null);
+		string first = Object.FindObjectOfType<RelayModeWindow>().SelectedLevelKey;
+		Assert.Equal(0, RelayManager.GetIndexForLevelKeyInCurrentRelay(first));
+		Assert.Equal(0, RelayManager.GetCurrentLevelLegIndex());
+		Play(LevelLoader.GetLevelDetailsByKey(first));
+		Complete();
+		Assert.Equal(1, RelayManager.GetCurrentLevelLegIndex());
+		Assert.Equal(CharacterManager.Instance.SelectedCharacter.Meta.id, RelayManager.GetCharacterForLevel(first));
+	}
+
+	// ---- helpers ----
+
+	// At the menu once the launch's and the menu's own ServerUpdate are answered (a mission
+	// loaded before the second answer loses it).
+	static void ToMenu()
+	{
+		GameStart.ToMenu();
+		EngineHost.RunUntil(() => GameStart.Server.Commands.Count(c => c == "ServerUpdate") >= 2, 1f);
+		GameStart.Until(() => !ClientRequests.Instance.IsWaitingOnResponses());
+	}
+
+	// The mission preview's Go, until the run is under way.
+	static void Play(LevelDetails level)
+	{
+		Assert.True(LevelLoader.LoadLevel(LevelLoader.GetZoneDetailsFromLevel(level), level, CharacterManager.Instance.SelectedCharacter));
+		Running();
+	}
+
+	static void Running()
+	{
+		GameStart.Until(() => EngineHost.ActiveScene == "Game" && GameManager.Instance != null && GameManager.Instance.CurrentGameState == GameManager.GameState.RUNNING);
+	}
+
+	// The player enters the last room's checkpoint (the physics engine's part), and the server's
+	// reply to the completion is applied.
+	static void Complete()
+	{
+		Checkpoint checkpoint = Object.FindObjectOfType<Checkpoint>();
+		typeof(Checkpoint).GetMethod("OnTriggerEnter", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(checkpoint, new object[] { GameManager.Instance.Player.GetComponent<Collider>() });
+		GameStart.Until(() => GameManager.Instance.CurrentGameState == GameManager.GameState.MISSION_COMPLETE && !GameManager.Instance.MissionStatusUpdateInProgress);
+	}
+
+	// What the run's loot gave of a type, as MissionSummary counts it.
+	static int Looted(LootItem.ItemType type)
+	{
+		return LootManager.Instance.SavedLoot.Where(x => x.LootItem != null && x.LootItem.type == type).Sum(x => x.count);
+	}
+}
