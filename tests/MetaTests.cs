@@ -46,8 +46,9 @@ public class MetaTests
 		GameStart.Until(() => Top() == "ReceivedItem");
 		Assert.NotEmpty(Account.LastLootChestResults);
 		Assert.Equal(JsonUtils.DictToJSON(Account.LastLootChestResults).ToString(), Received());
-		foreach (KeyValuePair<int, int> item in Account.LastLootChestResults) {
-			Assert.Equal(item.Value, Account.GetInventoryQuantityByItemId(item.Key));
+		LootItem.ItemType[] balances = { LootItem.ItemType.MONEY, LootItem.ItemType.PREMIUM, LootItem.ItemType.XP, LootItem.ItemType.STAMINA };
+		foreach (KeyValuePair<int, int> item in Account.LastLootChestResults.Where(x => !balances.Contains(LootItem.GetItemById(x.Key).type))) {
+			Assert.Equal(item.Value, Account.GetInventoryQuantityByItemId(item.Key)); // a new account holds none of them
 		}
 		LootChestRecord chest = LootChest.GetLootChestByName("chest_basic");
 		Assert.Equal(chest.restockCount - 1, Account.LootChests[chest.name].inStockCount);

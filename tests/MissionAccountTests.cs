@@ -13,7 +13,7 @@ public class MissionAccountTests
 	// Jobs 6, 9 and 11: city1 started from the menu costs its stamina; two revives cost 10 then 20
 	// gems; after the completion's reply the account holds the loot rolled in the run (a loot
 	// tube's table, rolled as the level rolls it), as the summary shows it: XP to the fighter,
-	// coins and items; and the level counts one completion today.
+	// coins and items; the level counts each completion today, replays too, keeping the best score.
 	[Fact]
 	public void AMissionsStaminaRevivesAndLootLandInTheAccount()
 	{
@@ -41,6 +41,16 @@ public class MissionAccountTests
 		Assert.Equal(xp + Looted(LootItem.ItemType.XP), CharacterManager.Instance.characters[fighter.Meta.id].XP);
 		Assert.Equal(scrap + LootManager.Instance.SavedLoot.Where(x => x.itemId == 3001).Sum(x => x.count), Account.GetInventoryQuantityByItemId(3001));
 		Assert.Equal(1, Account.LevelScores["city1"].dailyCount);
+
+		int best = Account.GetScoreForLevel("city1");
+		gold = Account.GameMoney;
+		Object.FindObjectOfType<MissionSummary>().OnReplayButtonTouch();
+		Running();
+		LootManager.Instance.RollLoot(city1.lootTubeLootTable, 0); // from the seed the first run's rolls moved on
+		Complete();
+		Assert.Equal(gold + Looted(LootItem.ItemType.MONEY), Account.GameMoney);
+		Assert.Equal(System.Math.Max(best, Level.Instance.GetLevelStatus().score), Account.GetScoreForLevel("city1"));
+		Assert.Equal(2, Account.LevelScores["city1"].dailyCount);
 	}
 
 	// Job 13: the relay panel's leg completed with the selected fighter is kept as today's leg
