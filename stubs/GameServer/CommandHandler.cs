@@ -17,7 +17,7 @@ namespace GameServer
 	/// </summary>
 	public sealed class CommandHandler
 	{
-		// Flat prices. The gem prices are the client's own defaults for its design constants.
+		// The client's own defaults for the prices it shows from its design constants and fields.
 		const int StaminaGems = 30;              // StaminaBuyCost
 		const int StaminaBought = 100;           // StaminaMax
 		const int GameMoneyStackGems = 30;       // GameMoneyBuyCost
@@ -26,7 +26,7 @@ namespace GameServer
 		const int RelayResetGems = 200;          // RelayRestockGemsCost
 		const int RenameGems = 250;              // UpdateUserNameGemsCost (free for a temporary user)
 		static readonly int[] ReviveGems = { 10, 20, 40 }; // GameManager.payToReviveGemCosts, by revives so far
-		const int VendorSlots = 3;
+		const int VendorSlots = 3;               // stock slots a vendor offers
 
 		readonly Dictionary<long, Account> accounts = new Dictionary<long, Account>();
 		readonly Dictionary<string, long> devices = new Dictionary<string, long>();
