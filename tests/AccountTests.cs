@@ -378,8 +378,6 @@ public class AccountTests
 	public void TheVendorWindowListsTheVendorsAndBuysFromOnesStock()
 	{
 		ToMenu();
-		// An open vendor in the account, as the server would give it (its stand-in keeps none).
-		Account.FromJSON(new JSONObject("{\"vendors\":{\"vendor_gunsmith\":{\"openTime\":\"2020-01-01T00:00:00Z\",\"inventory\":[{\"itemId\":3002,\"count\":2,\"useGameMoney\":true}]}}}", false));
 		UnityEngine.Object.FindObjectOfType<MenuHUDButtonFuncs>().OpenVendorSelectWindow();
 		VendorSelectWindow window = Shown<VendorSelectWindow>();
 		Assert.Equal(new[] { "Scrapper", "Gunsmith" }, window.vendorsText.text.TrimEnd().Split('\n'));
@@ -388,11 +386,15 @@ public class AccountTests
 		int before = GameStart.Server.Commands.Count;
 		window.HandleVendorClick(1);
 		Assert.Equal(DateTime.Now.Date, Account.LastVisitToParticularVendor("vendor_gunsmith").Date);
-		LootItem item = InventoryManager.GetItemById(3002).LootItem;
-		Assert.Equal(Text(item.nameKey, item.name) + " x2", window.stockText.text.TrimEnd());
+		VendorManager.VendorItem slot = VendorManager.GetVendorById("vendor_gunsmith").inventory[0];
+		LootItem item = InventoryManager.GetItemById(slot.itemId).LootItem;
+		Assert.Equal(Text(item.nameKey, item.name) + " x" + slot.count, window.stockText.text.Split('\n')[0]);
+		int held = Account.GetInventoryQuantityByItemId(slot.itemId);
 		window.HandleBuyClick(0);
+		GameStart.Until(() => Account.GetInventoryQuantityByItemId(slot.itemId) == held + slot.count);
+		Assert.Equal(string.Empty, window.stockText.text.Split('\n')[0]);
 		window.HandleRefreshClick();
-		GameStart.Until(() => Account.GetInventoryQuantityByItemId(3002) == 1 && !ClientRequests.Instance.IsWaitingOnResponses());
+		GameStart.Until(() => !ClientRequests.Instance.IsWaitingOnResponses());
 		Assert.Equal(new[] { "GetVendorInventory", "PurchaseItemFromVendor", "RefreshVendor" }, GameStart.Server.Commands.Skip(before).Where(c => c.Contains("Vendor")));
 	}
 
