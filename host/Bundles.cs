@@ -53,6 +53,7 @@ namespace Host
 			File.WriteAllLines(Path.Combine(folder, "Master.unity3d"), names);
 			EngineHost.BundleAssetDresser -= Dress;
 			EngineHost.BundleAssetDresser += Dress;
+			Bots.Install();
 		}
 
 		static void Dress(string assetName, GameObject asset)
@@ -73,6 +74,12 @@ namespace Host
 					mesh.transform.SetParent(asset.transform, false);
 				}
 				Placeholders.Fill(asset, true);
+				if (asset.GetComponent<PetController>() != null) {
+					// the pet's ability: it fetches the loot near the player, whenever it is ready
+					GameObject ability = EngineHost.CreateAsset("CollectCoins");
+					ability.transform.SetParent(asset.transform, false);
+					ability.AddComponent<CollectCoinPetAbility>().trigger = PetAbilityTrigger.OnCooldown;
+				}
 			}
 		}
 	}

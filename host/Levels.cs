@@ -11,7 +11,10 @@ namespace Host
 	// segments, door set and player are blank but for the parts the level code reads: two rooms, the
 	// first with the start point and a door to the second, the second ending in a checkpoint. An
 	// endless level picks its segments from name lists: a start room, runs to the right (three, as
-	// it keeps the last two picked from coming again) and a checkpoint room.
+	// it keeps the last two picked from coming again) and a checkpoint room. Each room has a floor;
+	// the start room a loot tube; the campaign rooms and the endless runs share out the level's bots
+	// (botStats), a bot factory for each kind, the later rooms getting the odd ones. The player
+	// records its movement for the level's ghost, which plays a recorded run back.
 	public static class Levels
 	{
 		public const string Bundle = "Rooms";
@@ -22,6 +25,10 @@ namespace Host
 
 		// Room size along x; the next room is placed at the first room's doorway.
 		const float RoomLength = 20f;
+
+		// Where a room's bots stand: out of sight (NPCController.visionRange) of its start point.
+		const float FirstBotX = 14.5f;
+		const float BotSpacing = 1.2f;
 
 		public static void Provide()
 		{
@@ -43,6 +50,7 @@ namespace Host
 					}
 					level.requiredAssetBundles = new List<string> { BundleLoader.masterBundleFileName, Bundle };
 					level.playerPrefab = PlayerPrefab();
+					level.ghostPrefab = GhostPrefab();
 					list.levelsList.Add(level);
 				}
 			}
@@ -83,8 +91,34 @@ namespace Host
 			int i = System.Array.IndexOf(SegmentNames, name);
 			if (i >= 0) {
 				Room(asset, i == 0, i == SegmentNames.Length - 1);
+				RoomBots(asset, i, SegmentNames.Length);
 			} else if (name == EndlessStart || name == EndlessCheckpoint || EndlessRuns.Contains(name)) {
 				Room(asset, name == EndlessStart, name == EndlessCheckpoint).isCheckpointSegment = name == EndlessCheckpoint;
+				RoomBots(asset, System.Array.IndexOf(EndlessRuns, name), EndlessRuns.Length);
+			}
+		}
+
+		// The room's share of each kind of the level's bots, standing in a row.
+		static void RoomBots(GameObject room, int index, int rooms)
+		{
+			LevelDetails details = Level.Instance != null ? Level.Instance.LevelDetails : null;
+			if (index < 0 || details == null || details.botStats == null) {
+				return;
+			}
+			int placed = 0;
+			foreach (KeyValuePair<string, int> bots in details.botStats) {
+				int count = bots.Value / rooms + (index >= rooms - bots.Value % rooms ? 1 : 0);
+				Transform prefab = Bots.Prefab(bots.Key);
+				if (count == 0 || prefab == null) {
+					continue;
+				}
+				BotFactory factory = Part(room, bots.Key + "Factory", Vector3.zero).AddComponent<BotFactory>();
+				factory.prefab = prefab;
+				factory.patrolLocations = new NavPoint[0];
+				factory.spawnLocations = new NavPoint[count];
+				for (int b = 0; b < count; b++) {
+					factory.spawnLocations[b] = Part(room, bots.Key + b, new Vector3(FirstBotX + BotSpacing * placed++, 1f, 0f)).AddComponent<NavPoint>();
+				}
 			}
 		}
 
@@ -99,8 +133,21 @@ namespace Host
 			segment.doorways = new Doorway[] { door };
 
 			GameObject volume = Part(room, "CameraVolume", new Vector3(RoomLength / 2f, 0f, 0f));
-			volume.AddComponent<BoxCollider>().size = new Vector3(RoomLength, RoomLength, RoomLength);
-			volume.AddComponent<CameraVolume>();
+			BoxCollider volumeBox = volume.AddComponent<BoxCollider>();
+			volumeBox.size = new Vector3(RoomLength, RoomLength, RoomLength);
+			volumeBox.isTrigger = true;
+			// play runs along the rooms' x axis: screen right is world +x
+			CameraVolume camera = volume.AddComponent<CameraVolume>();
+			camera.cameraConstraintType = CameraVolume.CameraConstraintType.Z_Plane;
+			camera.cameraConstraintInverted = true;
+			Part(room, "Floor", new Vector3(RoomLength / 2f, -0.5f, 0f)).AddComponent<BoxCollider>().size = new Vector3(RoomLength, 1f, RoomLength);
+
+			if (first) {
+				// the level's loot tube, a pickup the player (or a pet) collects
+				LootTableController tube = Part(room, "LootTube", new Vector3(8f, 1f, 0f)).AddComponent<LootTableController>();
+				tube.lootTable = Level.Instance != null ? Level.Instance.LootTubeLootTable : string.Empty;
+				tube.accel = 20f;
+			}
 
 			if (last) {
 				GameObject end = Part(room, "Checkpoint", new Vector3(RoomLength - 2f, 1f, 0f));
@@ -121,12 +168,29 @@ namespace Host
 			return part;
 		}
 
-		// The mission's player: the parts of the menu's player, tagged as the player.
+		// The mission's player: the parts of the menu's player, tagged as the player and on its
+		// layer, with the jetpack volume its dashes hit with and the recorder of its run.
 		static PlayerController PlayerPrefab()
 		{
 			GameObject player = EngineHost.CreateAsset("Player");
 			player.tag = "Player";
-			return Scenes.PlayerParts(player);
+			player.layer = Bots.PlayerLayer;
+			PlayerController controller = Scenes.PlayerParts(player);
+			SweptSphereForWeapon volume = Part(player, "JetpackVolume", Vector3.zero).AddComponent<SweptSphereForWeapon>();
+			volume.radius = 1f;
+			controller.jetpackVolume = volume;
+			player.AddComponent<NetMovement>();
+			return controller;
+		}
+
+		// The ghost a level plays a recorded run back with.
+		static NetMovement GhostPrefab()
+		{
+			GameObject ghost = EngineHost.CreateAsset("Ghost");
+			NetMovement netMovement = ghost.AddComponent<NetMovement>();
+			ghost.AddComponent<GhostController>();
+			Placeholders.Fill(ghost, true);
+			return netMovement;
 		}
 	}
 }

@@ -55,20 +55,28 @@ namespace Host
 		}
 
 		// Game: "The Game scene must contain a GameManager" (LevelLoader); the level it loads comes
-		// from the level assets. The mission's music and panels (the pause menu and the mission
-		// summary) wait for the game's states; their references are blank.
+		// from the level assets. The mission's music (woken once its sources are set, so it takes
+		// the saved music volume) and panels (the loading screen, whose ready button starts the
+		// countdown, the timer, the pause menu and the mission summaries) wait for the game's
+		// states; their references are blank.
 		static void Game()
 		{
 			Levels.Provide();
 			Common();
 			Mode<GameManager>("GameManager");
 			Ui("Game");
-			Placeholders.Fill(new GameObject("MusicManager").AddComponent<MusicManager>(), false);
+			GameObject music = new GameObject("MusicManager");
+			music.SetActive(false);
+			Placeholders.Fill(music.AddComponent<MusicManager>(), false);
+			music.SetActive(true);
 			GameObject panels = new GameObject("MissionPanels");
 			panels.AddComponent<Canvas>();
 			panels.SetActive(false);
+			Placeholders.Fill(Child<LoadingScreenGame>(panels, "LoadingScreenGame"), false);
+			Placeholders.Fill(Child<Text>(panels, "GameTimerLabel").gameObject.AddComponent<GameTimerLabel>(), false);
 			Placeholders.Fill(Child<PauseMenu>(panels, "PauseMenu"), false);
 			Placeholders.Fill(Child<MissionSummary>(panels, "MissionSummary"), false, 3);
+			Placeholders.Fill(Child<VSMissionSummary>(panels, "VSMissionSummary"), false, 3);
 			panels.SetActive(true);
 		}
 

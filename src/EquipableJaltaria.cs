@@ -82,7 +82,8 @@ public class EquipableJaltaria : Equipable
 	/// <summary>
 	/// Runs only once, so later calls are ignored even if they pass a different item. Buf groups
 	/// are applied to this transform. Then each child StatWeapon, inactive ones included, reads the
-	/// childStatWeapons entry whose key matches its GameObject name, ignoring case.
+	/// childStatWeapons entry whose key matches its GameObject name without instance artifacts,
+	/// ignoring case.
 	/// </summary>
 	public void Init(LootItem item)
 	{
@@ -122,7 +123,7 @@ public class EquipableJaltaria : Equipable
 
 					for (int i = 0; i < statWeapons.Length; ++i)
 					{
-						JSONObject statWeaponJSON = JsonUtils.GetFieldWithoutCase(childStatWeapons, statWeapons[i].name);
+						JSONObject statWeaponJSON = JsonUtils.GetFieldWithoutCase(childStatWeapons, SceneUtils.RemoveInstanceArtifactsFromName(statWeapons[i].name));
 						if (statWeaponJSON != null)
 						{
 							statWeapons[i].FromJSON(statWeaponJSON, false);

@@ -312,6 +312,11 @@ public class GameManager : ModeManager
 		if (!missionStarted)
 		{
 			missionStarted = true;
+			// The player stands at the spawn point the level gave it, in its first room.
+			if (Player != null)
+			{
+				Player.Spawn(true, false);
+			}
 			// Analytics first, so its queued entry goes out with the mission request.
 			Analytics.LogMissionStart(LevelLoader.Level, LevelLoader.Character);
 			if (AccountManager.Instance != null && LevelLoader.Zone != null && LevelLoader.Level != null)

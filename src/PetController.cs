@@ -66,6 +66,9 @@ public class PetController : MonoBehaviour
 		}
 
 		transform.position = FollowPosition;
+		// The owner may still be waiting for its spawn point: the pet joins it there.
+		Owner.onSpawn -= OnOwnerSpawn;
+		Owner.onSpawn += OnOwnerSpawn;
 
 		foreach (PetAbility ability in abilities)
 		{
@@ -92,6 +95,19 @@ public class PetController : MonoBehaviour
 		transform.position = Vector3.MoveTowards(transform.position, point, speed * Time.deltaTime);
 
 		return (point - transform.position).sqrMagnitude <= arriveDistance * arriveDistance;
+	}
+
+	protected void OnOwnerSpawn(bool initial)
+	{
+		transform.position = FollowPosition;
+	}
+
+	protected virtual void OnDestroy()
+	{
+		if (Owner != null)
+		{
+			Owner.onSpawn -= OnOwnerSpawn;
+		}
 	}
 
 	public bool IsAnimatorInState(string stateName)

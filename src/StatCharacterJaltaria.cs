@@ -22,7 +22,7 @@ public class StatCharacterJaltaria : StatCharacter
 	public static readonly StatInfo maxTimeSlowPoolLabel = new StatInfo("maxTimeSlowPool", TypeCode.Int32);
 	public static readonly StatInfo timeSlowPoolLabel = new StatInfoWithMax("timeSlowPool", TypeCode.Int32, maxTimeSlowPoolLabel);
 	public static readonly StatInfo pickupRadiusBonusLabel = new StatInfo("pickupRadiusBonus", TypeCode.Single);
-	public static readonly StatInfo enemyVisionModifierLabel = new StatInfo("enemyVisionModifier", TypeCode.Single);
+	public static readonly StatInfo enemyVisionModifierLabel = new StatInfo("enemyVisionModifier", TypeCode.Single, false, 1.0f);
 	public static readonly StatInfo shieldLabel = new StatInfo("shield", TypeCode.Int32);
 	public static readonly StatInfo rotationSpeedLabel = new StatInfo("rotationSpeed", TypeCode.Single);
 	public static readonly StatInfo chargeTimeMinModLabel = new StatInfo("chargeTimeMinMod", TypeCode.Single);

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
@@ -203,7 +204,119 @@ public class BotTests
 		Assert.Equal(38, beetle.Health);
 	}
 
+	// Issue 18: a mission from the map holds the level's bots in its rooms (BotDb's prefabs, a
+	// factory for each kind, shared out over the rooms). A bot of the player's room runs its tree:
+	// it picks the player once in sight, walks up to him, turns to him and fires its beam, which
+	// hurts him.
+	[Fact]
+	public void AMissionsRoomsHoldTheLevelsBotsWhoseTreesHuntAndShootThePlayer()
+	{
+		MissionTests.StartMission("city0");
+		LevelSegment[] rooms = Rooms();
+		Assert.Equal(new[] { "Grunt" }, BotNames(rooms[0]));
+		Assert.Equal(new[] { "Bat", "Grunt", "Grunt" }, BotNames(rooms[1]));
+		Assert.Equal(LevelLoader.Level.botCount, rooms.Sum(r => BotNames(r).Length));
+		NPCController grunt = Assert.IsType<ScoutController>(rooms[0].GetComponentInChildren<NPCController>());
+		Assert.True(grunt.IsAIEnabled);
+		Assert.False(grunt.HasCombatTarget);
+
+		PlayerController player = GameManager.Instance.Player;
+		int health = player.Health;
+		Vector3 post = grunt.transform.position;
+		player.transform.position = post + new Vector3(-9f, 0f, 0f);
+		GameStart.Until(() => player.Health < health, 5f);
+		Assert.Same(player, grunt.CombatTarget);
+		Assert.InRange(grunt.transform.position.x, post.x - 4f, post.x - 2f);
+		Assert.True(grunt.transform.forward.x < -0.98f);
+		Assert.Equal(0, EngineHost.ExceptionCount);
+	}
+
+	// Issue 18: the player's dashes (a swipe) hit the bot they pass with his weapon; killed, it adds
+	// to BotScore and drops its loot, which the summary counts and its loot window lists.
+	[Fact]
+	public void ThePlayersDashesKillABotForBotScoreAndLootTheSummaryShows()
+	{
+		MissionTests.StartMission("city0");
+		NPCController grunt = Rooms()[0].GetComponentInChildren<NPCController>();
+		PlayerController player = GameManager.Instance.Player;
+		int level = grunt.Stats.level;
+		for (int dash = 0; dash < 3; dash++) {
+			player.transform.position = grunt.transform.position + new Vector3(-3f, 0f, 0f);
+			int health = grunt.Health;
+			Swipe(new Vector2(100f, 0f));
+			GameStart.Until(() => player.JetPackBasic.CurrentState != WeaponBase.WeaponState.FIRING, 2f);
+			Assert.True(grunt.Health < health);
+		}
+		Assert.True(grunt.IsDead);
+		GameManager game = GameManager.Instance;
+		Assert.Equal(1, game.BotsKilled);
+		Assert.Equal(game.botScorePerLevel * (1 + level), game.BotScore);
+		Assert.Contains(LootManager.Instance.SavedLoot, loot => loot.LootItem.name == "Scrap Metal");
+
+		MissionTests.EnterFinalCheckpoint();
+		MissionSummary summary = Object.FindObjectOfType<MissionSummary>();
+		GameStart.Until(() => summary.nextButton.interactable);
+		Assert.Equal("1/" + LevelLoader.Level.botCount, summary.botKillsValueText.text);
+		summary.OnNextButtonTouch();
+		LootSummaryWindow window = null;
+		GameStart.Until(() => (window = Object.FindObjectOfType<LootSummaryWindow>()) != null);
+		Assert.Contains(window.scrollingLootList.ListItems.OfType<InventoryListItem>(), row => row.Item.LootItem.name == "Scrap Metal");
+		Assert.Equal(0, EngineHost.ExceptionCount);
+	}
+
+	// Issue 18: the boss level's last room holds its boss, whose tree fires its beam at the player
+	// and, once the boss is down to half its health, turns to phase 2: it charges in and slams.
+	[Fact]
+	public void TheBossLevelsBossFightsInPhasesByItsTree()
+	{
+		MissionTests.StartMission("city2");
+		LevelSegment room = Rooms()[1];
+		BossController boss = room.GetComponentsInChildren<BossController>().Single();
+		Assert.True(BotDatabase.botMetaData.IsBoss("Warden"));
+		List<WeaponBase> hits = new List<WeaponBase>();
+		foreach (WeaponBase weapon in boss.weaponSlots) {
+			weapon.OnWeaponDamagedTarget += (owner, w, hit, amount, source) => hits.Add(w);
+		}
+		PlayerController player = GameManager.Instance.Player;
+		player.transform.position = boss.transform.position + new Vector3(-8f, 0f, 0f);
+		MissionTests.Trigger(player.CameraVolumeController, room.cameraVolumes[0].GetComponent<Collider>());
+		Assert.True(boss.IsAIEnabled);
+		GameStart.Until(() => hits.Count > 0, 5f);
+		Assert.Equal(new[] { boss.weaponSlots[0] }, hits.Distinct());
+		Assert.Equal(0, boss.CurrentPhase);
+
+		Vector3 post = boss.transform.position;
+		boss.TakeDamage(player.Stats, StatWeapon.DamageTypes.NONE, boss.MaxHealth / 2, true);
+		GameStart.Until(() => boss.CurrentPhase == 2 && hits.Contains(boss.weaponSlots[1]), 10f);
+		Assert.True(Vector3.Distance(boss.transform.position, player.transform.position) < 3f);
+		Assert.True(boss.transform.position.x < post.x - 4f);
+		Assert.Equal(0, EngineHost.ExceptionCount);
+	}
+
 	// ---- helpers ----
+
+	// The level's rooms, in their order.
+	static LevelSegment[] Rooms()
+	{
+		return Object.FindObjectsOfType<LevelSegment>().OrderBy(r => r.transform.position.x).ToArray();
+	}
+
+	static string[] BotNames(LevelSegment room)
+	{
+		return room.GetComponentsInChildren<NPCController>().Select(b => SceneUtils.RemoveInstanceArtifactsFromName(b.name)).OrderBy(n => n).ToArray();
+	}
+
+	// A finger swiping across the screen by offset (in pixels), over three frames.
+	static void Swipe(Vector2 offset)
+	{
+		Vector2 start = new Vector2(200f, 300f);
+		EngineHost.Touch(0, start, TouchPhase.Began);
+		EngineHost.RunFrames(1);
+		EngineHost.Touch(0, start + offset, TouchPhase.Moved);
+		EngineHost.RunFrames(1);
+		EngineHost.Touch(0, start + offset, TouchPhase.Ended);
+		EngineHost.RunFrames(1);
+	}
 
 	class Reached : Action
 	{

@@ -56,6 +56,19 @@ public static class GameStart
 		}
 	}
 
+	// Frames until the mission runs: the loading screen's ready button is pressed once it shows.
+	public static void Running()
+	{
+		Until(() => {
+			GameManager game = GameManager.Instance;
+			LoadingScreenGame loading = LoadingScreenGame.Instance;
+			if (game != null && game.CurrentGameState == GameManager.GameState.LOADING && loading != null && loading.readyButton.gameObject.activeInHierarchy) {
+				loading.OnReadyButtonTouched();
+			}
+			return game != null && game.CurrentGameState == GameManager.GameState.RUNNING;
+		});
+	}
+
 	// Runs frames until the condition holds; fails the test with the log when it doesn't.
 	public static void Until(Func<bool> condition, float seconds = 20f)
 	{

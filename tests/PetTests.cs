@@ -62,6 +62,28 @@ public class PetTests
 		Assert.False(pets.buyButton.gameObject.activeSelf);
 	}
 
+	// Issue 18: in a mission the equipped pet follows the player, and its ability, when its cooldown
+	// allows, fetches the loot near the player (the room's loot tube), which then comes to him.
+	[Fact]
+	public void AnEquippedPetsAbilityFetchesTheLootNearThePlayerInAMission()
+	{
+		StatItemListItem row;
+		OpenPetsMenu(out row);
+		AccountManager.Instance.Inventory[InventoryManager.GetItemById(Pet)] = 1;
+		row.Selected();
+		MissionTests.Play("city0");
+		MissionTests.Running();
+		PetController pet = Object.FindObjectOfType<PetController>();
+		Assert.Same(GameManager.Instance.Player, pet.Owner);
+		LootTableController tube = Object.FindObjectOfType<LootTableController>();
+		Assert.False(tube.PlayerAttractActive);
+		GameStart.Until(() => tube.PlayerAttractActive, 10f);
+		Assert.True((pet.transform.position - tube.transform.position).magnitude < 1f);
+		GameStart.Until(() => !tube.gameObject.activeSelf, 5f);
+		Assert.NotEmpty(LootManager.Instance.SavedLoot);
+		Assert.Equal(0, EngineHost.ExceptionCount);
+	}
+
 	#region Helpers
 	static int Sent(string command)
 	{

@@ -10,7 +10,9 @@ namespace BehaviorDesigner.Runtime
 	/// <summary>
 	/// Runs its tasks as a sequence, one tick per Update while enabled: the active task gets OnUpdate
 	/// until it returns Success (the next task starts in the same tick) or Failure (the tree stops).
-	/// The tree stops after its last task; EnableBehavior starts it again from the first task.
+	/// The tree stops after its last task; EnableBehavior starts it again from the first task, and
+	/// with RestartWhenComplete a stopped tree starts again by itself on the next tick. A Behavior
+	/// given an ExternalBehavior makes its own tasks from it when it wakes.
 	/// Variables are shared by name: a task field of a shared type whose Name (or, when unnamed,
 	/// whose field name) matches a variable of this Behavior holds that very variable, so
 	/// SetVariableValue reaches every task that uses it.
@@ -20,8 +22,33 @@ namespace BehaviorDesigner.Runtime
 		private readonly List<Task> tasks = new List<Task>();
 		private readonly Dictionary<string, SharedVariable> variables = new Dictionary<string, SharedVariable>();
 		private int activeIndex = -1;
+		private bool restartPending;
+		[SerializeField]
+		private ExternalBehavior externalBehavior;
+		[SerializeField]
+		private bool restartWhenComplete;
 		// Counts starts and stops, so Update sees when a task stopped or restarted the tree itself.
 		private int run;
+
+		public ExternalBehavior ExternalBehavior
+		{
+			get { return externalBehavior; }
+			set { externalBehavior = value; }
+		}
+
+		public bool RestartWhenComplete
+		{
+			get { return restartWhenComplete; }
+			set { restartWhenComplete = value; }
+		}
+
+		protected virtual void Awake()
+		{
+			if (externalBehavior != null && tasks.Count == 0)
+			{
+				externalBehavior.Deserialize(this);
+			}
+		}
 
 		/// <summary>Appends a task to the sequence this Behavior runs.</summary>
 		public void AddTask(Task task)
@@ -71,6 +98,7 @@ namespace BehaviorDesigner.Runtime
 		/// <summary>Starts the tree from its first task, unless it is running.</summary>
 		public void EnableBehavior()
 		{
+			restartPending = false;
 			if (activeIndex >= 0)
 			{
 				return;
@@ -95,6 +123,7 @@ namespace BehaviorDesigner.Runtime
 		/// <summary>Stops the tree (the active task gets OnEnd). The callers never pause it (pause is false).</summary>
 		public void DisableBehavior(bool pause = false)
 		{
+			restartPending = false;
 			if (activeIndex < 0)
 			{
 				return;
@@ -107,6 +136,10 @@ namespace BehaviorDesigner.Runtime
 
 		protected void Update()
 		{
+			if (restartPending)
+			{
+				EnableBehavior();
+			}
 			while (activeIndex >= 0)
 			{
 				Task active = tasks[activeIndex];
@@ -125,6 +158,7 @@ namespace BehaviorDesigner.Runtime
 				else
 				{
 					activeIndex = -1;
+					restartPending = restartWhenComplete;
 				}
 			}
 		}

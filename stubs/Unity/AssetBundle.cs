@@ -6,7 +6,8 @@ using System.Text;
 namespace UnityEngine
 {
 	// A bundle file is read as plain text: the names of the assets it holds, one a line. Each asset is
-	// a blank placeholder prefab named after it, which the host may dress (EngineHost.BundleAssetDresser).
+	// a blank placeholder prefab named after it (without its extension, as Unity names a loaded
+	// prefab), which the host may dress (EngineHost.BundleAssetDresser).
 	public class AssetBundle : Object
 	{
 		readonly List<string> m_Names = new List<string>();
@@ -40,7 +41,7 @@ namespace UnityEngine
 			GameObject asset;
 			if (!m_Loaded.TryGetValue(name, out asset) || !IsAlive(asset))
 			{
-				asset = new GameObject(name, true);
+				asset = new GameObject(System.IO.Path.GetFileNameWithoutExtension(name), true);
 				m_Loaded[name] = asset;
 				if (EngineHost.BundleAssetDresser != null)
 					EngineHost.BundleAssetDresser(name, asset);

@@ -1123,6 +1123,7 @@ namespace UnityEngine
 			ResumeCoroutines(kPhaseUpdate);
 			RunInvokes();
 			RunMessage(kLateUpdate);
+			Input.s_Touches.Clear();
 
 			// end of frame
 			ResumeCoroutines(kPhaseEndOfFrame);

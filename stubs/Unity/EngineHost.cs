@@ -60,6 +60,12 @@ namespace UnityEngine
 				Engine.Step(deltaTime);
 		}
 
+		// A finger's touch (screen pixels) for the next frame's Input.touches.
+		public static void Touch(int fingerId, Vector2 position, TouchPhase phase)
+		{
+			Input.s_Touches.Add(new Touch(fingerId, position, phase));
+		}
+
 		// Steps until the condition holds (true) or maxGameSeconds of frame time have passed or quit
 		// was requested (false). Sleeps ~1 ms a frame while a web request is pending.
 		public static bool RunUntil(Func<bool> condition, float maxGameSeconds, float deltaTime = 1f / 60f)

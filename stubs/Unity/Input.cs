@@ -1,19 +1,22 @@
 // Stand-in for the Unity engine API (UnityEngine.Input).
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
-	// No keyboard, pointer, touch or joystick: nothing is ever pressed.
+	// No keyboard, pointer or joystick: nothing is ever pressed. The touches are those the host or a
+	// test gives the frame (EngineHost.Touch).
 	public static class Input
 	{
-		static readonly Touch[] s_NoTouches = new Touch[0];
+		internal static readonly List<Touch> s_Touches = new List<Touch>();
 
 		public static int touchCount
 		{
-			get { return 0; }
+			get { return s_Touches.Count; }
 		}
 
 		public static Touch[] touches
 		{
-			get { return s_NoTouches; }
+			get { return s_Touches.ToArray(); }
 		}
 
 		public static bool GetKey(KeyCode key)

@@ -7,6 +7,13 @@ namespace UnityEngine
 		Vector2 m_Position;
 		TouchPhase m_Phase;
 
+		internal Touch(int fingerId, Vector2 position, TouchPhase phase)
+		{
+			m_FingerId = fingerId;
+			m_Position = position;
+			m_Phase = phase;
+		}
+
 		public int fingerId
 		{
 			get { return m_FingerId; }
