@@ -7,7 +7,8 @@ namespace Host
 {
 	// The master asset bundle the LoadingScreen loads (StreamingAssets/Android/Master.unity3d):
 	// blank placeholder prefabs for the sample data's items and fighter meshes, carrying the
-	// components the code looks for on them. No meshes, no art.
+	// components the code looks for on them (a pet its ability). No meshes, no art. Installing it
+	// also gives the bot meta data placeholder its entries (Bots).
 	public static class Bundles
 	{
 		static readonly Type[] Weapon = { typeof(EquipableJaltaria), typeof(StatItemJaltaria), typeof(StatWeaponJaltaria), typeof(JetPackWeapon) };
