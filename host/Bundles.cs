@@ -7,7 +7,8 @@ namespace Host
 {
 	// The master asset bundle the LoadingScreen loads (StreamingAssets/Android/Master.unity3d):
 	// blank placeholder prefabs for the sample data's items and fighter meshes, carrying the
-	// components the code looks for on them. No meshes, no art.
+	// components the code looks for on them (a pet its ability). No meshes, no art. Installing it
+	// also gives the bot meta data placeholder its entries (Bots).
 	public static class Bundles
 	{
 		static readonly Type[] Weapon = { typeof(EquipableJaltaria), typeof(StatItemJaltaria), typeof(StatWeaponJaltaria), typeof(JetPackWeapon) };
@@ -55,6 +56,7 @@ namespace Host
 			File.WriteAllLines(Path.Combine(folder, "Master.unity3d"), names);
 			EngineHost.BundleAssetDresser -= Dress;
 			EngineHost.BundleAssetDresser += Dress;
+			Bots.Install();
 		}
 
 		static void Dress(string assetName, GameObject asset)
@@ -75,6 +77,12 @@ namespace Host
 					mesh.transform.SetParent(asset.transform, false);
 				}
 				Placeholders.Fill(asset, true);
+				if (asset.GetComponent<PetController>() != null) {
+					// the pet's ability: it fetches the loot near the player, whenever it is ready
+					GameObject ability = EngineHost.CreateAsset("CollectCoins");
+					ability.transform.SetParent(asset.transform, false);
+					ability.AddComponent<CollectCoinPetAbility>().trigger = PetAbilityTrigger.OnCooldown;
+				}
 			}
 		}
 	}

@@ -312,6 +312,11 @@ public class GameManager : ModeManager
 		if (!missionStarted)
 		{
 			missionStarted = true;
+			// The player stands at the spawn point the level gave it, in its first room.
+			if (Player != null)
+			{
+				Player.Spawn(true, false);
+			}
 			if (AccountManager.Instance != null && LevelLoader.Zone != null && LevelLoader.Level != null)
 			{
 				AccountManager.Instance.MissionStart(LevelLoader.Zone, LevelLoader.Level);

@@ -415,7 +415,7 @@ public class AccountTests
 		int starts = DeltaDNA.DDNA.Instance.RecordedEvents.Count(e => e.Name == "missionStart");
 		LevelDetails level = LevelLoader.GetLevelDetailsByKey("city20");
 		LevelLoader.LoadLevel(LevelLoader.GetZoneDetailsFromLevel(level), level, CharacterManager.Instance.SelectedCharacter);
-		GameStart.Until(() => GameManager.Instance != null && GameManager.Instance.CurrentGameState == GameManager.GameState.RUNNING);
+		GameStart.Running();
 		Checkpoint checkpoint = UnityEngine.Object.FindObjectOfType<Checkpoint>();
 		typeof(Checkpoint).GetMethod("OnTriggerEnter", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(checkpoint, new object[] { GameManager.Instance.Player.GetComponent<Collider>() });
 		Assert.Equal(GameManager.GameState.MISSION_COMPLETE, GameManager.Instance.CurrentGameState);

@@ -30,7 +30,7 @@ public class MissionAccountTests
 			player.TakeDamage(null, StatWeapon.DamageTypes.NONE, player.MaxHealth, true);
 			GameStart.Until(() => Object.FindObjectOfType<PayToReviveUI>() != null);
 			Object.FindObjectOfType<PayToReviveUI>().HandleYesClick();
-			Running();
+			GameStart.Running();
 		}
 		LootManager.Instance.RollLoot(city1.lootTubeLootTable, 0);
 		Assert.NotEmpty(LootManager.Instance.SavedLoot);
@@ -45,7 +45,7 @@ public class MissionAccountTests
 		int best = Account.GetScoreForLevel("city1");
 		gold = Account.GameMoney;
 		Object.FindObjectOfType<MissionSummary>().OnReplayButtonTouch();
-		Running();
+		GameStart.Running();
 		LootManager.Instance.RollLoot(city1.lootTubeLootTable, 0); // from the seed the first run's rolls moved on
 		Complete();
 		Assert.Equal(gold + Looted(LootItem.ItemType.MONEY), Account.GameMoney);
@@ -86,12 +86,7 @@ public class MissionAccountTests
 	static void Play(LevelDetails level)
 	{
 		Assert.True(LevelLoader.LoadLevel(LevelLoader.GetZoneDetailsFromLevel(level), level, CharacterManager.Instance.SelectedCharacter));
-		Running();
-	}
-
-	static void Running()
-	{
-		GameStart.Until(() => EngineHost.ActiveScene == "Game" && GameManager.Instance != null && GameManager.Instance.CurrentGameState == GameManager.GameState.RUNNING);
+		GameStart.Running();
 	}
 
 	// The player enters the last room's checkpoint (the physics engine's part), and the server's
