@@ -189,6 +189,12 @@ public static class GlobalEquipManager
         isSpawningEquipment = false;
     }
 
+    // A relaunch destroys AccountManager, which runs the spawn: one cut short is no longer going.
+    public static void OnRelaunch()
+    {
+        isSpawningEquipment = false;
+    }
+
     public static void DespawnEquipped()
     {
         foreach (Equipable equip in EquipSlots)

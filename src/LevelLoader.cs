@@ -431,6 +431,7 @@ public static class LevelLoader
         ClearLevelDb();
         BotDatabase.OnRelaunch();
         LootItem.OnRelaunch();
+        GlobalEquipManager.OnRelaunch();
         BundleLoader.OnRelaunch();
         AsyncAssetRequest.OnRelaunch();
         WindowDB.OnRelaunch();

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
@@ -100,6 +101,24 @@ public class DataTests
 		bool played;
 		Assert.NotEqual((int)LevelMeta.AvailabilityCode.PrereqNotMet, LevelMeta.CheckLevelAvailability(LevelLoader.GetLevelDetailsByKey("city0"), out score, out played));
 		Assert.Equal((int)LevelMeta.AvailabilityCode.PrereqNotMet, LevelMeta.CheckLevelAvailability(city2, out score, out played));
+	}
+
+	// Every key the code passes as a literal to the localisation calls has an English text; the
+	// start and loading screens' texts have a French one too, which a French device reads.
+	[Fact]
+	public void EveryKeyTheCodeNamesHasAnEnglishTextAndTheStartScreenAFrenchOne()
+	{
+		GameStart.Fresh();
+		LocalizationManager.Create();
+		string[] keys = Directory.GetFiles(Path.Combine(GameStart.RepoRoot, "src"), "*.cs", SearchOption.AllDirectories)
+			.SelectMany(f => Regex.Matches(File.ReadAllText(f), @"(?:GetLocalizedString|GetFormattedLocalizedStringWithArgs)\(\s*([^,)]*)").Select(m => m.Groups[1].Value))
+			.SelectMany(arg => Regex.Matches(arg, "\"(\\w+)\"(?!\\s*\\+)").Select(m => m.Groups[1].Value)).Distinct().ToArray();
+		Assert.True(keys.Length > 200);
+		Assert.Empty(keys.Where(k => LocalizationManager.Instance.GetLocalizedString(k, null) == null));
+
+		LocalizationManager.Instance.SetCultureFromLanguage(SystemLanguage.French);
+		Assert.Equal("En attente des données du compte", LocalizationManager.Instance.GetLocalizedString("key_waiting_for_account_data"));
+		Assert.Equal("Tower Top", LocalizationManager.Instance.GetLocalizedString("level_name_city20"));
 	}
 
 	// A mission event overrides its design constants while its mission runs, and only for its level.
