@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Host
 {
@@ -13,6 +14,9 @@ namespace Host
 	public static class Placeholders
 	{
 		const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+		// References the code sets at run time (ShowMap makes the map): left empty.
+		static readonly HashSet<string> RunTime = new HashSet<string> { "MenuMapUI.mapObject" };
 
 		// Fills the empty references of every project component on the object, and of the
 		// components put on the children it makes, down to the given depth.
@@ -33,8 +37,9 @@ namespace Host
 					if (f.IsStatic || f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsDefined(typeof(HideInInspector), false)) {
 						continue;
 					}
-					Type ft = f.FieldType;
-					if (!(ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft)) || ft.IsAbstract) {
+					// a Graphic field holds an Image
+					Type ft = f.FieldType == typeof(Graphic) ? typeof(Image) : f.FieldType;
+					if (!(ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft)) || ft.IsAbstract || RunTime.Contains(t.Name + "." + f.Name)) {
 						continue;
 					}
 					UnityEngine.Object current = f.GetValue(owner) as UnityEngine.Object;
@@ -49,9 +54,27 @@ namespace Host
 					}
 					Component c = ft == typeof(Transform) ? child.transform : (Generic("GetComponent", child, ft) ?? Add(child, ft));
 					f.SetValue(owner, c);
+					Label(c as InputField, asset);
 					Fill(c, asset, depth - 1);
 				}
 			}
+		}
+
+		// An input field shows what was typed in a Text child.
+		public static void Label(InputField field, bool asset)
+		{
+			if (field != null && field.textComponent == null) {
+				field.textComponent = Child<Text>(field, "Text", asset);
+			}
+		}
+
+		// A blank child carrying the component: an asset under an asset, a scene object under a
+		// scene object.
+		public static T Child<T>(Component parent, string name, bool asset) where T : Component
+		{
+			GameObject go = asset ? EngineHost.CreateAsset(name) : new GameObject(name);
+			go.transform.SetParent(parent.transform, false);
+			return go.AddComponent<T>();
 		}
 
 		// GameObject.AddComponent of a type known only at run time.

@@ -12,8 +12,15 @@ namespace Host
 	{
 		public const string First = "Launch";
 
-		// The 3D menus MenuManager spawns from Resources/Menus (Autorun walks these names).
-		public static readonly string[] MenuPrefabNames = { "Menu_Missions", "Menu_Characters", "Menu_Map" };
+		// The 3D menus MenuManager spawns from Resources/Menus (Autorun walks the last three names).
+		public static readonly string[] MenuPrefabNames = { "Menu_Items", "Menu_Pets", "Menu_Missions", "Menu_Characters", "Menu_Map" };
+
+		// The pages a 3D menu opens when it is entered (Menu.enableOnEnter): the store and the pets,
+		// swipe menus.
+		static readonly Dictionary<string, System.Type> MenuPages = new Dictionary<string, System.Type> {
+			{ "Menu_Items", typeof(MenuItemsUI) },
+			{ "Menu_Pets", typeof(MenuPetsUI) },
+		};
 
 		public static void Register()
 		{
@@ -82,6 +89,20 @@ namespace Host
 				volume.AddComponent<CameraVolume>();
 				volume.transform.SetParent(menu.transform, false);
 			}
+			System.Type page;
+			if (MenuPages.TryGetValue(name, out page) && menu.enableOnEnter.Length == 0) {
+				Canvas canvas = Placeholders.Child<Canvas>(menu, "Canvas", true);
+				GameObject go = EngineHost.CreateAsset(page.Name);
+				go.transform.SetParent(canvas.transform, false);
+				MenuUIBase ui = (MenuUIBase)Placeholders.Add(go, page);
+				Placeholders.Fill(ui, true);
+				Windows.Rows(ui);
+				MenuItemsUI items = ui as MenuItemsUI;
+				if (items != null) {
+					items.storeCategories = new[] { items.displayedCategory };
+				}
+				menu.enableOnEnter = new[] { go };
+			}
 		}
 
 		static void Common()
@@ -145,6 +166,13 @@ namespace Host
 			if (sceneKey == "Menu") {
 				Hud(canvas, sceneKey);
 				MapCamera();
+				// The tutorials' overlay (ModeManager looks for it under this canvas, which wakes
+				// after it) and the tooltips with the icon prefabs popups instantiate.
+				TutorialManager.tutorialMenu = Child<TutorialMenu>(canvas, "TutorialMenu");
+				ToolTipManager tips = Child<ToolTipManager>(canvas, "ToolTipManager");
+				tips.characterIconPrefab = Placeholders.Prefab<CharacterIcon>("Placeholders/CharacterIcon").gameObject;
+				tips.lootIconPrefab = Placeholders.Prefab<LootIcon>("Placeholders/LootIcon").gameObject;
+				Placeholders.Fill(tips, false);
 			}
 			canvas.SetActive(true);
 		}
@@ -167,6 +195,21 @@ namespace Host
 			currency.energyText = Child<Text>(hud, "Stamina");
 			currency.gameCurrencyText = Child<Text>(hud, "GameMoney");
 			currency.premiumCurrencyText = Child<Text>(hud, "PremiumMoney");
+			// What a map node or a daily quest's Go opens (the mission preview).
+			hud.AddComponent<LevelMetaLoadLevelListener>().sceneKey = sceneKey;
+			// The badges over the HUD's buttons, and the buttons of the endless, relay and daily
+			// challenge modes.
+			CallToActionButton.ActionType[] badges = {
+				CallToActionButton.ActionType.LOOT_CHEST, CallToActionButton.ActionType.DAILY_REWARD, CallToActionButton.ActionType.MAIL,
+				CallToActionButton.ActionType.CHARACTER_UNLOCK, CallToActionButton.ActionType.EQUIPABLE, CallToActionButton.ActionType.VENDOR };
+			foreach (CallToActionButton.ActionType type in badges) {
+				CallToActionButton badge = Child<CallToActionButton>(hud, type + "Button");
+				badge.actionType = type;
+				Placeholders.Fill(badge, false);
+			}
+			Placeholders.Fill(Child<EndlessButtonEnabler>(hud, "EndlessButton"), false);
+			Placeholders.Fill(Child<RelayButtonUI>(hud, "RelayButton"), false);
+			Placeholders.Fill(Child<DailyChallengeButtonUI>(hud, "DailyChallengeButton"), false);
 			// The room titles MenuManager hides while a 3D menu is open.
 			if (MenuManager.Instance != null && MenuManager.Instance.roomTitles == null) {
 				MenuManager.Instance.roomTitles = new GameObject("RoomTitles");

@@ -8,11 +8,12 @@ namespace Host
 	// The window and widget prefabs of the UI: for each entry of WindowSet.json and WidgetSet.json,
 	// a blank Resources placeholder carrying the class its path ends with (Windows/MenuMapUI carries
 	// MenuMapUI), its inspector references filled with blank children, and each list's row prefab
-	// carrying the row class the list casts its rows to. No layout, no art.
+	// carrying the row class the list casts its rows to (with the image and rect a row's code gets),
+	// and the parts of host/WindowParts.cs. No layout, no art.
 	public static class Windows
 	{
 		// Lists whose row class is not named "<list>Item" (the class their InitListEntry casts to).
-		static readonly Dictionary<string, string> Rows = new Dictionary<string, string> {
+		static readonly Dictionary<string, string> RowClasses = new Dictionary<string, string> {
 			{ "FriendsList", "FriendListUserEntryListItem" },
 			{ "AlternateLeaderboardRewardsList", "LeaderboardRewardsListItem" },
 			{ "BotPreviewList", "BotListItem" },
@@ -53,9 +54,10 @@ namespace Host
 				// A window's panels hold lists and their own parts: one level deeper than a prefab's.
 				Placeholders.Fill((Component)Resources.Load(path, type), true, 3);
 				Component c = (Component)prefab.MakeGenericMethod(type).Invoke(null, new object[] { path });
-				foreach (ListBase list in c.GetComponentsInChildren<ListBase>(true)) {
-					DressRows(list);
+				foreach (MonoBehaviour mb in c.GetComponentsInChildren<MonoBehaviour>(true)) {
+					WindowParts.Dress(mb);
 				}
+				Rows(c);
 				foreach (MonoBehaviour mb in c.GetComponentsInChildren<MonoBehaviour>(true)) {
 					DressIcons(mb);
 				}
@@ -85,13 +87,21 @@ namespace Host
 			}
 		}
 
+		// The row prefabs of the lists under the component.
+		public static void Rows(Component c)
+		{
+			foreach (ListBase list in c.GetComponentsInChildren<ListBase>(true)) {
+				DressRows(list);
+			}
+		}
+
 		static void DressRows(ListBase list)
 		{
 			if (list.listItemPrefab != null && list.listItemPrefab.GetType() != typeof(ListItemBase)) {
 				return;
 			}
 			string name;
-			if (!Rows.TryGetValue(list.GetType().Name, out name)) {
+			if (!RowClasses.TryGetValue(list.GetType().Name, out name)) {
 				name = list.GetType().Name + "Item";
 			}
 			Type row = typeof(ListBase).Assembly.GetType(name);
@@ -100,6 +110,7 @@ namespace Host
 			}
 			GameObject go = EngineHost.CreateAsset(name);
 			go.transform.SetParent(list.transform, false);
+			go.AddComponent<UnityEngine.UI.Image>();
 			list.listItemPrefab = (ListItemBase)Placeholders.Add(go, row);
 			Placeholders.Fill(go, true);
 			foreach (ListBase inner in go.GetComponentsInChildren<ListBase>(true)) {

@@ -489,8 +489,9 @@ public static class EventManager {
 
 	public static List<EventManager.DisplayEvent> GetDisplayReadyEvents(int lookAheadDays = NUM_DAYS_TO_DISPLAY_EVENT_EARLY) {
 		List<EventManager.DisplayEvent> readyEvents = new List<EventManager.DisplayEvent>();
-		// Requires LoadEventData to have finished, because the list is null until then.
-		// ShouldDisplay also advances repeating windows as a side effect.
+		// The event data is loaded on first use. ShouldDisplay also advances repeating windows as
+		// a side effect.
+		if (displayEventList == null) LoadEventData();
 		foreach (EventManager.DisplayEvent displayEvent in displayEventList) {
 			if (displayEvent.ShouldDisplay(lookAheadDays)) {
 				readyEvents.Add(displayEvent);

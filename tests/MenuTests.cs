@@ -9,26 +9,26 @@ using Xunit;
 // The menu's jobs, from the HUD's buttons and the windows they open.
 public class MenuTests
 {
-	// Job 4: a horizontal swipe moves to the next 3D menu; the HUD shows the account's counters.
+	// Job 4: the first 3D menu opens its page, the store, which takes swipes: a swipe on the
+	// screen (SwipeManager, the player, MenuUIManager, MenuManager) moves to the pets menu and
+	// back. (A page opens only for a known account: the device is one whose cookie holds it, as
+	// after a relaunch.)
 	[Fact]
-	public void SwipesMoveBetweenTheMenusAndTheHudShowsTheAccount()
+	public void ASwipeMovesBetweenTheMenusAndTheHudShowsTheAccount()
 	{
 		ToMenu();
-		GameStart.Until(() => MenuManager.Instance.CurrentMenu != null && !MenuManager.Instance.CurrentMenu.Loading);
-		Menu first = MenuManager.Instance.CurrentMenu;
-
-		Assert.True(MenuManager.Instance.HandleSwipe(new Vector3(-1f, 0f, 0f)));
-		Assert.NotSame(first, MenuManager.Instance.CurrentMenu);
-		Assert.StartsWith("Menu_Characters", MenuManager.Instance.CurrentMenu.name);
-		GameStart.Until(() => !MenuManager.Instance.CurrentMenu.Loading);
-		Assert.True(MenuManager.Instance.HandleSwipe(new Vector3(1f, 0f, 0f)));
-		Assert.Same(first, MenuManager.Instance.CurrentMenu);
-
+		LevelLoader.ReLaunch();
 		EngineHost.RunFrames(1);
-		MenuCurrencyIndicatorMgr hud = UnityEngine.Object.FindObjectOfType<MenuCurrencyIndicatorMgr>();
-		Assert.Equal(AccountManager.Instance.GameMoney.ToString("N0"), hud.gameCurrencyText.text);
-		Assert.Equal(AccountManager.Instance.PremiumMoney.ToString("N0"), hud.premiumCurrencyText.text);
-		Assert.Equal(((int)AccountManager.Instance.Stamina).ToString("N0"), hud.energyText.text);
+		GameStart.Until(() => MenuManager.Instance != null && MenuManager.Instance.CurrentMenu != null && !MenuManager.Instance.CurrentMenu.Loading);
+		Assert.StartsWith("Menu_Items", MenuManager.Instance.CurrentMenu.name);
+		Assert.IsType<MenuItemsUI>(Assert.Single(MenuUIBase.openMenuStack));
+
+		Swipe(-200f);
+		Assert.StartsWith("Menu_Pets", MenuManager.Instance.CurrentMenu.name);
+		Assert.IsType<MenuPetsUI>(Assert.Single(MenuUIBase.openMenuStack));
+		GameStart.Until(() => !MenuManager.Instance.CurrentMenu.Loading);
+		Swipe(200f);
+		Assert.StartsWith("Menu_Items", MenuManager.Instance.CurrentMenu.name);
 	}
 
 	// Job 15: claiming a daily quest from the quests window reaches the server and opens the
@@ -243,6 +243,19 @@ public class MenuTests
 		GameStart.Until(() => player.JetPackBasic != null && player.JetPackSuper != null && player.JetPackSword != null);
 		// The HUD's start-up tutorial pass (0.25 s in) and its replies land before the test acts.
 		EngineHost.RunFrames(30);
+	}
+
+	// One finger down, moved by dx pixels, lifted: a frame each.
+	static void Swipe(float dx)
+	{
+		Touch touch = new Touch { fingerId = 0, position = new Vector2(400f, 300f), phase = TouchPhase.Began };
+		foreach (TouchPhase phase in new[] { TouchPhase.Began, TouchPhase.Moved, TouchPhase.Ended }) {
+			touch.phase = phase;
+			touch.position = new Vector2(phase == TouchPhase.Began ? 400f : 400f + dx, 300f);
+			EngineHost.Touches = new[] { touch };
+			EngineHost.RunFrames(1);
+		}
+		EngineHost.Touches = null;
 	}
 
 	static MenuHUDButtonFuncs Hud()

@@ -17,12 +17,14 @@ namespace UnityEngine
 
 		// Destroys every object and drops all pending work (coroutines, invokes, destroys, scene load),
 		// the DontDestroyOnLoad set, the loaded placeholder assets, the log handlers, the quit flag, the
-		// log and the exception count; Time starts at 0. Registered scene builders and the folders are kept.
+		// log, the touches and the exception count; Time starts at 0. Registered scene builders and the
+		// folders are kept.
 		public static void Reset()
 		{
 			Engine.Reset();
 			Resources.ClearCache();
 			Application.ClearLogListeners();
+			Touches = null;
 			s_QuitRequested = false;
 			lock (s_Log)
 				s_Log.Clear();
@@ -76,6 +78,13 @@ namespace UnityEngine
 				Engine.Step(deltaTime);
 				elapsed += deltaTime;
 			}
+		}
+
+		// The touches Input reports from now on, as the device's screen would (none: empty).
+		public static Touch[] Touches
+		{
+			get { return Input.s_Touches; }
+			set { Input.s_Touches = value ?? new Touch[0]; }
 		}
 
 		// The name of the scene loaded last.

@@ -1,19 +1,20 @@
 // Stand-in for the Unity engine API (UnityEngine.Input).
 namespace UnityEngine
 {
-	// No keyboard, pointer, touch or joystick: nothing is ever pressed.
+	// No keyboard, pointer or joystick: nothing is ever pressed. The touches of the frame are the
+	// ones the host or a test gives (EngineHost.Touches), none by default.
 	public static class Input
 	{
-		static readonly Touch[] s_NoTouches = new Touch[0];
+		internal static Touch[] s_Touches = new Touch[0];
 
 		public static int touchCount
 		{
-			get { return 0; }
+			get { return s_Touches.Length; }
 		}
 
 		public static Touch[] touches
 		{
-			get { return s_NoTouches; }
+			get { return s_Touches; }
 		}
 
 		public static bool GetKey(KeyCode key)

@@ -10,16 +10,19 @@ namespace UnityEngine
 		public int fingerId
 		{
 			get { return m_FingerId; }
+			set { m_FingerId = value; }
 		}
 
 		public Vector2 position
 		{
 			get { return m_Position; }
+			set { m_Position = value; }
 		}
 
 		public TouchPhase phase
 		{
 			get { return m_Phase; }
+			set { m_Phase = value; }
 		}
 	}
 
