@@ -27,6 +27,7 @@ namespace Host
 
 		public static void Dress(MonoBehaviour mb)
 		{
+			LevelLoader.LoadLevelDb();
 			BaseWindow window = mb as BaseWindow;
 			string[] keys;
 			if (window != null && window.widgetSlots.Length == 0 && Widgets.TryGetValue(window.GetType(), out keys)) {

@@ -21,6 +21,8 @@ public class SwipeManager : MonoBehaviour
 		public bool swiped;
 	}
 
+	// The last one awake; kept when it is destroyed, so handlers are still removed from it on
+	// scene unload.
 	public static SwipeManager Instance { get; protected set; }
 
 	public float swipeMinDistance = 50f;
@@ -48,13 +50,6 @@ public class SwipeManager : MonoBehaviour
 	protected virtual void Awake()
 	{
 		Instance = this;
-	}
-
-	protected virtual void OnDestroy()
-	{
-		if (Instance == this) {
-			Instance = null;
-		}
 	}
 
 	protected virtual void Update()
