@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -225,7 +226,7 @@ namespace Host
 			mode.characterIconsPrefab = Resources.Load<SpriteList>("Placeholders/CharacterIcons");
 			mode.itemIconsPrefab = Resources.Load<SpriteList>("Placeholders/ItemIcons");
 			mode.statIconsPrefab = Resources.Load<SpriteList>("Placeholders/StatIcons");
-			mode.botMetaDataPrefab = Resources.Load<BotMetaData>("Placeholders/BotMetaData");
+			mode.botMetaDataPrefab = BotMetaData();
 			mode.waitingBox = Child<WaitingBoxUI>(go, "WaitingBox");
 			mode.precacheFontPrefabs = new GameObject[0];
 			if (dress != null) {
@@ -233,6 +234,18 @@ namespace Host
 			}
 			go.SetActive(true);
 			return mode;
+		}
+
+		// The bots' reference data: an entry for each bot of the bot table (no sprite, no loot
+		// table).
+		static BotMetaData BotMetaData()
+		{
+			BotMetaData data = Resources.Load<BotMetaData>("Placeholders/BotMetaData");
+			string bots = StaticDataManager.LoadDataFile("BotDb.json");
+			if (data.metaDataEntries.Length == 0 && bots != null) {
+				data.metaDataEntries = new JSONObject(bots, false).keys.Select(k => new BotMetaData.BotMetaDataEntry { name = k, lootTable = "" }).ToArray();
+			}
+			return data;
 		}
 
 		static T Child<T>(GameObject parent, string name) where T : Component

@@ -72,6 +72,14 @@ namespace Host
 					panels[i].difficultyLevelValue = i - 1;
 				}
 			}
+			MenuCraftingUI crafting = mb as MenuCraftingUI;
+			if (crafting != null && crafting.recipeComponentsList != crafting.recipeComponentsPanel.componentList) {
+				// the window's recipe lists are the recipe panel's
+				UnityEngine.Object.DestroyImmediate(crafting.recipeComponentsList.gameObject);
+				UnityEngine.Object.DestroyImmediate(crafting.recipeProductsList.gameObject);
+				crafting.recipeComponentsList = crafting.recipeComponentsPanel.componentList;
+				crafting.recipeProductsList = crafting.recipeComponentsPanel.productList;
+			}
 			MenuMapUI map = mb as MenuMapUI;
 			if (map != null && map.zoneButtons.Length == 0) {
 				Map(map);

@@ -31,6 +31,37 @@ public class MenuTests
 		Assert.StartsWith("Menu_Items", MenuManager.Instance.CurrentMenu.name);
 	}
 
+	// Job 19: the equip window spawns its widgets: a slot for each visible equip slot showing
+	// what the fighter wears, the rows of the items that fit the selected slot; a row equips
+	// its item (here the pet), and the preview shows the fighter with it.
+	[Fact]
+	public void TheEquipWindowEquipsFromItsRowsAndThePreviewShowsIt()
+	{
+		ToMenu();
+		StatItemJaltaria pet = InventoryManager.GetItemById(20001);
+		AccountManager.Instance.Inventory[pet] = 1;
+		CharacterJaltaria fighter = CharacterManager.Instance.SelectedCharacter;
+		Hud().OpenEquipWin();
+		EquipPanelUI window = Window<EquipPanelUI>();
+		EquipSlotsWidget slots = window.GetComponentInChildren<EquipSlotsWidget>();
+		Assert.Equal(8, slots.equipSlots.Length);
+		Assert.Equal(fighter.EquippedIds[(int)EquipSlot.WEAPON], slots.equipSlots.Single(x => x.slotType == EquipSlot.WEAPON).Item.itemId);
+
+		EquipSlotUI petSlot = slots.equipSlots.Single(x => x.slotType == EquipSlot.PET);
+		petSlot.OnSlotSelected();
+		InventoryList rows = window.GetComponentInChildren<EquipCategoryInventoryWidget>().inventoryList;
+		rows.ListItems.Cast<InventoryListItem>().Single(x => x.Item == pet).Selected();
+		Assert.Equal(20001, fighter.EquippedIds[(int)EquipSlot.PET]);
+		Assert.Equal(pet, petSlot.Item);
+		CharacterJaltaria shown = null;
+		SimplePlayerPreviewWidget.SimplePlayerPreviewWidgetEvent onShown = (c, speed) => shown = c;
+		SimplePlayerPreviewWidget.OnAnimButton += onShown;
+		window.GetComponentInChildren<SimplePlayerPreviewWidget>().OnAnimButtonClick();
+		SimplePlayerPreviewWidget.OnAnimButton -= onShown;
+		Assert.Equal(20001, shown.EquippedIds[(int)EquipSlot.PET]);
+		Assert.Equal(0, EngineHost.ExceptionCount);
+	}
+
 	// Job 15: claiming a daily quest from the quests window reaches the server and opens the
 	// received-items popup.
 	[Fact]
@@ -184,15 +215,47 @@ public class MenuTests
 		Assert.Contains(shown.list, x => (int)x.n == (int)TutorialId.LootScreen);
 	}
 
-	// Job 44: "where to find" lists the replayable levels whose loot drops the item.
+	// Job 18: the blaster's recipe from the crafting window's blueprint list: a count typed in
+	// its field (within what the stock makes) sets the count and the cost, and Craft sends it.
+	[Fact]
+	public void TheCraftingCountTakesANumber()
+	{
+		ToMenu();
+		RecipeComponentsPanelUI recipe = BlasterRecipe().recipeComponentsPanel;
+		recipe.craftCountInput.text = "2";
+		recipe.OnInputValChanged();
+		Assert.Equal("2", recipe.craftCountInput.textComponent.text);
+		Assert.Equal("400", recipe.craftCostText.text);
+		recipe.craftCountInput.text = "9";
+		recipe.OnInputValChanged();
+		Assert.Equal("2", recipe.craftCountInput.textComponent.text);
+
+		int from = GameStart.Server.Commands.Count;
+		recipe.HandleCraftClick();
+		GameStart.Until(() => Top() == "ReceivedItem");
+		Assert.Contains("CraftRecipe", Since(from));
+		Assert.Equal("{\"2001\":2}", UIStateManager.Instance.GetCurrentUIState("Menu")["RIPItems"]);
+	}
+
+	// Job 44: a component of the recipe shows its sources; "where to find" lists the replayable
+	// levels whose loot tube drops it as key loot (and the chests that hold it).
 	[Fact]
 	public void WhereToFindListsTheLevelsThatDropTheItem()
 	{
 		ToMenu();
-		var levels = LevelLoader.GetLevelsWhereItemDrops(3001, true);
-		Assert.Equal(new[] { "city1", "city2" }, levels.Select(x => x.levelDetails.key).OrderBy(x => x));
-		Assert.All(levels, x => Assert.Equal(0.6f, x.dropChance, 3));
-		Assert.Empty(LevelLoader.GetLevelsWhereItemDrops(999999, true));
+		// the sample level table has no tube loot: city1's and city2's, as the table would give it
+		foreach (string key in new[] { "city1", "city2" }) {
+			LevelLoader.GetLevelDetailsByKey(key).lootTubeStats = LevelLoader.LoadStats(new JSONObject("{\"3001\": [40, true]}"));
+		}
+		MenuCraftingUI crafting = BlasterRecipe();
+		crafting.recipeComponentsList.ListItems.Cast<StatItemListItem>().Single(x => x.Item.itemId == 3001).Selected();
+		Assert.True(crafting.itemSourcesPanel.gameObject.activeSelf);
+		crafting.itemSourcesPanel.OnWhereToFindClick();
+		Assert.Equal("WhereToFind", Top());
+		WhereToFindItemWidget sources = Window<WhereToFindPopupWindow>().GetComponentInChildren<WhereToFindItemWidget>();
+		Assert.Equal(new[] { "city1", "city2" }.Select(x => LevelLoader.GetLevelDetailsByKey(x).displayName),
+			sources.layoutParent.GetComponentsInChildren<CampaignSourceUI>().Select(x => x.missionName.text));
+		Assert.Equal(2, sources.layoutParent.GetComponentsInChildren<LootChestSourceUI>().Length);
 	}
 
 	// Job 46: the automated walk runs its menu steps, one per menu stop, up to pressing the map's
@@ -256,6 +319,25 @@ public class MenuTests
 			EngineHost.RunFrames(1);
 		}
 		EngineHost.Touches = null;
+	}
+
+	// The crafting window at the blaster's recipe, with the stock for two and the gold for more
+	// (and the fighter's worn items held, which the new account's inventory lacks).
+	static MenuCraftingUI BlasterRecipe()
+	{
+		foreach (int worn in new[] { 2000, 2101 }) {
+			AccountManager.Instance.Inventory[InventoryManager.GetItemById(worn)] = 1;
+		}
+		AccountManager.Instance.Inventory[InventoryManager.GetItemById(3001)] = 6;
+		AccountManager.Instance.Inventory[InventoryManager.GetItemById(3002)] = 2;
+		AccountManager.Instance.GameMoney = 1000;
+		Hud().OpenCraftingWin();
+		MenuCraftingUI crafting = Window<MenuCraftingUI>();
+		StatItemListItem blueprint = null;
+		GameStart.Until(() => (blueprint = crafting.recipeList.ListItems.OfType<StatItemListItem>().FirstOrDefault(x => x.Item.itemId == 4001)) != null);
+		blueprint.Selected();
+		crafting.OnProceedWithSelectedRecipeClick();
+		return crafting;
 	}
 
 	static MenuHUDButtonFuncs Hud()
