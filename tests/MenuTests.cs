@@ -16,10 +16,7 @@ public class MenuTests
 	[Fact]
 	public void ASwipeMovesBetweenTheMenusAndTheHudShowsTheAccount()
 	{
-		ToMenu();
-		LevelLoader.ReLaunch();
-		EngineHost.RunFrames(1);
-		GameStart.Until(() => MenuManager.Instance != null && MenuManager.Instance.CurrentMenu != null && !MenuManager.Instance.CurrentMenu.Loading);
+		Relaunched();
 		Assert.StartsWith("Menu_Items", MenuManager.Instance.CurrentMenu.name);
 		Assert.IsType<MenuItemsUI>(Assert.Single(MenuUIBase.openMenuStack));
 
@@ -60,6 +57,125 @@ public class MenuTests
 		SimplePlayerPreviewWidget.OnAnimButton -= onShown;
 		Assert.Equal(20001, shown.EquippedIds[(int)EquipSlot.PET]);
 		Assert.Equal(0, EngineHost.ExceptionCount);
+	}
+
+	// Job 22: the store page buys an item its list offers (with gems, after Yes); the server's
+	// reply puts it in the inventory.
+	[Fact]
+	public void TheStorePageBuys()
+	{
+		Relaunched();
+		MenuItemsUI store = (MenuItemsUI)Assert.Single(MenuUIBase.openMenuStack);
+		int gems = AccountManager.Instance.PremiumMoney;
+		store.storeList.ListItems.Cast<StoreListItem>().Single(x => x.Item.itemId == 2001).Selected();
+		MenuUIManager.Instance.yesNoBox.HandleYesClick();
+		GameStart.Until(() => AccountManager.Instance.GetInventoryQuantityByItemId(2001) == 1);
+		Assert.True(AccountManager.Instance.PremiumMoney < gems);
+	}
+
+	// Job 21: a swipe on to the pets page, which buys the pet it shows (with gold, after Yes).
+	[Fact]
+	public void ThePetsPageBuys()
+	{
+		Relaunched();
+		Swipe(-200f);
+		MenuPetsUI pets = (MenuPetsUI)Assert.Single(MenuUIBase.openMenuStack);
+		StatItemListItem pet = null;
+		GameStart.Until(() => (pet = pets.petList.ListItems.OfType<StatItemListItem>().FirstOrDefault(x => x.Item.itemId == 20001)) != null);
+		pet.Selected();
+		GameStart.Until(() => pets.buyButton.interactable);
+		int gold = AccountManager.Instance.GameMoney;
+		pets.HandleBuyPetClick();
+		MenuUIManager.Instance.yesNoBox.HandleYesClick();
+		GameStart.Until(() => AccountManager.Instance.GetInventoryQuantityByItemId(20001) == 1);
+		Assert.True(AccountManager.Instance.GameMoney < gold);
+	}
+
+	// Job 23: the gem store lists the store data's gem packs; with the pack in the billing
+	// service's catalogue, its row shows the price and its buy reaches billing, which answers
+	// unpaid: nothing is sent to the server and no gems come.
+	[Fact]
+	public void AGemPacksBuyReachesBillingAndShowsItsFailure()
+	{
+		Billing.BillingService.Catalogue.Add(new Billing.BillingProduct { productId = "gems_small", price = "$0.99" });
+		try {
+			ToMenu();
+			UnityEngine.Object.FindObjectOfType<MenuCurrencyIndicatorMgr>().ClickAddPremiumCurrency();
+			GemStoreListItem pack = Assert.Single(Window<BuyGemsPanelUI>().gemPackageList.gemListItems);
+			Assert.Equal("$0.99", pack.gemCostTMProText.text);
+			int from = GameStart.Server.Commands.Count, gems = AccountManager.Instance.PremiumMoney;
+			pack.HandleBuyClick();
+			Assert.Contains("Log: In-app purchase not completed: billing unavailable", EngineHost.Log);
+			EngineHost.RunFrames(10);
+			Assert.DoesNotContain("ConfirmIAP", Since(from));
+			Assert.Equal(gems, AccountManager.Instance.PremiumMoney);
+		} finally {
+			Billing.BillingService.Catalogue.Clear();
+		}
+	}
+
+	// Job 4: the badges over the HUD's buttons and its counters show what the account
+	// holds: an account reply bringing a blaster lights the new-equipment badge, which goes out
+	// once the equip window's rows have shown it.
+	[Fact]
+	public void TheBadgesAndCountersShowWhatTheAccountHolds()
+	{
+		ToMenu();
+		CallToActionButton[] badges = UnityEngine.Object.FindObjectsOfType<CallToActionButton>();
+		Func<CallToActionButton.ActionType, bool> lit = type => badges.Single(b => b.actionType == type).callToActionImage.gameObject.activeSelf;
+		Assert.Equal(AccountManager.Instance.IsLootChestAvailable, lit(CallToActionButton.ActionType.LOOT_CHEST));
+		Assert.Equal(AccountManager.Instance.IsDailyRewardAvailable, lit(CallToActionButton.ActionType.DAILY_REWARD));
+		Assert.False(lit(CallToActionButton.ActionType.MAIL));
+		Assert.False(lit(CallToActionButton.ActionType.EQUIPABLE));
+		MenuCurrencyIndicatorMgr hud = UnityEngine.Object.FindObjectOfType<MenuCurrencyIndicatorMgr>();
+		Assert.Equal(AccountManager.Instance.GameMoney.ToString("N0"), hud.gameCurrencyText.text);
+		Assert.Equal(AccountManager.Instance.PremiumMoney.ToString("N0"), hud.premiumCurrencyText.text);
+		Assert.Equal(((int)AccountManager.Instance.Stamina).ToString("N0"), hud.energyText.text);
+
+		AccountManager.Instance.FromJSON(new JSONObject("{\"inventory\": {\"3001\": 1}}"));
+		AccountManager.Instance.FromJSON(new JSONObject("{\"inventory\": {\"3001\": 1, \"2001\": 1}}"));
+		Assert.True(lit(CallToActionButton.ActionType.EQUIPABLE));
+		Hud().OpenEquipWin();
+		Window<EquipPanelUI>();
+		Assert.False(lit(CallToActionButton.ActionType.EQUIPABLE));
+	}
+
+	// Job 17: the loot chest window shows a panel for each chest on sale, with its price; a
+	// panel opens its chest and the received items follow.
+	[Fact]
+	public void TheLootChestWindowShowsItsChestsAndOpensOne()
+	{
+		ToMenu();
+		Hud().OpenLootChestWin();
+		LootChestPanelBase[] panels = Window<LootChestMenuUI>().lootChestPanels;
+		Assert.Equal(new[] { "500", "0" }, panels.Select(x => x.gameCurrencyCostTxt.text));
+		Assert.Equal(new[] { "0", "50" }, panels.Select(x => x.premiumCurrencyCostTxt.text));
+		EngineHost.RunFrames(1);
+		int from = GameStart.Server.Commands.Count;
+		panels[0].HandleOpenButtonClick();
+		GameStart.Until(() => Top() == "ReceivedItem");
+		Assert.Contains("OpenLootChest", Since(from));
+	}
+
+	// Job 20: the XP booster popup of the fighters window takes a count typed in its field (at
+	// most what is held) and shows the XP it adds; Confirm spends them (ConsumeItem).
+	[Fact]
+	public void TheXPBoosterPopupTakesANumber()
+	{
+		ToMenu();
+		AccountManager.Instance.Inventory[InventoryManager.GetItemById(15001)] = 2;
+		Hud().OpenCharactersWindow();
+		Window<MenuCryoPanelUI>().OnUseXPBoosterClick();
+		ConsumeXPWindow popup = Window<ConsumeXPWindow>();
+		popup.consumeQTY.text = "5";
+		popup.OnInputValChanged();
+		Assert.Equal("2", popup.consumeQTY.textComponent.text);
+		Assert.Equal("+1000 XP", popup.xpAdded.text);
+
+		int from = GameStart.Server.Commands.Count;
+		popup.OnClickConfirm();
+		GameStart.Until(() => Top() == "CharacterLevelUpInfo");
+		Assert.Contains("ConsumeItem", Since(from));
 	}
 
 	// Job 15: claiming a daily quest from the quests window reaches the server and opens the
@@ -306,6 +422,17 @@ public class MenuTests
 		GameStart.Until(() => player.JetPackBasic != null && player.JetPackSuper != null && player.JetPackSword != null);
 		// The HUD's start-up tutorial pass (0.25 s in) and its replies land before the test acts.
 		EngineHost.RunFrames(30);
+	}
+
+	// The app relaunched on this device: its cookie holds the account, so the first 3D menu
+	// opens its page at once.
+	static void Relaunched()
+	{
+		ToMenu();
+		LevelLoader.ReLaunch();
+		EngineHost.RunFrames(1);
+		GameStart.Until(() => MenuManager.Instance != null && MenuManager.Instance.CurrentMenu != null && !MenuManager.Instance.CurrentMenu.Loading
+			&& !ClientRequests.Instance.IsWaitingOnResponses());
 	}
 
 	// One finger down, moved by dx pixels, lifted: a frame each.

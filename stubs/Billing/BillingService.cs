@@ -1,4 +1,4 @@
-// Stand-in for the platform billing service (in-app purchases): it knows no products and never takes a payment.
+// Stand-in for the platform billing service (in-app purchases): it knows the products of its catalogue (none unless a test lists one) and never takes a payment.
 using System;
 using System.Collections.Generic;
 
@@ -18,13 +18,18 @@ namespace Billing
 	public static class BillingService
 	{
 		/// <summary>
-		/// Answers with no product details.
+		/// The products the store lists for the app: none unless a test's own call adds one.
+		/// </summary>
+		public static readonly List<BillingProduct> Catalogue = new List<BillingProduct>();
+
+		/// <summary>
+		/// Answers with the details of the asked products the catalogue lists.
 		/// </summary>
 		public static void QueryProducts(string[] productIds, Action<List<BillingProduct>> onDone)
 		{
 			if (onDone != null)
 			{
-				onDone(new List<BillingProduct>());
+				onDone(Catalogue.FindAll(p => Array.IndexOf(productIds, p.productId) >= 0));
 			}
 		}
 
