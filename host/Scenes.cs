@@ -97,11 +97,7 @@ namespace Host
 				go.transform.SetParent(canvas.transform, false);
 				MenuUIBase ui = (MenuUIBase)Placeholders.Add(go, page);
 				Placeholders.Fill(ui, true);
-				Windows.Rows(ui);
-				MenuItemsUI items = ui as MenuItemsUI;
-				if (items != null) {
-					items.storeCategories = new[] { items.displayedCategory };
-				}
+				Windows.Parts(ui);
 				menu.enableOnEnter = new[] { go };
 			}
 		}
@@ -167,6 +163,8 @@ namespace Host
 			if (sceneKey == "Menu") {
 				Hud(canvas, sceneKey);
 				MapCamera();
+				// What a map node or a daily quest's Go opens (the mission preview).
+				Child<LevelMetaLoadLevelListener>(canvas, "LevelMetaLoadLevelListener").sceneKey = sceneKey;
 				// The tutorials' overlay (ModeManager looks for it under this canvas, which wakes
 				// after it) and the tooltips with the icon prefabs popups instantiate.
 				TutorialManager.tutorialMenu = Child<TutorialMenu>(canvas, "TutorialMenu");
@@ -196,8 +194,6 @@ namespace Host
 			currency.energyText = Child<Text>(hud, "Stamina");
 			currency.gameCurrencyText = Child<Text>(hud, "GameMoney");
 			currency.premiumCurrencyText = Child<Text>(hud, "PremiumMoney");
-			// What a map node or a daily quest's Go opens (the mission preview).
-			hud.AddComponent<LevelMetaLoadLevelListener>().sceneKey = sceneKey;
 			// The badges over the HUD's buttons, and the buttons of the endless, relay and daily
 			// challenge modes.
 			CallToActionButton.ActionType[] badges = {

@@ -7,10 +7,11 @@ using UnityEngine.UI;
 
 namespace Host
 {
-	// What the window and widget prefabs hold beyond their references: the elements of the arrays
-	// the code indexes (as many as it indexes or the data implies), the widgets of each window's
-	// frames, the classes of the prefabs a widget instantiates and asks for, and the world map
-	// with a node for each level. Blank, no layout, no art; each is added once per placeholder.
+	// What the window, widget and page prefabs hold beyond their references: the elements of the
+	// arrays the code indexes (as many as it indexes or the data implies), the widgets of each
+	// window's frames, the classes of the prefabs a widget instantiates and asks for, references
+	// that are one object, and the world map with a node for each level. Blank, no layout, no art;
+	// each is added once per placeholder.
 	public static class WindowParts
 	{
 		// The widgets each window spawns into its frames (BaseWindow.widgetSlots).
@@ -27,7 +28,6 @@ namespace Host
 
 		public static void Dress(MonoBehaviour mb)
 		{
-			LevelLoader.LoadLevelDb();
 			BaseWindow window = mb as BaseWindow;
 			string[] keys;
 			if (window != null && window.widgetSlots.Length == 0 && Widgets.TryGetValue(window.GetType(), out keys)) {
@@ -65,6 +65,7 @@ namespace Host
 			DifficultySelectWindow difficulty = mb as DifficultySelectWindow;
 			if (difficulty != null && difficulty.GetComponentsInChildren<DifficultyPanelUI>(true).Length == 0) {
 				// the level's own difficulty, then one per difficulty a level of the table offers
+				LevelLoader.LoadLevelDb();
 				int count = LevelLoader.Zones.SelectMany(z => z.levels).Select(l => l.selectableArduousnessEntries.Count).DefaultIfEmpty(0).Max();
 				DifficultyPanelUI[] panels = Blanks<DifficultyPanelUI>(difficulty, "DifficultyPanel", count + 1);
 				for (int i = 0; i < panels.Length; i++) {
@@ -79,6 +80,10 @@ namespace Host
 				UnityEngine.Object.DestroyImmediate(crafting.recipeProductsList.gameObject);
 				crafting.recipeComponentsList = crafting.recipeComponentsPanel.componentList;
 				crafting.recipeProductsList = crafting.recipeComponentsPanel.productList;
+			}
+			MenuItemsUI store = mb as MenuItemsUI;
+			if (store != null && store.storeCategories.Length == 0) {
+				store.storeCategories = new[] { store.displayedCategory };
 			}
 			MenuMapUI map = mb as MenuMapUI;
 			if (map != null && map.zoneButtons.Length == 0) {
@@ -127,6 +132,7 @@ namespace Host
 		// window's zone buttons.
 		static void Map(MenuMapUI map)
 		{
+			LevelLoader.LoadLevelDb();
 			GameObject world = EngineHost.CreateAsset("WorldMap");
 			UnityEngine.Object.DestroyImmediate(map.worldMapPrefab);
 			map.worldMapPrefab = world;

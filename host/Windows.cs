@@ -53,14 +53,22 @@ namespace Host
 				}
 				// A window's panels hold lists and their own parts: one level deeper than a prefab's.
 				Placeholders.Fill((Component)Resources.Load(path, type), true, 3);
-				Component c = (Component)prefab.MakeGenericMethod(type).Invoke(null, new object[] { path });
-				foreach (MonoBehaviour mb in c.GetComponentsInChildren<MonoBehaviour>(true)) {
-					WindowParts.Dress(mb);
-				}
-				Rows(c);
-				foreach (MonoBehaviour mb in c.GetComponentsInChildren<MonoBehaviour>(true)) {
-					DressIcons(mb);
-				}
+				Parts((Component)prefab.MakeGenericMethod(type).Invoke(null, new object[] { path }));
+			}
+		}
+
+		// What a placeholder's components hold beyond their references: their parts
+		// (host/WindowParts.cs), the row prefabs of their lists and their icon prefabs' classes.
+		public static void Parts(Component c)
+		{
+			foreach (MonoBehaviour mb in c.GetComponentsInChildren<MonoBehaviour>(true)) {
+				WindowParts.Dress(mb);
+			}
+			foreach (ListBase list in c.GetComponentsInChildren<ListBase>(true)) {
+				DressRows(list);
+			}
+			foreach (MonoBehaviour mb in c.GetComponentsInChildren<MonoBehaviour>(true)) {
+				DressIcons(mb);
 			}
 		}
 
@@ -84,14 +92,6 @@ namespace Host
 						}
 					}
 				}
-			}
-		}
-
-		// The row prefabs of the lists under the component.
-		public static void Rows(Component c)
-		{
-			foreach (ListBase list in c.GetComponentsInChildren<ListBase>(true)) {
-				DressRows(list);
 			}
 		}
 

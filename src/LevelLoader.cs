@@ -432,6 +432,7 @@ public static class LevelLoader
         BotDatabase.OnRelaunch();
         LootItem.OnRelaunch();
         BundleLoader.OnRelaunch();
+        LootChest.OnRelaunch();
         AsyncAssetRequest.OnRelaunch();
         WindowDB.OnRelaunch();
         WidgetDB.OnRelaunch();

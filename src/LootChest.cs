@@ -119,6 +119,12 @@ public static class LootChest
     /// </summary>
     static private bool openingChest = false;
 
+    // A relaunch destroys the request whose reply would clear the flag.
+    static public void OnRelaunch()
+    {
+        openingChest = false;
+    }
+
     static public void ReceiveOpenLootChestResults(WWW request, float timer)
     {
         openingChest = false;
