@@ -14,7 +14,7 @@ public class MenuTests
 	// back. (A page opens only for a known account: the device is one whose cookie holds it, as
 	// after a relaunch.)
 	[Fact]
-	public void ASwipeMovesBetweenTheMenusAndTheHudShowsTheAccount()
+	public void ASwipeMovesBetweenTheMenus()
 	{
 		Relaunched();
 		Assert.StartsWith("Menu_Items", MenuManager.Instance.CurrentMenu.name);
