@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -12,8 +13,15 @@ namespace Host
 	{
 		public const string First = "Launch";
 
-		// The 3D menus MenuManager spawns from Resources/Menus (Autorun walks these names).
-		public static readonly string[] MenuPrefabNames = { "Menu_Missions", "Menu_Characters", "Menu_Map" };
+		// The 3D menus MenuManager spawns from Resources/Menus (Autorun walks the last three names).
+		public static readonly string[] MenuPrefabNames = { "Menu_Items", "Menu_Pets", "Menu_Missions", "Menu_Characters", "Menu_Map" };
+
+		// The pages a 3D menu opens when it is entered (Menu.enableOnEnter): the store and the pets,
+		// swipe menus.
+		static readonly Dictionary<string, System.Type> MenuPages = new Dictionary<string, System.Type> {
+			{ "Menu_Items", typeof(MenuItemsUI) },
+			{ "Menu_Pets", typeof(MenuPetsUI) },
+		};
 
 		public static void Register()
 		{
@@ -90,6 +98,16 @@ namespace Host
 				volume.AddComponent<CameraVolume>();
 				volume.transform.SetParent(menu.transform, false);
 			}
+			System.Type page;
+			if (MenuPages.TryGetValue(name, out page) && menu.enableOnEnter.Length == 0) {
+				Canvas canvas = Placeholders.Child<Canvas>(menu, "Canvas", true);
+				GameObject go = EngineHost.CreateAsset(page.Name);
+				go.transform.SetParent(canvas.transform, false);
+				MenuUIBase ui = (MenuUIBase)Placeholders.Add(go, page);
+				Placeholders.Fill(ui, true);
+				Windows.Parts(ui);
+				menu.enableOnEnter = new[] { go };
+			}
 		}
 
 		static void Common()
@@ -153,6 +171,15 @@ namespace Host
 			if (sceneKey == "Menu") {
 				Hud(canvas, sceneKey);
 				MapCamera();
+				// What a map node or a daily quest's Go opens (the mission preview).
+				Child<LevelMetaLoadLevelListener>(canvas, "LevelMetaLoadLevelListener").sceneKey = sceneKey;
+				// The tutorials' overlay (ModeManager looks for it under this canvas, which wakes
+				// after it) and the tooltips with the icon prefabs popups instantiate.
+				TutorialManager.tutorialMenu = Child<TutorialMenu>(canvas, "TutorialMenu");
+				ToolTipManager tips = Child<ToolTipManager>(canvas, "ToolTipManager");
+				tips.characterIconPrefab = Placeholders.Prefab<CharacterIcon>("Placeholders/CharacterIcon").gameObject;
+				tips.lootIconPrefab = Placeholders.Prefab<LootIcon>("Placeholders/LootIcon").gameObject;
+				Placeholders.Fill(tips, false);
 			}
 			canvas.SetActive(true);
 		}
@@ -175,6 +202,19 @@ namespace Host
 			currency.energyText = Child<Text>(hud, "Stamina");
 			currency.gameCurrencyText = Child<Text>(hud, "GameMoney");
 			currency.premiumCurrencyText = Child<Text>(hud, "PremiumMoney");
+			// The badges over the HUD's buttons, and the buttons of the endless, relay and daily
+			// challenge modes.
+			CallToActionButton.ActionType[] badges = {
+				CallToActionButton.ActionType.LOOT_CHEST, CallToActionButton.ActionType.DAILY_REWARD, CallToActionButton.ActionType.MAIL,
+				CallToActionButton.ActionType.CHARACTER_UNLOCK, CallToActionButton.ActionType.EQUIPABLE, CallToActionButton.ActionType.VENDOR };
+			foreach (CallToActionButton.ActionType type in badges) {
+				CallToActionButton badge = Child<CallToActionButton>(hud, type + "Button");
+				badge.actionType = type;
+				Placeholders.Fill(badge, false);
+			}
+			Placeholders.Fill(Child<EndlessButtonEnabler>(hud, "EndlessButton"), false);
+			Placeholders.Fill(Child<RelayButtonUI>(hud, "RelayButton"), false);
+			Placeholders.Fill(Child<DailyChallengeButtonUI>(hud, "DailyChallengeButton"), false);
 			// The room titles MenuManager hides while a 3D menu is open.
 			if (MenuManager.Instance != null && MenuManager.Instance.roomTitles == null) {
 				MenuManager.Instance.roomTitles = new GameObject("RoomTitles");
@@ -190,7 +230,7 @@ namespace Host
 			mode.characterIconsPrefab = Resources.Load<SpriteList>("Placeholders/CharacterIcons");
 			mode.itemIconsPrefab = Resources.Load<SpriteList>("Placeholders/ItemIcons");
 			mode.statIconsPrefab = Resources.Load<SpriteList>("Placeholders/StatIcons");
-			mode.botMetaDataPrefab = Resources.Load<BotMetaData>("Placeholders/BotMetaData");
+			mode.botMetaDataPrefab = BotMetaData();
 			mode.waitingBox = Child<WaitingBoxUI>(go, "WaitingBox");
 			mode.precacheFontPrefabs = new GameObject[0];
 			if (dress != null) {
@@ -198,6 +238,18 @@ namespace Host
 			}
 			go.SetActive(true);
 			return mode;
+		}
+
+		// The bots' reference data: an entry for each bot of the bot table (no sprite, no loot
+		// table).
+		static BotMetaData BotMetaData()
+		{
+			BotMetaData data = Resources.Load<BotMetaData>("Placeholders/BotMetaData");
+			string bots = StaticDataManager.LoadDataFile("BotDb.json");
+			if (data.metaDataEntries.Length == 0 && bots != null) {
+				data.metaDataEntries = new JSONObject(bots, false).keys.Select(k => new BotMetaData.BotMetaDataEntry { name = k, lootTable = "" }).ToArray();
+			}
+			return data;
 		}
 
 		static T Child<T>(GameObject parent, string name) where T : Component

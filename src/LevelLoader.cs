@@ -433,6 +433,7 @@ public static class LevelLoader
         LootItem.OnRelaunch();
         GlobalEquipManager.OnRelaunch();
         BundleLoader.OnRelaunch();
+        LootChest.OnRelaunch();
         AsyncAssetRequest.OnRelaunch();
         WindowDB.OnRelaunch();
         WidgetDB.OnRelaunch();

@@ -9,26 +9,135 @@ using Xunit;
 // The menu's jobs, from the HUD's buttons and the windows they open.
 public class MenuTests
 {
-	// Job 4: a horizontal swipe moves to the next 3D menu; the HUD shows the account's counters.
+	// Job 4: the first 3D menu opens its page, the store, which takes swipes: a swipe on the
+	// screen (SwipeManager, the player, MenuUIManager, MenuManager) moves to the pets menu and
+	// back. (A page opens only for a known account: the device is one whose cookie holds it, as
+	// after a relaunch.)
 	[Fact]
-	public void SwipesMoveBetweenTheMenusAndTheHudShowsTheAccount()
+	public void ASwipeMovesBetweenTheMenus()
+	{
+		Relaunched();
+		Assert.StartsWith("Menu_Items", MenuManager.Instance.CurrentMenu.name);
+		Assert.IsType<MenuItemsUI>(Assert.Single(MenuUIBase.openMenuStack));
+
+		Swipe(-200f);
+		Assert.StartsWith("Menu_Pets", MenuManager.Instance.CurrentMenu.name);
+		Assert.IsType<MenuPetsUI>(Assert.Single(MenuUIBase.openMenuStack));
+		GameStart.Until(() => !MenuManager.Instance.CurrentMenu.Loading);
+		Swipe(200f);
+		Assert.StartsWith("Menu_Items", MenuManager.Instance.CurrentMenu.name);
+	}
+
+	// Job 19: the equip window spawns its widgets: a slot for each visible equip slot showing
+	// what the fighter wears, the rows of the items that fit the selected slot; a row equips
+	// its item (here the pet), and the preview shows the fighter with it.
+	[Fact]
+	public void TheEquipWindowEquipsFromItsRowsAndThePreviewShowsIt()
 	{
 		ToMenu();
-		GameStart.Until(() => MenuManager.Instance.CurrentMenu != null && !MenuManager.Instance.CurrentMenu.Loading);
-		Menu first = MenuManager.Instance.CurrentMenu;
+		StatItemJaltaria pet = InventoryManager.GetItemById(20001);
+		AccountManager.Instance.Inventory[pet] = 1;
+		CharacterJaltaria fighter = CharacterManager.Instance.SelectedCharacter;
+		Hud().OpenEquipWin();
+		EquipPanelUI window = Window<EquipPanelUI>();
+		EquipSlotsWidget slots = window.GetComponentInChildren<EquipSlotsWidget>();
+		Assert.Equal(8, slots.equipSlots.Length);
+		Assert.Equal(fighter.EquippedIds[(int)EquipSlot.WEAPON], slots.equipSlots.Single(x => x.slotType == EquipSlot.WEAPON).Item.itemId);
 
-		Assert.True(MenuManager.Instance.HandleSwipe(new Vector3(-1f, 0f, 0f)));
-		Assert.NotSame(first, MenuManager.Instance.CurrentMenu);
-		Assert.StartsWith("Menu_Characters", MenuManager.Instance.CurrentMenu.name);
-		GameStart.Until(() => !MenuManager.Instance.CurrentMenu.Loading);
-		Assert.True(MenuManager.Instance.HandleSwipe(new Vector3(1f, 0f, 0f)));
-		Assert.Same(first, MenuManager.Instance.CurrentMenu);
+		EquipSlotUI petSlot = slots.equipSlots.Single(x => x.slotType == EquipSlot.PET);
+		petSlot.OnSlotSelected();
+		InventoryList rows = window.GetComponentInChildren<EquipCategoryInventoryWidget>().inventoryList;
+		rows.ListItems.Cast<InventoryListItem>().Single(x => x.Item == pet).Selected();
+		Assert.Equal(20001, fighter.EquippedIds[(int)EquipSlot.PET]);
+		Assert.Equal(pet, petSlot.Item);
+		CharacterJaltaria shown = null;
+		SimplePlayerPreviewWidget.SimplePlayerPreviewWidgetEvent onShown = (c, speed) => shown = c;
+		SimplePlayerPreviewWidget.OnAnimButton += onShown;
+		window.GetComponentInChildren<SimplePlayerPreviewWidget>().OnAnimButtonClick();
+		SimplePlayerPreviewWidget.OnAnimButton -= onShown;
+		Assert.Equal(20001, shown.EquippedIds[(int)EquipSlot.PET]);
+		Assert.Equal(0, EngineHost.ExceptionCount);
+	}
 
-		EngineHost.RunFrames(1);
+	// Job 22: the store page buys an item its list offers (with gems, after Yes); the server's
+	// reply puts it in the inventory.
+	[Fact]
+	public void TheStorePageBuys()
+	{
+		Relaunched();
+		MenuItemsUI store = (MenuItemsUI)Assert.Single(MenuUIBase.openMenuStack);
+		int gems = AccountManager.Instance.PremiumMoney;
+		store.storeList.ListItems.Cast<StoreListItem>().Single(x => x.Item.itemId == 2001).Selected();
+		MenuUIManager.Instance.yesNoBox.HandleYesClick();
+		GameStart.Until(() => AccountManager.Instance.GetInventoryQuantityByItemId(2001) == 1);
+		Assert.True(AccountManager.Instance.PremiumMoney < gems);
+	}
+
+	// Job 21: a swipe on to the pets page, which buys the pet it shows (with gold, after Yes).
+	[Fact]
+	public void ThePetsPageBuys()
+	{
+		Relaunched();
+		Swipe(-200f);
+		MenuPetsUI pets = (MenuPetsUI)Assert.Single(MenuUIBase.openMenuStack);
+		StatItemListItem pet = null;
+		GameStart.Until(() => (pet = pets.petList.ListItems.OfType<StatItemListItem>().FirstOrDefault(x => x.Item.itemId == 20001)) != null);
+		pet.Selected();
+		GameStart.Until(() => pets.buyButton.interactable);
+		int gold = AccountManager.Instance.GameMoney;
+		pets.HandleBuyPetClick();
+		MenuUIManager.Instance.yesNoBox.HandleYesClick();
+		GameStart.Until(() => AccountManager.Instance.GetInventoryQuantityByItemId(20001) == 1);
+		Assert.True(AccountManager.Instance.GameMoney < gold);
+	}
+
+	// Job 23: the gem store lists the store data's gem packs; with the pack in the billing
+	// service's catalogue, its row shows the price and its buy reaches billing, which answers
+	// unpaid: nothing is sent to the server and no gems come.
+	[Fact]
+	public void AGemPacksBuyReachesBillingAndShowsItsFailure()
+	{
+		Billing.BillingService.Catalogue.Add(new Billing.BillingProduct { productId = "gems_small", price = "$0.99" });
+		try {
+			ToMenu();
+			UnityEngine.Object.FindObjectOfType<MenuCurrencyIndicatorMgr>().ClickAddPremiumCurrency();
+			GemStoreListItem pack = Assert.Single(Window<BuyGemsPanelUI>().gemPackageList.gemListItems);
+			Assert.Equal("$0.99", pack.gemCostTMProText.text);
+			int from = GameStart.Server.Commands.Count, gems = AccountManager.Instance.PremiumMoney;
+			pack.HandleBuyClick();
+			Assert.Contains("Log: In-app purchase not completed: billing unavailable", EngineHost.Log);
+			EngineHost.RunFrames(10);
+			Assert.DoesNotContain("ConfirmIAP", Since(from));
+			Assert.Equal(gems, AccountManager.Instance.PremiumMoney);
+		} finally {
+			Billing.BillingService.Catalogue.Clear();
+		}
+	}
+
+	// Job 4: the badges over the HUD's buttons and its counters show what the account
+	// holds: an account reply bringing a blaster lights the new-equipment badge, which goes out
+	// once the equip window's rows have shown it.
+	[Fact]
+	public void TheBadgesAndCountersShowWhatTheAccountHolds()
+	{
+		ToMenu();
+		CallToActionButton[] badges = UnityEngine.Object.FindObjectsOfType<CallToActionButton>();
+		Func<CallToActionButton.ActionType, bool> lit = type => badges.Single(b => b.actionType == type).callToActionImage.gameObject.activeSelf;
+		Assert.Equal(AccountManager.Instance.IsLootChestAvailable, lit(CallToActionButton.ActionType.LOOT_CHEST));
+		Assert.Equal(AccountManager.Instance.IsDailyRewardAvailable, lit(CallToActionButton.ActionType.DAILY_REWARD));
+		Assert.True(lit(CallToActionButton.ActionType.MAIL)); // the new account's welcome mail
+		Assert.False(lit(CallToActionButton.ActionType.EQUIPABLE));
 		MenuCurrencyIndicatorMgr hud = UnityEngine.Object.FindObjectOfType<MenuCurrencyIndicatorMgr>();
 		Assert.Equal(AccountManager.Instance.GameMoney.ToString("N0"), hud.gameCurrencyText.text);
 		Assert.Equal(AccountManager.Instance.PremiumMoney.ToString("N0"), hud.premiumCurrencyText.text);
 		Assert.Equal(((int)AccountManager.Instance.Stamina).ToString("N0"), hud.energyText.text);
+
+		AccountManager.Instance.FromJSON(new JSONObject("{\"inventory\": {\"3001\": 1}}"));
+		AccountManager.Instance.FromJSON(new JSONObject("{\"inventory\": {\"3001\": 1, \"2001\": 1}}"));
+		Assert.True(lit(CallToActionButton.ActionType.EQUIPABLE));
+		Hud().OpenEquipWin();
+		Window<EquipPanelUI>();
+		Assert.False(lit(CallToActionButton.ActionType.EQUIPABLE));
 	}
 
 	// Job 15: claiming a daily quest from the quests window reaches the server and opens the
@@ -140,15 +249,25 @@ public class MenuTests
 		Assert.Contains(shown.list, x => (int)x.n == (int)TutorialId.LootScreen);
 	}
 
-	// Job 44: "where to find" lists the replayable levels whose loot drops the item.
+	// Job 44: a component of the recipe shows its sources; "where to find" lists the replayable
+	// levels whose loot tube drops it as key loot (and the chests that hold it).
 	[Fact]
 	public void WhereToFindListsTheLevelsThatDropTheItem()
 	{
 		ToMenu();
-		var levels = LevelLoader.GetLevelsWhereItemDrops(3001, true);
-		Assert.Equal(new[] { "city1", "city2" }, levels.Select(x => x.levelDetails.key).OrderBy(x => x));
-		Assert.All(levels, x => Assert.Equal(0.6f, x.dropChance, 3));
-		Assert.Empty(LevelLoader.GetLevelsWhereItemDrops(999999, true));
+		// the sample level table has no tube loot: city1's and city2's, as the table would give it
+		foreach (string key in new[] { "city1", "city2" }) {
+			LevelLoader.GetLevelDetailsByKey(key).lootTubeStats = LevelLoader.LoadStats(new JSONObject("{\"3001\": [40, true]}"));
+		}
+		MenuCraftingUI crafting = BlasterRecipe();
+		crafting.recipeComponentsList.ListItems.Cast<StatItemListItem>().Single(x => x.Item.itemId == 3001).Selected();
+		Assert.True(crafting.itemSourcesPanel.gameObject.activeSelf);
+		crafting.itemSourcesPanel.OnWhereToFindClick();
+		Assert.Equal("WhereToFind", Top());
+		WhereToFindItemWidget sources = Window<WhereToFindPopupWindow>().GetComponentInChildren<WhereToFindItemWidget>();
+		Assert.Equal(new[] { "city1", "city2" }.Select(x => LevelLoader.GetLevelDetailsByKey(x).displayName),
+			sources.layoutParent.GetComponentsInChildren<CampaignSourceUI>().Select(x => x.missionName.text));
+		Assert.Equal(2, sources.layoutParent.GetComponentsInChildren<LootChestSourceUI>().Length);
 	}
 
 	// Job 46: the automated walk runs its menu steps, one per menu stop, up to pressing the map's
@@ -199,6 +318,38 @@ public class MenuTests
 		GameStart.Until(() => player.JetPackBasic != null && player.JetPackSuper != null && player.JetPackSword != null);
 		// The HUD's start-up tutorial pass (0.25 s in) and its replies land before the test acts.
 		EngineHost.RunFrames(30);
+	}
+
+	// The app relaunched on this device: its cookie holds the account, so the first 3D menu
+	// opens its page at once.
+	static void Relaunched()
+	{
+		ToMenu();
+		LevelLoader.ReLaunch();
+		EngineHost.RunFrames(1);
+		GameStart.Until(() => MenuManager.Instance != null && MenuManager.Instance.CurrentMenu != null && !MenuManager.Instance.CurrentMenu.Loading
+			&& !ClientRequests.Instance.IsWaitingOnResponses());
+	}
+
+	// One finger down, moved by dx pixels, lifted: a frame each.
+	static void Swipe(float dx)
+	{
+		foreach (TouchPhase phase in new[] { TouchPhase.Began, TouchPhase.Moved, TouchPhase.Ended }) {
+			EngineHost.Touch(0, new Vector2(phase == TouchPhase.Began ? 400f : 400f + dx, 300f), phase);
+			EngineHost.RunFrames(1);
+		}
+	}
+
+	// The crafting window at the blaster's recipe.
+	static MenuCraftingUI BlasterRecipe()
+	{
+		Hud().OpenCraftingWin();
+		MenuCraftingUI crafting = Window<MenuCraftingUI>();
+		StatItemListItem blueprint = null;
+		GameStart.Until(() => (blueprint = crafting.recipeList.ListItems.OfType<StatItemListItem>().FirstOrDefault(x => x.Item.itemId == 4001)) != null);
+		blueprint.Selected();
+		crafting.OnProceedWithSelectedRecipeClick();
+		return crafting;
 	}
 
 	static MenuHUDButtonFuncs Hud()

@@ -30,19 +30,20 @@ public class MetaTests
 		Assert.False(Crafter.CanCraftRecipe(blaster, Account.Inventory, Account.GameMoney));
 	}
 
-	// Job 17: the loot chest window's panel opens a chest from its stock: the server rolls the
-	// chest's table, the received items window shows what came in, the account holds it and the
+	// Job 17: the loot chest window shows a panel for each chest on sale, with its price; a panel
+	// opens a chest from its stock: the server rolls the chest's table, the received items window shows what came in, the account holds it and the
 	// chest has one fewer in stock. Bought chests cost their price; once the coins run short the
 	// server's refusal shows its text and changes nothing.
 	[Fact]
 	public void OpeningALootChestAddsItsLootAndBuyingOneCostsItsPrice()
 	{
 		ToMenu();
-		ChestPanel();
 		Hud().OpenLootChestWin();
-		LootChestPanelBase panel = Shown<LootChestMenuUI>().lootChestPanels[0];
+		LootChestPanelBase[] panels = Shown<LootChestMenuUI>().lootChestPanels;
 		EngineHost.RunFrames(1);
-		panel.HandleOpenButtonClick();
+		Assert.Equal(new[] { "500", "0" }, panels.Select(x => x.gameCurrencyCostTxt.text));
+		Assert.Equal(new[] { "0", "50" }, panels.Select(x => x.premiumCurrencyCostTxt.text));
+		panels[0].HandleOpenButtonClick();
 		GameStart.Until(() => Top() == "ReceivedItem");
 		Assert.NotEmpty(Account.LastLootChestResults);
 		Assert.Equal(JsonUtils.DictToJSON(Account.LastLootChestResults).ToString(), Received());
@@ -65,34 +66,47 @@ public class MetaTests
 		Assert.Equal(gold % chest.cost, Account.GameMoney);
 	}
 
-	// Job 18: with the crafting window open, Craft (Crafter.CraftRecipe) spends the recipe's
-	// components and coins times the count at the server and adds the products, which the
-	// received items window shows; too few components are refused ("msg_crafting_failed"). The
-	// starting equipment is held, so crafting takes none of it.
+	// Job 18: in the crafting window's component tab, a blueprint's recipe takes a count typed in its field (at
+	// most what the stock makes) with its cost; Craft spends the components and coins times the
+	// count at the server and adds the products, which the received items window shows. The
+	// starting equipment is held, so crafting takes none of it. Components the device alone
+	// believes it holds are refused ("msg_crafting_failed").
 	[Fact]
 	public void CraftingSpendsTheComponentsAndCoinsAndAddsTheProducts()
 	{
 		ToMenu();
 		Welcome();
 		Hud().OpenCraftingWin();
-		Shown<MenuCraftingUI>();
+		MenuCraftingUI crafting = Shown<MenuCraftingUI>();
 		RecipeRecord cell = Crafter.GetRecipeByID("rcp_power_cell"); // 50 coins, 3001 x2 → 3002
 		HashSet<StatItemJaltaria> unequipped;
 		HashSet<CharacterJaltaria> from;
 		Assert.False(Crafter.CraftingWillConsumeEquippedItem(cell, 2, out unequipped, out from));
-		int gold = Account.GameMoney, scrap = Account.GetInventoryQuantityByItemId(3001);
-		Crafter.CraftRecipe(cell, scrap / 2 + 1);
+		int gold = Account.GameMoney, scrap = Account.GetInventoryQuantityByItemId(3001), makes = scrap / 2;
+		crafting.SetTabComponent();
+		StatItemListItem blueprint = null;
+		GameStart.Until(() => (blueprint = crafting.recipeList.ListItems.OfType<StatItemListItem>().FirstOrDefault(x => x.Item.itemId == 4002)) != null);
+		blueprint.Selected();
+		crafting.OnProceedWithSelectedRecipeClick();
+		RecipeComponentsPanelUI recipe = crafting.recipeComponentsPanel;
+		recipe.craftCountInput.text = (makes + 5).ToString();
+		recipe.OnInputValChanged();
+		Assert.Equal(makes.ToString(), recipe.craftCountInput.textComponent.text);
+		Assert.Equal((makes * cell.cost).ToString(), recipe.craftCostText.text);
+		recipe.HandleCraftClick();
+		GameStart.Until(() => Top() == "ReceivedItem");
+		Assert.Equal("{\"3002\":" + makes + "}", Received());
+		Assert.Equal(scrap - 2 * makes, Account.GetInventoryQuantityByItemId(3001));
+		Assert.Equal(makes, Account.GetInventoryQuantityByItemId(3002));
+		Assert.Equal(gold - makes * cell.cost, Account.GameMoney);
+
+		UIStateManager.Instance.PopWindow("Menu");
+		Hold(3001, 2);
+		recipe.Refresh();
+		recipe.HandleCraftClick();
 		GameStart.Until(() => BoxText() != null);
 		Assert.Equal(Text("msg_crafting_failed", string.Empty), BoxText());
-		Assert.Equal(scrap, Account.GetInventoryQuantityByItemId(3001));
-		MenuUIManager.Instance.msgBox.HandleOKClick();
-
-		Crafter.CraftRecipe(cell, 2);
-		GameStart.Until(() => Top() == "ReceivedItem");
-		Assert.Equal("{\"3002\":2}", Received());
-		Assert.Equal(scrap - 4, Account.GetInventoryQuantityByItemId(3001));
-		Assert.Equal(2, Account.GetInventoryQuantityByItemId(3002));
-		Assert.Equal(gold - 2 * cell.cost, Account.GameMoney);
+		Assert.Equal(makes, Account.GetInventoryQuantityByItemId(3002));
 	}
 
 	// Job 19: an item equipped to the fighter reaches the server when the equip window closes;
@@ -121,8 +135,8 @@ public class MetaTests
 
 	// Job 20: in the fighters window a tier is unlocked at the server, which charges its cards and
 	// coins; one the server finds unpaid shows "msg_lost_con_failed_tier". An XP booster spent
-	// through its popup (ConsumeItem) gives the fighter its XP and levels, and the level-up
-	// window follows the reply.
+	// through its popup (ConsumeItem; a count typed in its field is at most what is held) gives
+	// the fighter its XP and levels, and the level-up window follows the reply.
 	[Fact]
 	public void AFightersTierCostsItsCardsAndCoinsAndAnXPBoosterGivesItsXP()
 	{
@@ -148,14 +162,19 @@ public class MetaTests
 		MenuUIManager.Instance.msgBox.HandleOKClick();
 
 		int xp = fighter.XP, level = fighter.Level, boosters = Account.GetInventoryQuantityByItemId(15001);
-		TextOf(Resources.Load<ConsumeXPWindow>("Windows/ConsumeXPWindow").consumeQTY);
+		int each = Crafter.GetRecipeByID("rcp_xp_booster").products[1];
 		fighters.OnUseXPBoosterClick();
-		Shown<ConsumeXPWindow>().OnClickConfirm();
+		ConsumeXPWindow popup = Shown<ConsumeXPWindow>();
+		popup.consumeQTY.text = (boosters + 3).ToString();
+		popup.OnInputValChanged();
+		Assert.Equal(boosters.ToString(), popup.consumeQTY.textComponent.text);
+		Assert.Equal("+" + boosters * each + " XP", popup.xpAdded.text);
+		popup.OnClickConfirm();
 		GameStart.Until(() => Top() == "CharacterLevelUpInfo");
 		fighter = CharacterManager.Instance.SelectedCharacter;
-		Assert.Equal(xp + Crafter.GetRecipeByID("rcp_xp_booster").products[1], fighter.XP);
+		Assert.Equal(xp + boosters * each, fighter.XP);
 		Assert.True(fighter.Level > level);
-		Assert.Equal(boosters - 1, Account.GetInventoryQuantityByItemId(15001));
+		Assert.Equal(0, Account.GetInventoryQuantityByItemId(15001));
 		Assert.Equal(1, fighter.UnlockedTier);
 	}
 
@@ -196,7 +215,6 @@ public class MetaTests
 	public void WithoutBillingTheGemStoreSellsNothing()
 	{
 		ToMenu();
-		GemRow();
 		UnityEngine.Object.FindObjectOfType<MenuCurrencyIndicatorMgr>().ClickAddPremiumCurrency();
 		GemStoreListItem pack = Shown<BuyGemsPanelUI>().gemPackageList.gemListItems[0];
 		Assert.Equal("--", pack.gemQtyText.text);
@@ -219,7 +237,6 @@ public class MetaTests
 	public void BuyingGoldWithGemsAppliesTheServersMoney()
 	{
 		ToMenu();
-		TextOf(Resources.Load<GameMoneyPopupUI>("Windows/GameMoneyPopupUI").multiplierInput);
 		int gold = Account.GameMoney, gems = Account.PremiumMoney, sent = Sent("BuyGameMoney");
 		UnityEngine.Object.FindObjectOfType<MenuCurrencyIndicatorMgr>().ClickAddGameCurrency();
 		Shown<GameMoneyPopupUI>().HandleYesClick();
@@ -541,38 +558,6 @@ public class MetaTests
 			request.Headers.Add("ClientAccountID", Account.AccountID.ToString());
 			return (JsonObject)JsonNode.Parse(http.Send(request).Content.ReadAsStringAsync().Result)["User"];
 		}
-	}
-	// An input field of a window's placeholder gets the text label a prefab's field has.
-	static void TextOf(UnityEngine.UI.InputField field)
-	{
-		GameObject label = EngineHost.CreateAsset("Text");
-		label.transform.SetParent(field.transform, false);
-		field.textComponent = label.AddComponent<UnityEngine.UI.Text>();
-	}
-
-	// The gem store's prefab gets its one pack row and the store's gem pack, which the blank
-	// placeholder lacks (they are set in the inspector).
-	static void GemRow()
-	{
-		BuyGemsPanelUI prefab = Resources.Load<BuyGemsPanelUI>("Windows/BuyGemsPanelUI");
-		GameObject go = EngineHost.CreateAsset("GemPack");
-		go.transform.SetParent(prefab.gemPackageList.transform, false);
-		prefab.gemPackageList.gemListItems = new[] { go.AddComponent<GemStoreListItem>() };
-		Host.Placeholders.Fill(go, true);
-		prefab.gemPackageItemIDs = new List<int> { 1520 };
-	}
-
-	// The loot chest window's prefab gets one chest panel, which the blank placeholder lacks.
-	static LootChestPanelBase ChestPanel()
-	{
-		LootChestMenuUI prefab = Resources.Load<LootChestMenuUI>("Windows/LootChestMenuUI");
-		if (prefab.lootChestPanels == null || prefab.lootChestPanels.Length == 0) {
-			GameObject go = EngineHost.CreateAsset("LootChestPanel");
-			go.transform.SetParent(prefab.transform, false);
-			prefab.lootChestPanels = new[] { go.AddComponent<LootChestPanelBase>() };
-			Host.Placeholders.Fill(go, true);
-		}
-		return prefab.lootChestPanels[0];
 	}
 	#endregion
 }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -19,7 +18,7 @@ public class SampleDataTests
 		Played("city0", "city1", "city2", "city3");
 		Hud().OpenMap();
 		MenuMapUI map = Shown<MenuMapUI>();
-		ZoneSeekButton[] zones = ZoneButtons(map);
+		ZoneSeekButton[] zones = map.zoneButtons;
 		map.OnNormalDifficulty();
 		Assert.Equal(new[] { true, false, false }, zones.Select(z => z.interactable));
 		Assert.False(map.eliteModeButton.interactable);
@@ -43,7 +42,6 @@ public class SampleDataTests
 	public void TheDifficultyWindowOpensForTheLevelThatOffersDifficulties()
 	{
 		GameStart.ToMenu();
-		Listener();
 		Played("city0", "city1", "city2");
 		LevelMeta.LoadLevel(LevelLoader.GetLevelDetailsByKey("city3"));
 		Assert.Equal("DifficultySelectWindow", Top());
@@ -58,7 +56,7 @@ public class SampleDataTests
 	public void ADailyChallengePlaysFromItsGo()
 	{
 		GameStart.ToMenu();
-		DailyChallengeButtonUI button = DailyChallengeButton();
+		DailyChallengeButtonUI button = Object.FindObjectOfType<DailyChallengeButtonUI>();
 		EngineHost.RunFrames(1);
 		Assert.True(button.lockedIndicator.gameObject.activeSelf);
 		Played("city0");
@@ -72,42 +70,25 @@ public class SampleDataTests
 		Assert.True(events.descPanelUI.eventLaunchButton.gameObject.activeSelf && events.descPanelUI.eventLaunchButton.interactable);
 
 		events.descPanelUI.OnGoClick();
-		// through the mission preview where the menu has one
-		GameStart.Until(() => EngineHost.ActiveScene != "Menu" || Top() == "MissionPreview");
-		if (Top() == "MissionPreview") {
-			Shown<MissionPreviewPanelUI>().HandleGoClick();
-		}
-		Running();
+		Shown<MissionPreviewPanelUI>().HandleGoClick();
+		GameStart.Running();
 		Assert.Equal("daily1", LevelLoader.Level.key);
 		Assert.Equal("DailyRooftopRush", EventManager.activeMissionEvent.name);
 	}
 
-	// A bot killed in a mission rolls the loot table its factory names (the level's, Loot1), which
-	// gives XP and gold; the summary counts the XP up.
+	// A bot killed in a mission rolls its loot table (BotDb's), which gives XP and gold; the
+	// summary counts the XP up.
 	[Fact]
 	public void AMissionsLootGivesXP()
 	{
-		GameStart.ToMenu();
-		LevelDetails city0 = LevelLoader.GetLevelDetailsByKey("city0");
-		LevelLoader.LoadLevel(LevelLoader.GetZoneDetailsFromLevel(city0), city0, CharacterManager.Instance.SelectedCharacter);
-		Running();
-		GameObject grunt = EngineHost.CreateAsset("Grunt");
-		grunt.AddComponent<CharacterController>();
-		grunt.AddComponent<StatCharacterJaltaria>();
-		grunt.AddComponent<BoatBotController>();
-		grunt.AddComponent<BehaviorDesigner.Runtime.BehaviorTree>();
-		BotFactory factory = new GameObject("BotFactory").AddComponent<BotFactory>();
-		factory.prefab = grunt.transform;
-		factory.patrolLocations = new NavPoint[0];
-		factory.lootTableOverride = Level.Instance.LootTubeLootTable;
-		factory.Activate();
-		NPCController bot = factory.gameObjectList[0].GetComponent<NPCController>();
+		MissionTests.StartMission("city0");
+		NPCController bot = Object.FindObjectOfType<NPCController>();
 		bot.TakeDamage(null, StatWeapon.DamageTypes.NONE, bot.Health);
 		int xp = LootManager.Instance.SavedLoot.Where(l => l.itemId == 1).Sum(l => l.count);
 		Assert.True(xp > 0);
 		Assert.Contains(LootManager.Instance.SavedLoot, l => l.itemId == 1001 && l.count > 0);
 
-		Trigger(Object.FindObjectOfType<Checkpoint>(), GameManager.Instance.Player.GetComponent<Collider>());
+		MissionTests.EnterFinalCheckpoint();
 		MissionSummary summary = Object.FindObjectOfType<MissionSummary>();
 		GameStart.Until(() => summary.nextButton.interactable);
 		Assert.Equal("+" + xp, summary.xpGainedText.text);
@@ -180,43 +161,6 @@ public class SampleDataTests
 		return LevelMeta.CheckLevelAvailability(LevelLoader.GetLevelDetailsByKey(levelKey), out int score, out bool played, arduousness);
 	}
 
-	// The menu's handler of a level's load, which picks the preview or the difficulty window.
-	static void Listener()
-	{
-		if (Object.FindObjectOfType<LevelMetaLoadLevelListener>() == null) {
-			new GameObject("LevelMetaLoadLevelListener").AddComponent<LevelMetaLoadLevelListener>().sceneKey = "Menu";
-			EngineHost.RunFrames(1);
-		}
-	}
-
-	// The map's zone buttons, one per zone the map knows, where its placeholder holds none.
-	static ZoneSeekButton[] ZoneButtons(MenuMapUI map)
-	{
-		if (map.zoneButtons == null || map.zoneButtons.Length == 0) {
-			map.zoneButtons = MenuMapUI.zoneUnlockLevels.Keys.Select(zone => {
-				GameObject go = new GameObject(zone);
-				go.AddComponent<Animator>();
-				go.transform.SetParent(map.transform, false);
-				ZoneSeekButton button = go.AddComponent<ZoneSeekButton>();
-				button.zoneName = zone;
-				return button;
-			}).ToArray();
-		}
-		return map.zoneButtons;
-	}
-
-	// The menu's daily challenge button; blank references where the scene holds none.
-	static DailyChallengeButtonUI DailyChallengeButton()
-	{
-		DailyChallengeButtonUI button = Object.FindObjectOfType<DailyChallengeButtonUI>();
-		if (button == null) {
-			button = new GameObject("DailyChallengeButton").AddComponent<DailyChallengeButtonUI>();
-			button.transform.SetParent(MenuUIManager.Instance.transform, false);
-			Host.Placeholders.Fill(button, false);
-		}
-		return button;
-	}
-
 	static MenuHUDButtonFuncs Hud()
 	{
 		return Object.FindObjectOfType<MenuHUDButtonFuncs>();
@@ -233,16 +177,5 @@ public class SampleDataTests
 		T window = null;
 		GameStart.Until(() => (window = Object.FindObjectOfType<T>()) != null, 5f);
 		return window;
-	}
-
-	static void Running()
-	{
-		GameStart.Until(() => EngineHost.ActiveScene == "Game" && GameManager.Instance != null && GameManager.Instance.CurrentGameState == GameManager.GameState.RUNNING);
-	}
-
-	// The physics engine's part: the collider enters the receiver's trigger.
-	static void Trigger(Component receiver, Collider other)
-	{
-		receiver.GetType().GetMethod("OnTriggerEnter", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(receiver, new object[] { other });
 	}
 }

@@ -17,12 +17,14 @@ namespace UnityEngine
 
 		// Destroys every object and drops all pending work (coroutines, invokes, destroys, scene load),
 		// the DontDestroyOnLoad set, the loaded placeholder assets, the log handlers, the quit flag, the
-		// log and the exception count; Time starts at 0. Registered scene builders and the folders are kept.
+		// log, the touches and the exception count; Time starts at 0. Registered scene builders and the
+		// folders are kept.
 		public static void Reset()
 		{
 			Engine.Reset();
 			Resources.ClearCache();
 			Application.ClearLogListeners();
+			Input.s_Touches.Clear();
 			s_QuitRequested = false;
 			lock (s_Log)
 				s_Log.Clear();
@@ -83,6 +85,7 @@ namespace UnityEngine
 				elapsed += deltaTime;
 			}
 		}
+
 
 		// The name of the scene loaded last.
 		public static string ActiveScene
