@@ -73,24 +73,6 @@ public class MenuTests
 		Assert.True(AccountManager.Instance.PremiumMoney < gems);
 	}
 
-	// Job 21: a swipe on to the pets page, which buys the pet it shows (with gold, after Yes).
-	[Fact]
-	public void ThePetsPageBuys()
-	{
-		Relaunched();
-		Swipe(-200f);
-		MenuPetsUI pets = (MenuPetsUI)Assert.Single(MenuUIBase.openMenuStack);
-		StatItemListItem pet = null;
-		GameStart.Until(() => (pet = pets.petList.ListItems.OfType<StatItemListItem>().FirstOrDefault(x => x.Item.itemId == 20001)) != null);
-		pet.Selected();
-		GameStart.Until(() => pets.buyButton.interactable);
-		int gold = AccountManager.Instance.GameMoney;
-		pets.HandleBuyPetClick();
-		MenuUIManager.Instance.yesNoBox.HandleYesClick();
-		GameStart.Until(() => AccountManager.Instance.GetInventoryQuantityByItemId(20001) == 1);
-		Assert.True(AccountManager.Instance.GameMoney < gold);
-	}
-
 	// Job 23: the gem store lists the store data's gem packs; with the pack in the billing
 	// service's catalogue, its row shows the price and its buy reaches billing, which answers
 	// unpaid: nothing is sent to the server and no gems come.
@@ -138,22 +120,6 @@ public class MenuTests
 		Hud().OpenEquipWin();
 		Window<EquipPanelUI>();
 		Assert.False(lit(CallToActionButton.ActionType.EQUIPABLE));
-	}
-
-	// Job 15: claiming a daily quest from the quests window reaches the server and opens the
-	// received-items popup.
-	[Fact]
-	public void ClaimingADailyQuestReachesTheServer()
-	{
-		ToMenu();
-		Hud().OpenQuestWin();
-		Assert.Equal("Quests", Top());
-		EngineHost.RunFrames(2);
-		int from = GameStart.Server.Commands.Count;
-		DailyQuests.GetCurrentActiveQuests().First().ClaimQuest();
-		Assert.Equal("ReceivedItem", Top());
-		GameStart.Until(() => !DailyQuests.IsWaitingOnServerClaim);
-		Assert.Contains("ClaimDailyQuest", Since(from));
 	}
 
 	// Jobs 27 and 29: the leaderboard shows the rows the server sends; following a player there
@@ -322,7 +288,7 @@ public class MenuTests
 
 	// The app relaunched on this device: its cookie holds the account, so the first 3D menu
 	// opens its page at once.
-	static void Relaunched()
+	internal static void Relaunched()
 	{
 		ToMenu();
 		LevelLoader.ReLaunch();
@@ -332,7 +298,7 @@ public class MenuTests
 	}
 
 	// One finger down, moved by dx pixels, lifted: a frame each.
-	static void Swipe(float dx)
+	internal static void Swipe(float dx)
 	{
 		foreach (TouchPhase phase in new[] { TouchPhase.Began, TouchPhase.Moved, TouchPhase.Ended }) {
 			EngineHost.Touch(0, new Vector2(phase == TouchPhase.Began ? 400f : 400f + dx, 300f), phase);

@@ -31,6 +31,8 @@ public class MissionAccountTests
 			GameStart.Until(() => Object.FindObjectOfType<PayToReviveUI>() != null);
 			Object.FindObjectOfType<PayToReviveUI>().HandleYesClick();
 			GameStart.Running();
+			Assert.Equal(revive + 1, GameManager.Instance.ReviveCount);
+			Assert.False(GameManager.Instance.Player.IsDead);
 		}
 		LootManager.Instance.RollLoot(city1.lootTubeLootTable, 0);
 		Assert.NotEmpty(LootManager.Instance.SavedLoot);

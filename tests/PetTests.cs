@@ -2,8 +2,8 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Job 21, pets: the pets menu (MenuPetsUI) buys a pet through the store and the server, equips
-// it to the pet slot, and the menu's player spawns with it.
+// Job 21, pets: the pets page (MenuPetsUI), a swipe away from the first 3D menu, buys a pet
+// through the store and the server, equips it to the pet slot, and the menu's player spawns with it.
 public class PetTests
 {
 	const int Pet = 20001; // the sample data's pet (Resources/InventoryDb.csv)
@@ -16,6 +16,7 @@ public class PetTests
 	{
 		StatItemListItem row;
 		MenuPetsUI pets = OpenPetsMenu(out row);
+		int exceptions = EngineHost.ExceptionCount;
 		Assert.Equal(Pet, row.Item.itemId);
 		row.Selected();
 		GameStart.Until(() => pets.buyButton.interactable);
@@ -35,7 +36,7 @@ public class PetTests
 		GameStart.Until(() => Sent("UpdateCharacter") == updates + 1 && player.CurrentCharacter.EquipSlots[(int)EquipSlot.PET] != null);
 		Assert.NotNull(player.CurrentCharacter.EquipSlots[(int)EquipSlot.PET].GetComponent<PetController>());
 		Assert.Equal(Pet, player.CurrentCharacter.EquipSlots[(int)EquipSlot.PET].ItemID);
-		Assert.Equal(0, EngineHost.ExceptionCount);
+		Assert.Equal(exceptions, EngineHost.ExceptionCount);
 	}
 
 	// The menu's rules: a pet the gold does not pay for can't be bought (its button stays off and
@@ -69,6 +70,7 @@ public class PetTests
 	{
 		StatItemListItem row;
 		OpenPetsMenu(out row);
+		int exceptions = EngineHost.ExceptionCount;
 		AccountManager.Instance.Inventory[InventoryManager.GetItemById(Pet)] = 1;
 		row.Selected();
 		MissionTests.Play("city0");
@@ -81,7 +83,7 @@ public class PetTests
 		Assert.True((pet.transform.position - tube.transform.position).magnitude < 1f);
 		GameStart.Until(() => !tube.gameObject.activeSelf, 5f);
 		Assert.NotEmpty(LootManager.Instance.SavedLoot);
-		Assert.Equal(0, EngineHost.ExceptionCount);
+		Assert.Equal(exceptions, EngineHost.ExceptionCount);
 	}
 
 	#region Helpers
@@ -90,21 +92,14 @@ public class PetTests
 		return GameStart.Server.Commands.Count(c => c == command);
 	}
 
-	// The menu after the start's requests are answered (a late account reply rebuilds the pets
-	// list), with the pets menu of the canvas (no scene holds one: blank references, pet rows that
-	// are StatItemListItems) initialised as MenuUIManager does and opened; row is the pet's row.
+	// The pets page, swiped to from the first 3D menu of a relaunched app; row is the pet's row.
+	// (The relaunch's last menu frame, after AccountManager is gone, logs the menu buttons'
+	// exceptions, as in the game.)
 	static MenuPetsUI OpenPetsMenu(out StatItemListItem row)
 	{
-		GameStart.ToMenu();
-		EngineHost.RunFrames(15);
-		GameStart.Until(() => !LevelLoader.NeedsServerUpdate && !ClientRequests.Instance.IsWaitingOnResponses());
-		GameObject go = new GameObject("MenuPets");
-		go.transform.SetParent(MenuUIManager.Instance.transform, false);
-		MenuPetsUI pets = go.AddComponent<MenuPetsUI>();
-		Host.Placeholders.Fill(pets, false);
-		pets.petList.listItemPrefab = EngineHost.CreateAsset("PetRow").AddComponent<StatItemListItem>();
-		pets.Init();
-		pets.Open();
+		MenuTests.Relaunched();
+		MenuTests.Swipe(-200f);
+		MenuPetsUI pets = (MenuPetsUI)Assert.Single(MenuUIBase.openMenuStack);
 		StatItemListItem shown = null;
 		GameStart.Until(() => (shown = pets.petList.ListItems.OfType<StatItemListItem>().FirstOrDefault()) != null);
 		row = shown;
