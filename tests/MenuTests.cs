@@ -203,6 +203,7 @@ public class MenuTests
 		ToMenu();
 		// The test device's account is shared with other tests, which may have seen it.
 		TutorialManager.ClearTutorialShown(TutorialId.LootScreen);
+		GameStart.Until(() => !ClientRequests.Instance.IsWaitingOnResponses());
 		int from = GameStart.Server.Commands.Count;
 		TutorialManager.ShowTutorialIfNeeded(TutorialId.LootScreen);
 		TutorialManager.ShowTutorialIfNeeded(TutorialId.LootScreen);
