@@ -74,7 +74,7 @@ public class PetTests
 		AccountManager.Instance.Inventory[InventoryManager.GetItemById(Pet)] = 1;
 		row.Selected();
 		MissionTests.Play("city0");
-		MissionTests.Running();
+		GameStart.Running();
 		PetController pet = Object.FindObjectOfType<PetController>();
 		Assert.Same(GameManager.Instance.Player, pet.Owner);
 		LootTableController tube = Object.FindObjectOfType<LootTableController>();
