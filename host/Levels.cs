@@ -26,8 +26,10 @@ namespace Host
 		// Room size along x; the next room is placed at the first room's doorway.
 		const float RoomLength = 20f;
 
-		// Where a room's bots stand: out of sight (NPCController.visionRange) of its start point.
-		const float FirstBotX = 14.5f;
+		// Where a room's bots stand: out of sight (NPCController.visionRange) of its start point, in
+		// a row that ends before the checkpoint (its trigger, and the player's half-width).
+		const float FirstBotX = 12.5f;
+		const float LastBotX = RoomLength - 3.5f;
 		const float BotSpacing = 1.2f;
 
 		public static void Provide()
@@ -106,8 +108,10 @@ namespace Host
 				return;
 			}
 			int placed = 0;
+			int total = details.botStats.Sum(bots => Share(bots.Value, index, rooms));
+			float spacing = total > 1 ? Mathf.Min(BotSpacing, (LastBotX - FirstBotX) / (total - 1)) : BotSpacing;
 			foreach (KeyValuePair<string, int> bots in details.botStats) {
-				int count = bots.Value / rooms + (index >= rooms - bots.Value % rooms ? 1 : 0);
+				int count = Share(bots.Value, index, rooms);
 				Transform prefab = Bots.Prefab(bots.Key);
 				if (count == 0 || prefab == null) {
 					continue;
@@ -117,9 +121,15 @@ namespace Host
 				factory.patrolLocations = new NavPoint[0];
 				factory.spawnLocations = new NavPoint[count];
 				for (int b = 0; b < count; b++) {
-					factory.spawnLocations[b] = Part(room, bots.Key + b, new Vector3(FirstBotX + BotSpacing * placed++, 1f, 0f)).AddComponent<NavPoint>();
+					factory.spawnLocations[b] = Part(room, bots.Key + b, new Vector3(FirstBotX + spacing * placed++, 1f, 0f)).AddComponent<NavPoint>();
 				}
 			}
+		}
+
+		// A room's share of a kind's bots: the later rooms get the odd ones.
+		static int Share(int bots, int index, int rooms)
+		{
+			return bots / rooms + (index >= rooms - bots % rooms ? 1 : 0);
 		}
 
 		static LevelSegment Room(GameObject room, bool first, bool last)
@@ -183,10 +193,11 @@ namespace Host
 			return controller;
 		}
 
-		// The ghost a level plays a recorded run back with.
+		// The ghost a level plays a recorded run back with, moved by its character controller.
 		static NetMovement GhostPrefab()
 		{
 			GameObject ghost = EngineHost.CreateAsset("Ghost");
+			ghost.AddComponent<CharacterController>();
 			NetMovement netMovement = ghost.AddComponent<NetMovement>();
 			ghost.AddComponent<GhostController>();
 			Placeholders.Fill(ghost, true);

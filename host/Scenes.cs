@@ -65,8 +65,8 @@ namespace Host
 		// Game: "The Game scene must contain a GameManager" (LevelLoader); the level it loads comes
 		// from the level assets. The mission's music (woken once its sources are set, so it takes
 		// the saved music volume) and panels (the loading screen, whose ready button starts the
-		// countdown, the timer, the pause menu and the mission summaries) wait for the game's
-		// states; their references are blank.
+		// countdown, the timer, the pause menu, the mission summaries and the level-up panel) wait
+		// for the game's states; their references are blank.
 		static void Game()
 		{
 			Levels.Provide();
@@ -83,9 +83,30 @@ namespace Host
 			Placeholders.Fill(Child<LoadingScreenGame>(panels, "LoadingScreenGame"), false);
 			Placeholders.Fill(Child<Text>(panels, "GameTimerLabel").gameObject.AddComponent<GameTimerLabel>(), false);
 			Placeholders.Fill(Child<PauseMenu>(panels, "PauseMenu"), false);
-			Placeholders.Fill(Child<MissionSummary>(panels, "MissionSummary"), false, 3);
-			Placeholders.Fill(Child<VSMissionSummary>(panels, "VSMissionSummary"), false, 3);
+			MissionSummary summary = Child<MissionSummary>(panels, "MissionSummary");
+			VSMissionSummary versus = Child<VSMissionSummary>(panels, "VSMissionSummary");
+			LevelUpPanels(panels, summary, versus);
+			Placeholders.Fill(summary, false, 3);
+			Placeholders.Fill(versus, false, 3);
 			panels.SetActive(true);
+		}
+
+		// The level-up panel the summaries show on their Next (a panel of its own, as the
+		// summaries hide theirs), with its widgets: the header, the new level and the XP gained;
+		// and the loot summary they refer to, its chest's animator and its list's grid.
+		static void LevelUpPanels(GameObject panels, MissionSummary summary, VSMissionSummary versus)
+		{
+			LootSummary loot = Child<LootSummary>(panels, "LootSummary");
+			loot.gameObject.AddComponent<Animator>();
+			Placeholders.Fill(loot, false, 3);
+			Windows.Parts(loot);
+			LevelUpUI levelUp = Child<LevelUpUI>(panels, "LevelUpPanel");
+			levelUp.widgets = new BaseWidgetUI[] { Child<WindowHeaderWidgetUI>(levelUp.gameObject, "Header"), Child<LevelUpGadgetUI>(levelUp.gameObject, "LevelUpGadget"), Child<XPPanelUI>(levelUp.gameObject, "XPPanel") };
+			foreach (BaseWidgetUI widget in levelUp.widgets) {
+				Placeholders.Fill(widget, false);
+			}
+			levelUp.lootSummary = summary.lootSummary = versus.lootSummary = loot;
+			summary.levelUpPanel = versus.levelUpPanel = levelUp;
 		}
 
 		// A 3D menu: the camera volume the player's camera moves into when the menu is current.

@@ -293,6 +293,37 @@ public class BotTests
 		Assert.Equal(0, EngineHost.ExceptionCount);
 	}
 
+	// Issue 25: city2's last room holds its bots, the Warden last, before its finish: the player's
+	// dashes from the room's start hit the Warden before he enters the checkpoint, and the level
+	// completes there.
+	[Fact]
+	public void InCity2ThePlayersDashesReachTheWardenBeforeTheFinish()
+	{
+		MissionTests.StartMission("city2");
+		LevelSegment room = Rooms()[1];
+		BossController boss = room.GetComponentsInChildren<BossController>().Single();
+		Checkpoint finish = room.GetComponentInChildren<Checkpoint>();
+		PlayerController player = GameManager.Instance.Player;
+		player.transform.position = room.startPoint.position;
+		MissionTests.Trigger(player.CameraVolumeController, room.cameraVolumes[0].GetComponent<Collider>());
+		int health = -1; // the Warden's when the player enters the checkpoint
+		for (int dash = 0; dash < 8 && health < 0; dash++) {
+			Swipe(new Vector2(100f, 0f));
+			// the physics engine's part: the player's collider entering the checkpoint's trigger
+			GameStart.Until(() => {
+				if (health < 0 && player.GetComponent<Collider>().bounds.Intersects(finish.GetComponent<Collider>().bounds)) {
+					Assert.Equal(GameManager.GameState.RUNNING, GameManager.Instance.CurrentGameState);
+					health = boss.Health;
+					MissionTests.Trigger(finish, player.GetComponent<Collider>());
+				}
+				return player.JetPackBasic.CurrentState != WeaponBase.WeaponState.FIRING;
+			}, 2f);
+		}
+		Assert.InRange(health, 0, boss.MaxHealth - 1);
+		Assert.Equal(GameManager.GameState.MISSION_COMPLETE, GameManager.Instance.CurrentGameState);
+		Assert.Equal(0, EngineHost.ExceptionCount);
+	}
+
 	// ---- helpers ----
 
 	// The level's rooms, in their order.
