@@ -1,14 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 
 namespace Host
 {
 	// The master asset bundle the LoadingScreen loads (StreamingAssets/Android/Master.unity3d):
 	// blank placeholder prefabs for the sample data's items and fighter meshes, carrying the
-	// components the code looks for on them (a pet its ability). No meshes, no art. Installing it
-	// also gives the bot meta data placeholder its entries (Bots).
+	// components the code looks for on them (a pet its ability, an item its stats from the item
+	// stats table). Each voice pack's sound pack is a bundle of its own
+	// (StreamingAssets/Android/SoundPacks/<voice pack>.unity3d) holding a blank pack. No meshes, no
+	// art. Installing it also gives the bot meta data placeholder its entries (Bots).
 	public static class Bundles
 	{
 		static readonly Type[] Weapon = { typeof(EquipableJaltaria), typeof(StatItemJaltaria), typeof(StatWeaponJaltaria), typeof(JetPackWeapon) };
@@ -25,6 +28,11 @@ namespace Host
 			{ "ArcadeVoice", EquipableType.ANNOUNCER_VOICE_PACK },
 			{ "ScrapDrone", EquipableType.PET },
 		};
+
+		// The sound packs' bundle folder (SoundPackEquipable loads from it) and their asset names'
+		// ending.
+		const string SoundPacks = "SoundPacks";
+		const string Pack = "Pack";
 
 		static readonly Dictionary<string, Type[]> Prefabs = new Dictionary<string, Type[]> {
 			{ "Unarmed", Weapon },
@@ -54,6 +62,10 @@ namespace Host
 				names.Add(name + ".prefab");
 			}
 			File.WriteAllLines(Path.Combine(folder, "Master.unity3d"), names);
+			Directory.CreateDirectory(Path.Combine(folder, SoundPacks));
+			foreach (string name in Types.Keys.Where(k => Types[k] == EquipableType.ANNOUNCER_VOICE_PACK)) {
+				File.WriteAllLines(Path.Combine(folder, SoundPacks, name + ".unity3d"), new[] { name + Pack + ".prefab" });
+			}
 			EngineHost.BundleAssetDresser -= Dress;
 			EngineHost.BundleAssetDresser += Dress;
 			Bots.Install();
@@ -61,13 +73,18 @@ namespace Host
 
 		static void Dress(string assetName, GameObject asset)
 		{
+			string name = Path.GetFileNameWithoutExtension(assetName);
+			if (name.EndsWith(Pack) && Types.ContainsKey(name.Substring(0, name.Length - Pack.Length))) {
+				asset.AddComponent<BlankSoundPack>();
+				return;
+			}
 			Type[] components;
-			if (Prefabs.TryGetValue(Path.GetFileNameWithoutExtension(assetName), out components)) {
+			if (Prefabs.TryGetValue(name, out components)) {
 				foreach (Type t in components) {
 					Placeholders.Add(asset, t);
 				}
 				EquipableType type;
-				if (Types.TryGetValue(Path.GetFileNameWithoutExtension(assetName), out type)) {
+				if (Types.TryGetValue(name, out type)) {
 					asset.GetComponent<EquipableJaltaria>().type = type;
 				}
 				if (asset.GetComponent<Animator>() != null) {
@@ -77,6 +94,14 @@ namespace Host
 					mesh.transform.SetParent(asset.transform, false);
 				}
 				Placeholders.Fill(asset, true);
+				SoundPackEquipable voice = asset.GetComponent<SoundPackEquipable>();
+				if (voice != null) {
+					voice.assetBundle = name;
+					voice.prefabPath = name + Pack;
+				}
+				if (asset.GetComponent<StatItemJaltaria>() != null) {
+					Stats(name, asset.GetComponent<StatItemJaltaria>());
+				}
 				if (asset.GetComponent<PetController>() != null) {
 					// the pet's ability: it fetches the loot near the player, whenever it is ready
 					GameObject ability = EngineHost.CreateAsset("CollectCoins");
@@ -85,5 +110,46 @@ namespace Host
 				}
 			}
 		}
+
+		// The item the prefab is made for (the item table's prefab column) and its stats as the
+		// item stats table gives them, as an authored prefab holds them: its id, sellable, and each
+		// stat's base and per-level values, which its instances take when they wake.
+		static void Stats(string prefabName, StatItemJaltaria stats)
+		{
+			LootItem item = LootItem.masterItemDict.Values.FirstOrDefault(x => x.prefab == prefabName);
+			if (item == null) {
+				return;
+			}
+			stats.itemId = item.id;
+			JSONObject entry = new JSONObject(StaticDataManager.LoadDataFile(InventoryManager.ITEM_STATS_FILE), false).GetField(item.id.ToString());
+			if (entry == null) {
+				return;
+			}
+			stats.ReadNonStatFieldsFromJSON(entry);
+			JSONObject values = entry.GetField("stats");
+			for (int i = 0; values != null && i < values.list.Count; i++) {
+				string stat = values.keys[i];
+				StatBase.StatValue known = stats.GetStatValue(stat);
+				if (known == null) {
+					continue; // as FromJSON skips it
+				}
+				float value = values.list[i].list[0].n, perLevel = values.list[i].list[1].n;
+				if (known.GetAsFloat() != null) {
+					stats.statFloatSerializable.Add(new StatBase.SerializableFloatStat(stat.GetHashCode(), value, perLevel));
+				} else {
+					stats.statIntSerializable.Add(new StatBase.SerializableIntStat(stat.GetHashCode(), (int)value, (int)perLevel));
+				}
+			}
+			stats.SetDefaultValues();
+		}
+	}
+
+	// A voice pack's sound pack, blank: no clips (missing art) and no cue kind of its own (the
+	// code's SoundPackTypes names none but None).
+	public class BlankSoundPack : SoundPackBase
+	{
+		public override SoundPackTypes SoundPackType { get { return SoundPackTypes.None; } }
+
+		public override string[] SoundPackKeys { get { return new string[0]; } }
 	}
 }

@@ -10,7 +10,8 @@ namespace Host
 	// component (public or [SerializeField] fields of a GameObject or Component type left empty and
 	// shown in the inspector)
 	// get a blank child carrying that component, as an asset under an asset and as a scene object
-	// under a scene object. No art, no layout.
+	// under a scene object; its empty sprite fields a blank sprite, one per field. No art, no
+	// layout.
 	public static class Placeholders
 	{
 		const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
@@ -39,6 +40,13 @@ namespace Host
 					}
 					// a Graphic field holds an Image
 					Type ft = f.FieldType == typeof(Graphic) ? typeof(Image) : f.FieldType;
+					if (ft == typeof(Sprite)) {
+						// a sprite field holds a blank sprite of its own
+						if ((f.GetValue(owner) as Sprite) == null) {
+							f.SetValue(owner, Resources.Load<Sprite>("Placeholders/" + t.Name + "." + f.Name));
+						}
+						continue;
+					}
 					if (!(ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft)) || ft.IsAbstract || RunTime.Contains(t.Name + "." + f.Name)) {
 						continue;
 					}

@@ -56,7 +56,7 @@ namespace Host
 			}
 			BuyGemsPanelUI gems = mb as BuyGemsPanelUI;
 			if (gems != null && gems.gemPackageItemIDs.Count == 0) {
-				gems.gemPackageItemIDs = GemPacks();
+				gems.gemPackageItemIDs = StoreRows(true); // the store's items sold for real money
 				gems.gemPackageList.gemListItems = Blanks<GemStoreListItem>(gems.gemPackageList, "GemPack", gems.gemPackageItemIDs.Count);
 			}
 			if (mb is WhereToFindItemWidget) {
@@ -83,7 +83,7 @@ namespace Host
 			}
 			MenuItemsUI store = mb as MenuItemsUI;
 			if (store != null && store.storeCategories.Length == 0) {
-				store.storeCategories = new[] { store.displayedCategory };
+				store.storeCategories = StoreCategories(store);
 			}
 			MenuMapUI map = mb as MenuMapUI;
 			if (map != null && map.zoneButtons.Length == 0) {
@@ -91,19 +91,51 @@ namespace Host
 			}
 		}
 
-		// The store's items sold for real money (the rows that name a product).
-		static List<int> GemPacks()
+		// The store page's tabs: one for each item type the store sells for gold or gems (the rows
+		// that name no product; the others are the gem store's), in the store table's order. The
+		// displayed category is the tab of its type.
+		static StoreCategoryUI[] StoreCategories(MenuItemsUI store)
+		{
+			Dictionary<int, LootItem.ItemType> types = new Dictionary<int, LootItem.ItemType>();
+			foreach (string[] row in Rows(InventoryManager.ITEM_TABLE_FILE)) {
+				int id;
+				LootItem.ItemType type;
+				if (row.Length > 2 && int.TryParse(row[1], out id) && Enum.TryParse(row[2].Trim(), out type)) {
+					types[id] = type;
+				}
+			}
+			List<StoreCategoryUI> tabs = new List<StoreCategoryUI>();
+			foreach (LootItem.ItemType type in StoreRows(false).Where(types.ContainsKey).Select(id => types[id]).Distinct()) {
+				StoreCategoryUI tab = type == store.displayedCategory.lootItemType ? store.displayedCategory : Placeholders.Child<StoreCategoryUI>(store, type + "Category", true);
+				tab.lootItemType = type;
+				tabs.Add(tab);
+			}
+			return tabs.ToArray();
+		}
+
+		// The item ids of the store table's rows that name a product, sold for real money (or of
+		// those that name none).
+		static List<int> StoreRows(bool product)
 		{
 			List<int> ids = new List<int>();
-			CsvReader reader = new CsvReader(StaticDataManager.LoadDataFile(StoreManager.STORE_TABLE_FILE));
-			while (!reader.EOF) {
-				string[] row = reader.ReadRow();
+			foreach (string[] row in Rows(StoreManager.STORE_TABLE_FILE)) {
 				int id;
-				if (row != null && row.Length > 1 && int.TryParse(row[0], out id) && row[1].Trim().Length > 0) {
+				if (int.TryParse(row[0], out id) && (row.Length > 1 && row[1].Trim().Length > 0) == product) {
 					ids.Add(id);
 				}
 			}
 			return ids;
+		}
+
+		static IEnumerable<string[]> Rows(string file)
+		{
+			CsvReader reader = new CsvReader(StaticDataManager.LoadDataFile(file));
+			while (!reader.EOF) {
+				string[] row = reader.ReadRow();
+				if (row != null) {
+					yield return row;
+				}
+			}
 		}
 
 		// Each "...Prefab" the widget instantiates carries the source class it is asked for.

@@ -370,9 +370,13 @@ public class ClientRequests : MonoBehaviour {
     }
 
     private void PayToReviveCompleteCallback(WWW request, float timer) {
+        bool error = DidRequestError(request, timer, "PayToRevive");
+        if (!error) {
+            AccountManager.Instance.FromJSON(new JSONObject(request.text, false));
+        }
         if (payToReviveCallback != null) {
             // The callback receives true when the request failed or timed out.
-            payToReviveCallback(DidRequestError(request, timer, "PayToRevive"));
+            payToReviveCallback(error);
         }
     }
 #endregion

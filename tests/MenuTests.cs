@@ -59,18 +59,26 @@ public class MenuTests
 		Assert.Equal(0, EngineHost.ExceptionCount);
 	}
 
-	// Job 22: the store page buys an item its list offers (with gems, after Yes); the server's
-	// reply puts it in the inventory.
+	// Job 22: the store page has a tab for each item type the store sells, which lists that type's
+	// items; it buys an item its list offers (with gems, after Yes); the server's reply puts it in
+	// the inventory.
 	[Fact]
 	public void TheStorePageBuys()
 	{
 		Relaunched();
 		MenuItemsUI store = (MenuItemsUI)Assert.Single(MenuUIBase.openMenuStack);
+		Func<LootItem.ItemType, int[]> tab = type => {
+			store.storeCategories.Single(x => x.lootItemType == type).Selected();
+			return store.storeList.ListItems.Cast<StoreListItem>().Select(x => x.Item.itemId).ToArray();
+		};
+		Assert.Equal(new[] { 3002 }, tab(LootItem.ItemType.COMPONENT));
+		Assert.Equal(new[] { 2001, 20001 }, tab(LootItem.ItemType.EQUIPABLE));
+		Assert.Equal(new[] { 15001 }, tab(LootItem.ItemType.CONSUMABLE_XP));
 		int gems = AccountManager.Instance.PremiumMoney;
-		store.storeList.ListItems.Cast<StoreListItem>().Single(x => x.Item.itemId == 2001).Selected();
+		store.storeList.ListItems.Cast<StoreListItem>().Single().Selected();
 		MenuUIManager.Instance.yesNoBox.HandleYesClick();
-		GameStart.Until(() => AccountManager.Instance.GetInventoryQuantityByItemId(2001) == 1);
-		Assert.True(AccountManager.Instance.PremiumMoney < gems);
+		GameStart.Until(() => AccountManager.Instance.GetInventoryQuantityByItemId(15001) == 1);
+		Assert.Equal(gems - InventoryManager.GetItemById(15001).premiumPrice.IntValue, AccountManager.Instance.PremiumMoney);
 	}
 
 	// Job 23: the gem store lists the store data's gem packs; with the pack in the billing

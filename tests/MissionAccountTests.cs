@@ -10,35 +10,25 @@ public class MissionAccountTests
 {
 	static AccountManager Account { get { return AccountManager.Instance; } }
 
-	// Jobs 6, 9 and 11: city1 started from the menu costs its stamina; two revives cost 10 then 20
-	// gems; after the completion's reply the account holds the loot rolled in the run (a loot
-	// tube's table, rolled as the level rolls it), as the summary shows it: XP to the fighter,
-	// coins and items; the level counts each completion today, replays too, keeping the best score.
+	// Jobs 6 and 11: city1 started from the menu costs its stamina; after the completion's reply
+	// the account holds the loot rolled in the run (a loot tube's table, rolled as the level rolls
+	// it), as the summary shows it: XP to the fighter, coins and items; the level counts each
+	// completion today, replays too, keeping the best score.
 	[Fact]
-	public void AMissionsStaminaRevivesAndLootLandInTheAccount()
+	public void AMissionsStaminaAndLootLandInTheAccount()
 	{
 		ToMenu();
 		CharacterJaltaria fighter = CharacterManager.Instance.SelectedCharacter;
 		float stamina = Account.Stamina;
-		int gems = Account.PremiumMoney, gold = Account.GameMoney, xp = fighter.XP, scrap = Account.GetInventoryQuantityByItemId(3001);
+		int gold = Account.GameMoney, xp = fighter.XP, scrap = Account.GetInventoryQuantityByItemId(3001);
 		LevelDetails city1 = LevelLoader.GetLevelDetailsByKey("city1");
 		Play(city1);
 		GameStart.Until(() => Account.Stamina < stamina - city1.staminaCost + 0.5f);
 		Assert.InRange(Account.Stamina, stamina - city1.staminaCost - 0.01f, stamina - city1.staminaCost + 0.5f);
-		for (int revive = 0; revive < 2; revive++) {
-			PlayerController player = GameManager.Instance.Player;
-			player.TakeDamage(null, StatWeapon.DamageTypes.NONE, player.MaxHealth, true);
-			GameStart.Until(() => Object.FindObjectOfType<PayToReviveUI>() != null);
-			Object.FindObjectOfType<PayToReviveUI>().HandleYesClick();
-			GameStart.Running();
-			Assert.Equal(revive + 1, GameManager.Instance.ReviveCount);
-			Assert.False(GameManager.Instance.Player.IsDead);
-		}
 		LootManager.Instance.RollLoot(city1.lootTubeLootTable, 0);
 		Assert.NotEmpty(LootManager.Instance.SavedLoot);
 		Complete();
 
-		Assert.Equal(gems - 10 - 20, Account.PremiumMoney);
 		Assert.Equal(gold + Looted(LootItem.ItemType.MONEY), Account.GameMoney);
 		Assert.Equal(xp + Looted(LootItem.ItemType.XP), CharacterManager.Instance.characters[fighter.Meta.id].XP);
 		Assert.Equal(scrap + LootManager.Instance.SavedLoot.Where(x => x.itemId == 3001).Sum(x => x.count), Account.GetInventoryQuantityByItemId(3001));
@@ -53,6 +43,40 @@ public class MissionAccountTests
 		Assert.Equal(gold + Looted(LootItem.ItemType.MONEY), Account.GameMoney);
 		Assert.Equal(System.Math.Max(best, Level.Instance.GetLevelStatus().score), Account.GetScoreForLevel("city1"));
 		Assert.Equal(2, Account.LevelScores["city1"].dailyCount);
+	}
+
+	// Job 9: with 40 gems (100 less two energy buys of 30), revives cost 10 then 20 gems, each
+	// offer showing the gems the last revive left; the third offer shows 10 and its 40-gem revive
+	// is refused: the player stays dead.
+	[Fact]
+	public void EachReviveOfferShowsTheGemsLeftAndAnUnaffordableReviveIsRefused()
+	{
+		ToMenu();
+		MenuCurrencyIndicatorMgr hud = Object.FindObjectOfType<MenuCurrencyIndicatorMgr>();
+		for (int buy = 0; buy < 2; buy++) {
+			ClientRequests.Instance.BuyStamina(hud.ReceiveBuyStaminaResults);
+			GameStart.Until(() => !ClientRequests.Instance.IsWaitingOnResponses());
+		}
+		Assert.Equal(40, Account.PremiumMoney);
+		Play(LevelLoader.GetLevelDetailsByKey("city1"));
+		PayToReviveUI offer = null;
+		for (int revive = 0; revive < 3; revive++) {
+			PlayerController player = GameManager.Instance.Player;
+			player.TakeDamage(null, StatWeapon.DamageTypes.NONE, player.MaxHealth, true);
+			GameStart.Until(() => (offer = Object.FindObjectOfType<PayToReviveUI>()) != null);
+			Assert.Equal(new[] { "40", "30", "10" }[revive], offer.premiumBalanceText.text);
+			Assert.Equal(new[] { "10", "20", "40" }[revive], offer.costText.text);
+			offer.HandleYesClick();
+			if (revive < 2) {
+				GameStart.Running();
+				Assert.Equal(revive + 1, GameManager.Instance.ReviveCount);
+			}
+		}
+		GameStart.Until(() => offer.yesButton.interactable);
+		Assert.True(MenuUIManager.Instance.msgBox.gameObject.activeSelf);
+		Assert.Equal(2, GameManager.Instance.ReviveCount);
+		Assert.True(GameManager.Instance.Player.IsDead);
+		Assert.Equal(10, Account.PremiumMoney);
 	}
 
 	// Job 13: the relay panel's leg completed with the selected fighter is kept as today's leg

@@ -8,9 +8,10 @@ public class PetTests
 {
 	const int Pet = 20001; // the sample data's pet (Resources/InventoryDb.csv)
 
-	// Tapping the unowned pet previews it; Buy and Yes send PurchaseItem; the reply puts the pet in
-	// the inventory and the store's purchase event equips it in slot 7. Closing the menu sends
-	// UpdateCharacter and the player respawns its equipment with the pet.
+	// Tapping the unowned pet previews it with the item table's prices; Buy and Yes send
+	// PurchaseItem; the reply puts the pet in the inventory, paid that price, and the store's
+	// purchase event equips it in slot 7. Closing the menu sends UpdateCharacter and the player
+	// respawns its equipment with the pet.
 	[Fact]
 	public void ABoughtPetIsEquippedAndSpawnsWithThePlayer()
 	{
@@ -20,6 +21,8 @@ public class PetTests
 		Assert.Equal(Pet, row.Item.itemId);
 		row.Selected();
 		GameStart.Until(() => pets.buyButton.interactable);
+		Assert.Equal("100", pets.costField.text); // Resources/InventoryStatsDb.json
+		Assert.Equal("10", pets.premiumCostField.text);
 
 		int gold = AccountManager.Instance.GameMoney, bought = Sent("PurchaseItem"), updates = Sent("UpdateCharacter");
 		pets.HandleBuyPetClick();
@@ -29,7 +32,7 @@ public class PetTests
 		GameStart.Until(() => fighter.EquippedIds[(int)EquipSlot.PET] == Pet);
 		Assert.Equal(bought + 1, Sent("PurchaseItem"));
 		Assert.Equal(1, AccountManager.Instance.GetInventoryQuantityByItemId(Pet));
-		Assert.Equal(gold - InventoryManager.GetItemById(Pet).gamePrice.IntValue, AccountManager.Instance.GameMoney);
+		Assert.Equal(gold - 100, AccountManager.Instance.GameMoney);
 
 		pets.Close();
 		PlayerController player = MenuManager.Instance.Player;

@@ -108,7 +108,8 @@ public class SampleDataTests
 	}
 
 	// A second voice pack, bought, is listed in the Settings beside the equipped default; choosing
-	// it equips it to the global slot, which the server keeps, and the next start spawns it.
+	// it equips it to the global slot, which the server keeps, and the next start spawns it and
+	// loads its sound pack from the pack's bundle, with no error.
 	[Fact]
 	public void ASecondVoicePackIsChosenInTheSettings()
 	{
@@ -130,7 +131,11 @@ public class SampleDataTests
 			GameStart.Until(() => AccountManager.Instance != null && AccountManager.Instance.State == AccountManager.AccountManagerState.ACCOUNTMGR_STATE_LOADED
 				&& GlobalEquipManager.EquipSlots[slot] != null);
 			Assert.Equal(400002, GlobalEquipManager.EquipSlots[slot].ItemID);
-			Assert.IsType<SoundPackEquipable>(GlobalEquipManager.EquipSlots[slot]);
+			SoundPackEquipable arcadeVoice = Assert.IsType<SoundPackEquipable>(GlobalEquipManager.EquipSlots[slot]);
+			GameStart.Until(() => arcadeVoice.IsLoaded);
+			Assert.True(arcadeVoice.SoundPackPrefab.IsActive);
+			Assert.Contains(EngineHost.Log, l => l.EndsWith("/SoundPacks/ArcadeVoice.unity3d"));
+			Assert.DoesNotContain(EngineHost.Log, l => l.Contains("LoadAssetFromBundles") || l.Contains("Lost async asset request"));
 		} finally {
 			// the equipped ids are static: the next test's new device starts with the default pack
 			GlobalEquipManager.EquippedIds[slot] = 400001;
