@@ -16,11 +16,14 @@ namespace Host
 		// The 3D menus MenuManager spawns from Resources/Menus (Autorun walks the last three names).
 		public static readonly string[] MenuPrefabNames = { "Menu_Items", "Menu_Pets", "Menu_Missions", "Menu_Characters", "Menu_Map" };
 
-		// The pages a 3D menu opens when it is entered (Menu.enableOnEnter): the store and the pets,
-		// swipe menus.
+		// The pages a 3D menu opens when it is entered (Menu.enableOnEnter): the store, the pets and
+		// a plain swipe menu for the others, so every menu a swipe reaches takes swipes.
 		static readonly Dictionary<string, System.Type> MenuPages = new Dictionary<string, System.Type> {
 			{ "Menu_Items", typeof(MenuItemsUI) },
 			{ "Menu_Pets", typeof(MenuPetsUI) },
+			{ "Menu_Missions", typeof(SwipeMenu) },
+			{ "Menu_Characters", typeof(SwipeMenu) },
+			{ "Menu_Map", typeof(SwipeMenu) },
 		};
 
 		public static void Register()
@@ -48,8 +51,10 @@ namespace Host
 		// Menu: MenuManager wakes first (script execution order) and finds the player.
 		static void Menu()
 		{
+			GameObject pages = new GameObject("MenuPages");
+			pages.AddComponent<Canvas>();
 			foreach (string name in MenuPrefabNames) {
-				MenuPrefab(name);
+				MenuPrefab(name, pages.transform);
 			}
 			Common();
 			GameObject player = Player();
@@ -88,8 +93,9 @@ namespace Host
 			panels.SetActive(true);
 		}
 
-		// A 3D menu: the camera volume the player's camera moves into when the menu is current.
-		static void MenuPrefab(string name)
+		// A 3D menu: the camera volume the player's camera moves into when the menu is current, and
+		// its page.
+		static void MenuPrefab(string name, Transform pages)
 		{
 			Menu menu = Resources.Load<Menu>("Menus/" + name);
 			if (menu.GetComponentInChildren<CameraVolume>() == null) {
@@ -99,15 +105,25 @@ namespace Host
 				volume.transform.SetParent(menu.transform, false);
 			}
 			System.Type page;
-			if (MenuPages.TryGetValue(name, out page) && menu.enableOnEnter.Length == 0) {
-				Canvas canvas = Placeholders.Child<Canvas>(menu, "Canvas", true);
-				GameObject go = EngineHost.CreateAsset(page.Name);
-				go.transform.SetParent(canvas.transform, false);
-				MenuUIBase ui = (MenuUIBase)Placeholders.Add(go, page);
-				Placeholders.Fill(ui, true);
-				Windows.Parts(ui);
-				menu.enableOnEnter = new[] { go };
+			if (MenuPages.TryGetValue(name, out page)) {
+				menu.enableOnEnter = new[] { Page(name + "Page", page, pages) };
 			}
+		}
+
+		// A menu's page sits in the scene beside the 3D menus, not inside one: the three-menu
+		// window destroys the menus it leaves behind, and a page's OnDestroy empties the whole menu
+		// stack (MenuUIBase), which the code expects only as the app shuts down. The page comes
+		// from its prefab, inactive until its menu opens it.
+		static GameObject Page(string name, System.Type type, Transform parent)
+		{
+			MenuUIBase prefab = (MenuUIBase)Resources.Load("Pages/" + name, type);
+			prefab.gameObject.SetActive(false);
+			Placeholders.Fill(prefab, true);
+			Windows.Parts(prefab);
+			GameObject page = Object.Instantiate(prefab.gameObject);
+			page.name = name;
+			page.transform.SetParent(parent, false);
+			return page;
 		}
 
 		static void Common()

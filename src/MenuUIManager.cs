@@ -332,14 +332,18 @@ public class MenuUIManager : MonoBehaviour
 
   public bool ShouldPlayerControllerIgnoreSwipe(Vector3 swipeDirection)
   {
-    // A swipe outside the UI on a swipe-accepting root closes every menu and is passed on to the
-    // player.
+    // A swipe outside the UI on a swipe-accepting root is passed on to the player. With no 3D menu
+    // current it closes every menu first; a current 3D menu closes its own pages only if the swipe
+    // moves to another menu, so a swipe it declines leaves its page open.
     if (MenuUIBase.RootMenuAcceptsSwipes())
     {
       // NOTE: See note above for IsTouchOverUIElement's optional parameter touchPos usage.
       if (IsTouchOverUIElement() == false)
       {
-        MenuUIBase.CloseMenuStack();
+        if (MenuManager.Instance == null || MenuManager.Instance.CurrentMenu == null)
+        {
+          MenuUIBase.CloseMenuStack();
+        }
         return false;
       }
     }

@@ -53,8 +53,9 @@ public class SimpleMenuHUDController : MonoBehaviour
         BaseWindow.OnBaseWindowClosed += HandleAnyWindowClosed;
 
 		// Start runs once per instance, so this sequence runs once. Later checks happen in
-		// HandleAnyWindowClosed.
-		StartCoroutine(CheckForTutorials());
+		// HandleAnyWindowClosed. It runs on the menu's UI manager: this HUD hides (is deactivated)
+		// whenever a menu page shows, which would end it.
+		MenuUIManager.Instance.StartCoroutine(CheckForTutorials());
     }
 
     /// <summary>
@@ -78,6 +79,10 @@ public class SimpleMenuHUDController : MonoBehaviour
 		yield return new WaitForSeconds(0.25f);
 
         //Make sure enough has loaded locally through the account manager.
+		while (AccountManager.Instance.State != AccountManager.AccountManagerState.ACCOUNTMGR_STATE_LOADED)
+		{
+			yield return null;
+		}
 		if ((AccountManager.Instance.State == AccountManager.AccountManagerState.ACCOUNTMGR_STATE_LOADED))
         {
             //See if we need to show the tutorial for the last mission.

@@ -45,6 +45,27 @@ public static class GameStart
 	{
 		Fresh();
 		LevelLoader.ReLaunch();
+		ToLoadedMenu();
+	}
+
+	// The README's start on a new device: the first scene loaded once, no relaunch. As in a new
+	// process, no level is chosen and the loads an earlier test's engine cut off are dropped (what
+	// a relaunch resets).
+	public static void FirstStart()
+	{
+		Fresh();
+		typeof(LevelLoader).GetProperty("Zone").SetValue(null, null);
+		typeof(LevelLoader).GetProperty("Level").SetValue(null, null);
+		LootItem.OnRelaunch();
+		GlobalEquipManager.OnRelaunch();
+		BundleLoader.OnRelaunch();
+		AsyncAssetRequest.OnRelaunch();
+		EngineHost.LoadFirstScene(Host.Scenes.First);
+		ToLoadedMenu();
+	}
+
+	static void ToLoadedMenu()
+	{
 		// ReLaunch asks the menu for a server update of its own: wait for its reply too.
 		bool ready = EngineHost.RunUntil(() => AccountManager.Instance != null
 			&& AccountManager.Instance.State == AccountManager.AccountManagerState.ACCOUNTMGR_STATE_LOADED

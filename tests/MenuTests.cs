@@ -9,23 +9,36 @@ using Xunit;
 // The menu's jobs, from the HUD's buttons and the windows they open.
 public class MenuTests
 {
-	// Job 4: the first 3D menu opens its page, the store, which takes swipes: a swipe on the
-	// screen (SwipeManager, the player, MenuUIManager, MenuManager) moves to the pets menu and
-	// back. (A page opens only for a known account: the device is one whose cookie holds it, as
-	// after a relaunch.)
+	// Job 4 (issue 24): on a new device's first start each of the five 3D menus opens its page,
+	// which takes swipes: a swipe on the screen (SwipeManager, the player, MenuUIManager,
+	// MenuManager) moves from the store to the map and back; a swipe the row's end declines leaves
+	// the map's page open and swiping working.
 	[Fact]
-	public void ASwipeMovesBetweenTheMenus()
+	public void ASwipeMovesAcrossTheFiveMenusAndBack()
 	{
-		Relaunched();
-		Assert.StartsWith("Menu_Items", MenuManager.Instance.CurrentMenu.name);
-		Assert.IsType<MenuItemsUI>(Assert.Single(MenuUIBase.openMenuStack));
-
+		ToMenu(true);
+		string[] menus = Host.Scenes.MenuPrefabNames;
+		At(menus[0]);
+		for (int i = 1; i < menus.Length; i++) {
+			Swipe(-200f);
+			At(menus[i]);
+		}
 		Swipe(-200f);
-		Assert.StartsWith("Menu_Pets", MenuManager.Instance.CurrentMenu.name);
-		Assert.IsType<MenuPetsUI>(Assert.Single(MenuUIBase.openMenuStack));
-		GameStart.Until(() => !MenuManager.Instance.CurrentMenu.Loading);
-		Swipe(200f);
-		Assert.StartsWith("Menu_Items", MenuManager.Instance.CurrentMenu.name);
+		At(menus[menus.Length - 1]);
+		for (int i = menus.Length - 2; i >= 0; i--) {
+			Swipe(200f);
+			At(menus[i]);
+		}
+	}
+
+	// Issue 24: on a new device's first start, with no relaunch, the first 3D menu's page (the
+	// store) is open once the account has loaded.
+	[Fact]
+	public void OnANewDevicesFirstStartTheFirstMenusPageOpens()
+	{
+		GameStart.FirstStart();
+		Assert.NotEqual(0L, AccountManager.Instance.AccountID);
+		Assert.True(Assert.IsType<MenuItemsUI>(Assert.Single(MenuUIBase.openMenuStack)).IsShown);
 	}
 
 	// Job 19: the equip window spawns its widgets: a slot for each visible equip slot showing
@@ -277,10 +290,16 @@ public class MenuTests
 		GameStart.Until(() => EngineHost.ActiveScene == "Game");
 	}
 
-	// The menu with its window factory open for pushes (it waits for the player's jetpacks).
-	static void ToMenu()
+	// The menu with its window factory open for pushes (it waits for the player's jetpacks); or
+	// the README's first start of a new device.
+	static void ToMenu(bool firstStart = false)
 	{
-		GameStart.ToMenu();
+		if (firstStart) {
+			GameStart.FirstStart();
+		}
+		else {
+			GameStart.ToMenu();
+		}
 		PlayerController player = MenuManager.Instance.Player;
 		GameStart.Until(() => player.JetPackBasic != null && player.JetPackSuper != null && player.JetPackSword != null);
 		// The HUD's start-up tutorial pass (0.25 s in) and its replies land before the test acts.
@@ -296,6 +315,15 @@ public class MenuTests
 		EngineHost.RunFrames(1);
 		GameStart.Until(() => MenuManager.Instance != null && MenuManager.Instance.CurrentMenu != null && !MenuManager.Instance.CurrentMenu.Loading
 			&& !ClientRequests.Instance.IsWaitingOnResponses());
+	}
+
+	// The 3D menu is current, once it has settled, with its own page open.
+	static void At(string menu)
+	{
+		Menu current = MenuManager.Instance.CurrentMenu;
+		Assert.StartsWith(menu, current.name);
+		GameStart.Until(() => !current.Loading);
+		Assert.Same(current.enableOnEnter[0], Assert.Single(MenuUIBase.openMenuStack).gameObject);
 	}
 
 	// One finger down, moved by dx pixels, lifted: a frame each.
