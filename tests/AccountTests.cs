@@ -385,6 +385,8 @@ public class AccountTests
 
 		int before = GameStart.Server.Commands.Count;
 		window.HandleVendorClick(1);
+		// the stock the server answers, before a buy (a later reply would show the slot unbought)
+		GameStart.Until(() => !ClientRequests.Instance.IsWaitingOnResponses());
 		Assert.Equal(DateTime.Now.Date, Account.LastVisitToParticularVendor("vendor_gunsmith").Date);
 		VendorManager.VendorItem slot = VendorManager.GetVendorById("vendor_gunsmith").inventory[0];
 		LootItem item = InventoryManager.GetItemById(slot.itemId).LootItem;
