@@ -96,16 +96,8 @@ namespace Host
 		// displayed category is the tab of its type.
 		static StoreCategoryUI[] StoreCategories(MenuItemsUI store)
 		{
-			Dictionary<int, LootItem.ItemType> types = new Dictionary<int, LootItem.ItemType>();
-			foreach (string[] row in Rows(InventoryManager.ITEM_TABLE_FILE)) {
-				int id;
-				LootItem.ItemType type;
-				if (row.Length > 2 && int.TryParse(row[1], out id) && Enum.TryParse(row[2].Trim(), out type)) {
-					types[id] = type;
-				}
-			}
 			List<StoreCategoryUI> tabs = new List<StoreCategoryUI>();
-			foreach (LootItem.ItemType type in StoreRows(false).Where(types.ContainsKey).Select(id => types[id]).Distinct()) {
+			foreach (LootItem.ItemType type in StoreRows(false).Where(LootItem.masterItemDict.ContainsKey).Select(id => LootItem.masterItemDict[id].type).Distinct()) {
 				StoreCategoryUI tab = type == store.displayedCategory.lootItemType ? store.displayedCategory : Placeholders.Child<StoreCategoryUI>(store, type + "Category", true);
 				tab.lootItemType = type;
 				tabs.Add(tab);
@@ -118,24 +110,15 @@ namespace Host
 		static List<int> StoreRows(bool product)
 		{
 			List<int> ids = new List<int>();
-			foreach (string[] row in Rows(StoreManager.STORE_TABLE_FILE)) {
+			CsvReader reader = new CsvReader(StaticDataManager.LoadDataFile(StoreManager.STORE_TABLE_FILE));
+			while (!reader.EOF) {
+				string[] row = reader.ReadRow();
 				int id;
-				if (int.TryParse(row[0], out id) && (row.Length > 1 && row[1].Trim().Length > 0) == product) {
+				if (row != null && int.TryParse(row[0], out id) && (row.Length > 1 && row[1].Trim().Length > 0) == product) {
 					ids.Add(id);
 				}
 			}
 			return ids;
-		}
-
-		static IEnumerable<string[]> Rows(string file)
-		{
-			CsvReader reader = new CsvReader(StaticDataManager.LoadDataFile(file));
-			while (!reader.EOF) {
-				string[] row = reader.ReadRow();
-				if (row != null) {
-					yield return row;
-				}
-			}
 		}
 
 		// Each "...Prefab" the widget instantiates carries the source class it is asked for.
