@@ -24,6 +24,11 @@ namespace Host
 				else if (args[i] == "--server" && i + 1 < args.Length) {
 					serverUrl = args[++i];
 				}
+				else if (args[i] == "--data" && i + 1 < args.Length) {
+					// the device's storage (Application.persistentDataPath), kept between starts
+					EngineHost.PersistentDataPath = System.IO.Path.GetFullPath(args[++i]);
+					System.IO.Directory.CreateDirectory(EngineHost.PersistentDataPath);
+				}
 			}
 
 			GameServer.Server server = null;

@@ -269,6 +269,7 @@ namespace Host
 			mode.statIconsPrefab = Resources.Load<SpriteList>("Placeholders/StatIcons");
 			mode.botMetaDataPrefab = BotMetaData();
 			mode.waitingBox = Child<WaitingBoxUI>(go, "WaitingBox");
+			mode.waitingBox.messageText = Child<Text>(mode.waitingBox.gameObject, "Message");
 			mode.precacheFontPrefabs = new GameObject[0];
 			if (dress != null) {
 				dress(go);

@@ -229,7 +229,7 @@ public class AccountTests
 	}
 
 	// Issue 21: the machine's language set to French starts the game in French, where the data
-	// has it: the boot's retry box speaks French.
+	// has it: the boot's retry box and (issue 26) the waiting box speak French.
 	[Fact]
 	public void TheGameStartsInTheMachinesLanguage()
 	{
@@ -238,6 +238,7 @@ public class AccountTests
 		try {
 			BootRefused();
 			Assert.Equal("fr-FR", LocalizationManager.Instance.CurrentCulture.Name);
+			Assert.Equal("En attente des données du compte", MenuManager.Instance.waitingBox.messageText.text);
 			Assert.Equal("Connexion au serveur impossible. Vérifiez votre connexion et réessayez.", BoxText());
 		}
 		finally {

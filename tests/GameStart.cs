@@ -54,6 +54,21 @@ public static class GameStart
 	public static void FirstStart()
 	{
 		Fresh();
+		Start();
+		ToLoadedMenu();
+	}
+
+	// The same device (its cookie kept) started again as a new process, its server at the url
+	// given; the first scene is loaded, nothing run.
+	public static void Restart(string serverUrl)
+	{
+		EngineHost.Reset();
+		ClientRequests.serverUrlSetting = serverUrl;
+		Start();
+	}
+
+	static void Start()
+	{
 		typeof(LevelLoader).GetProperty("Zone").SetValue(null, null);
 		typeof(LevelLoader).GetProperty("Level").SetValue(null, null);
 		LootItem.OnRelaunch();
@@ -61,10 +76,9 @@ public static class GameStart
 		BundleLoader.OnRelaunch();
 		AsyncAssetRequest.OnRelaunch();
 		EngineHost.LoadFirstScene(Host.Scenes.First);
-		ToLoadedMenu();
 	}
 
-	static void ToLoadedMenu()
+	public static void ToLoadedMenu()
 	{
 		// ReLaunch asks the menu for a server update of its own: wait for its reply too.
 		bool ready = EngineHost.RunUntil(() => AccountManager.Instance != null
