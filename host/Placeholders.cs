@@ -50,6 +50,12 @@ namespace Host
 					if (!(ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft)) || ft.IsAbstract || RunTime.Contains(t.Name + "." + f.Name)) {
 						continue;
 					}
+					// a prefab's menu is one of the scene's (Scenes.Ui), not a blank part of it: a
+					// window's would be destroyed with the window, and a menu's OnDestroy empties the
+					// whole menu stack
+					if (asset && typeof(MenuUIBase).IsAssignableFrom(ft)) {
+						continue;
+					}
 					UnityEngine.Object current = f.GetValue(owner) as UnityEngine.Object;
 					if (current != null) {
 						continue;

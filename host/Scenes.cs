@@ -58,6 +58,7 @@ namespace Host
 			}
 			Common();
 			GameObject player = Player();
+			Floor(player);
 			MenuManager menu = Mode<MenuManager>("MenuManager", go => {
 				MenuManager m = go.GetComponent<MenuManager>();
 				m.menuPrefabNames = MenuPrefabNames;
@@ -168,6 +169,16 @@ namespace Host
 			return player;
 		}
 
+		// The ground the menu's player stands on, its top at the player's feet, so that the player
+		// stays at its start point.
+		static void Floor(GameObject player)
+		{
+			float feet = player.transform.position.y - player.GetComponent<CharacterController>().height / 2f;
+			GameObject floor = new GameObject("Floor");
+			floor.transform.position = new Vector3(player.transform.position.x, feet - 0.5f, player.transform.position.z);
+			floor.AddComponent<BoxCollider>().size = new Vector3(100f, 1f, 100f);
+		}
+
 		// What a player object carries: its mover, stats, camera controller, touch input (the
 		// player and the map listen to it) and the controller.
 		public static PlayerController PlayerParts(GameObject player)
@@ -189,12 +200,20 @@ namespace Host
 			ui.msgBox = Child<MessageBoxUI>(canvas, "MessageBox");
 			ui.yesNoBox = Child<YesNoBoxUI>(canvas, "YesNoBox");
 			// The canvas's menus, which MenuUIManager initialises: the message boxes, and in the
-			// menu the name prompt, the rename popup and the purchase confirmation.
+			// menu the name prompt, the rename popup, the purchase confirmation and the stamina
+			// prompts.
 			ui.menusToInit = new List<MenuUIBase> { ui.msgBox, ui.yesNoBox };
 			if (sceneKey == "Menu") {
 				ui.menusToInit.Add(Child<NamePromptDialogUI>(canvas, "NamePromptDialog"));
 				ui.menusToInit.Add(Child<ChangeNamePopup>(canvas, "ChangeNamePopup"));
 				ui.menusToInit.Add(Child<PurchaseConfirmationUI>(canvas, "PurchaseConfirmation"));
+				// The prompt a mission preview's Go opens when the stamina is short, with its gems
+				// prompt: the scene's, as it outlives the preview.
+				NotEnoughStaminaUI stamina = Child<NotEnoughStaminaUI>(canvas, "NotEnoughStamina");
+				stamina.notEnoughGemsPopup = Child<NotEnoughGemsUI>(canvas, "NotEnoughGems");
+				ui.menusToInit.Add(stamina);
+				ui.menusToInit.Add(stamina.notEnoughGemsPopup);
+				Resources.Load<MissionPreviewPanelUI>("Windows/MissionPreviewPanelUI").notEnoughStaminaMenu = stamina;
 			}
 			foreach (MenuUIBase menu in ui.menusToInit) {
 				Placeholders.Fill(menu, false);

@@ -9,14 +9,16 @@ using Xunit;
 // The menu's jobs, from the HUD's buttons and the windows they open.
 public class MenuTests
 {
-	// Job 4 (issue 24): on a new device's first start each of the five 3D menus opens its page,
-	// which takes swipes: a swipe on the screen (SwipeManager, the player, MenuUIManager,
-	// MenuManager) moves from the store to the map and back; a swipe the row's end declines leaves
-	// the map's page open and swiping working.
+	// Job 4 (issues 24, 29): on a new device's first start the menu's player stands at its start
+	// point, and each of the five 3D menus opens its page, which takes swipes: a swipe on the
+	// screen (SwipeManager, the player, MenuUIManager, MenuManager), from the moment the first menu
+	// has settled, moves one menu at a time from the store to the map and back; a swipe the row's
+	// end declines leaves the map's page open and swiping working.
 	[Fact]
 	public void ASwipeMovesAcrossTheFiveMenusAndBack()
 	{
-		ToMenu(true);
+		GameStart.FirstStart();
+		Vector3 start = MenuManager.Instance.Player.transform.position;
 		string[] menus = Host.Scenes.MenuPrefabNames;
 		At(menus[0]);
 		for (int i = 1; i < menus.Length; i++) {
@@ -29,6 +31,8 @@ public class MenuTests
 			Swipe(200f);
 			At(menus[i]);
 		}
+		EngineHost.RunFrames(600);
+		Assert.True(Vector3.Distance(start, MenuManager.Instance.Player.transform.position) < 0.01f);
 	}
 
 	// Issue 24: on a new device's first start, with no relaunch, the first 3D menu's page (the
@@ -298,16 +302,10 @@ public class MenuTests
 		GameStart.Until(() => EngineHost.ActiveScene == "Game");
 	}
 
-	// The menu with its window factory open for pushes (it waits for the player's jetpacks); or
-	// the README's first start of a new device.
-	static void ToMenu(bool firstStart = false)
+	// The menu with its window factory open for pushes (it waits for the player's jetpacks).
+	static void ToMenu()
 	{
-		if (firstStart) {
-			GameStart.FirstStart();
-		}
-		else {
-			GameStart.ToMenu();
-		}
+		GameStart.ToMenu();
 		PlayerController player = MenuManager.Instance.Player;
 		GameStart.Until(() => player.JetPackBasic != null && player.JetPackSuper != null && player.JetPackSword != null);
 		// The HUD's start-up tutorial pass (0.25 s in) and its replies land before the test acts.
@@ -326,7 +324,7 @@ public class MenuTests
 	}
 
 	// The 3D menu is current, once it has settled, with its own page open.
-	static void At(string menu)
+	internal static void At(string menu)
 	{
 		Menu current = MenuManager.Instance.CurrentMenu;
 		Assert.StartsWith(menu, current.name);
