@@ -1346,7 +1346,9 @@ public class AccountManager : MonoBehaviour {
 				LevelScores = new Dictionary<string, Level.LevelStatus>();
 			}
 			Debug.Log( string.Format( "Posting high score of {0} for {1}", levelKey, completeStatus.score ) );
-			LevelScores[ levelKey ] = completeStatus;
+			if ( oldRecord ) {
+				LevelScores[ levelKey ] = completeStatus;
+			}
 
 			RecalculateRank();
 
