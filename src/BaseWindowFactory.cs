@@ -150,7 +150,10 @@ public class BaseWindowFactory : MonoBehaviour
 
                     // The window below is shown before the outgoing transition starts, so it is
                     // already visible behind the animation.
+                    // The outgoing entry is left out while the window below runs its shown hook.
+                    windowInstances.Remove(win);
                     NotifyWindowShown(top);
+                    windowInstances[win] = instance;
 
                     Animator animController = (baseWin.transitionController != null) ? baseWin.transitionController : instance.GetComponent<Animator>();
                     if (animController != null)
