@@ -45,9 +45,9 @@ public class BeamAdvanced : BeamBase {
         Vector3 blockingCheckEnd = transform.position + (directionToCheck * maxRange);
         RaycastHit blockingHit;
         if (Physics.SphereCast(blockingCheckOrigin, blockingSphereCastRadius, directionToCheck, out blockingHit, maxRange + blockingSphereCastBackupDistance, blockingCollisionLayerMask)) {
-            // Example: with a backup distance of 0.5 and a hit at 0.2, 0.5 is used, so the end
-            // lies at the fire point plus 0.5 plus the radius.
-            float blockedDistance = Mathf.Max(blockingHit.distance, blockingSphereCastBackupDistance);
+            // Example: with a backup distance of 0.5 and a hit at 0.2, 0 is used, so the end
+            // lies at the fire point plus the radius.
+            float blockedDistance = Mathf.Max(blockingHit.distance - blockingSphereCastBackupDistance, 0.0f);
             blockingCheckEnd = transform.position + (directionToCheck * (blockedDistance + blockingSphereCastRadius));
             // Smashables break only on damaging updates, never on the per-frame refresh.
             if (doDamage && breakSmashables) {
