@@ -407,14 +407,20 @@ namespace BehaviorDesigner.Runtime.Tasks.Basic.UnityCharacterController
 		public float timeout = 10f;
 		protected float timer;
 
+		public override void OnStart()
+		{
+			base.OnStart();
+			timer = 0f;
+		}
+
 		public override TaskStatus OnUpdate()
 		{
 			TaskStatus baseResult = base.OnUpdate();
 			if(baseResult != TaskStatus.Success)
 				return baseResult;
 			
-			// The timer is not reset on start. It is zeroed only when the posture condition is
-			// met, so its value carries over between runs.
+			// The timer is zeroed on start and when the posture condition is met, so its value
+			// does not carry over between runs.
 			if(timer > timeout)
 				return TaskStatus.Success;
 
