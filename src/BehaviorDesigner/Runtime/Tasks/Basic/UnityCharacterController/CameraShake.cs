@@ -56,7 +56,6 @@ namespace BehaviorDesigner.Runtime.Tasks.Basic.UnityCharacterController
 					CameraController.Instance.Shake(newIntensity, decay.Value);
 				}
 
-				fullTimer -= interval.Value;
 				// The 0.01 floor makes each wait last at least one frame.
 				float intervalTimer = Mathf.Max(interval.Value, 0.01f);
 				while (intervalTimer > 0.0f)
