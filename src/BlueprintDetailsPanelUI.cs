@@ -40,7 +40,8 @@ public class BlueprintDetailsPanelUI : MonoBehaviour
 
         recipeItem = inRecipeItem;
 
-        recipe = Crafter.GetRecipeByID(recipeItem.LootItem.recipeID);
+        if (recipeItem.LootItem != null)
+            recipe = Crafter.GetRecipeByID(recipeItem.LootItem.recipeID);
 
         int recipePseudoID = inRecipeItem.itemId;
 
