@@ -344,6 +344,7 @@ public class BotEmotes : Spawnable
         (GetEmoteConfig(BotEmoteType.FiringDanger)).Disable();
         (GetEmoteConfig(BotEmoteType.Stunned)).Disable();
         isDetaching = false;
+        StopAllCoroutines();
         hadCombatTarget = false;
         wasFiringWeapon = false;
 
