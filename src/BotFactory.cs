@@ -23,6 +23,7 @@ public class BotFactory : GameObjectFactory
   {
     for (int i = 0; i < gameObjectList.Count; ++i)
     {
+      if (gameObjectList[i] == null) continue;
       NPCController bot = gameObjectList[i].GetComponent<NPCController>();
       if (bot != null)
       {
@@ -34,6 +35,7 @@ public class BotFactory : GameObjectFactory
   public override void HandleGameObjectRemoved(Transform gObjTrans)
   {
     base.HandleGameObjectRemoved(gObjTrans);
+    if (gObjTrans == null) return;
 
     NPCController bot = gObjTrans.GetComponent<NPCController>();
     if (bot != null)
@@ -104,6 +106,7 @@ public class BotFactory : GameObjectFactory
   {
     for (int i = 0; i < gameObjectList.Count; ++i)
     {
+      if (gameObjectList[i] == null) continue;
       NPCController bot = gameObjectList[i].GetComponent<NPCController>();
       if (bot != null)
       {
