@@ -132,7 +132,7 @@ public class BufFloat : BufBase
         if (state != null)
         {
             float changeInPercentage;
-            if (opType == BufOperation.MOD || opType == BufOperation.MOD_MANAGED)
+            if (opType == BufOperation.MOD && state.statValTrans != null)
             {
                 // The ratio is chosen so that multiplying the successive steps gives 1 +
                 // percentNow * value. For example, with value 0.5, going 0 to 0.5 gives 1.25 and
@@ -141,7 +141,7 @@ public class BufFloat : BufBase
             }
             else
             {
-                // ADD and SUBTRACT use the linear difference. For example, 0.25 to 0.5 of 8 gives
+                // ADD, SUBTRACT and amounts summed into FloatMod use the linear difference. For example, 0.25 to 0.5 of 8 gives
                 // 2.
                 changeInPercentage = (percentNow * state.value) - (percentPrev * state.value);
             }
