@@ -130,7 +130,7 @@ public class BufKnockback : BufCustomFloat
 		Vector3 origin = transform.position;
 		if (useOwnerAsOrigin)
 		{
-			origin = entityController != null ? entityController.Center : owner.transform.position;
+			origin = entityController != null ? entityController.Center : (owner != null ? owner.transform.position : origin);
 		}
 		else
 		{
