@@ -128,7 +128,7 @@ public class BufTimeDilation : BufBase
 
 				timer = Mathf.Max( timer - Time.unscaledDeltaTime, 0 );
 				
-				TimeScaleManager.SetTimeScale( JetPackWeapon.TweenValues( startTimeScale, timeScale, 1 - timer / inTime, rampInStyle ), TimeScaleGroup.Default );
+				TimeScaleManager.SetTimeScale( JetPackWeapon.TweenValues( startTimeScale, timeScale, 1 - timer / inTime, rampInStyle ), TimeScaleGroup.Buf );
 			}
 		}
 		else
@@ -157,7 +157,7 @@ public class BufTimeDilation : BufBase
 
 				timer = Mathf.Max( timer - Time.unscaledDeltaTime, 0 );
 				
-				TimeScaleManager.SetTimeScale( JetPackWeapon.TweenValues( timeScale, 1, 1 - timer / outTime, rampOutStyle ), TimeScaleGroup.Default );
+				TimeScaleManager.SetTimeScale( JetPackWeapon.TweenValues( timeScale, 1, 1 - timer / outTime, rampOutStyle ), TimeScaleGroup.Buf );
 			}
 		}
 
