@@ -117,6 +117,8 @@ public class BufVFX : BufBase {
 			return null;
 		}
 
+		CreateBufVfxPool();
+
 		// Spawned at the origin; the placement below decides where it ends up.
 		Transform vfxTransform = BufVfxPool.Spawn(fxPrefab, default(Vector3), default(Quaternion));
 		if (vfxTransform == null) {
@@ -174,7 +176,7 @@ public class BufVFX : BufBase {
 		}
 
 		// If we have a duration then play will control the cleanup, so don't track this instance.
-		if (duration <= 0 || detachOnRemove) {
+		if (duration <= 0 || (detachOnRemove && vfxManager != null)) {
 			state.vfxInstanceToCleanUp = vfxTransform;
 		}
 
@@ -183,7 +185,7 @@ public class BufVFX : BufBase {
 
 	void OnDestroy() {
 		var pool = PrefabSpawnPool.GetSpawnPoolIfExists(BufVfxPoolName);
-		if (fxPrefab != null && pool != null) {
+		if (fxPrefab != null && pool != null && poolSizeAdjusted) {
 			pool.AdjustVfxManagerPoolSize(fxPrefab, -vfxPoolSize, false);
 		}
 	}
