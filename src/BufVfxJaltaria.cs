@@ -26,9 +26,16 @@ public class BufVfxJaltaria : BufVFX
 				return;
 			}
 
-			// Overwritten on each apply, so a pending batch attaches to the most recently found
-			// player.
-			this.playerToAttachTo = _state.statGO.GetComponentInParent<PlayerController>();
+			// A pending batch for a different player is attached before the target is replaced.
+			PlayerController player = _state.statGO.GetComponentInParent<PlayerController>();
+
+			if ( this.vfxToAttach.Count > 0 && player != this.playerToAttachTo )
+			{
+				CancelInvoke( "AttachVfxRenderers" );
+				AttachVfxRenderers();
+			}
+
+			this.playerToAttachTo = player;
 
 			if ( this.playerToAttachTo != null )
 			{

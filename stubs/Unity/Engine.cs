@@ -1015,6 +1015,11 @@ namespace UnityEngine
 			s_Invokes.RemoveAll(e => e.owner == (object)owner);
 		}
 
+		internal static void CancelInvoke(MonoBehaviour owner, string methodName)
+		{
+			s_Invokes.RemoveAll(e => e.owner == (object)owner && e.method == methodName);
+		}
+
 		static void RunInvokes()
 		{
 			if (s_Invokes.Count == 0)
