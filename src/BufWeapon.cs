@@ -111,7 +111,14 @@ public class BufWeapon : BufBase
 
             if (key == "spawnWeaponPrefab")
             {
-                spawnWeaponPrefab = val.b;
+                if (val.type == JSONObject.Type.STRING)
+                {
+                    bool.TryParse(val.str, out spawnWeaponPrefab);
+                }
+                else
+                {
+                    spawnWeaponPrefab = val.b;
+                }
             }
             else if (key == "attachTo")
             {
@@ -136,7 +143,7 @@ public class BufWeapon : BufBase
                 }
 
                 weaponInstance.CleanUp();
-                Destroy(weaponInstance);
+                Destroy(weaponInstance.gameObject);
                 weaponInstance = null;
             }
         }
