@@ -45,8 +45,14 @@ public class BugReporterUI : BaseWindow
     /// </summary>
     public override void OnClose()
     {
-        subject.text = string.Empty;
-        details.text = string.Empty;
+        if (subject != null)
+        {
+            subject.text = string.Empty;
+        }
+        if (details != null)
+        {
+            details.text = string.Empty;
+        }
         base.OnClose();
     }
 }
