@@ -57,6 +57,13 @@ public class ButtonPreviewVoicePack : ButtonBase
 	//****************************************************************	
 	protected override void OnEnable()
 	{
+		// A load cut short by deactivation no longer runs, so clear it and start it again.
+		if (isLoadingSoundPack)
+		{
+			StopCoroutine("LoadSoundPack");
+			isLoadingSoundPack = false;
+		}
+
 		// Starts the load that OnStatItemChanged skipped while the object was inactive.
 		if (Item != null && Item.LootItem != null && !isLoadingSoundPack && soundPackEquipable == null)
 		{
