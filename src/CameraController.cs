@@ -130,7 +130,7 @@ public class CameraController : CameraVolumeController
 
         transitionTime = cameraTransitionTime = cameraZoomTime;
 
-        this.OnCameraZoomComplete += this.OnCameraZoomComplete;
+        this.OnCameraZoomComplete = null;
     }
 
 
