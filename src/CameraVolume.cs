@@ -398,15 +398,15 @@ public class CameraVolume : MonoBehaviour
 
         if (isLightOn)
         {
-            RenderSettings.fogStartDistance = Mathf.Lerp(RenderSettings.fogStartDistance, FogStart, 0);
-            RenderSettings.fogEndDistance = Mathf.Lerp(RenderSettings.fogEndDistance, FogEnd, 0);
-            RenderSettings.fogColor = Color.Lerp(RenderSettings.fogColor, FogColor, 0);
+            RenderSettings.fogStartDistance = Mathf.Lerp(RenderSettings.fogStartDistance, FogStart, 1);
+            RenderSettings.fogEndDistance = Mathf.Lerp(RenderSettings.fogEndDistance, FogEnd, 1);
+            RenderSettings.fogColor = Color.Lerp(RenderSettings.fogColor, FogColor, 1);
         }
         else
         {
-            RenderSettings.fogStartDistance = Mathf.Lerp(RenderSettings.fogStartDistance, LightOffStart, 0);
-            RenderSettings.fogEndDistance = Mathf.Lerp(RenderSettings.fogEndDistance, LightOffEnd, 0);
-            RenderSettings.fogColor = Color.Lerp(RenderSettings.fogColor, LightOffColor, 0);
+            RenderSettings.fogStartDistance = Mathf.Lerp(RenderSettings.fogStartDistance, LightOffStart, 1);
+            RenderSettings.fogEndDistance = Mathf.Lerp(RenderSettings.fogEndDistance, LightOffEnd, 1);
+            RenderSettings.fogColor = Color.Lerp(RenderSettings.fogColor, LightOffColor, 1);
         }
     }
 
