@@ -154,11 +154,11 @@ public partial class CameraVolumeController : MonoBehaviour
 			break;
 		case CameraVolume.CameraConstraintType.Y_Plane:
 		{
-			Vector3 rotatedMoveDir = Quaternion.Euler(0, camVol.GetCameraRollInDegrees(), 0) * moveDir;
+			Vector3 rotatedMoveDir = Quaternion.Euler(0, -camVol.GetCameraRollInDegrees(), 0) * moveDir;
 			screenMoveDir.x = rotatedMoveDir.x;
 			screenMoveDir.y = rotatedMoveDir.z;
 			
-			if (!camVol.cameraConstraintInverted)
+			if (camVol.cameraConstraintInverted)
 			{
 				screenMoveDir.x *= -1;
 			}
