@@ -31,7 +31,7 @@ public class CannonBotController : NPCController
 	{
 		// True while the index lies inside baseNodes. Past the end, the start and end lookups fall
 		// back to the bot's own position.
-		get{ return (nodeSetIndex < MySpawnMetaData.baseNodes.Length); }
+		get{ return (MySpawnMetaData != null && nodeSetIndex < MySpawnMetaData.baseNodes.Length); }
 	}
 	
 	public override float DeltaMovementTime
@@ -219,7 +219,7 @@ public class CannonBotController : NPCController
 			triggerState.triggerEnabled = true;
 		}
 		
-		if(launchFxPrefab != null)
+		if(launchFxPrefab != null && startBase != null)
 		{
 			Transform fxSpawn = FxPool.SpawnWithParent(launchFxPrefab.transform, startBase.transform);
 			VfxManager launchEffect = fxSpawn.GetComponent<VfxManager>();
@@ -237,7 +237,7 @@ public class CannonBotController : NPCController
 			endBase.AnimController.SetTrigger("Catch");
 		}
 		
-		if(catchFxPrefab != null)
+		if(catchFxPrefab != null && endBase != null)
 		{
 			Transform fxSpawn = FxPool.SpawnWithParent(catchFxPrefab.transform, endBase.transform);
 			VfxManager catchEffect = fxSpawn.GetComponent<VfxManager>();
@@ -264,7 +264,10 @@ public class CannonBotController : NPCController
 			}
 			else
 			{
-				preStunPosture = Posture;
+				if(Posture != CharacterPosture.STUNNED)
+				{
+					preStunPosture = Posture;
+				}
 				TransitionToPosture(CharacterPosture.STUNNED);
 				
 				if(animController != null)
