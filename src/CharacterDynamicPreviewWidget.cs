@@ -104,10 +104,26 @@ public class CharacterDynamicPreviewWidget : BaseWidget
             yield return new WaitForEndOfFrame();
         }
 
-        if (characterMeshLocationMarker != null)
+        if (characterMeshLocationMarker != null && charToShow != null)
         {
             currentlyLoadingMeshes = true;
-            yield return StartCoroutine(UpdateCharacterMesh());
+            IEnumerator routine = UpdateCharacterMesh();
+            while (true)
+            {
+                object step;
+                try
+                {
+                    if (!routine.MoveNext())
+                        break;
+                    step = routine.Current;
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                    break;
+                }
+                yield return step;
+            }
         }
         // The flag is cleared even when no marker is assigned, so waiting loads are not blocked.
         currentlyLoadingMeshes = false;
