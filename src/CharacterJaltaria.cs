@@ -91,7 +91,7 @@ public class CharacterJaltaria : SmartMonoBehaviour, IComparable
 			}
 			BufManager bm = instance.GetComponent<BufManager>();
 			if( bm == null )
-				bm = globalPrefab.gameObject.AddComponent<BufManager>();
+				bm = instance.gameObject.AddComponent<BufManager>();
 			
 			EventManager.SpawnEventBufs( bm, EventManager.BufLocations.PLAYER, false );
 			
