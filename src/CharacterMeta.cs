@@ -180,7 +180,7 @@ public class CharacterMeta : MonoBehaviour, System.IComparable {
 
     asset = BundleLoader.LoadAssetFromBundlesSync<Animator>( GetMeshName( tier, inStore ) + ".prefab" );
 
-    return asset;
+    return (asset != null) ? Object.Instantiate( asset, spawnPos, spawnRot ) as Animator : null;
   }
 
   public IEnumerator SpawnMeshForPlayer( PlayerController player ) {
