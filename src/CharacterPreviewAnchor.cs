@@ -22,6 +22,10 @@ public class CharacterPreviewAnchor : MonoBehaviour
 	protected CharacterJaltaria charPreview;
 
 	protected bool updateInProgress = false;
+
+	// Set while the previewed opponent came from the challenge data rather than ReplayCharacter;
+	// LateUpdate then keeps it until that character is gone (a new opponent's data replaces it).
+	protected bool challengePreviewShown = false;
 	
 	protected int charPreviewWeaponID = -1;
 
@@ -154,7 +158,7 @@ public class CharacterPreviewAnchor : MonoBehaviour
 			}
 			else
 			{
-				if (charPreview != GetOpponentPreviewCharacter())
+				if ((!challengePreviewShown || charPreview == null) && charPreview != GetOpponentPreviewCharacter())
 				{
                     UpdateOpponentPreview();
 				}
@@ -194,6 +198,7 @@ public class CharacterPreviewAnchor : MonoBehaviour
 	public void UpdateOpponentPreview()
 	{
 		charPreview = GetOpponentPreviewCharacter();
+		challengePreviewShown = charPreview != null && charPreview != AccountManager.Instance.ReplayCharacter;
 		if (charPreview != null)
 		{
 			charPreviewTier = charPreview.SelectedTier;
