@@ -38,13 +38,16 @@ public class CharacterStatDetailsUI : MonoBehaviour
 	[HideInInspector]
 	public List<StatVisibility> statVisibilityList = new List<StatVisibility>();
 
+	private bool statsListInitialized;
+
 	// This is called right away when the app (or the containing scene) starts
 	void Start()
 	{
-		// Lists are laid out once here, before any InitAndShow fills them.
-		if (statsList != null)
+		// Lists are laid out once, here or in the first InitAndShow, before they are filled.
+		if (statsList != null && !statsListInitialized)
 		{
 			statsList.Init ();
+			statsListInitialized = true;
 		}
 	}
 
@@ -68,6 +71,11 @@ public class CharacterStatDetailsUI : MonoBehaviour
 		StatCharacterJaltaria.GetStatListByClassAsList(statsCategoryList);
 		if (statsList != null)
 		{
+			if (!statsListInitialized)
+			{
+				statsList.Init ();
+				statsListInitialized = true;
+			}
 			statsList.UpdateList (statsCategoryList, loadedStats, statVisibilityList);
 		}
 
