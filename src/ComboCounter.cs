@@ -54,9 +54,12 @@ public class ComboCounter : HUDElement
 		{
 			if (newCount != this.displayedCount)
 			{
-				// onesDigit.enabled acts as the "currently shown" flag. On the first appearance
-				// only Show plays, so no threshold popup fires for that count.
-				if (!this.onesDigit.enabled)
+				base.CancelInvoke("DelayedHide");
+				// onesDigit.enabled acts as the "currently shown" flag; a count climbing back from
+				// below the minimum is a first appearance too, as a cancelled hide leaves the digits
+				// enabled. On the first appearance only Show plays, so no threshold popup fires for
+				// that count.
+				if (!this.onesDigit.enabled || this.displayedCount < this.minimumComboCount)
 				{
 					this.SetVisible(true, false);
 					this.PlayAnimation(this.animator, "Show");
@@ -110,7 +113,7 @@ public class ComboCounter : HUDElement
 				this.hundredsDigitRightHalf.sprite = this.digitSprites[num3];
 			}
 		}
-		else if (this.displayedCount > 0)
+		else if (this.displayedCount >= this.minimumComboCount)
 		{
 			// The halves are shown and the whole digits hidden. The final hide waits for the break
 			// clip's length.
