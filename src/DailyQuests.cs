@@ -178,7 +178,7 @@ public static class DailyQuests
 			
 			local_hdr = csvEntries[0];
 			local_des = csvEntries[1];
-			iconName = csvEntries[6];
+			iconName = (csvEntries.Length > 6) ? csvEntries[6] : null;
 			
 			// A parse failure is only logged. The quest keeps its defaults (ID 0, UNDEFINED_TYPE)
 			// and any rewards added before the failure.
@@ -758,7 +758,7 @@ public static class DailyQuests
 			
 			local_hdr = csvEntries[0];
 			local_des = csvEntries[1];
-			iconName = csvEntries[7];
+			iconName = (csvEntries.Length > 7) ? csvEntries[7] : null;
 			
 			try
 			{
