@@ -174,7 +174,7 @@ public class DamageNumber : MonoBehaviour
             }
             else
             {
-                float ratio = elapsedTime / displayTime;
+                float ratio = (elapsedTime - burstTime) / displayTime;
                 transform.position = startPosition + new Vector3(0, ratio * floatDistance, 0);
                 transform.localScale = originalScale * (1f + (elapsedTime - burstTime) / displayTime);
             }
