@@ -12,10 +12,10 @@ public class DrawLine : MonoBehaviour {
         Vector2 v2pointA = Vector2.zero;
         Vector2 v2pointB;
         v2pointA.x = cam.WorldToScreenPoint(pointA).x;
-        v2pointA.y = cam.WorldToScreenPoint(pointA).y;
+        v2pointA.y = Screen.height - cam.WorldToScreenPoint(pointA).y;
         v2pointB = Vector2.zero;
         v2pointB.x = cam.WorldToScreenPoint(pointB).x;
-        v2pointB.y = cam.WorldToScreenPoint(pointB).y;
+        v2pointB.y = Screen.height - cam.WorldToScreenPoint(pointB).y;
         Draw(v2pointA, v2pointB, color, width);
     }
     public static void Draw(Vector2 pointA, Vector2 pointB, Color color, float width) {
