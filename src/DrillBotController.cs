@@ -37,7 +37,7 @@ public class DrillBotController : NPCController
     /// <summary>
     /// Determines if the index being used to get the current node info is valid.
     /// </summary>
-    public bool IsNodeSetIndexValid { get { return nodeSetIndex < MySpawnMetaData.baseNodes.Length; } }
+    public bool IsNodeSetIndexValid { get { return MySpawnMetaData != null && nodeSetIndex < MySpawnMetaData.baseNodes.Length; } }
 
     public float DrillLength { get { return drillLength; } }
 
@@ -407,7 +407,10 @@ public class DrillBotController : NPCController
             }
             else
             {
-                preStunPosture = Posture;
+                if (Posture != CharacterPosture.STUNNED)
+                {
+                    preStunPosture = Posture;
+                }
                 TransitionToPosture(CharacterPosture.STUNNED);
                 if(animController != null)
                 {
