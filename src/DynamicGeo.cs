@@ -74,12 +74,19 @@ public abstract class DynamicGeo : MonoBehaviour {
     #region Monobehaviour
     public void Awake() {
         // In play mode with refreshGeoOnAwake, any mesh and material already on the object are
-        // destroyed first, so the rebuild starts from fresh objects.
-        EnsureMeshFilterCreated(Application.isPlaying && refreshGeoOnAwake);
-        EnsureMeshRendererCreated(Application.isPlaying && refreshGeoOnAwake);
+        // released first, so the rebuild starts from fresh objects.
+        EnsureMeshFilterCreated(false);
+        EnsureMeshRendererCreated(false);
 
         if (refreshGeoOnAwake)
         {
+            if (Application.isPlaying)
+            {
+                clonedMesh = null;
+                clonedMaterial = null;
+                GetComponent<MeshFilter>().sharedMesh = null;
+                GetComponent<MeshRenderer>().sharedMaterial = null;
+            }
             RefreshGeo();
         }
     }
@@ -164,7 +171,8 @@ public abstract class DynamicGeo : MonoBehaviour {
             }
             else
             {
-                clonedMaterial = meshRenderer.sharedMaterial;
+                meshRenderer.sharedMaterial = clonedMaterial = new Material(material);
+                clonedMaterial.name = clonedMaterial.name + "_" + name;
             }
 
             clonedMaterialSource = material;
