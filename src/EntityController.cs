@@ -64,7 +64,7 @@ public class EntityController : EntityControllerBase
 	public static PrefabSpawnPool FxPool { get { return PrefabSpawnPool.GetSpawnPool("EntityFx"); } }
 
 	//Character physics gravity.
-	public virtual float Gravity { get { return -9.8f * gravityMult.FloatValue; } }
+	public virtual float Gravity { get { return -9.8f * (gravityMult == null ? 1.0f : gravityMult.FloatValue); } }
 
 	public virtual bool IsGrounded
 	{
