@@ -172,18 +172,24 @@ public class EntityMovementLink
         if (fromNode == startNode)
         {
             Transform nextNode = endNode.transform;
-            if(intermediateNodes.Count > 0)
+            for(int i = intermediateNodes.Count - 1; i >= 0; i--)
             {
-                nextNode = intermediateNodes[0];
+                if(intermediateNodes[i] != null)
+                {
+                    nextNode = intermediateNodes[i];
+                }
             }
             return entity.CameraVolumeController.GetScreenMoveDir((nextNode.position - fromNode.transform.position).normalized);
         }
         else if(fromNode == endNode)
         {
             Transform nextNode = startNode.transform;
-            if(intermediateNodes.Count > 0)
+            for(int i = 0; i < intermediateNodes.Count; i++)
             {
-                nextNode = intermediateNodes[intermediateNodes.Count - 1];
+                if(intermediateNodes[i] != null)
+                {
+                    nextNode = intermediateNodes[i];
+                }
             }
             return entity.CameraVolumeController.GetScreenMoveDir((nextNode.position - fromNode.transform.position).normalized);
         }
@@ -510,6 +516,11 @@ public class EntityMovementNode : MonoBehaviour
             _entity.ControllingMovementNode.ReleaseControl();
         }
 
+        if(controlledEntity != null && controlledEntity != _entity)
+        {
+            ReleaseControl();
+        }
+
         foreach(Activatable activator in activatorsOnControlled)
         {
             activator.Activate();
@@ -526,11 +537,17 @@ public class EntityMovementNode : MonoBehaviour
 
             if(controlledEntity is PlayerController)
             {
-                (controlledEntity as PlayerController).JetPackBasic.OnWeaponStartChargeUp -= OnControlledEntityJetpackFired;
-                (controlledEntity as PlayerController).JetPackBasic.OnWeaponStartChargeUp += OnControlledEntityJetpackFired;
+                if((controlledEntity as PlayerController).JetPackBasic != null)
+                {
+                    (controlledEntity as PlayerController).JetPackBasic.OnWeaponStartChargeUp -= OnControlledEntityJetpackFired;
+                    (controlledEntity as PlayerController).JetPackBasic.OnWeaponStartChargeUp += OnControlledEntityJetpackFired;
+                }
 
-                (controlledEntity as PlayerController).JetPackSuper.OnWeaponStartChargeUp -= OnControlledEntityJetpackFired;
-                (controlledEntity as PlayerController).JetPackSuper.OnWeaponStartChargeUp += OnControlledEntityJetpackFired;
+                if((controlledEntity as PlayerController).JetPackSuper != null)
+                {
+                    (controlledEntity as PlayerController).JetPackSuper.OnWeaponStartChargeUp -= OnControlledEntityJetpackFired;
+                    (controlledEntity as PlayerController).JetPackSuper.OnWeaponStartChargeUp += OnControlledEntityJetpackFired;
+                }
             }
 
             entityControlStartPos = controlledEntity.transform.position;
@@ -606,9 +623,15 @@ public class EntityMovementNode : MonoBehaviour
 
             if(controlledEntity is PlayerController)
             {
-                (controlledEntity as PlayerController).JetPackBasic.OnWeaponStartChargeUp -= OnControlledEntityJetpackFired;
+                if((controlledEntity as PlayerController).JetPackBasic != null)
+                {
+                    (controlledEntity as PlayerController).JetPackBasic.OnWeaponStartChargeUp -= OnControlledEntityJetpackFired;
+                }
 
-                (controlledEntity as PlayerController).JetPackSuper.OnWeaponStartChargeUp -= OnControlledEntityJetpackFired;
+                if((controlledEntity as PlayerController).JetPackSuper != null)
+                {
+                    (controlledEntity as PlayerController).JetPackSuper.OnWeaponStartChargeUp -= OnControlledEntityJetpackFired;
+                }
             }
 
             ControlledEntity = null;
