@@ -154,6 +154,7 @@ public class EquipInventoryListItem : InventoryListItem
             element = (StatWeaponJaltaria.DamageElements)StatBase.ConvertStringToEnumType<StatWeaponJaltaria.DamageElements>(elementString, StatWeaponJaltaria.DamageElements.NONE);
         }
 
+        elementIcon.gameObject.SetActive(true);
         switch (element)
         {
             case StatWeaponJaltaria.DamageElements.FIRE:
