@@ -21,7 +21,7 @@ public class BufManager : MonoBehaviour
         }
 	}
 
-    public void CreateBufGroupInstances(StatBase[] statPossibles)
+    public BufGroupInstance[] CreateBufGroupInstances(StatBase[] statPossibles)
     {
         if (!instancesCreated)
         {
@@ -64,6 +64,17 @@ public class BufManager : MonoBehaviour
                 }
             }
         }
+        return bufGroupInstances;
 	}
+
+    /// <summary>
+    /// For a caller that has destroyed the instances it was given: the next
+    /// CreateBufGroupInstances makes new ones.
+    /// </summary>
+    public void ForgetBufGroupInstances()
+    {
+        bufGroupInstances = null;
+        instancesCreated = false;
+    }
     
 }

@@ -55,7 +55,11 @@ public class Equipable : MonoBehaviour {
 
         if (bufWrangler != null) {
             // We want to do this after we've managed event bufs, because we want them to affect us here.
-            bufWrangler.CreateBufGroupInstances(GetPossibleStatTargets(targetSlot));
+            // Unequipped destroyed the instances of an earlier equip, so new ones are made.
+            if (bufGroupInstances != null) {
+                bufWrangler.ForgetBufGroupInstances();
+            }
+            bufGroupInstances = bufWrangler.CreateBufGroupInstances(GetPossibleStatTargets(targetSlot));
         }
 
         if (OnEquipped != null) {
