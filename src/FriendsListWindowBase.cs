@@ -60,6 +60,7 @@ public class FriendsListWindowBase : BaseWindow
         #region Obtain Level Stuff        
         // A missing entry sets levelKey to null through the out parameter.
         currentData.TryGetValue("SelectedLeaderboardLevelKey", out levelKey);
+        levelDetails = null;
 		if (levelKey != null && levelKey != string.Empty)
 		{
             // Details are looked up at MAX_DIFF. A null result is only logged, and

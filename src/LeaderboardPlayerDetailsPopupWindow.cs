@@ -73,6 +73,7 @@ public class LeaderboardPlayerDetailsPopupWindow : BaseWindow
 
         // ok, get and unpack the pushed vars that got pushed by the leaderboard window.
         uiState.TryGetValue("SelectedLeaderboardLevelKey", out levelKey);
+        levelDetails = null;
 
         if (levelKey != null && levelKey != string.Empty)
         {
