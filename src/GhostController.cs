@@ -166,6 +166,10 @@ public class GhostController : EntityController
             // For Archeology Trap, we want to keep the ghost around so it can spin around with the player.
             if (!AccountManager.Instance.ReplayMode)
             {
+                if (GameManager.Instance != null)
+                {
+                    GameManager.Instance.OnGameStateChanged -= OnGameStateChanged;
+                }
                 GameObject.Destroy(gameObject);
             }
         }
