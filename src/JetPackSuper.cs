@@ -264,7 +264,7 @@ public class JetPackSuper : JetPackBasic
 		Vector3 checkVector = rotation * Vector3.forward;
 		if (EntityOwner.animController!=null && Vector3.Dot(checkVector, EntityOwner.animController.transform.forward)<0)
 		{
-			rotation = baseFacing * Quaternion.AngleAxis(yaw, Vector3.right);
+			rotation = baseFacing * Quaternion.AngleAxis(180f - yaw, Vector3.right);
 		}
 		
 		if (chargeDirectionFxInstance!=null)
