@@ -16,6 +16,7 @@ public class LeaderboardRewardsList : ListBase
     {
         userRewardRank = LeaderboardManager.GetLeaderboardRewardsForRank(leaderboardType, userRank, leaderboardEntryCount);
         List<LeaderboardManager.LeaderboardRewardRank> ranks = LeaderboardManager.GetLeaderboardRewardsList(leaderboardType);
+        leaderboardRewardRanks.Clear();
         for (int i = 0; i < ranks.Count; i++)
         {
             LeaderboardManager.LeaderboardRewardRank rank = ranks[i];
