@@ -77,7 +77,7 @@ public class LevelCampaign : Level
 			if (firstSegmentIndex > 0)
 			{
 				firstSegmentIndex--;
-				SpawnLevelSegment(firstSegmentIndex, OnLevelSegmentSpawned, firstSegmentIndex);
+				SpawnLevelSegment(firstSegmentIndex, OnLevelSegmentSpawned, 0);
 			}
 		}
 		else
