@@ -241,6 +241,7 @@ public class LevelMeta : MonoBehaviour
     private void GameDifficultyHandler(AccountManager.LevelDifficulty diff)
     {
         RefreshLevel();
+        levelStatus = (level != null) ? AccountManager.Instance.GetLevelStatusForLevel(level.key) : null;
 
         UpdateProgressDisplay(true);
         UpdateStarDisplay();
