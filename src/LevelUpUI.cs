@@ -19,6 +19,9 @@ public class LevelUpUI : MonoBehaviour
    // Keep track of any active RawImage Render Textures we might have active
    private RawImage[] renderTextures;
 
+   // True while WaitAndOpenLootSummary is running
+   private bool openingLootSummary;
+
 
    public void Init()
    {
@@ -70,6 +73,8 @@ public class LevelUpUI : MonoBehaviour
 
 	protected void OnEnable()
 	{
+		openingLootSummary = false;
+
 		// Check for rendertexture widgets
 		renderTextures = SimplePlayerPreviewWidget.WidgetEnableOldStyle(gameObject);
 		
@@ -149,8 +154,11 @@ public class LevelUpUI : MonoBehaviour
 			   HaveLootItemsToDisplay() )												   // . . . actual loot items exist to display)
 		{
             // we have some items to show, go to the loot summary window elaborating on these
-            StartCoroutine(WaitAndOpenLootSummary());
-			gameObject.SetActive( false );
+            if( !openingLootSummary )
+            {
+               openingLootSummary = true;
+               StartCoroutine(WaitAndOpenLootSummary());
+            }
       }
 		else                                // no other windows to display, go to game score screen
 		{
@@ -180,6 +188,9 @@ public class LevelUpUI : MonoBehaviour
 		ModeManager.Instance.HideWaitingBox();
 
       UIStateManager.Instance.PushWindow("Game", "LootSummary");
+
+		openingLootSummary = false;
+		gameObject.SetActive( false );
    }
 
 
