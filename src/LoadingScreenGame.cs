@@ -124,6 +124,11 @@ public class LoadingScreenGame : MonoBehaviour
         BundleLoader.OnBundleLoadProgressUpdated -= UpdateBundleLoadProgress;
         BundleLoader.OnBundleLoadingCompleted -= BundleLoadingComplete;
 
+        if (GameManager.Instance != null)
+        {
+            GameManager.Instance.OnGameStateChanged -= this.OnGameStateChanged;
+        }
+
         // Ensure we clean up the global ref when we're destroyed.
         if(LoadingScreenGame.Instance == this)
         {
@@ -348,6 +353,9 @@ public class LoadingScreenGame : MonoBehaviour
                 // playing flag cleared.
                 Destroy(introAnimaticInst);
                 introAnimaticPlaying = false;
+
+                readyButton.gameObject.SetActive(!isLoading && isLevelInitialized);
+                waitingDots.gameObject.SetActive(!readyButton.gameObject.activeSelf);
             }
         }
     }
