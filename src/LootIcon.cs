@@ -152,6 +152,7 @@ public class LootIcon : IconBase
 		if (lootItem != null)
 		{
 			iconImage.sprite = lootItem.icon;
+			iconImage.enabled = true;
 			iconImage.color = lootItem.iconColor;
 
 			LootIconSourceType sourceType = GetSourceType(lootItem);
