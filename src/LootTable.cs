@@ -402,7 +402,7 @@ public class LootTable
 			{
 				return 0;
 			}
-			return (int)(1E-05f + (1f - (float)this.weight) / this.bonusWeight);
+			return (int)Math.Ceiling((1f - (float)this.weight) / this.bonusWeight - 1E-05f);
 		}
 		public virtual bool Valid()
 		{
