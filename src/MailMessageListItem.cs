@@ -58,6 +58,10 @@ public class MailMessageListItem : ListItemBase
 		if (rewardList != null) 
 		{
 			rewardList.UpdateList(msg.attachments);
+			if (lootIcon != null)
+			{
+				lootIcon.gameObject.SetActive(false);
+			}
 
 			// Unread mail previews its first attachment that resolves to an inventory item;
 			// attachment keys are item IDs.
@@ -74,6 +78,7 @@ public class MailMessageListItem : ListItemBase
 						if(lootIcon != null)
 						{
 							lootIcon.Init(currentInventoryItem.LootItem, iconFrame);
+							lootIcon.gameObject.SetActive(true);
 						}
 						else if(lootIconPrefab != null)
 						{
