@@ -187,7 +187,7 @@ public static class MatchedRandom
 			int num = 0;
 			foreach (JSONObject current in json.list)
 			{
-				if (current.type == JSONObject.Type.NUMBER)
+				if (current.type == JSONObject.Type.NUMBER && num < 17)
 				{
 					array[num++] = (uint)(current.n + Mathf.Epsilon);
 				}
