@@ -43,12 +43,13 @@ public class MaterialFade : MonoBehaviour
 		if (this.timer >= this.delay)
 		{
 			Color color = this.fadeMaterial.color;
+			float previousAlpha = color.a;
 			color.a -= this.fadeSpeed * Time.deltaTime;
-			if (color.a < 0f)
+			if (color.a <= 0f)
 			{
 				color.a = 0f;
 				this.fadeMaterial.color = color;
-				if (this.OnFinished != null)
+				if (previousAlpha > 0f && this.OnFinished != null)
 				{
 					// Listeners run before the destroy. Destroy only takes effect at the end of
 					// the frame.
