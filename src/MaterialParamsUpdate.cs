@@ -35,9 +35,15 @@ public class MaterialParamsUpdate : MonoBehaviour
 	{
 		if (this.matValueList != null)
 		{
-			if (this.matValueList.Length > 0)
+			// Null slots left by Set are skipped, so the last real entry's end value is used.
+			int lastIndex = this.matValueList.Length - 1;
+			while (lastIndex >= 0 && this.matValueList[lastIndex] == null)
 			{
-				MaterialParams.MaterialValues materialValues = this.matValueList[this.matValueList.Length - 1];
+				lastIndex--;
+			}
+			if (lastIndex >= 0)
+			{
+				MaterialParams.MaterialValues materialValues = this.matValueList[lastIndex];
 				// An entry whose startValue equals endValue is treated as a colour animation.
 				if (materialValues.startValue != materialValues.endValue)
 				{
@@ -58,6 +64,12 @@ public class MaterialParamsUpdate : MonoBehaviour
 		{
 			this.matCurTime += Time.deltaTime;
 			MaterialParams.MaterialValues materialValues = this.matValueList[this.curMatValueIndex];
+			if (materialValues == null)
+			{
+				this.curMatValueIndex = 0;
+				this.matValueList = null;
+				return;
+			}
 			// Each entry's time is counted from when it became current. With startTime 0 and
 			// endTime 1, t runs from 0 to 1 over the first second.
 			if (this.matCurTime > materialValues.startTime && this.matCurTime < materialValues.startTime + materialValues.endTime)
@@ -72,7 +84,7 @@ public class MaterialParamsUpdate : MonoBehaviour
 					this.currentRenderer.material.SetColor(materialValues.paramName, materialValues.startColor + (materialValues.endColor - materialValues.startColor) * t);
 				}
 			}
-			else
+			else if (this.matCurTime >= materialValues.startTime + materialValues.endTime)
 			{
 				// Leaving the window moves to the next entry. After the last entry the sequence
 				// ends, and the material keeps the last values written.
