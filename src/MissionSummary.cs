@@ -802,7 +802,7 @@ public class MissionSummary : MonoBehaviour {
       if (this.levelUpVisible) {
         this.levelUpPanel.Show(xpGained);
       } else if (hasLoot && HaveLootItemsToDisplay()) {
-        StartCoroutine(WaitAndOpenLootSummary());
+        yield return StartCoroutine(WaitAndOpenLootSummary());
       } else {
         LevelLoader.LoadMenu(false);
       }
