@@ -161,8 +161,9 @@ public class NetMovement : MonoBehaviour
 				state = bstream.ReadChar();
 			}
 			catch (IOException e) {
-				Debug.LogWarning(string.Format("IO Exception: {0} caught and ignored while deserializing the " +
+				Debug.LogWarning(string.Format("IO Exception: {0} caught while deserializing the " +
 					  	 		  "SavedMovementPacket in the Ghost Mode movement stream.", e.GetType().Name));
+				throw;
 			}
 		}
 
@@ -497,6 +498,7 @@ public class NetMovement : MonoBehaviour
 		}
 		catch (IOException e) {
 			Debug.LogWarning(string.Format("IO Exception: {0} caught and ignored while trying to read the Ghost Mode movement stream.", e.GetType().Name));
+			movementStream.Clear();
 		}
 		catch (System.Exception e) {
 			Debug.LogWarning(string.Format("General Exception: {0} caught and ignored while trying to read the Ghost Mode movement stream.", e.GetType().Name));
@@ -592,12 +594,12 @@ public class NetMovement : MonoBehaviour
 	{
 		float accel = -9.8f * controllerVars.gravityMult;
 
-		if (accel <= Mathf.Epsilon)
+		if (accel >= -Mathf.Epsilon)
 			return float.MaxValue;
 
 		float terminalVel = GetTerminalVelocity(useWallSlideMax);
 
-		return -(terminalVel - curVel) / accel;
+		return (terminalVel - curVel) / accel;
 	}
 
 	public CameraVolume GetCachedCameraVolumeForPacket(SavedMovementPacket packet)
