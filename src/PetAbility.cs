@@ -69,6 +69,9 @@ public abstract class PetAbility : MonoBehaviour
 			// Cancels any execution or loop already running, so a repeated Init leaves a single
 			// cooldown loop that first waits 5 seconds.
 			StopAllCoroutines();
+			HideActiveFx();
+			abilityActive = false;
+			abilityReady = true;
 			StartCoroutine( ExecuteOnCooldown( 5f ) );
 		}
 	}
@@ -82,6 +85,9 @@ public abstract class PetAbility : MonoBehaviour
 		if(Pet != null)
 		{
 			StopAllCoroutines();
+			HideActiveFx();
+			abilityActive = false;
+			abilityReady = true;
 			if(trigger == PetAbilityTrigger.OnCooldown)
 			{
 				StartCoroutine( ExecuteOnCooldown( 5f ) );
@@ -260,7 +266,7 @@ public abstract class PetAbility : MonoBehaviour
 		if(AbilityActive || !AbilityReady)
 			return;
 
-		if(trigger == PetAbilityTrigger.None)
+		if(trigger == PetAbilityTrigger.Tap)
 		{
 			// verify the tap position
 			Dictionary<string, object> parameters = new Dictionary<string, object>();
