@@ -340,6 +340,11 @@ public class PetPreviewAnchor : MonoBehaviour {
 			yield return new WaitForEndOfFrame();
 		}
 
+		if (newPetPreviewID == petPreviewPetID)
+		{
+			yield break;
+		}
+
 		if (petPreviewInst != null)
 		{
 			GameObject.Destroy(petPreviewInst.gameObject);
