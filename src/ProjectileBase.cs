@@ -128,10 +128,13 @@ public abstract class ProjectileBase : MonoBehaviour
         Vector3 direction = transform.position - previousLocation;
 
         float distance = direction.magnitude;
-        direction /= distance;
+        if (distance > 0f)
+        {
+            direction /= distance;
+        }
 
         //  Rotate this weapon to follow the path of the projectile.
-        if (updateRotationFromVelocity)
+        if (updateRotationFromVelocity && distance > 0f)
         { 
             transform.rotation = Quaternion.LookRotation(direction);
         }
@@ -780,7 +783,7 @@ public class VolumeForWeapon : VolumeForWeaponBase
 
         for (int i = 0; i < linkedVolumes.Length; ++i)
         {
-            if (linkedVolumes[i].HasTargets())
+            if (linkedVolumes[i] != null && linkedVolumes[i].HasTargets())
             {
                 return true;
             }
@@ -818,7 +821,10 @@ public class VolumeForWeapon : VolumeForWeaponBase
         base.ValidateTargets();
         for (int i = 0; i < linkedVolumes.Length; ++i)
         {
-            linkedVolumes[i].ValidateTargets();
+            if (linkedVolumes[i] != null)
+            {
+                linkedVolumes[i].ValidateTargets();
+            }
         }
     }
 
@@ -852,7 +858,10 @@ public class VolumeForWeapon : VolumeForWeaponBase
 
         for (int i = 0; i < linkedVolumes.Length; ++i)
         {
-            linkedVolumes[i].ForceUpdateTargets();
+            if (linkedVolumes[i] != null)
+            {
+                linkedVolumes[i].ForceUpdateTargets();
+            }
         }
         ValidateTargets();
     }
