@@ -58,6 +58,15 @@ public class ScrollingLevelSegment : LevelSegment {
 			}
 		}
 
+		// Finished-phase colliders stay off until ScrollingFinished turns them on.
+		for (int i = 0; i < finishedColliders.Length; i++)
+		{
+			if (finishedColliders[i] != null)
+			{
+				finishedColliders[i].enabled = false;
+			}
+		}
+
 		// The handlers are taken off here and put back by the next Init.
 		if (scrollingControllerInstance != null)
 		{
