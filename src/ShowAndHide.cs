@@ -84,6 +84,7 @@ public class ShowAndHide : Activatable
         public Material fadeInMaterial;
         public Material fadeOutMaterial;
         public List<Fader> fadingObjects = new List<Fader>();
+        public List<GameObject> hideRoots = new List<GameObject>();
 
 
         public FadeSet(Material alphaMat = null)
@@ -176,10 +177,10 @@ public class ShowAndHide : Activatable
         foreach (Fader fader in fadeSet.fadingObjects)
         {
             fader.fadeObject.GetComponent<Renderer>().material = fader.originalMat;
-            if (fader.fadeIn == false)
-            {
-                fader.fadeObject.SetActive(false);
-            }
+        }
+        foreach (GameObject hideRoot in fadeSet.hideRoots)
+        {
+            hideRoot.SetActive(false);
         }
     }
 
@@ -220,6 +221,7 @@ public class ShowAndHide : Activatable
                 else
                 {
                     fadeSet.AddToFadeSet(gameObj, false);
+                    fadeSet.hideRoots.Add(gameObj);
                 }
             }
         }
@@ -264,6 +266,7 @@ public class ShowAndHide : Activatable
                 else
                 {
                     fadeSet.AddToFadeSet(gameObj, false);
+                    fadeSet.hideRoots.Add(gameObj);
                 }
             }
         }
