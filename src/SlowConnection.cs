@@ -15,6 +15,14 @@ public class SlowConnection : MonoBehaviour
         ClientRequests.Instance.OnConnectionSpeedChange += HandleSlowConnection;
 	}
 
+	void OnDestroy()
+	{
+        if (ClientRequests.Instance != null)
+        {
+            ClientRequests.Instance.OnConnectionSpeedChange -= HandleSlowConnection;
+        }
+	}
+
 	#endregion
     #region Delegates
 
