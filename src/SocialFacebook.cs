@@ -12,6 +12,7 @@ public class SocialFacebook : MonoBehaviour {
 	protected static bool hasInited = false;
 	protected static bool hasSetInit = false;
 	protected static bool loginOnSetInit = false;
+	private static bool profileRequestRetried = false;
 
 	private static Dictionary<string, Sprite> facebookPictureCache = new Dictionary<string, Sprite> ();
 
@@ -72,6 +73,7 @@ public class SocialFacebook : MonoBehaviour {
 	private static void OnLoggedIn() {
 		Debug.Log ("OnLoggedIn Facebook");
 		// Requests the id, first name and up to 10 friends.
+		profileRequestRetried = false;
 		FB.API("/me?fields=id,first_name,friends.limit(10).fields(first_name,id)", Facebook.Unity.HttpMethod.GET, APICallback);
 	}
 
@@ -79,8 +81,11 @@ public class SocialFacebook : MonoBehaviour {
 		Debug.Log ("APICallback");
 		if (result.Error != null) {
 			Debug.LogError(result.Error);
-			// On error the same request is sent again.
-			FB.API("/me?fields=id,first_name,friends.limit(10).fields(first_name,id)", Facebook.Unity.HttpMethod.GET, APICallback);
+			// On the first error the same request is sent once more.
+			if (!profileRequestRetried) {
+				profileRequestRetried = true;
+				FB.API("/me?fields=id,first_name,friends.limit(10).fields(first_name,id)", Facebook.Unity.HttpMethod.GET, APICallback);
+			}
 			return;
 		}
 
