@@ -215,7 +215,8 @@ public class SoundCue : MonoBehaviour
             currentAudioSource.PlayOneShot(currentAudioSource.clip);
 
             // Wait for sound effect to finish playing
-            float timer = currentAudioSource.clip.length;
+            float pitch = Mathf.Abs(currentAudioSource.pitch);
+            float timer = pitch > 0f ? currentAudioSource.clip.length / pitch : currentAudioSource.clip.length;
             // Counts unscaled time and stops counting while paused, so the source is not despawned
             // mid-clip.
             while (timer > 0.0f)
@@ -250,7 +251,7 @@ public class SoundCue : MonoBehaviour
         {
             if (currentAudioSource != null)
             {
-                currentAudioSource.Play();
+                currentAudioSource.UnPause();
             }
             isPaused = false;
         }

@@ -13,6 +13,7 @@ namespace UnityEngine
 		private float m_MaxDistance = 500f;
 		private float m_SpatialBlend;
 		private bool m_Playing;
+		private bool m_Paused;
 
 		public AudioClip clip
 		{
@@ -64,6 +65,7 @@ namespace UnityEngine
 		public void Play()
 		{
 			m_Playing = true;
+			m_Paused = false;
 		}
 
 		public void PlayOneShot(AudioClip clip)
@@ -72,12 +74,20 @@ namespace UnityEngine
 
 		public void Pause()
 		{
+			m_Paused = m_Paused || m_Playing;
 			m_Playing = false;
+		}
+
+		public void UnPause()
+		{
+			m_Playing = m_Playing || m_Paused;
+			m_Paused = false;
 		}
 
 		public void Stop()
 		{
 			m_Playing = false;
+			m_Paused = false;
 		}
 
 		public static void PlayClipAtPoint(AudioClip clip, Vector3 position)
