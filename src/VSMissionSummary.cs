@@ -180,6 +180,11 @@ public class VSMissionSummary : MonoBehaviour {
     {
         SimplePlayerPreviewWidget.WidgetDisableOldStyle(renderTextures);
         renderTextures = null;
+        if (loopingSoundInstance != null)
+        {
+            loopingSoundInstance.Stop();
+            loopingSoundInstance = null;
+        }
     }
 	
     private void OnGameManagerSpawned ()
@@ -492,7 +497,7 @@ public class VSMissionSummary : MonoBehaviour {
         {
             if (Event.current.keyCode == KeyCode.Escape)
             {
-                if (nextButton.isActiveAndEnabled)
+                if (nextButton.isActiveAndEnabled && nextButton.interactable)
                 {
                     HandleNextClick();
                 }
@@ -694,10 +699,11 @@ public class VSMissionSummary : MonoBehaviour {
 
                 yield return null;
             }
-            loopingSoundInstance.Stop();
             // The completion cue plays once for each level segment filled.
             SoundManager.Instance.PlayPooledCue(xpBarFillCompleteSound, null, Vector3.zero);
         }
+        loopingSoundInstance.Stop();
+        loopingSoundInstance = null;
 
         int startLevelByXP = CharacterJaltaria.GetLevelByXP(startXp);
         levelNow = CharacterManager.Instance.SelectedCharacter.Level;
