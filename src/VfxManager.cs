@@ -383,7 +383,7 @@ public class VfxManager : SmartMonoBehaviour
 
 	public bool IsAnyCuePlaying()
 	{
-		return IsCuePlaying(startingCue) || IsCuePlaying(loopingCue) || IsCuePlaying(endingCue);
+		return IsCuePlaying(startingCueInst) || IsCuePlaying(loopingCueInst) || IsCuePlaying(endingCueInst);
 	}
 
 	protected bool IsFxPlaying(Component fx)
@@ -448,13 +448,13 @@ public class VfxManager : SmartMonoBehaviour
 
 	protected void KillLoopFx()
 	{
+		if (loopingCueInst)
+		{
+			loopingCueInst.Stop();
+		}
+
 		if (loopingFx != null)
 		{
-			if (loopingCueInst)
-			{
-				loopingCueInst.Stop();
-			}
-
 			if (loopingFxStopEmit)
 			{
 				var xffect = loopingFx.GetComponent<XffectComponent>();
