@@ -717,7 +717,7 @@ public class WeaponBase : MonoBehaviour
 
 		// A FireWeapon call during RELOADING sets isTryingToFire without starting a cycle, so the
 		// cycle starts here with the stored nextDamageMod.
-		if (isTryingToFire)	//if we are told to stop it "isTryingToFire" would be false.
+		if (isTryingToFire && isBusyFiring == false)	//if we are told to stop it "isTryingToFire" would be false.
 		{
 			this.isBusyFiring = true;
 			StartCoroutine(FireWeaponCoroutine(nextDamageMod));
