@@ -133,9 +133,11 @@ public class WeaponVolume : WeaponBase {
 					while (isTryingToFire && fireDelayTimer > 0.0f) {
 						if(owner != null) {
 							fireDelayTimer -= owner.GetUpdateTime();
+							timer += owner.GetUpdateTime();
 						}
 						else {
 							fireDelayTimer -= Time.deltaTime;
+							timer += Time.deltaTime;
 						}
 						
 						yield return null;
@@ -158,7 +160,10 @@ public class WeaponVolume : WeaponBase {
 					}
 				}
 				
-				if (owner) {
+				if (fireTime != null && fireTime.FloatValue > 0.0f) {
+					// The wait above has already added its time.
+				}
+				else if (owner) {
 					timer += owner.GetUpdateTime();
 				}
 				else {
@@ -194,7 +199,7 @@ public class WeaponVolume : WeaponBase {
 			if (currentState == WeaponState.FIRING) {
 				// When the first target enters, the auto-fire delay restarts, so the entry hit is
 				// not followed at once by a tick hit.
-				if(fireTime.FloatValue > 0f && filteredTargetHitList.Count == 1) {
+				if(fireTime != null && fireTime.FloatValue > 0f && filteredTargetHitList.Count == 1) {
 					fireDelayTimer = fireTime.FloatValue;
 				}
 				NotifyShot(prevFireCount++);
