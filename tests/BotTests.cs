@@ -96,6 +96,40 @@ public class BotTests
 		Assert.Equal(game.botScorePerLevel * (1 + target.Stats.level), game.BotScore);
 	}
 
+	// An auto-firing gun fired with its clip spent reloads, then fires one cycle: its shots
+	// come one fire interval apart, as before the reload.
+	[Fact]
+	public void AGunFiredWithItsClipSpentReloadsThenFiresAtItsInterval()
+	{
+		StartGame();
+		Transform gunner = BotPrefab("Grunt", Team.BOT);
+		GameObject gun = EngineHost.CreateAsset("AutoGun");
+		gun.transform.SetParent(gunner, false);
+		StatWeaponJaltaria stats = gun.AddComponent<StatWeaponJaltaria>();
+		stats.ammoCount = 2;
+		stats.canAutoFire = true;
+		stats.statIntSerializable = new List<StatBase.SerializableIntStat> {
+			new StatBase.SerializableIntStat(StatWeapon.ammoCostLabel.hash, 1, 0),
+		};
+		stats.statFloatSerializable = new List<StatBase.SerializableFloatStat> {
+			new StatBase.SerializableFloatStat(StatWeapon.fireIntervalLabel.hash, 0.5f, 0f),
+			new StatBase.SerializableFloatStat(StatWeapon.reloadTimeLabel.hash, 0.5f, 0f),
+		};
+		gunner.GetComponent<NPCController>().weaponSlots = new WeaponBase[] { gun.AddComponent<WeaponBase>() };
+		WeaponBase weapon = Spawn(gunner, Vector3.zero).weaponSlots[0];
+		int shots = 0;
+		weapon.OnWeaponShot += (w, count) => shots++;
+		EngineHost.RunFrames(1);
+
+		Assert.True(weapon.FireWeapon());
+		GameStart.Until(() => shots == 2 && weapon.IsReadyToFire, 2f);
+		Assert.True(weapon.FireWeapon());
+		GameStart.Until(() => shots >= 3, 2f);
+		EngineHost.RunFrames(15);
+		Assert.Equal(3, shots);
+		GameStart.Until(() => shots == 4, 1f);
+	}
+
 	// SelectCombatTarget takes, among the enemy team in sight, the highest priority, then the
 	// nearest; DistanceFromCombatTarget reads the chosen one.
 	[Fact]
