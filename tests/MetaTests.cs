@@ -133,6 +133,29 @@ public class MetaTests
 		Assert.Equal(400001, (int)StoredUser()["globalequipped"][0]);
 	}
 
+	// An item's bufs are on its wearer's stats while it is equipped: unequipping takes them off,
+	// equipping it again puts them back, once.
+	[Fact]
+	public void UnequippingAnItemTakesItsBufsOffAndEquippingItAgainPutsThemBackOnce()
+	{
+		ToMenu();
+		GameObject fighter = new GameObject("Fighter");
+		StatCharacterJaltaria stats = fighter.AddComponent<StatCharacterJaltaria>();
+		GameObject item = new GameObject("Plating");
+		item.transform.SetParent(fighter.transform, false);
+		Equipable plating = item.AddComponent<Equipable>();
+		BufGroupUtils.ApplyBufGroupsJSONArray(new JSONObject("[{\"className\":\"BufGroup\",\"name\":\"Plating\",\"bufs\":[{\"className\":\"BufInt\",\"stat\":\"protectionPhysical\",\"op\":\"ADD_MANAGED\",\"value\":5}]}]", false), item.transform);
+		int bare = stats.protectionPhysical.IntValue;
+
+		plating.Equipped((int)EquipSlot.ARMOR);
+		Assert.Equal(bare + 5, stats.protectionPhysical.IntValue);
+		plating.Unequipped();
+		Assert.Equal(bare, stats.protectionPhysical.IntValue);
+		plating.Equipped((int)EquipSlot.ARMOR);
+		EngineHost.RunFrames(1);
+		Assert.Equal(bare + 5, stats.protectionPhysical.IntValue);
+	}
+
 	// Job 20: in the fighters window a tier is unlocked at the server, which charges its cards and
 	// coins; one the server finds unpaid shows "msg_lost_con_failed_tier". An XP booster spent
 	// through its popup (ConsumeItem; a count typed in its field is at most what is held) gives
