@@ -198,6 +198,23 @@ public class MenuTests
 		GameStart.Until(() => Since(from).Contains("UpdateGlobalEquipped"));
 	}
 
+	// Job 31: the settings leave the HUD shown; a fullscreen window opened from them (the bug
+	// report) hides it, and closing that window shows it again beside the settings.
+	[Fact]
+	public void ClosingAFullscreenWindowOverTheSettingsShowsTheHudAgain()
+	{
+		ToMenu();
+		Resources.Load<BugReporterUI>("Windows/BugReporterUI").isFullscreen = true;
+		Hud().OpenSettingsWin();
+		GameObject hud = SimpleMenuHUDController.Instance.gameObject;
+		Assert.True(hud.activeSelf);
+		Window<SettingsPageUI>().HandleReportBugClick();
+		Assert.False(hud.activeSelf);
+		Window<BugReporterUI>().ClickCancel();
+		Assert.Equal("Settings", Top());
+		Assert.True(hud.activeSelf);
+	}
+
 	// Job 35: a cue played through the sound manager comes from the "SoundCues" pool, plays on a
 	// pooled audio source, and goes back to the pool when it stops.
 	[Fact]
