@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Text;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 // The menu's jobs, from the HUD's buttons and the windows they open.
@@ -74,6 +75,23 @@ public class MenuTests
 		SimplePlayerPreviewWidget.OnAnimButton -= onShown;
 		Assert.Equal(20001, shown.EquippedIds[(int)EquipSlot.PET]);
 		Assert.Equal(0, EngineHost.ExceptionCount);
+	}
+
+	// Job 19: the equip window's character details button shows the fighter's stats, their list
+	// laid out on its first showing: its grid as tall as its rows.
+	[Fact]
+	public void TheCharacterDetailsListIsLaidOutOnItsFirstShowing()
+	{
+		ToMenu();
+		Hud().OpenEquipWin();
+		EquipPanelUI window = Window<EquipPanelUI>();
+		window.CharacterDetailsButtonClicked();
+		DetailedStatsList stats = window.charDetailsPanel.statsList;
+		Assert.True(stats.gameObject.activeInHierarchy);
+		GridLayoutGroup grid = stats.listGrid;
+		Assert.NotEmpty(stats.ListItems);
+		float rows = Mathf.Ceil(stats.ListItems.Count / (float)grid.constraintCount);
+		Assert.Equal((grid.cellSize.y + grid.spacing.y) * rows, ((RectTransform)grid.transform).sizeDelta.y);
 	}
 
 	// Job 22: the store page has a tab for each item type the store sells, which lists that type's
