@@ -192,6 +192,26 @@ public class MenuTests
 		Assert.Contains(other, MenuMapUI.Instance.friendsProgress.Select(x => x.userAccountId));
 	}
 
+	// Job 27: the campaign board's rewards popup lists each reward tier once, and still once after
+	// an account reply, which refreshes the open windows, arrives while it is open.
+	[Fact]
+	public void TheRewardsPopupListsEachTierOnceAfterAnAccountReply()
+	{
+		ToMenu();
+		Hud().OpenLeaderboardFromHUD();
+		LeaderboardsList boards = Window<LeaderboardModeSelectionWindow>().leaderboards;
+		GameStart.Until(() => boards.ListItems.Count > 0);
+		boards.ListItems.Cast<LeaderboardsListItem>().First(x => x.type == LeaderboardManager.LeaderboardType.CAMPAIGN).Selected();
+		Window<LeaderboardWindow>().OnClickRewardDetails();
+		Assert.Equal("LeaderboardRewardsPopup", Top());
+		LeaderboardRewardsList tiers = Window<LeaderboardRewardsPopup>().leaderboardRewardsList;
+		int count = LeaderboardManager.GetLeaderboardRewardsList(LeaderboardManager.LeaderboardType.CAMPAIGN).Count;
+		Assert.Equal(count, tiers.ListItems.Count);
+
+		AccountManager.Instance.FromJSON(new JSONObject("{\"gamemoney\": " + AccountManager.Instance.GameMoney + "}"));
+		Assert.Equal(count, tiers.ListItems.Count);
+	}
+
 	// Job 31: the sound toggle mutes and unmutes, each saved in the cookie; closing the settings
 	// sends the global equipment.
 	[Fact]
