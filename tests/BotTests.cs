@@ -238,6 +238,50 @@ public class BotTests
 		Assert.Equal(38, beetle.Health);
 	}
 
+	// A looping tree waits for a posture each time round: a wait that timed out once waits its
+	// whole timeout again the next time.
+	[Fact]
+	public void AWaitForPostureThatTimedOutWaitsAgainWhenTheTreeLoops()
+	{
+		StartGame();
+		NPCController bot = Spawn(BotPrefab("Grunt", Team.BOT), Vector3.zero);
+		WaitForPosture wait = Add<WaitForPosture>(bot);
+		wait.posture = CharacterPosture.STUNNED;
+		wait.timeout = 0.5f;
+		Reached after = Add<Reached>(bot);
+		BehaviorTree tree = bot.GetComponent<BehaviorTree>();
+		tree.RestartWhenComplete = true;
+		tree.EnableBehavior();
+
+		GameStart.Until(() => after.started, 1f);
+		after.started = false;
+		EngineHost.RunFrames(10);
+		Assert.False(after.started);
+		GameStart.Until(() => after.started, 1f);
+	}
+
+	// A cannon bot stunned again while stunned (two stuns overlapping) gets back the posture it
+	// had before the first one once both have ended.
+	[Fact]
+	public void ACannonBotStunnedTwiceGetsItsPostureBackWhenBothStunsEnd()
+	{
+		StartGame();
+		int exceptions = EngineHost.ExceptionCount;
+		BotFactory factory = Factory(new GameObject("Spawn"), BotPrefab<CannonBotController>("Grunt", Team.BOT), Vector3.zero);
+		factory.Activate();
+		NPCController bot = factory.gameObjectList[0].GetComponent<NPCController>();
+		factory.EnableAI(true);
+		CharacterPosture before = bot.Posture;
+
+		bot.Stats.stunCounter.IntAdd += 1;
+		bot.Stats.stunCounter.IntAdd += 1;
+		Assert.Equal(CharacterPosture.STUNNED, bot.Posture);
+		bot.Stats.stunCounter.IntAdd -= 1;
+		bot.Stats.stunCounter.IntAdd -= 1;
+		Assert.Equal(before, bot.Posture);
+		Assert.Equal(exceptions, EngineHost.ExceptionCount);
+	}
+
 	// Issue 18: a mission from the map holds the level's bots in its rooms (BotDb's prefabs, a
 	// factory for each kind, shared out over the rooms). A bot of the player's room runs its tree:
 	// it picks the player once in sight, walks up to him, turns to him and fires its beam, which
