@@ -82,7 +82,7 @@ public class LootSummaryWindow : BaseWindow
 	{
 		OnClose();
 
-		//#272 - Defer loading the menu to make sure nothing else happens.  (Mainly an enemy spawn causing a crash.)
+		//Defer loading the menu to make sure nothing else happens.  (Mainly an enemy spawn causing a crash.)
 		GameManager.Instance.StartCoroutine(LevelLoader.LoadMenuDelayed(false, 0.5f));
 	}
     

@@ -17,7 +17,7 @@ public class AccountTests
 
 	static AccountManager Account { get { return AccountManager.Instance; } }
 
-	// Issue 13 and job 3: Settings → rename popup → confirmation window → UpdateUserName; the
+	// Settings → rename popup → confirmation window → UpdateUserName; the
 	// server's reply (name, gems) lands in AccountManager, the cookie and the Settings page.
 	[Fact]
 	public void RenameFromSettingsAppliesTheServersReply()
@@ -44,7 +44,7 @@ public class AccountTests
 		Assert.Contains("\"Pilot\"", File.ReadAllText(Account.GetSaveFileName()));
 	}
 
-	// Job 3: a name holding ^ ' \ is refused on the device, with no request (Settings, and the
+	// A name holding ^ ' \ is refused on the device, with no request (Settings, and the
 	// temporary user's name popup); the popup sends a good name and applies the reply. Renaming
 	// is free only while the name is temporary: then Settings asks for more gems than are held.
 	[Fact]
@@ -80,7 +80,7 @@ public class AccountTests
 		Assert.False(settings.ChangeNamePopup.activeSelf);
 	}
 
-	// Job 1: the server refuses at boot (here at once, as a reply folder without the command
+	// The server refuses at boot (here at once, as a reply folder without the command
 	// does): the refusal is an error, not a timeout, and the menu waits with a retry box; Retry
 	// loads the account once the server answers again.
 	[Fact]
@@ -98,7 +98,7 @@ public class AccountTests
 		Assert.False(MenuManager.Instance.waitingBox.gameObject.activeSelf);
 	}
 
-	// Job 2: a new device gets the server's temporary user; the cookie keeps it, so the next
+	// A new device gets the server's temporary user; the cookie keeps it, so the next
 	// start names the account (ClientAccountID) and loads the same one.
 	[Fact]
 	public void FirstLaunchGetsATemporaryUserThatTheCookieBringsBack()
@@ -115,7 +115,7 @@ public class AccountTests
 		Assert.Equal(id, Account.AccountID);
 	}
 
-	// Job 2: the server knows no account for this device but offers old ones (AltAccounts): the
+	// The server knows no account for this device but offers old ones (AltAccounts): the
 	// account manager waits for a new user and the name prompt opens; refusing the old account
 	// asks for a new one, which closes the prompt and loads.
 	[Fact]
@@ -129,7 +129,7 @@ public class AccountTests
 		Assert.Equal(0, EngineHost.ExceptionCount);
 	}
 
-	// Issue 21: the name entered in the first run's prompt is stored at the server, and the
+	// The name entered in the first run's prompt is stored at the server, and the
 	// account the server made for it loads: the menu has that name and a fighter.
 	[Fact]
 	public void TheFirstRunNameEndsInTheMenuWithThatNameAndAFighter()
@@ -145,7 +145,7 @@ public class AccountTests
 		Assert.Equal(0, EngineHost.ExceptionCount);
 	}
 
-	// Issue 21: Yes to an old account needs Google Play, which is not signed in: the sign-in
+	// Yes to an old account needs Google Play, which is not signed in: the sign-in
 	// failure is shown, nothing is left waiting, and the name prompt stays open.
 	[Fact]
 	public void YesToAnOldAccountWithoutGooglePlayShowsTheSignInFailure()
@@ -158,7 +158,7 @@ public class AccountTests
 		Assert.Equal(0, EngineHost.ExceptionCount);
 	}
 
-	// Job 32: Settings → reset → yes: the server's starting account comes back, ghosts are
+	// Settings → reset → yes: the server's starting account comes back, ghosts are
 	// deleted, "msg_account_reset", and OK relaunches the game.
 	[Fact]
 	public void AccountResetRestoresTheStartingAccountAndRelaunches()
@@ -184,7 +184,7 @@ public class AccountTests
 		Assert.Equal(gems, Account.PremiumMoney);
 	}
 
-	// Job 33: Settings → redeem code: a code the server doesn't know is refused ("bad_promocode");
+	// Settings → redeem code: a code the server doesn't know is refused ("bad_promocode");
 	// its own code adds its items, which the received items window shows.
 	[Fact]
 	public void PromoCodeAddsItsItemsAndAnUnknownOneIsRefused()
@@ -209,7 +209,7 @@ public class AccountTests
 		Assert.False(settings.ChangeNamePopup.activeSelf);
 	}
 
-	// Job 34: the culture follows the device language (unknown ones give en-US); a language with
+	// The culture follows the device language (unknown ones give en-US); a language with
 	// no column in the data reads the English text.
 	[Fact]
 	public void LanguagesWithoutTextFallBackToEnglish()
@@ -228,8 +228,8 @@ public class AccountTests
 		Assert.Equal("en-US", LocalizationManager.Instance.CurrentCulture.Name);
 	}
 
-	// Issue 21: the machine's language set to French starts the game in French, where the data
-	// has it: the boot's retry box and (issue 26) the waiting box speak French.
+	// The machine's language set to French starts the game in French, where the data
+	// has it: the boot's retry box and the waiting box speak French.
 	[Fact]
 	public void TheGameStartsInTheMachinesLanguage()
 	{
@@ -246,7 +246,7 @@ public class AccountTests
 		}
 	}
 
-	// Job 36: Settings → report a bug: both fields are required; then the report goes out and
+	// Settings → report a bug: both fields are required; then the report goes out and
 	// the form closes blank.
 	[Fact]
 	public void BugReportNeedsBothFieldsThenReachesTheServer()
@@ -267,7 +267,7 @@ public class AccountTests
 		Assert.Equal(string.Empty, report.details.text);
 	}
 
-	// Job 37: once the account has an id, an analytic is recorded by DeltaDNA and queued; the
+	// Once the account has an id, an analytic is recorded by DeltaDNA and queued; the
 	// next request empties the queue into a SendAnalytics.
 	[Fact]
 	public void AnalyticsAreRecordedAndSentWithTheNextRequest()
@@ -287,7 +287,7 @@ public class AccountTests
 		GameStart.Until(() => GameStart.Server.Commands.Skip(before).Contains("GetPlayer") && GameStart.Server.Commands.Skip(before).Contains("SendAnalytics"));
 	}
 
-	// Job 38: no local notification before the player accepts the push prompt; after Yes the
+	// No local notification before the player accepts the push prompt; after Yes the
 	// choice is kept in the cookie and a stamina reminder is scheduled when stamina is short.
 	[Fact]
 	public void AcceptingPushNotificationsSchedulesTheStaminaReminder()
@@ -308,7 +308,7 @@ public class AccountTests
 		Assert.Equal(LocalPushServer.scheduledNotifications[0], JsonUtils.GetFieldStringFromJSON(cookie, "AndroidNotificationIds"));
 	}
 
-	// Job 39: Facebook never logs in here: the login ends as cancelled and nothing is attached.
+	// Facebook never logs in here: the login ends as cancelled and nothing is attached.
 	[Fact]
 	public void FacebookLoginThatIsCancelledAttachesNothing()
 	{
@@ -322,7 +322,7 @@ public class AccountTests
 		Assert.Null(UIStateManager.Instance.PeekWindow("Menu"));
 	}
 
-	// Job 40: Google Play never signs in: the sign-in fails at once, so the first ServerUpdate
+	// Google Play never signs in: the sign-in fails at once, so the first ServerUpdate
 	// goes out without waiting and without Google headers; "link saves" only tries to sign in
 	// again, asking the server nothing.
 	[Fact]
@@ -342,7 +342,7 @@ public class AccountTests
 		Assert.Equal("Settings", UIStateManager.Instance.PeekWindow("Menu").windowKey);
 	}
 
-	// Job 41: after the offer wall the client polls ClientTapjoy, each wait a second longer
+	// After the offer wall the client polls ClientTapjoy, each wait a second longer
 	// (1 + 2 + ... + 9 s), and stops after ten answers with no currency.
 	[Fact]
 	public void TapjoyPollingStopsAfterTenEmptyAnswers()
@@ -359,7 +359,7 @@ public class AccountTests
 		Assert.Equal(gems, Account.PremiumMoney);
 	}
 
-	// Issue 21: the HUD's free gems → the confirmation → the offer wall's placement is shown
+	// The HUD's free gems → the confirmation → the offer wall's placement is shown
 	// (the Tapjoy stand-in has no content) and the window closes.
 	[Fact]
 	public void FreeGemsShowsTheOfferWallsPlacement()
@@ -372,7 +372,7 @@ public class AccountTests
 		Assert.Null(UIStateManager.Instance.PeekWindow("Menu"));
 	}
 
-	// Issue 21: the HUD's vendors → the window lists the vendors; choosing one records the visit,
+	// The HUD's vendors → the window lists the vendors; choosing one records the visit,
 	// asks the server for its stock and shows it; a stock line's button buys that slot and the
 	// refresh button restocks, both at the server.
 	[Fact]
@@ -401,7 +401,7 @@ public class AccountTests
 		Assert.Equal(new[] { "GetVendorInventory", "PurchaseItemFromVendor", "RefreshVendor" }, GameStart.Server.Commands.Skip(before).Where(c => c.Contains("Vendor")));
 	}
 
-	// Issue 21: the game is an Android build: Settings shows the Google Play button.
+	// The game is an Android build: Settings shows the Google Play button.
 	[Fact]
 	public void TheAndroidBuildShowsTheGooglePlayButton()
 	{
@@ -409,7 +409,7 @@ public class AccountTests
 		Assert.True(Settings().googlePlayButton.gameObject.activeSelf);
 	}
 
-	// Issue 21: on the Android build a city20 completion unlocks its achievement at Play Games;
+	// On the Android build a city20 completion unlocks its achievement at Play Games;
 	// the mission's start is logged once.
 	[Fact]
 	public void ACity20CompletionUnlocksItsAchievement()
@@ -426,7 +426,7 @@ public class AccountTests
 		Assert.Equal(starts + 1, DeltaDNA.DDNA.Instance.RecordedEvents.Count(e => e.Name == "missionStart"));
 	}
 
-	// Job 45: a short absence keeps the game; more than 30 minutes away relaunches it on resume.
+	// A short absence keeps the game; more than 30 minutes away relaunches it on resume.
 	[Fact]
 	public void ResumingAfterMoreThanHalfAnHourRelaunches()
 	{

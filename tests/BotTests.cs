@@ -282,7 +282,7 @@ public class BotTests
 		Assert.Equal(exceptions, EngineHost.ExceptionCount);
 	}
 
-	// Issue 18: a mission from the map holds the level's bots in its rooms (BotDb's prefabs, a
+	// A mission from the map holds the level's bots in its rooms (BotDb's prefabs, a
 	// factory for each kind, shared out over the rooms). A bot of the player's room runs its tree:
 	// it picks the player once in sight, walks up to him, turns to him and fires its beam, which
 	// hurts him.
@@ -309,7 +309,7 @@ public class BotTests
 		Assert.Equal(0, EngineHost.ExceptionCount);
 	}
 
-	// Issue 18: the player's dashes (a swipe) hit the bot they pass with his weapon; killed, it adds
+	// The player's dashes (a swipe) hit the bot they pass with his weapon; killed, it adds
 	// to BotScore and drops its loot, which the summary counts and its loot window lists.
 	[Fact]
 	public void ThePlayersDashesKillABotForBotScoreAndLootTheSummaryShows()
@@ -342,7 +342,7 @@ public class BotTests
 		Assert.Equal(0, EngineHost.ExceptionCount);
 	}
 
-	// Issue 18: the boss level's last room holds its boss, whose tree fires its beam at the player
+	// The boss level's last room holds its boss, whose tree fires its beam at the player
 	// and, once the boss is down to half its health, turns to phase 2: it charges in and slams.
 	[Fact]
 	public void TheBossLevelsBossFightsInPhasesByItsTree()
@@ -371,7 +371,7 @@ public class BotTests
 		Assert.Equal(0, EngineHost.ExceptionCount);
 	}
 
-	// Issue 25: city2's last room holds its bots, the Warden last, before its finish: the player's
+	// The last room of city2 holds its bots, the Warden last, before its finish: the player's
 	// dashes from the room's start hit the Warden before he enters the checkpoint, and the level
 	// completes there.
 	[Fact]

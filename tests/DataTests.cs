@@ -11,7 +11,7 @@ using Xunit;
 // from the server and are used on the next start.
 public class DataTests
 {
-	// Issue 6: the start's ModeManager.Awake runs CharacterManager.Create and LoadXPDb; the flags are
+	// The start's ModeManager.Awake runs CharacterManager.Create and LoadXPDb; the flags are
 	// this start's, since LevelLoader.ReLaunch lowered them.
 	[Fact]
 	public void TheStartLoadsTheCharacterAndXPTables()

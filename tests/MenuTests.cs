@@ -10,7 +10,7 @@ using Xunit;
 // The menu's jobs, from the HUD's buttons and the windows they open.
 public class MenuTests
 {
-	// Job 4 (issues 24, 29): on a new device's first start the menu's player stands at its start
+	// On a new device's first start the menu's player stands at its start
 	// point, and each of the five 3D menus opens its page, which takes swipes: a swipe on the
 	// screen (SwipeManager, the player, MenuUIManager, MenuManager), from the moment the first menu
 	// has settled, moves one menu at a time from the store to the map and back; a swipe the row's
@@ -36,7 +36,7 @@ public class MenuTests
 		Assert.True(Vector3.Distance(start, MenuManager.Instance.Player.transform.position) < 0.01f);
 	}
 
-	// Issue 24: on a new device's first start, with no relaunch, the first 3D menu's page (the
+	// On a new device's first start, with no relaunch, the first 3D menu's page (the
 	// store) is open once the account has loaded.
 	[Fact]
 	public void OnANewDevicesFirstStartTheFirstMenusPageOpens()
@@ -46,7 +46,7 @@ public class MenuTests
 		Assert.True(Assert.IsType<MenuItemsUI>(Assert.Single(MenuUIBase.openMenuStack)).IsShown);
 	}
 
-	// Job 19: the equip window spawns its widgets: a slot for each visible equip slot showing
+	// The equip window spawns its widgets: a slot for each visible equip slot showing
 	// what the fighter wears, the rows of the items that fit the selected slot; a row equips
 	// its item (here the pet), and the preview shows the fighter with it.
 	[Fact]
@@ -77,7 +77,7 @@ public class MenuTests
 		Assert.Equal(0, EngineHost.ExceptionCount);
 	}
 
-	// Job 19: the equip window's character details button shows the fighter's stats, their list
+	// The equip window's character details button shows the fighter's stats, their list
 	// laid out on its first showing: its grid as tall as its rows.
 	[Fact]
 	public void TheCharacterDetailsListIsLaidOutOnItsFirstShowing()
@@ -94,7 +94,7 @@ public class MenuTests
 		Assert.Equal((grid.cellSize.y + grid.spacing.y) * rows, ((RectTransform)grid.transform).sizeDelta.y);
 	}
 
-	// Job 22: the store page has a tab for each item type the store sells, which lists that type's
+	// The store page has a tab for each item type the store sells, which lists that type's
 	// items; it buys an item its list offers (with gems, after Yes); the server's reply puts it in
 	// the inventory.
 	[Fact]
@@ -116,7 +116,7 @@ public class MenuTests
 		Assert.Equal(gems - InventoryManager.GetItemById(15001).premiumPrice.IntValue, AccountManager.Instance.PremiumMoney);
 	}
 
-	// Job 23: the gem store lists the store data's gem packs; with the pack in the billing
+	// The gem store lists the store data's gem packs; with the pack in the billing
 	// service's catalogue, its row shows the price and its buy reaches billing, which answers
 	// unpaid: nothing is sent to the server and no gems come.
 	[Fact]
@@ -139,7 +139,7 @@ public class MenuTests
 		}
 	}
 
-	// Job 4: the badges over the HUD's buttons and its counters show what the account
+	// The badges over the HUD's buttons and its counters show what the account
 	// holds: an account reply bringing a blaster lights the new-equipment badge, which goes out
 	// once the equip window's rows have shown it.
 	[Fact]
@@ -165,7 +165,7 @@ public class MenuTests
 		Assert.False(lit(CallToActionButton.ActionType.EQUIPABLE));
 	}
 
-	// Jobs 27 and 29: the leaderboard shows the rows the server sends; following a player there
+	// The leaderboard shows the rows the server sends; following a player there
 	// makes the map show that friend's progress.
 	[Fact]
 	public void TheLeaderboardShowsTheServersRowsAndAFollowedPlayerShowsOnTheMap()
@@ -192,7 +192,7 @@ public class MenuTests
 		Assert.Contains(other, MenuMapUI.Instance.friendsProgress.Select(x => x.userAccountId));
 	}
 
-	// Job 27: the campaign board's rewards popup lists each reward tier once, and still once after
+	// The campaign board's rewards popup lists each reward tier once, and still once after
 	// an account reply, which refreshes the open windows, arrives while it is open.
 	[Fact]
 	public void TheRewardsPopupListsEachTierOnceAfterAnAccountReply()
@@ -212,7 +212,7 @@ public class MenuTests
 		Assert.Equal(count, tiers.ListItems.Count);
 	}
 
-	// Job 31: the sound toggle mutes and unmutes, each saved in the cookie; closing the settings
+	// The sound toggle mutes and unmutes, each saved in the cookie; closing the settings
 	// sends the global equipment.
 	[Fact]
 	public void SettingsSaveTheSoundToggleInTheCookieAndSendTheEquipmentOnClose()
@@ -236,7 +236,7 @@ public class MenuTests
 		GameStart.Until(() => Since(from).Contains("UpdateGlobalEquipped"));
 	}
 
-	// Job 31: the settings leave the HUD shown; a fullscreen window opened from them (the bug
+	// The settings leave the HUD shown; a fullscreen window opened from them (the bug
 	// report) hides it, and closing that window shows it again beside the settings.
 	[Fact]
 	public void ClosingAFullscreenWindowOverTheSettingsShowsTheHudAgain()
@@ -253,7 +253,7 @@ public class MenuTests
 		Assert.True(hud.activeSelf);
 	}
 
-	// Job 35: a cue played through the sound manager comes from the "SoundCues" pool, plays on a
+	// A cue played through the sound manager comes from the "SoundCues" pool, plays on a
 	// pooled audio source, and goes back to the pool when it stops.
 	[Fact]
 	public void APooledCuePlaysAndReturnsToTheSoundCuesPool()
@@ -276,7 +276,7 @@ public class MenuTests
 		Assert.Same(cue, sound.PlayPooledCue(beep));
 	}
 
-	// Job 42: a tutorial is shown once, and the server keeps the tracking in the account.
+	// A tutorial is shown once, and the server keeps the tracking in the account.
 	[Fact]
 	public void ATutorialIsShownOnceAndTheServerKeepsTheTracking()
 	{
@@ -296,7 +296,7 @@ public class MenuTests
 		Assert.Contains(shown.list, x => (int)x.n == (int)TutorialId.LootScreen);
 	}
 
-	// Job 44: a component of the recipe shows its sources; "where to find" lists the replayable
+	// A component of the recipe shows its sources; "where to find" lists the replayable
 	// levels whose loot tube drops it as key loot (and the chests that hold it).
 	[Fact]
 	public void WhereToFindListsTheLevelsThatDropTheItem()
@@ -317,7 +317,7 @@ public class MenuTests
 		Assert.Equal(2, sources.layoutParent.GetComponentsInChildren<LootChestSourceUI>().Length);
 	}
 
-	// Job 46: the automated walk runs its menu steps, one per menu stop, up to pressing the map's
+	// The automated walk runs its menu steps, one per menu stop, up to pressing the map's
 	// first level button. The host's menus have no UI panels that move, so the test reports each
 	// stop the way the menus do.
 	[Fact]
@@ -333,7 +333,7 @@ public class MenuTests
 		Assert.Contains(EngineHost.Log, x => x.Contains("Autorun BUTTON_SELECT: CampaignLevelButton1"));
 	}
 
-	// Jobs 5 and 47: the HUD's map button opens the map, which asks the server for the friends'
+	// The HUD's map button opens the map, which asks the server for the friends'
 	// progress; its mission hacks list every level, and Go loads the selected one.
 	[Fact]
 	public void TheMapOpensFromTheHudAndItsMissionHacksLoadAnyLevel()

@@ -15,7 +15,7 @@ public class MetaTests
 {
 	static AccountManager Account { get { return AccountManager.Instance; } }
 
-	// Issue 7: the recipe RecipeReader read at start is checked by Crafter.CanCraftRecipe against
+	// The recipe RecipeReader read at start is checked by Crafter.CanCraftRecipe against
 	// the account's inventory, keyed by the items InventoryManager.GetItemById finds.
 	[Fact]
 	public void CanCraftRecipeChecksTheReadRecipeAgainstTheInventory()
@@ -30,7 +30,7 @@ public class MetaTests
 		Assert.False(Crafter.CanCraftRecipe(blaster, Account.Inventory, Account.GameMoney));
 	}
 
-	// Job 17: the loot chest window shows a panel for each chest on sale, with its price; a panel
+	// The loot chest window shows a panel for each chest on sale, with its price; a panel
 	// opens a chest from its stock: the server rolls the chest's table, the received items window shows what came in, the account holds it and the
 	// chest has one fewer in stock. Bought chests cost their price; once the coins run short the
 	// server's refusal shows its text and changes nothing.
@@ -66,7 +66,7 @@ public class MetaTests
 		Assert.Equal(gold % chest.cost, Account.GameMoney);
 	}
 
-	// Job 18: in the crafting window's component tab, a blueprint's recipe takes a count typed in its field (at
+	// In the crafting window's component tab, a blueprint's recipe takes a count typed in its field (at
 	// most what the stock makes) with its cost; Craft spends the components and coins times the
 	// count at the server and adds the products, which the received items window shows. The
 	// starting equipment is held, so crafting takes none of it. Components the device alone
@@ -109,7 +109,7 @@ public class MetaTests
 		Assert.Equal(makes, Account.GetInventoryQuantityByItemId(3002));
 	}
 
-	// Job 19: an item equipped to the fighter reaches the server when the equip window closes;
+	// An item equipped to the fighter reaches the server when the equip window closes;
 	// closing Settings sends the global equipment.
 	[Fact]
 	public void ClosingTheEquipWindowSendsTheFightersNewEquipment()
@@ -156,7 +156,7 @@ public class MetaTests
 		Assert.Equal(bare + 5, stats.protectionPhysical.IntValue);
 	}
 
-	// Job 20: in the fighters window a tier is unlocked at the server, which charges its cards and
+	// In the fighters window a tier is unlocked at the server, which charges its cards and
 	// coins; one the server finds unpaid shows "msg_lost_con_failed_tier". An XP booster spent
 	// through its popup (ConsumeItem; a count typed in its field is at most what is held) gives
 	// the fighter its XP and levels, and the level-up window follows the reply.
@@ -201,7 +201,7 @@ public class MetaTests
 		Assert.Equal(1, fighter.UnlockedTier);
 	}
 
-	// Job 22: the store buys an item at its price in the money chosen (the Blaster in gems) and
+	// The store buys an item at its price in the money chosen (the Blaster in gems) and
 	// sells one back for its sellPrice; the server's reply sets the money and inventory, and the
 	// store tells its listeners of the purchase. An item without a price in that money is refused
 	// ("msg_lost_con_failed_item_purchase").
@@ -231,7 +231,7 @@ public class MetaTests
 		Assert.Equal(0, Account.GetInventoryQuantityByItemId(3001));
 	}
 
-	// Job 23: the billing service knows no product (it answers unpaid), so the gem store's pack
+	// The billing service knows no product (it answers unpaid), so the gem store's pack
 	// shows "--" and neither its button nor a store button for it buys anything: no request, no
 	// gems. (A purchase marked paid still isn't confirmed by the server: AccountTests.)
 	[Fact]
@@ -254,7 +254,7 @@ public class MetaTests
 		Assert.Equal(0, Account.GetInventoryQuantityByItemId(1520));
 	}
 
-	// Job 24: the HUD's coin button opens the gold popup; Yes buys gold with gems (BuyGameMoney)
+	// The HUD's coin button opens the gold popup; Yes buys gold with gems (BuyGameMoney)
 	// and the reply's money is applied.
 	[Fact]
 	public void BuyingGoldWithGemsAppliesTheServersMoney()
@@ -270,7 +270,7 @@ public class MetaTests
 		Assert.Equal((int)StoredUser()["gamemoney"], Account.GameMoney);
 	}
 
-	// Job 25: the HUD's energy button opens the stamina popup; Yes buys stamina (BuyStamina): the
+	// The HUD's energy button opens the stamina popup; Yes buys stamina (BuyStamina): the
 	// reply raises stamina and lowers gems.
 	[Fact]
 	public void BuyingStaminaFromTheHudAppliesTheServersReply()
@@ -286,7 +286,7 @@ public class MetaTests
 		Assert.True(Account.PremiumMoney < gems);
 	}
 
-	// Job 26: a new account's vendors (its "vendors", made by the server) are open and new until
+	// A new account's vendors (its "vendors", made by the server) are open and new until
 	// visited; opening the vendors window marks the screen visited. A stock slot is bought
 	// (PurchaseItemFromVendor): its count of the item for its price, and the slot is sold out, so
 	// buying it again is refused ("msg_lost_con_failed_item_purchase"); RefreshVendor restocks.
@@ -325,7 +325,7 @@ public class MetaTests
 		Assert.DoesNotContain(VendorManager.GetVendorById("vendor_scrapper").inventory, x => x.purchased);
 	}
 
-	// Job 15: a daily quest claimed from the quests window: the server adds its rewards and sets
+	// A daily quest claimed from the quests window: the server adds its rewards and sets
 	// its bit of the daily quest mask, so it leaves the list, and the received items window shows
 	// the rewards. An achievement claimed adds its rewards and is kept as claimed.
 	[Fact]
@@ -352,7 +352,7 @@ public class MetaTests
 		Assert.DoesNotContain(achievement, DailyQuests.GetCurrentActiveAchievements());
 	}
 
-	// Job 16: the sign-in calendar claims the day it offers (this month's first sign-in is day
+	// The sign-in calendar claims the day it offers (this month's first sign-in is day
 	// 1): the server adds the day's reward and counts the sign-in. Another day is refused
 	// ("loot_error_wrongday"), and so is a second claim the same day ("loot_error_alreadyclaimed").
 	[Fact]
@@ -381,7 +381,7 @@ public class MetaTests
 		Assert.Equal(held + day1.quantity, Account.GetInventoryQuantityByItemId(day1.itemID));
 	}
 
-	// Job 30: a new account holds the stand-in's welcome mail; the message with an attachment
+	// A new account holds the stand-in's welcome mail; the message with an attachment
 	// opens from the mail window and is claimed: the server adds its items and keeps it claimed.
 	[Fact]
 	public void TheWelcomeMailsAttachmentIsClaimedIntoTheAccount()

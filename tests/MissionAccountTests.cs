@@ -10,7 +10,7 @@ public class MissionAccountTests
 {
 	static AccountManager Account { get { return AccountManager.Instance; } }
 
-	// Jobs 6 and 11: city1 started from the menu costs its stamina; after the completion's reply
+	// city1, started from the menu, costs its stamina; after the completion's reply
 	// the account holds the loot rolled in the run (a loot tube's table, rolled as the level rolls
 	// it), as the summary shows it: XP to the fighter, coins and items; the level counts each
 	// completion today, replays too, keeping the best score.
@@ -45,7 +45,7 @@ public class MissionAccountTests
 		Assert.Equal(2, Account.LevelScores["city1"].dailyCount);
 	}
 
-	// Job 9: with 40 gems (100 less two energy buys of 30), revives cost 10 then 20 gems, each
+	// With 40 gems (100 less two energy buys of 30), revives cost 10 then 20 gems, each
 	// offer showing the gems the last revive left; the third offer shows 10 and its 40-gem revive
 	// is refused: the player stays dead.
 	[Fact]
@@ -79,7 +79,7 @@ public class MissionAccountTests
 		Assert.Equal(10, Account.PremiumMoney);
 	}
 
-	// Job 13: the relay panel's leg completed with the selected fighter is kept as today's leg
+	// The relay panel's leg completed with the selected fighter is kept as today's leg
 	// (relaymode), so the relay moves on to its next leg and the first is marked with that
 	// fighter.
 	[Fact]

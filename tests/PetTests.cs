@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Job 21, pets: the pets page (MenuPetsUI), a swipe away from the first 3D menu, buys a pet
+// Pets: the pets page (MenuPetsUI), a swipe away from the first 3D menu, buys a pet
 // through the store and the server, equips it to the pet slot, and the menu's player spawns with it.
 public class PetTests
 {
@@ -66,7 +66,7 @@ public class PetTests
 		Assert.False(pets.buyButton.gameObject.activeSelf);
 	}
 
-	// Issue 18: in a mission the equipped pet follows the player, and its ability, when its cooldown
+	// In a mission the equipped pet follows the player, and its ability, when its cooldown
 	// allows, fetches the loot near the player (the room's loot tube), which then comes to him.
 	[Fact]
 	public void AnEquippedPetsAbilityFetchesTheLootNearThePlayerInAMission()

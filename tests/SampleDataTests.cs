@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Issue 20: the jobs the sample data makes reachable, each from the menu as a user reaches it:
+// The jobs the sample data makes reachable, each from the menu as a user reaches it:
 // the zones and elite mode unlock, a level offers its difficulties, the daily challenge plays,
 // a mission's loot gives XP, a refused request's box shows its text, a second voice pack is chosen.
 public class SampleDataTests

@@ -21,7 +21,7 @@ public class StartTests
 		Assert.Equal(0, EngineHost.ExceptionCount);
 	}
 
-	// Issue 26: a returning device (its cookie holds the account) started as the README says
+	// A returning device (its cookie holds the account) started as the README says
 	// shows the waiting box's text while its account loads and reaches the menu with that account,
 	// the server's replies 0.5 s late, and with no delay.
 	[Fact]
