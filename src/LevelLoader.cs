@@ -847,11 +847,11 @@ public static class LevelLoader
                         // in minutes: a value of 30 gives 30 minutes.
                         level.playDelay = new System.TimeSpan(0, JsonUtils.ConvertToInteger(columnEntries.list[fileColumnMapping[(int)columnKeys.PLAYDELAY]]), 0);
                         level.restockCount = JsonUtils.ConvertToInteger(columnEntries.list[fileColumnMapping[(int)columnKeys.RESTOCKCOUNT]]);
-                        int restockDelayInSeconds = JsonUtils.ConvertToInteger(columnEntries.list[fileColumnMapping[(int)columnKeys.RESTOCKDELAY]]);
+                        int restockDelayInMinutes = JsonUtils.ConvertToInteger(columnEntries.list[fileColumnMapping[(int)columnKeys.RESTOCKDELAY]]);
                         // A negative value leaves restockDelay at its default.
-                        if (restockDelayInSeconds >= 0)
+                        if (restockDelayInMinutes >= 0)
                         {
-                            level.restockDelay = new System.TimeSpan(0, restockDelayInSeconds, 0);
+                            level.restockDelay = new System.TimeSpan(0, restockDelayInMinutes, 0);
                         }
 
                         level.lootTubeLootTable = JsonUtils.ConvertToString(columnEntries.list[fileColumnMapping[13]], "Loot1");
@@ -892,10 +892,10 @@ public static class LevelLoader
                         level.staminaCost = JsonUtils.GetFieldIntFromJSON(levelEntry, "staminaCost");
                         level.playDelay = new System.TimeSpan(0, JsonUtils.GetFieldIntFromJSON(levelEntry, "playDelay"), 0);
                         level.restockCount = JsonUtils.GetFieldIntFromJSON(levelEntry, "restockCount");
-                        int restockDelayInSeconds = JsonUtils.GetFieldIntFromJSON(levelEntry, "restockDelay");
-                        if (restockDelayInSeconds >= 0)
+                        int restockDelayInMinutes = JsonUtils.GetFieldIntFromJSON(levelEntry, "restockDelay");
+                        if (restockDelayInMinutes >= 0)
                         {
-                            level.restockDelay = new System.TimeSpan(0, restockDelayInSeconds, 0);
+                            level.restockDelay = new System.TimeSpan(0, restockDelayInMinutes, 0);
                         }
                         level.lootTubeLootTable = JsonUtils.GetFieldStringFromJSON(levelEntry, "lootTubeLootTable", "Loot1");
                         level.startingTime = JsonUtils.GetFieldFloatFromJSON(levelEntry, "startingTime");
