@@ -128,25 +128,19 @@ public class MenuCraftingUI : BaseWindow
 		itemChainList.Init();
 		selectedItemsChain = new Stack<int>();
 		AccountManager.Instance.AddAccountLoadedCallback(OnAccountLoaded);
-		TypeFilteredItemList typeFilteredItemList = recipeList;
 		// Removing before adding keeps a repeated Init from subscribing twice. The Crafter and
 		// LootDropSourcesListEntry events are static, so OnDestroy must undo each of these, or a
 		// destroyed window keeps receiving callbacks.
-		typeFilteredItemList.OnSelected = (OnListItemSelected)Delegate.Remove(typeFilteredItemList.OnSelected, new OnListItemSelected(OnRecipeItemSelected));
-		TypeFilteredItemList typeFilteredItemList2 = recipeList;
-		typeFilteredItemList2.OnSelected = (OnListItemSelected)Delegate.Combine(typeFilteredItemList2.OnSelected, new OnListItemSelected(OnRecipeItemSelected));
-		RecipeItemList recipeItemList = recipeProductsList;
-		recipeItemList.OnSelected = (OnListItemSelected)Delegate.Remove(recipeItemList.OnSelected, new OnListItemSelected(OnRecipeItemSelectedImmediate));
-		RecipeItemList recipeItemList2 = recipeProductsList;
-		recipeItemList2.OnSelected = (OnListItemSelected)Delegate.Combine(recipeItemList2.OnSelected, new OnListItemSelected(OnRecipeItemSelectedImmediate));
-		RecipeItemList recipeItemList3 = recipeComponentsList;
-		recipeItemList3.OnSelected = (OnListItemSelected)Delegate.Remove(recipeItemList3.OnSelected, new OnListItemSelected(OnRecipeItemSelectedImmediate));
-		RecipeItemList recipeItemList4 = recipeComponentsList;
-		recipeItemList4.OnSelected = (OnListItemSelected)Delegate.Combine(recipeItemList4.OnSelected, new OnListItemSelected(OnRecipeItemSelectedImmediate));
-		Crafter.OnCraftingSuccess = (OnCrafting)Delegate.Remove(Crafter.OnCraftingSuccess, new OnCrafting(OnCraftSuccess));
-		Crafter.OnCraftingSuccess = (OnCrafting)Delegate.Combine(Crafter.OnCraftingSuccess, new OnCrafting(OnCraftSuccess));
-		Crafter.OnCraftingFailure = (OnCrafting)Delegate.Remove(Crafter.OnCraftingFailure, new OnCrafting(OnCraftFailure));
-		Crafter.OnCraftingFailure = (OnCrafting)Delegate.Combine(Crafter.OnCraftingFailure, new OnCrafting(OnCraftFailure));
+		recipeList.OnSelected -= OnRecipeItemSelected;
+		recipeList.OnSelected += OnRecipeItemSelected;
+		recipeProductsList.OnSelected -= OnRecipeItemSelectedImmediate;
+		recipeProductsList.OnSelected += OnRecipeItemSelectedImmediate;
+		recipeComponentsList.OnSelected -= OnRecipeItemSelectedImmediate;
+		recipeComponentsList.OnSelected += OnRecipeItemSelectedImmediate;
+		Crafter.OnCraftingSuccess -= OnCraftSuccess;
+		Crafter.OnCraftingSuccess += OnCraftSuccess;
+		Crafter.OnCraftingFailure -= OnCraftFailure;
+		Crafter.OnCraftingFailure += OnCraftFailure;
 		LootDropSourcesListEntry.OnEntryClicked -= OnClose;
 		LootDropSourcesListEntry.OnEntryClicked += OnClose;
 		HideViewOptions();
@@ -167,7 +161,7 @@ public class MenuCraftingUI : BaseWindow
 		if (recipeListNeedsUpdate)
 		{
 			recipeList.UpdateList(allRecipeItems, LootItem.ItemType.BLUEPRINT, ref lastSelectedBlueprintItem);
-			if ((bool)lastSelectedBlueprintItem)
+			if (lastSelectedBlueprintItem)
 			{
 				PushVar("BlueprintListLastSelectedItemID", lastSelectedBlueprintItem.itemId.ToString());
 				blueprintDetailsPanel.Init(lastSelectedBlueprintItem);
@@ -203,23 +197,20 @@ public class MenuCraftingUI : BaseWindow
 		// The first entry is the recipe root, so going back needs at least two entries. Proceed
 		// calls this after the panels are shown, because ShowCraftingPanels always turns the
 		// button on.
-		backButton.gameObject.SetActive((selectedItemsChain.Count > 1) ? true : false);
+		backButton.gameObject.SetActive(selectedItemsChain.Count > 1);
 	}
 
 	protected override void OnDestroy()
 	{
-		if ((bool)AccountManager.Instance)
+		if (AccountManager.Instance)
 		{
 			AccountManager.Instance.RemoveAccountLoadedCallback(OnAccountLoaded);
 		}
-		TypeFilteredItemList typeFilteredItemList = recipeList;
-		typeFilteredItemList.OnSelected = (OnListItemSelected)Delegate.Remove(typeFilteredItemList.OnSelected, new OnListItemSelected(OnRecipeItemSelected));
-		RecipeItemList recipeItemList = recipeProductsList;
-		recipeItemList.OnSelected = (OnListItemSelected)Delegate.Remove(recipeItemList.OnSelected, new OnListItemSelected(OnRecipeItemSelectedImmediate));
-		RecipeItemList recipeItemList2 = recipeComponentsList;
-		recipeItemList2.OnSelected = (OnListItemSelected)Delegate.Remove(recipeItemList2.OnSelected, new OnListItemSelected(OnRecipeItemSelectedImmediate));
-		Crafter.OnCraftingSuccess = (OnCrafting)Delegate.Remove(Crafter.OnCraftingSuccess, new OnCrafting(OnCraftSuccess));
-		Crafter.OnCraftingFailure = (OnCrafting)Delegate.Remove(Crafter.OnCraftingFailure, new OnCrafting(OnCraftFailure));
+		recipeList.OnSelected -= OnRecipeItemSelected;
+		recipeProductsList.OnSelected -= OnRecipeItemSelectedImmediate;
+		recipeComponentsList.OnSelected -= OnRecipeItemSelectedImmediate;
+		Crafter.OnCraftingSuccess -= OnCraftSuccess;
+		Crafter.OnCraftingFailure -= OnCraftFailure;
 		LootDropSourcesListEntry.OnEntryClicked -= OnClose;
 		base.OnDestroy();
 	}
@@ -231,28 +222,28 @@ public class MenuCraftingUI : BaseWindow
 
 	private Dictionary<StatItemJaltaria, int> GetAllRecipeItems()
 	{
-		Dictionary<StatItemJaltaria, int> dictionary = new Dictionary<StatItemJaltaria, int>();
-		IEnumerable<StatItemJaltaria> enumerable = null;
+		Dictionary<StatItemJaltaria, int> recipeItems = new Dictionary<StatItemJaltaria, int>();
+		IEnumerable<StatItemJaltaria> source = null;
 		// The owned filter lists account inventory keys; otherwise every known item is listed.
 		// Quantities always come from the account. Dictionary.Add throws if the source yields the
 		// same item twice.
 		if (filterOwnedBlueprints)
 		{
-			enumerable = AccountManager.Instance.Inventory.Keys;
+			source = AccountManager.Instance.Inventory.Keys;
 		}
 		else
 		{
-			enumerable = InventoryManager.InventoryItems;
+			source = InventoryManager.InventoryItems;
 		}
-		foreach (StatItemJaltaria item2 in enumerable)
+		foreach (StatItemJaltaria item in source)
 		{
-			if (item2.LootItem.type == LootItem.ItemType.BLUEPRINT && (bool)item2)
+			if (item.LootItem.type == LootItem.ItemType.BLUEPRINT && item)
 			{
-				int inventoryQuantityByItemId = AccountManager.Instance.GetInventoryQuantityByItemId(item2.itemId);
-				dictionary.Add(item2, inventoryQuantityByItemId);
+				int inventoryQuantityByItemId = AccountManager.Instance.GetInventoryQuantityByItemId(item.itemId);
+				recipeItems.Add(item, inventoryQuantityByItemId);
 			}
 		}
-		return dictionary;
+		return recipeItems;
 	}
 
 	private void RefreshLists()
@@ -276,24 +267,24 @@ public class MenuCraftingUI : BaseWindow
 	private void OnRecipeItemSelected(ListItemBase listItem)
 	{
 		TutorialAlert();
-		foreach (ListItemBase listItem2 in recipeList.ListItems)
+		foreach (ListItemBase row in recipeList.ListItems)
 		{
-			if (listItem2 is StatItemListItem)
+			if (row is StatItemListItem)
 			{
 				// This deselects the previously chosen row and selects the clicked one by item,
 				// because rows are matched by item rather than by reference.
-				if ((listItem2 as StatItemListItem).Item == lastSelectedBlueprintItem)
+				if ((row as StatItemListItem).Item == lastSelectedBlueprintItem)
 				{
-					listItem2.IsSelected = false;
+					row.IsSelected = false;
 				}
-				if ((listItem2 as StatItemListItem).Item == (listItem as StatItemListItem).Item)
+				if ((row as StatItemListItem).Item == (listItem as StatItemListItem).Item)
 				{
-					listItem2.IsSelected = true;
+					row.IsSelected = true;
 				}
 			}
 		}
 		lastSelectedBlueprintItem = (listItem as StatItemListItem).Item;
-		if ((bool)lastSelectedBlueprintItem)
+		if (lastSelectedBlueprintItem)
 		{
 			PushVar("BlueprintListLastSelectedItemID", lastSelectedBlueprintItem.itemId.ToString());
 			blueprintDetailsPanel.Init(lastSelectedBlueprintItem);
@@ -315,9 +306,9 @@ public class MenuCraftingUI : BaseWindow
 
 	public void Proceed()
 	{
-		int num = selectedItem.itemId;
+		int chainId = selectedItem.itemId;
 		// A repeat of the top id is ignored, so the chain never holds the same id twice in a row.
-		if (selectedItemsChain.Count > 0 && num == selectedItemsChain.Peek())
+		if (selectedItemsChain.Count > 0 && chainId == selectedItemsChain.Peek())
 		{
 			Debug.LogWarning("Re-clicked current item, doing nothing..");
 			return;
@@ -334,7 +325,7 @@ public class MenuCraftingUI : BaseWindow
 				// itself is pushed.
 				foreach (int key in recipeByID.products.Keys)
 				{
-					num = key;
+					chainId = key;
 				}
 			}
 		}
@@ -342,7 +333,7 @@ public class MenuCraftingUI : BaseWindow
 		{
 			ShowPanelsForItem(selectedItem);
 		}
-		selectedItemsChain.Push(num);
+		selectedItemsChain.Push(chainId);
 		SaveSelectedItemsChain();
 		itemChainList.UpdateList(selectedItemsChain);
 		UpdateBackButton();
@@ -359,18 +350,18 @@ public class MenuCraftingUI : BaseWindow
 		{
 			// This uses the recipe of the first resolvable item that ItemIsCrafted returns. If
 			// none resolves, the item is shown as a leaf with its description and sources.
-			bool flag = false;
+			bool recipeShown = false;
 			foreach (int item in ret)
 			{
 				StatItemJaltaria itemById = InventoryManager.GetItemById(item);
-				if ((bool)itemById)
+				if (itemById)
 				{
-					flag = true;
+					recipeShown = true;
 					ShowRecipeItem(itemById);
 					break;
 				}
 			}
-			if (!flag)
+			if (!recipeShown)
 			{
 				ShowItemLeafPanels(selectedItem.itemId);
 			}
@@ -408,26 +399,26 @@ public class MenuCraftingUI : BaseWindow
 		PushVar("BlueprintReqLevelFilter", filterRequiredLevel.ToString());
 		PushVar("BlueprintShowOwnedFilter", filterHideAlreadyOwnedProducts.ToString());
 		PushVar("BlueprintSortDescending", filterSortDescending.ToString());
-		string text = UIStateManager.Instance.GetCurrentSceneVar("BlueprintListLastSelectedItemID");
+		string itemIdText = UIStateManager.Instance.GetCurrentSceneVar("BlueprintListLastSelectedItemID");
 		// Popping consumes this id, so it applies to one display only. It overrides the remembered
 		// list selection and skips restoring the saved chain. Setting hasBeenShown here keeps
 		// UpdateDisplay from resetting to the blueprint list.
-		string text2 = UIStateManager.Instance.PopCurrentSceneVar("CraftingSelectedItemIDInitial");
-		if (text2 != null)
+		string initialItemId = UIStateManager.Instance.PopCurrentSceneVar("CraftingSelectedItemIDInitial");
+		if (initialItemId != null)
 		{
 			hasBeenShown = true;
-			text = text2;
+			itemIdText = initialItemId;
 		}
-		int result = -1;
-		if (int.TryParse(text, out result))
+		int itemId = -1;
+		if (int.TryParse(itemIdText, out itemId))
 		{
-			lastSelectedBlueprintItem = InventoryManager.GetItemById(result);
+			lastSelectedBlueprintItem = InventoryManager.GetItemById(itemId);
 		}
 		else
 		{
 			lastSelectedBlueprintItem = null;
 		}
-		if (text2 != null)
+		if (initialItemId != null)
 		{
 			OnProceedWithSelectedRecipeClick();
 			return;
@@ -438,7 +429,7 @@ public class MenuCraftingUI : BaseWindow
 			// The top is popped before Proceed, so Proceed pushes it back instead of rejecting it
 			// as a re-click of the current item.
 			selectedItem = InventoryManager.GetItemById(selectedItemsChain.Pop());
-			if ((bool)selectedItem)
+			if (selectedItem)
 			{
 				Proceed();
 			}
@@ -532,7 +523,7 @@ public class MenuCraftingUI : BaseWindow
 			else
 			{
 				StatItemJaltaria itemById = InventoryManager.GetItemById(selectedItemsChain.Peek());
-				if ((bool)itemById)
+				if (itemById)
 				{
 					ShowPanelsForItem(itemById);
 				}
@@ -670,13 +661,13 @@ public class MenuCraftingUI : BaseWindow
 		coreTabIcon.color = inactiveColor;
 		accessoryTabIcon.color = inactiveColor;
 		componentTabIcon.color = inactiveColor;
-		string currentSceneVar = UIStateManager.Instance.GetCurrentSceneVar("BlueprintItemTypeFilter");
-		string currentSceneVar2 = UIStateManager.Instance.GetCurrentSceneVar("BlueprintEquipTypeFilter");
+		string itemTypeFilter = UIStateManager.Instance.GetCurrentSceneVar("BlueprintItemTypeFilter");
+		string equipTypeFilter = UIStateManager.Instance.GetCurrentSceneVar("BlueprintEquipTypeFilter");
 		// Enum.Parse throws on a name that is not in the enum. A missing item type falls back to
 		// BLUEPRINT with equip type NONE, which matches no tab, so no tab is highlighted and the
 		// title stays empty.
-		LootItem.ItemType itemType = (currentSceneVar != null) ? ((LootItem.ItemType)Enum.Parse(typeof(LootItem.ItemType), currentSceneVar)) : LootItem.ItemType.BLUEPRINT;
-		EquipableType equipableType = (currentSceneVar2 == null) ? EquipableType.NONE : ((EquipableType)Enum.Parse(typeof(EquipableType), currentSceneVar2));
+		LootItem.ItemType itemType = (itemTypeFilter != null) ? ((LootItem.ItemType)Enum.Parse(typeof(LootItem.ItemType), itemTypeFilter)) : LootItem.ItemType.BLUEPRINT;
+		EquipableType equipableType = (equipTypeFilter == null) ? EquipableType.NONE : ((EquipableType)Enum.Parse(typeof(EquipableType), equipTypeFilter));
 		// Components is tested first because its tab stores EquipableType.NONE, which the equip
 		// checks below would not match.
 		if (itemType == LootItem.ItemType.COMPONENT)
@@ -709,16 +700,16 @@ public class MenuCraftingUI : BaseWindow
 			accessoryTab.sprite = activeTabSprite;
 			accessoryTabIcon.color = activeColor;
 		}
-		bool flag = false;
-		bool flag2 = false;
-		bool flag3 = false;
-		bool flag4 = false;
-		bool flag5 = false;
-		int num = 0;
-		int num2 = 0;
-		int num3 = 0;
-		int num4 = 0;
-		int num5 = 0;
+		bool componentHasNew = false;
+		bool weaponHasNew = false;
+		bool armorHasNew = false;
+		bool coreHasNew = false;
+		bool accessoryHasNew = false;
+		int componentCraftable = 0;
+		int weaponCraftable = 0;
+		int armorCraftable = 0;
+		int coreCraftable = 0;
+		int accessoryCraftable = 0;
 		// This counts owned blueprints only, whatever the ownership filter says. For each tab the
 		// flag is set if any blueprint is marked new, and the number is how many are craftable
 		// from the current inventory. A blueprint whose product is not a component and not one of
@@ -734,80 +725,80 @@ public class MenuCraftingUI : BaseWindow
 			{
 				continue;
 			}
-			bool flag6 = AccountManager.Instance.ItemIsOLNew(key.itemId);
+			bool isNew = AccountManager.Instance.ItemIsOLNew(key.itemId);
 			RecipeRecord recipeByID = Crafter.GetRecipeByID(key.LootItem.recipeID);
-			int num6 = (recipeByID != null && Crafter.CanCraftRecipeRecursive(recipeByID, AccountManager.Instance.Inventory)) ? 1 : 0;
+			int craftable = (recipeByID != null && Crafter.CanCraftRecipeRecursive(recipeByID, AccountManager.Instance.Inventory)) ? 1 : 0;
 			if (blueprintCraftedItem.LootItem.type == LootItem.ItemType.COMPONENT)
 			{
-				flag |= flag6;
-				num += num6;
+				componentHasNew |= isNew;
+				componentCraftable += craftable;
 				continue;
 			}
 			EquipableType equipTypeForItemID = EquipableJaltaria.GetEquipTypeForItemID(blueprintCraftedItem.itemId);
 			switch (equipTypeForItemID)
 			{
 			case EquipableType.WEAPON:
-				flag2 |= flag6;
-				num2 += num6;
+				weaponHasNew |= isNew;
+				weaponCraftable += craftable;
 				break;
 			case EquipableType.ARMOR:
-				flag3 |= flag6;
-				num3 += num6;
+				armorHasNew |= isNew;
+				armorCraftable += craftable;
 				break;
 			case EquipableType.CORE:
-				flag4 |= flag6;
-				num4 += num6;
+				coreHasNew |= isNew;
+				coreCraftable += craftable;
 				break;
 			case EquipableType.ACCESSORY:
-				flag5 |= flag6;
-				num5 += num6;
+				accessoryHasNew |= isNew;
+				accessoryCraftable += craftable;
 				break;
 			}
 		}
-		weaponCTA.SetCTA(flag2, num2);
-		armorCTA.SetCTA(flag3, num3);
-		coreCTA.SetCTA(flag4, num4);
-		accessoryCTA.SetCTA(flag5, num5);
-		componentCTA.SetCTA(flag, num);
+		weaponCTA.SetCTA(weaponHasNew, weaponCraftable);
+		armorCTA.SetCTA(armorHasNew, armorCraftable);
+		coreCTA.SetCTA(coreHasNew, coreCraftable);
+		accessoryCTA.SetCTA(accessoryHasNew, accessoryCraftable);
+		componentCTA.SetCTA(componentHasNew, componentCraftable);
 	}
 
 	private void SaveSelectedItemsChain()
 	{
-		string text = string.Empty;
+		string chainText = string.Empty;
 		if (selectedItemsChain != null)
 		{
 			foreach (int item in selectedItemsChain)
 			{
-				if (text.Length > 0)
+				if (chainText.Length > 0)
 				{
-					text += ":";
+					chainText += ":";
 				}
 				// This joins ids with ':' from the top down, and an empty chain saves an empty
 				// string.
-				text += item;
+				chainText += item;
 			}
 		}
-		PushVar("SelectedItemChain", text);
+		PushVar("SelectedItemChain", chainText);
 	}
 
 	private void RestoreSelectedItemsChain()
 	{
-		string currentSceneVar = UIStateManager.Instance.GetCurrentSceneVar("SelectedItemChain");
+		string chainText = UIStateManager.Instance.GetCurrentSceneVar("SelectedItemChain");
 		selectedItemsChain.Clear();
-		if (currentSceneVar != null && currentSceneVar.Length > 0)
+		if (chainText != null && chainText.Length > 0)
 		{
 			lastSelectedBlueprintItem = null;
-			string[] array = currentSceneVar.Split(':');
+			string[] chainIds = chainText.Split(':');
 			// The saved string lists the stack top first, so walking it backwards pushes the
 			// bottom first and restores the same order. For example, pushes of 10, 20, 30 save as
 			// "30:20:10" and are pushed back as 10, 20, 30, so Peek is 30 again. Entries that fail
 			// to parse or resolve are dropped, which shortens the chain.
-			for (int num = array.Length - 1; num >= 0; num--)
+			for (int i = chainIds.Length - 1; i >= 0; i--)
 			{
-				int result = -1;
-				if (int.TryParse(array[num], out result))
+				int itemId = -1;
+				if (int.TryParse(chainIds[i], out itemId))
 				{
-					StatItemJaltaria itemById = InventoryManager.GetItemById(result);
+					StatItemJaltaria itemById = InventoryManager.GetItemById(itemId);
 					if (null != itemById)
 					{
 						// Only the first resolvable entry that ItemIsCrafted reports on sets the
@@ -820,10 +811,10 @@ public class MenuCraftingUI : BaseWindow
 							{
 								foreach (int item in ret)
 								{
-									StatItemJaltaria itemById2 = InventoryManager.GetItemById(item);
-									if ((bool)itemById2)
+									StatItemJaltaria recipeItem = InventoryManager.GetItemById(item);
+									if (recipeItem)
 									{
-										lastSelectedBlueprintItem = itemById2;
+										lastSelectedBlueprintItem = recipeItem;
 										PushVar("BlueprintListLastSelectedItemID", lastSelectedBlueprintItem.itemId.ToString());
 										recipeListNeedsUpdate = true;
 										break;
@@ -831,7 +822,7 @@ public class MenuCraftingUI : BaseWindow
 								}
 							}
 						}
-						selectedItemsChain.Push(result);
+						selectedItemsChain.Push(itemId);
 					}
 				}
 			}
