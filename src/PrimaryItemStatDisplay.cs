@@ -40,54 +40,49 @@ public class PrimaryItemStatDisplay : MonoBehaviour
 
 		if (statItemJaltaria != null && statItemJaltaria.LootItem.type == LootItem.ItemType.EQUIPABLE && EquipableJaltaria.IsEquipableOfType(statItemJaltaria.itemId, EquipableType.WEAPON))
 		{
-			string text = string.Empty;
-			int num = 0;
-			string text2 = "0";
+			int damage = 0;
+			string damageText = "0";
 			JSONObject equipableJSONById = EquipableJaltaria.GetEquipableJSONById(statItemJaltaria.itemId);
 			if (equipableJSONById != null)
 			{
-				text = JsonUtils.GetFieldStringFromJSON(equipableJSONById, "damageClass", string.Empty);
-				StatWeaponJaltaria.DamageClasses damageClasses = StatBase.ConvertStringToEnumType(text, StatWeaponJaltaria.DamageClasses.NONE);
-				text = damageClasses.ToString();
-				num = JsonUtils.GetFieldIntFromJSON(equipableJSONById, StatWeapon.damageLabel.name, 0);
-				text2 = num.ToString();
-				int num2 = 0;
-				num2 = JsonUtils.GetFieldIntFromJSON(equipableJSONById, StatWeaponJaltaria.bonusCriticalHitsLabel.name, 0);
+				damage = JsonUtils.GetFieldIntFromJSON(equipableJSONById, StatWeapon.damageLabel.name, 0);
+				damageText = damage.ToString();
+				int bonusCriticalHits = JsonUtils.GetFieldIntFromJSON(equipableJSONById, StatWeaponJaltaria.bonusCriticalHitsLabel.name, 0);
 				// Bonus critical hits show as a multiplier one above the bonus. For example,
 				// damage 40 with bonus 2 shows "40 x3" in yellow.
-				if (num2 > 0)
+				if (bonusCriticalHits > 0)
 				{
-					text2 = text2 + " <color=#ffff00ff>x" + (num2 + 1) + "</color>";
+					damageText = damageText + " <color=#ffff00ff>x" + (bonusCriticalHits + 1) + "</color>";
 				}
 				// Comparison markers are only refreshed when the item's JSON is found.
 				UpdateComparisonIndicators(statItemJaltaria, EquipSlot.WEAPON);
 			}
 			statIconImage.sprite = attackStatIcon;
-			statValText.text = text2;
+			statValText.text = damageText;
 			// A value of zero or less hides the icon, the text and every comparison marker.
-			StatIndicatorOffIfInvalid(num);
+			StatIndicatorOffIfInvalid(damage);
 		}
 		else if (statItemJaltaria != null && statItemJaltaria.LootItem.type == LootItem.ItemType.EQUIPABLE && EquipableJaltaria.IsEquipableOfType(statItemJaltaria.itemId, EquipableType.ARMOR))
 		{
-			int num3 = 0;
-			string text3 = "0";
-			JSONObject equipableJSONById2 = EquipableJaltaria.GetEquipableJSONById(statItemJaltaria.itemId);
-			if (equipableJSONById2 != null)
+			int protection = 0;
+			string protectionText = "0";
+			JSONObject equipableJSONById = EquipableJaltaria.GetEquipableJSONById(statItemJaltaria.itemId);
+			if (equipableJSONById != null)
 			{
-				JSONObject field = equipableJSONById2.GetField("bufGroups");
-				if (field != null)
+				JSONObject bufGroups = equipableJSONById.GetField("bufGroups");
+				if (bufGroups != null)
 				{
-					foreach (JSONObject item in field.list)
+					foreach (JSONObject bufGroup in bufGroups.list)
 					{
-						JSONObject field2 = item.GetField("bufs");
-						if (field2 != null)
+						JSONObject bufs = bufGroup.GetField("bufs");
+						if (bufs != null)
 						{
-							foreach (JSONObject item2 in field2.list)
+							foreach (JSONObject buf in bufs.list)
 							{
-								if (StatCharacter.protectionPhysicalLabel.name == JsonUtils.GetFieldStringFromJSON(item2, "stat", string.Empty))
+								if (StatCharacter.protectionPhysicalLabel.name == JsonUtils.GetFieldStringFromJSON(buf, "stat", string.Empty))
 								{
-									num3 = JsonUtils.GetFieldIntFromJSON(item2, "value", 0);
-									text3 = num3.ToString();
+									protection = JsonUtils.GetFieldIntFromJSON(buf, "value", 0);
+									protectionText = protection.ToString();
 									UpdateComparisonIndicators(statItemJaltaria, EquipSlot.ARMOR);
 									// This break leaves only the inner loop, so a matching buf in
 									// a later buf group overwrites the value.
@@ -99,32 +94,32 @@ public class PrimaryItemStatDisplay : MonoBehaviour
 				}
 			}
 			statIconImage.sprite = defenseStatIcon;
-			statValText.text = text3;
-			StatIndicatorOffIfInvalid(num3);
+			statValText.text = protectionText;
+			StatIndicatorOffIfInvalid(protection);
 		}
 		else if (statItemJaltaria != null && statItemJaltaria.LootItem.type == LootItem.ItemType.EQUIPABLE && EquipableJaltaria.IsEquipableOfType(statItemJaltaria.itemId, EquipableType.CORE))
 		{
-			int num4 = 0;
-			string text4 = "0";
-			JSONObject equipableJSONById3 = EquipableJaltaria.GetEquipableJSONById(statItemJaltaria.itemId);
-			if (equipableJSONById3 != null)
+			int maxPower = 0;
+			string maxPowerText = "0";
+			JSONObject equipableJSONById = EquipableJaltaria.GetEquipableJSONById(statItemJaltaria.itemId);
+			if (equipableJSONById != null)
 			{
-				JSONObject field3 = equipableJSONById3.GetField("bufGroups");
-				if (field3 != null)
+				JSONObject bufGroups = equipableJSONById.GetField("bufGroups");
+				if (bufGroups != null)
 				{
-					foreach (JSONObject item3 in field3.list)
+					foreach (JSONObject bufGroup in bufGroups.list)
 					{
-						JSONObject field4 = item3.GetField("bufs");
-						if (field4 != null)
+						JSONObject bufs = bufGroup.GetField("bufs");
+						if (bufs != null)
 						{
-							foreach (JSONObject item4 in field4.list)
+							foreach (JSONObject buf in bufs.list)
 							{
-								if (StatCharacter.maxPowerLabel.name == JsonUtils.GetFieldStringFromJSON(item4, "stat", string.Empty))
+								if (StatCharacter.maxPowerLabel.name == JsonUtils.GetFieldStringFromJSON(buf, "stat", string.Empty))
 								{
-									num4 = JsonUtils.GetFieldIntFromJSON(item4, "value", 0);
+									maxPower = JsonUtils.GetFieldIntFromJSON(buf, "value", 0);
 									// The localization key is "stat_" plus the stat name, with
 									// "Max Super" as the fallback text.
-									text4 = "+" + num4 + " " + LocalizationManager.Instance.GetLocalizedString("stat_" + StatCharacter.maxPowerLabel.name, "Max Super");
+									maxPowerText = "+" + maxPower + " " + LocalizationManager.Instance.GetLocalizedString("stat_" + StatCharacter.maxPowerLabel.name, "Max Super");
 									UpdateComparisonIndicators(statItemJaltaria, EquipSlot.CORE);
 									break;
 								}
@@ -134,38 +129,38 @@ public class PrimaryItemStatDisplay : MonoBehaviour
 				}
 			}
 			statIconImage.sprite = boostStatIcon;
-			statValText.text = text4;
-			StatIndicatorOffIfInvalid(num4);
+			statValText.text = maxPowerText;
+			StatIndicatorOffIfInvalid(maxPower);
 		}
 		else if (statItemJaltaria != null && statItemJaltaria.LootItem.type == LootItem.ItemType.EQUIPABLE && EquipableJaltaria.IsEquipableOfType(statItemJaltaria.itemId, EquipableType.ACCESSORY))
 		{
-			int num5 = 0;
-			string text5 = "0";
-			JSONObject equipableJSONById4 = EquipableJaltaria.GetEquipableJSONById(statItemJaltaria.itemId);
-			if (equipableJSONById4 != null)
+			int healthOrShield = 0;
+			string healthOrShieldText = "0";
+			JSONObject equipableJSONById = EquipableJaltaria.GetEquipableJSONById(statItemJaltaria.itemId);
+			if (equipableJSONById != null)
 			{
-				JSONObject field5 = equipableJSONById4.GetField("bufGroups");
-				if (field5 != null)
+				JSONObject bufGroups = equipableJSONById.GetField("bufGroups");
+				if (bufGroups != null)
 				{
-					foreach (JSONObject item5 in field5.list)
+					foreach (JSONObject bufGroup in bufGroups.list)
 					{
-						JSONObject field6 = item5.GetField("bufs");
-						if (field6 != null)
+						JSONObject bufs = bufGroup.GetField("bufs");
+						if (bufs != null)
 						{
-							foreach (JSONObject item6 in field6.list)
+							foreach (JSONObject buf in bufs.list)
 							{
 								// Within one buf list, the first buf that is either max health or
 								// shield wins. Max health is tested before shield for each buf.
-								if (StatCharacter.maxHealthLabel.name == JsonUtils.GetFieldStringFromJSON(item6, "stat", string.Empty))
+								if (StatCharacter.maxHealthLabel.name == JsonUtils.GetFieldStringFromJSON(buf, "stat", string.Empty))
 								{
-									num5 = JsonUtils.GetFieldIntFromJSON(item6, "value", 0);
-									text5 = "+" + num5 + " " + LocalizationManager.Instance.GetLocalizedString("stat_" + StatCharacter.maxHealthLabel.name, "Max Health");
+									healthOrShield = JsonUtils.GetFieldIntFromJSON(buf, "value", 0);
+									healthOrShieldText = "+" + healthOrShield + " " + LocalizationManager.Instance.GetLocalizedString("stat_" + StatCharacter.maxHealthLabel.name, "Max Health");
 									break;
 								}
-								if (StatCharacterJaltaria.shieldLabel.name == JsonUtils.GetFieldStringFromJSON(item6, "stat", string.Empty))
+								if (StatCharacterJaltaria.shieldLabel.name == JsonUtils.GetFieldStringFromJSON(buf, "stat", string.Empty))
 								{
-									num5 = JsonUtils.GetFieldIntFromJSON(item6, "value", 0);
-									text5 = "+" + num5 + " " + LocalizationManager.Instance.GetLocalizedString("stat_" + StatCharacterJaltaria.shieldLabel.name, "Shield");
+									healthOrShield = JsonUtils.GetFieldIntFromJSON(buf, "value", 0);
+									healthOrShieldText = "+" + healthOrShield + " " + LocalizationManager.Instance.GetLocalizedString("stat_" + StatCharacterJaltaria.shieldLabel.name, "Shield");
 									break;
 								}
 							}
@@ -177,8 +172,8 @@ public class PrimaryItemStatDisplay : MonoBehaviour
 			// shield buf is found.
 			UpdateComparisonIndicators(statItemJaltaria, EquipSlot.ACCESSORY);
 			statIconImage.sprite = healthStatIcon;
-			statValText.text = text5;
-			StatIndicatorOffIfInvalid(num5);
+			statValText.text = healthOrShieldText;
+			StatIndicatorOffIfInvalid(healthOrShield);
 		}
 		else
 		{
@@ -220,15 +215,15 @@ public class PrimaryItemStatDisplay : MonoBehaviour
 			{
 				// EquippedIds is indexed by the EquipSlot value, so the enum order must match the
 				// array layout.
-				int num = CharacterManager.Instance.SelectedCharacter.EquippedIds[(int)ContextSlot];
-				int num2 = EquipableJaltaria.CompareEquipables(theItem.itemId, num);
-				if (num2 > 0)
+				int equippedId = CharacterManager.Instance.SelectedCharacter.EquippedIds[(int)ContextSlot];
+				int comparison = EquipableJaltaria.CompareEquipables(theItem.itemId, equippedId);
+				if (comparison > 0)
 				{
 					comparisonUpIndicator.gameObject.SetActive(true);
 					comparisonDownIndicator.gameObject.SetActive(false);
 					comparisonSameIndicator.gameObject.SetActive(false);
 				}
-				else if (num2 < 0)
+				else if (comparison < 0)
 				{
 					comparisonUpIndicator.gameObject.SetActive(false);
 					comparisonDownIndicator.gameObject.SetActive(true);
