@@ -30,18 +30,18 @@ public class ConsumeXPWindow : BaseWindow
 	protected void FetchData(string sceneKey)
 	{
 		Dictionary<string, string> currentUIState = UIStateManager.Instance.GetCurrentUIState(sceneKey);
-		string value = string.Empty;
+		string itemIdText = string.Empty;
 		// Every refresh rebuilds the character on a new GameObject, so the previous one is
 		// destroyed first.
 		if (this.chrGO != null)
 		{
 			UnityEngine.Object.Destroy(this.chrGO);
 		}
-		string text;
-		if (currentUIState.TryGetValue("ConsumeXPCharacter", out text))
+		string characterJson;
+		if (currentUIState.TryGetValue("ConsumeXPCharacter", out characterJson))
 		{
 			this.chrGO = new GameObject();
-			this.consumeXPChar = CharacterJaltaria.FromJSON(this.chrGO, new JSONObject(text, false));
+			this.consumeXPChar = CharacterJaltaria.FromJSON(this.chrGO, new JSONObject(characterJson, false));
 			this.prevXP = this.consumeXPChar.XP;
 			this.prevLevel = this.consumeXPChar.Level;
 		}
@@ -51,17 +51,16 @@ public class ConsumeXPWindow : BaseWindow
 			this.prevXP = 0;
 			this.prevLevel = 0;
 		}
-		if (currentUIState.TryGetValue("ConsumeXPItemID", out value) && int.TryParse(value, out this.consumeXPItemID))
+		if (currentUIState.TryGetValue("ConsumeXPItemID", out itemIdText) && int.TryParse(itemIdText, out this.consumeXPItemID))
 		{
 			this.consumeItem = LootItem.GetItemById(this.consumeXPItemID);
 			if (this.consumeItem != null && this.consumeItem.type == LootItem.ItemType.CONSUMABLE_XP)
 			{
 				RecipeRecord recipeByID = Crafter.GetRecipeByID(this.consumeItem.recipeID);
-				if (recipeByID != null && recipeByID.products != null && recipeByID.products.Count > 0 && recipeByID.products.ContainsKey(1))
+				if (recipeByID != null && recipeByID.products != null && recipeByID.products.Count > 0 && recipeByID.products.ContainsKey(XP_ITEM_ITEMID))
 				{
-					// Product key 1 has the same value as XP_ITEM_ITEMID. Its count is the XP each
-					// booster adds.
-					this.xpQTYPerItem = recipeByID.products[1];
+					// The XP_ITEM_ITEMID product's count is the XP each booster adds.
+					this.xpQTYPerItem = recipeByID.products[XP_ITEM_ITEMID];
 					// Quantity drops to 0 when none are owned or the character is already max
 					// level, which disables decrement and confirm.
 					if (AccountManager.Instance.GetInventoryQuantityByItemId(this.consumeXPItemID) <= 0)
@@ -93,29 +92,29 @@ public class ConsumeXPWindow : BaseWindow
 			this.characterName.text = this.consumeXPChar.Meta.characterName;
 			this.beforeLevel.text = this.consumeXPChar.Level.ToString();
 			// For example, 50 XP per item times 3 items adds 150.
-			int num = this.xpQTYPerItem * this.consumeQTYval;
-			int xp = this.consumeXPChar.XP + num;
+			int addedXP = this.xpQTYPerItem * this.consumeQTYval;
+			int xp = this.consumeXPChar.XP + addedXP;
 			int levelByXP = CharacterJaltaria.GetLevelByXP(xp);
 			this.maxLevelReached = (levelByXP >= CharacterJaltaria.GetMaxLevel());
-			string text = levelByXP.ToString();
+			string afterLevelText = levelByXP.ToString();
 			// The text is compared before assignment, so Bounce plays only when the preview value
 			// changes.
-			if (this.afterLevelAnimator != null && text != this.afterLevel.text)
+			if (this.afterLevelAnimator != null && afterLevelText != this.afterLevel.text)
 			{
 				this.afterLevelAnimator.Play("Bounce");
 			}
-			this.afterLevel.text = text;
-			string text2 = "+" + num + " XP";
-			if (this.xpAddedAnimator != null && text2 != this.xpAdded.text)
+			this.afterLevel.text = afterLevelText;
+			string xpAddedText = "+" + addedXP + " XP";
+			if (this.xpAddedAnimator != null && xpAddedText != this.xpAdded.text)
 			{
 				this.xpAddedAnimator.Play("Bounce");
 			}
-			this.xpAdded.text = text2;
+			this.xpAdded.text = xpAddedText;
 			int minXPForLevel = this.consumeXPChar.GetMinXPForLevel(this.consumeXPChar.Level);
-			int minXPForLevel2 = this.consumeXPChar.GetMinXPForLevel(this.consumeXPChar.Level + 1);
+			int minXPForNextLevel = this.consumeXPChar.GetMinXPForLevel(this.consumeXPChar.Level + 1);
 			// Progress within the current level: minimum 100, next 200 and 150 XP gives 0.5.
 			// Values past the next level are capped at 1.
-			float value = (float)(xp - minXPForLevel) / (float)(minXPForLevel2 - minXPForLevel);
+			float value = (float)(xp - minXPForLevel) / (float)(minXPForNextLevel - minXPForLevel);
 			if (value > 1f)
 			{
 				value = 1f;
@@ -127,8 +126,8 @@ public class ConsumeXPWindow : BaseWindow
 			}
 			else if (this.lootIconPrefab != null)
 			{
-				GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.lootIconPrefab);
-				this.lootIcon = gameObject.GetComponent<LootIcon>();
+				GameObject lootIconGO = UnityEngine.Object.Instantiate<GameObject>(this.lootIconPrefab);
+				this.lootIcon = lootIconGO.GetComponent<LootIcon>();
 				this.lootIcon.Init(this.consumeItem, this.lootIconFrame, false);
 			}
 			// Once the preview reaches max level, more cannot be added.
@@ -160,33 +159,33 @@ public class ConsumeXPWindow : BaseWindow
 
 	public void OnInputValChanged()
 	{
-		int num = this.consumeQTYval;
-		if (int.TryParse(this.consumeQTY.text, out num))
+		int quantity = this.consumeQTYval;
+		if (int.TryParse(this.consumeQTY.text, out quantity))
 		{
-			if (num < 0)
+			if (quantity < 0)
 			{
-				num = 0;
+				quantity = 0;
 			}
 			int inventoryQuantityByItemId = AccountManager.Instance.GetInventoryQuantityByItemId(this.consumeXPItemID);
-			if (num > inventoryQuantityByItemId)
+			if (quantity > inventoryQuantityByItemId)
 			{
-				num = inventoryQuantityByItemId;
+				quantity = inventoryQuantityByItemId;
 			}
-			if (num >= 0 && num <= inventoryQuantityByItemId)
+			if (quantity >= 0 && quantity <= inventoryQuantityByItemId)
 			{
 				// If the typed amount would reach max level, it is cut to the smallest amount that
 				// does. If 3 items reach max and 2 do not, typing 5 gives 3.
-				int levelByXP = CharacterJaltaria.GetLevelByXP(this.consumeXPChar.XP + this.xpQTYPerItem * num);
+				int levelByXP = CharacterJaltaria.GetLevelByXP(this.consumeXPChar.XP + this.xpQTYPerItem * quantity);
 				if (levelByXP >= CharacterJaltaria.GetMaxLevel())
 				{
-					int i = num;
+					int i = quantity;
 					while (i > 0 && CharacterJaltaria.GetLevelByXP(this.consumeXPChar.XP + this.xpQTYPerItem * i) >= CharacterJaltaria.GetMaxLevel())
 					{
 						i--;
 					}
-					num = i + 1;
+					quantity = i + 1;
 				}
-				this.consumeQTYval = num;
+				this.consumeQTYval = quantity;
 			}
 		}
 		this.ForceRefresh();
