@@ -18,48 +18,42 @@ public class CompactLevelStatusIndicator : MonoBehaviour
 			this.noDamage.gameObject.SetActive(status.noDamageBonus);
 			if (level.isEndless)
 			{
-				Image image = this.star1;
-				Color color;
 				if (status.checkpointCount < 1)
 				{
-					color = this.emptyStarColor;
+					this.star1.color = this.emptyStarColor;
 				}
 				else
 				{
-					color = this.fullStarColor;
+					this.star1.color = this.fullStarColor;
 				}
-				image.color = color;
 			}
 			else
 			{
-				Image image2 = this.star1;
-				Color color2;
 				// A negative score means the level was not completed. The check icon uses the same
 				// test.
 				if (status.score < 0)
 				{
-					color2 = this.emptyStarColor;
+					this.star1.color = this.emptyStarColor;
 				}
 				else
 				{
-					color2 = this.fullStarColor;
+					this.star1.color = this.fullStarColor;
 				}
-				image2.color = color2;
 			}
 			this.checkImg.gameObject.SetActive(status.score >= 0);
-			bool flag;
+			bool killStarEarned;
 			if (level.isEndless)
 			{
-				flag = (status.botSpawnCount >= 0 && status.botsKilled >= level.starBotKillPercent);
+				killStarEarned = (status.botSpawnCount >= 0 && status.botsKilled >= level.starBotKillPercent);
 			}
 			else
 			{
 				// Non-endless levels compare a rounded-up percentage: 7 of 9 kills gives 78.
 				// Max(...,1) avoids dividing by zero when nothing spawned. Endless levels compare
 				// the raw kill count instead.
-				flag = (status.botSpawnCount >= 0 && Mathf.Ceil((float)status.botsKilled / (float)Mathf.Max(status.botSpawnCount, 1) * 100f) >= level.starBotKillPercent);
+				killStarEarned = (status.botSpawnCount >= 0 && Mathf.Ceil((float)status.botsKilled / (float)Mathf.Max(status.botSpawnCount, 1) * 100f) >= level.starBotKillPercent);
 			}
-			if (flag)
+			if (killStarEarned)
 			{
 				this.star2.color = this.fullStarColor;
 			}
