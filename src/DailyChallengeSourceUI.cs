@@ -17,14 +17,14 @@ public class DailyChallengeSourceUI : MonoBehaviour
 	{
 		if (this.theEvent != null && this.level != null)
 		{
-			int num;
-			bool flag;
-			LevelMeta.AvailabilityCode availabilityCode = (LevelMeta.AvailabilityCode)LevelMeta.CheckLevelAvailability(this.level, out num, out flag, this.arduousness);
+			int playerScore;
+			bool played;
+			LevelMeta.AvailabilityCode availabilityCode = (LevelMeta.AvailabilityCode)LevelMeta.CheckLevelAvailability(this.level, out playerScore, out played, this.arduousness);
 			// Only PrereqNotMet shows the lock. Other availability codes leave Go to the time
 			// window alone.
-			bool flag2 = availabilityCode == LevelMeta.AvailabilityCode.PrereqNotMet;
-			this.goButton.gameObject.SetActive(this.theEvent.IsInTimeWindow() && !flag2);
-			this.lockIndicator.SetActive(flag2);
+			bool prereqNotMet = availabilityCode == LevelMeta.AvailabilityCode.PrereqNotMet;
+			this.goButton.gameObject.SetActive(this.theEvent.IsInTimeWindow() && !prereqNotMet);
+			this.lockIndicator.SetActive(prereqNotMet);
 		}
 	}
 
@@ -102,13 +102,13 @@ public class DailyChallengeSourceUI : MonoBehaviour
 		}
 		if (levelDetails != null)
 		{
-			string[] array = levelDetails.displayName.Split(new char[]
+			string[] nameParts = levelDetails.displayName.Split(new char[]
 			{
 				':'
 			});
-			if (array.Length >= 2)
+			if (nameParts.Length >= 2)
 			{
-				this.lockTipText.text = array[0];
+				this.lockTipText.text = nameParts[0];
 			}
 			else
 			{
