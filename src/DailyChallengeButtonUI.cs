@@ -15,27 +15,23 @@ public class DailyChallengeButtonUI : MonoBehaviour
 		this.lvlD = null;
 		this.prereqlvlD = null;
 		this.weHaveActiveDailyChallenges = false;
-		List<EventManager.DisplayEvent> displayReadyEvents = EventManager.GetDisplayReadyEvents(6);
-		using (List<EventManager.DisplayEvent>.Enumerator enumerator = displayReadyEvents.GetEnumerator())
+		List<EventManager.DisplayEvent> displayReadyEvents = EventManager.GetDisplayReadyEvents(EventManager.NUM_DAYS_TO_DISPLAY_EVENT_EARLY);
+		foreach (EventManager.DisplayEvent evt in displayReadyEvents)
 		{
-			while (enumerator.MoveNext())
+			if (evt.eventType == EventManager.EventMode.CAMPAIGN_MAP)
 			{
-				EventManager.DisplayEvent evt = enumerator.Current;
-				if (evt.eventType == EventManager.EventMode.CAMPAIGN_MAP)
+				this.lvlD = LevelLoader.GetLevelDetailsByKey(evt.levelKey, AccountManager.LevelDifficulty.MAX_DIFF);
+				// Only the first event whose level resolves sets the prerequisite. Later
+				// events are checked against that same one.
+				if (evt.levelKey != null && this.lvlD != null && this.prereqlvlD == null)
 				{
-					this.lvlD = LevelLoader.GetLevelDetailsByKey(evt.levelKey, AccountManager.LevelDifficulty.MAX_DIFF);
-					// Only the first event whose level resolves sets the prerequisite. Later
-					// events are checked against that same one.
-					if (evt.levelKey != null && this.lvlD != null && this.prereqlvlD == null)
-					{
-						this.prereqLevelKey = this.lvlD.prereqKey;
-						this.prereqlvlD = LevelLoader.GetLevelDetailsByKey(this.prereqLevelKey, AccountManager.LevelDifficulty.MAX_DIFF);
-					}
-					if (evt.IsInTimeWindow() && AccountManager.Instance.HasUserPlayedLevel(this.prereqLevelKey))
-					{
-						this.weHaveActiveDailyChallenges = true;
-						break;
-					}
+					this.prereqLevelKey = this.lvlD.prereqKey;
+					this.prereqlvlD = LevelLoader.GetLevelDetailsByKey(this.prereqLevelKey, AccountManager.LevelDifficulty.MAX_DIFF);
+				}
+				if (evt.IsInTimeWindow() && AccountManager.Instance.HasUserPlayedLevel(this.prereqLevelKey))
+				{
+					this.weHaveActiveDailyChallenges = true;
+					break;
 				}
 			}
 		}
@@ -70,13 +66,13 @@ public class DailyChallengeButtonUI : MonoBehaviour
 			{
 				// Only the text before the first colon is shown: "Zone 2: Bridge" shows "Zone 2".
 				// Names without a colon show whole.
-				string[] array = this.prereqlvlD.displayName.Split(new char[]
+				string[] nameParts = this.prereqlvlD.displayName.Split(new char[]
 				{
 					':'
 				});
-				if (array.Length >= 2)
+				if (nameParts.Length >= 2)
 				{
-					this.lockedTipText.text = array[0];
+					this.lockedTipText.text = nameParts[0];
 				}
 				else
 				{
