@@ -7,8 +7,8 @@ public class CraftingSourceUI : MonoBehaviour
 	public void Init(StatItemJaltaria recipeItemIn)
 	{
 		this.recipeItem = recipeItemIn;
-		RectTransform component = base.gameObject.GetComponent<RectTransform>();
-		this.rcpTTC.PopulateTooltipData(this.recipeItem, component, false);
+		RectTransform anchor = base.gameObject.GetComponent<RectTransform>();
+		this.rcpTTC.PopulateTooltipData(this.recipeItem, anchor, false);
 		RecipeRecord recipeByID = Crafter.GetRecipeByID(recipeItemIn.LootItem.recipeID);
 	}
 

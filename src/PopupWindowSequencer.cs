@@ -76,9 +76,9 @@ public class PopupWindowSequencer : MonoBehaviour
 			windowActive = true;
 			if (popupStackEntry.sceneVars != null)
 			{
-				foreach (KeyValuePair<string, string> sceneVar2 in popupStackEntry.sceneVars)
+				foreach (KeyValuePair<string, string> sceneVar in popupStackEntry.sceneVars)
 				{
-					UIStateManager.Instance.PushSceneVar(sceneKey, sceneVar2.Key, sceneVar2.Value);
+					UIStateManager.Instance.PushSceneVar(sceneKey, sceneVar.Key, sceneVar.Value);
 				}
 			}
 			UIStateManager.Instance.PushWindow(sceneKey, popupStackEntry.windowKey);

@@ -59,7 +59,7 @@ public class PurchaseItemListener : MenuUIBase
 			{
 				// Loot results are serialized to a JSON string because scene vars hold only
 				// strings.
-				Dictionary<string, string> sceneVars2 = new Dictionary<string, string>
+				Dictionary<string, string> sceneVars = new Dictionary<string, string>
 				{
 					{
 						"RIPTitleKey",
@@ -74,7 +74,7 @@ public class PurchaseItemListener : MenuUIBase
 						JsonUtils.DictToJSON(AccountManager.Instance.LastLootChestResults).ToString()
 					}
 				};
-				PopupWindowSequencer.Instance.PushPopup(new PopupWindowSequencer.PopupStackEntry("ReceivedItemCharacters", sceneVars2));
+				PopupWindowSequencer.Instance.PushPopup(new PopupWindowSequencer.PopupStackEntry("ReceivedItemCharacters", sceneVars));
 			}
 		}
 		else if (item.itemId == thirtyDayGemPackItemID)
@@ -90,7 +90,7 @@ public class PurchaseItemListener : MenuUIBase
 			// Without loot results, a pet bundle purchase shows nothing at all.
 			if (AccountManager.Instance.LastLootChestResults != null && AccountManager.Instance.LastLootChestResults.Count > 0)
 			{
-				Dictionary<string, string> sceneVars3 = new Dictionary<string, string>
+				Dictionary<string, string> sceneVars = new Dictionary<string, string>
 				{
 					{
 						"RIPTitleKey",
@@ -105,7 +105,7 @@ public class PurchaseItemListener : MenuUIBase
 						JsonUtils.DictToJSON(AccountManager.Instance.LastLootChestResults).ToString()
 					}
 				};
-				PopupWindowSequencer.Instance.PushPopup(new PopupWindowSequencer.PopupStackEntry("ReceivedItemPets", sceneVars3));
+				PopupWindowSequencer.Instance.PushPopup(new PopupWindowSequencer.PopupStackEntry("ReceivedItemPets", sceneVars));
 			}
 		}
 		else

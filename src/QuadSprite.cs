@@ -71,19 +71,19 @@ public class QuadSprite : ImageJaltaria
 		simpleVert.color = color;
 		Vector4 drawingDimensions = GetDrawingDimensions(preserveAspect);
 		// Without a sprite, every UV is zero.
-		Vector4 vector = (!(overrideSprite != null)) ? Vector4.zero : DataUtility.GetOuterUV(overrideSprite);
+		Vector4 outerUV = (!(overrideSprite != null)) ? Vector4.zero : DataUtility.GetOuterUV(overrideSprite);
 		// Vertices are added bottom-left, top-left, top-right, bottom-right.
 		simpleVert.position = new Vector3(drawingDimensions.x, drawingDimensions.y);
-		simpleVert.uv0 = new Vector2(vector.x, vector.y);
+		simpleVert.uv0 = new Vector2(outerUV.x, outerUV.y);
 		vbo.Add(simpleVert);
 		simpleVert.position = new Vector3(drawingDimensions.x, drawingDimensions.w);
-		simpleVert.uv0 = new Vector2(vector.x, vector.w);
+		simpleVert.uv0 = new Vector2(outerUV.x, outerUV.w);
 		vbo.Add(simpleVert);
 		simpleVert.position = new Vector3(drawingDimensions.z, drawingDimensions.w);
-		simpleVert.uv0 = new Vector2(vector.z, vector.w);
+		simpleVert.uv0 = new Vector2(outerUV.z, outerUV.w);
 		vbo.Add(simpleVert);
 		simpleVert.position = new Vector3(drawingDimensions.z, drawingDimensions.y);
-		simpleVert.uv0 = new Vector2(vector.z, vector.y);
+		simpleVert.uv0 = new Vector2(outerUV.z, outerUV.y);
 		vbo.Add(simpleVert);
 	}
 

@@ -39,12 +39,12 @@ public class RelayCharacterListItem : CharacterListItem_missionpreview
         }
     }
 
-    private void SetGroupActiveFlag(GameObject[] group, bool flag)
+    private void SetGroupActiveFlag(GameObject[] group, bool active)
     {
         // Every group element must be assigned, because each one is dereferenced.
         foreach (GameObject characterObject in group)
         {
-            characterObject.SetActive(flag);
+            characterObject.SetActive(active);
         }
     }
 }
