@@ -127,10 +127,10 @@ public class MenuCharacterBase: Menu
 			int energy = characterStats.GetIntStatValue(StatCharacter.maxPowerLabel).IntValue;
 			int armor = characterStats.protectionPhysical.IntValue;
 
-			healthStatBar.SetValue( health, health, 2000 );
-			attackStatBar.SetValue( attack, attack, 200 );
-			energyStatBar.SetValue( energy, energy, 200 );
-			armorStatBar.SetValue( armor, armor, 1000 );
+			healthStatBar.SetValue( health, health, CharacterStatsWidget.HEALTH_DIVISOR );
+			attackStatBar.SetValue( attack, attack, CharacterStatsWidget.ATTACK_DIVISOR );
+			energyStatBar.SetValue( energy, energy, CharacterStatsWidget.ENERGY_DIVISOR );
+			armorStatBar.SetValue( armor, armor, CharacterStatsWidget.ARMOR_DIVISOR );
 		}
 		
 		// The stat processors are unequipped before destroying them, once their values have been
