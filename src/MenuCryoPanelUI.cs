@@ -166,8 +166,8 @@ public class MenuCryoPanelUI : BaseWindow
         }
 
         // Removing before adding keeps exactly one subscription however often UpdateDisplay runs.
-        this.characterList.OnSelected -= new OnListItemSelected(this.OnCharacterSelected);
-        this.characterList.OnSelected += new OnListItemSelected(this.OnCharacterSelected);
+        this.characterList.OnSelected -= this.OnCharacterSelected;
+        this.characterList.OnSelected += this.OnCharacterSelected;
         // The list rebuild is deferred to the next Update.
         this.characterListNeedsUpdate = true;
 
@@ -182,7 +182,7 @@ public class MenuCryoPanelUI : BaseWindow
             AccountManager.Instance.RemoveAccountLoadedCallback(new OnAccount(this.OnAccountLoaded));
         }
 
-        this.characterList.OnSelected -= new OnListItemSelected(this.OnCharacterSelected);
+        this.characterList.OnSelected -= this.OnCharacterSelected;
         this.displayedCharacter = null;
         this.displayedTier = -1;
         base.OnDestroy();
@@ -360,7 +360,7 @@ public class MenuCryoPanelUI : BaseWindow
         // When switching Characters, show the character's equipped pet. Can be negative.
         if (PreviewCameraParent.Instance != null && PreviewCameraParent.Instance.playerPetPreviewAnchor != null)
         {
-            PreviewCameraParent.Instance.playerPetPreviewAnchor.SetOverridePetID(this.displayedCharacter.EquippedIds[7]); // slot 7  == pet
+            PreviewCameraParent.Instance.playerPetPreviewAnchor.SetOverridePetID(this.displayedCharacter.EquippedIds[(int)EquipSlot.PET]);
         }
         
         // Add statscharacter, statweapon
@@ -482,10 +482,10 @@ public class MenuCryoPanelUI : BaseWindow
             int maxArmor = characterStats.protectionPhysical.IntValue;
             // The value is passed as both current and max, and the last argument is the bar's
             // scale ceiling.
-            this.healthStatBar.SetValue(maxHealth, maxHealth, 2000);
-            this.attackStatBar.SetValue(maxAttack, maxAttack, 200);
-            this.energyStatBar.SetValue(maxEnergy, maxEnergy, 200);
-            this.armorStatBar.SetValue(maxArmor, maxArmor, 1000);
+            this.healthStatBar.SetValue(maxHealth, maxHealth, CharacterStatsWidget.HEALTH_DIVISOR);
+            this.attackStatBar.SetValue(maxAttack, maxAttack, CharacterStatsWidget.ATTACK_DIVISOR);
+            this.energyStatBar.SetValue(maxEnergy, maxEnergy, CharacterStatsWidget.ENERGY_DIVISOR);
+            this.armorStatBar.SetValue(maxArmor, maxArmor, CharacterStatsWidget.ARMOR_DIVISOR);
         }
 
         // Destroy weapon display
