@@ -26,9 +26,9 @@ public class PetInventoryList : ListBase {
 
         StatItemJaltaria statItem = displayedInventory[index];
         statItemListItem.Item = statItem;
-        // An entry is selected when its ID matches equipped slot 7, the same slot PetPreviewAnchor
-        // previews.
-        statItemListItem.IsSelected = (statItem.itemId == CharacterManager.Instance.SelectedCharacter.EquippedIds[7]);
+        // An entry is selected when its ID matches the equipped pet slot, the same slot
+        // PetPreviewAnchor previews.
+        statItemListItem.IsSelected = (statItem.itemId == CharacterManager.Instance.SelectedCharacter.EquippedIds[(int)EquipSlot.PET]);
 
         // Building an entry counts as seeing the item, so both new-item markers are cleared.
         AccountManager.Instance.MarkNewItemSeen(statItem.itemId);

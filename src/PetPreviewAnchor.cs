@@ -114,7 +114,7 @@ public class PetPreviewAnchor : MonoBehaviour {
 		// LateUpdate keeps the preview current.
 		if (!opponentMode && !overrideEnabled && GameManager.Instance == null)
 		{
-			StartCoroutine(UpdatePetPreview(CharacterManager.Instance.SelectedCharacter.EquippedIds[7]));
+			StartCoroutine(UpdatePetPreview(CharacterManager.Instance.SelectedCharacter.EquippedIds[(int)EquipSlot.PET]));
 		}
 	}
 
@@ -132,9 +132,9 @@ public class PetPreviewAnchor : MonoBehaviour {
 				{
 					// Polled every frame, so equipping a different pet swaps the preview without
 					// any event.
-					if (petPreviewPetID != CharacterManager.Instance.SelectedCharacter.EquippedIds[7])
+					if (petPreviewPetID != CharacterManager.Instance.SelectedCharacter.EquippedIds[(int)EquipSlot.PET])
 					{
-						StartCoroutine(UpdatePetPreview(CharacterManager.Instance.SelectedCharacter.EquippedIds[7]));
+						StartCoroutine(UpdatePetPreview(CharacterManager.Instance.SelectedCharacter.EquippedIds[(int)EquipSlot.PET]));
 					}
 				}
 			}
@@ -203,7 +203,7 @@ public class PetPreviewAnchor : MonoBehaviour {
 		}
 		if (currentCharacter != null)
 		{
-			return currentCharacter.EquippedIds[7];
+			return currentCharacter.EquippedIds[(int)EquipSlot.PET];
 		}
 		// -1 when no character is known, which clears the preview.
 		return -1;
@@ -301,7 +301,7 @@ public class PetPreviewAnchor : MonoBehaviour {
 		if (!overrideEnabled) {
 			if (!opponentMode)
 			{
-				StartCoroutine(UpdatePetPreview(CharacterManager.Instance.SelectedCharacter.EquippedIds[7]));
+				StartCoroutine(UpdatePetPreview(CharacterManager.Instance.SelectedCharacter.EquippedIds[(int)EquipSlot.PET]));
 			}
 			else
 			{
