@@ -129,8 +129,8 @@ public class CharacterPreviewAnchor : MonoBehaviour
 		{
 			charPreview = CharacterManager.Instance.SelectedCharacter;
 			charPreviewTier = CharacterManager.Instance.SelectedCharacter.SelectedTier;
-			// Index 2 of EquippedIds is what this class caches and compares as the weapon id.
-			charPreviewWeaponID = CharacterManager.Instance.SelectedCharacter.EquippedIds[2];
+			// The id in the WEAPON slot is what this class caches and compares as the weapon id.
+			charPreviewWeaponID = CharacterManager.Instance.SelectedCharacter.EquippedIds[(int)EquipSlot.WEAPON];
 			
 			StartCoroutine(UpdatePreview(CharacterManager.Instance.SelectedCharacter));
 		}
@@ -147,11 +147,11 @@ public class CharacterPreviewAnchor : MonoBehaviour
 				// That way a change triggers one rebuild rather than one per frame.
 				if (charPreview != CharacterManager.Instance.SelectedCharacter ||
 				    charPreviewTier != CharacterManager.Instance.SelectedCharacter.SelectedTier ||
-				    charPreviewWeaponID != CharacterManager.Instance.SelectedCharacter.EquippedIds[2])
+				    charPreviewWeaponID != CharacterManager.Instance.SelectedCharacter.EquippedIds[(int)EquipSlot.WEAPON])
 				{
 					charPreview = CharacterManager.Instance.SelectedCharacter;
 					charPreviewTier = CharacterManager.Instance.SelectedCharacter.SelectedTier;
-					charPreviewWeaponID = CharacterManager.Instance.SelectedCharacter.EquippedIds[2];
+					charPreviewWeaponID = CharacterManager.Instance.SelectedCharacter.EquippedIds[(int)EquipSlot.WEAPON];
 					
 					StartCoroutine(UpdatePreview(charPreview));
 				}
@@ -202,7 +202,7 @@ public class CharacterPreviewAnchor : MonoBehaviour
 		if (charPreview != null)
 		{
 			charPreviewTier = charPreview.SelectedTier;
-			charPreviewWeaponID = charPreview.EquippedIds[2];
+			charPreviewWeaponID = charPreview.EquippedIds[(int)EquipSlot.WEAPON];
 			
 			StartCoroutine(UpdatePreview(charPreview));
 		}
