@@ -106,11 +106,11 @@ public class FriendListUserEntryListItem : ListItemBase
     
     public void  OnClickChallenge()
     {
-        Int32 maxTier;
-        bool oldTier;
-        notAvailabilityReason = LevelMeta.CheckLevelAvailability(LevelLoader.GetLevelDetailsByKey(userInfo.levelKey, AccountManager.LevelDifficulty.MAX_DIFF), out maxTier, out oldTier, AccountManager.Instance.Arduousness);
+        Int32 playerScore;
+        bool played;
+        notAvailabilityReason = LevelMeta.CheckLevelAvailability(LevelLoader.GetLevelDetailsByKey(userInfo.levelKey, AccountManager.LevelDifficulty.MAX_DIFF), out playerScore, out played, AccountManager.Instance.Arduousness);
         
-        if (notAvailabilityReason == 0) 
+        if (notAvailabilityReason == (int)LevelMeta.AvailabilityCode.Available) 
         {
 
             // Opponent data is stored before the request, because the callback and the later

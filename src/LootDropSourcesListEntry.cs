@@ -30,12 +30,12 @@ public class LootDropSourcesListEntry : ListItemBase
 	
 	public void OnButtonClicked()
 	{
-		int userPlayPointsRequired;
-		bool hasEnoughUserPlayPoints;
+		int playerScore;
+		bool played;
 		// A reason of 0 means the level can be played. The click event fires, then the level
 		// loads. Any other reason is shown and nothing loads.
-		int unavailableReason = LevelMeta.CheckLevelAvailability( item.levelDetails, out userPlayPointsRequired, out hasEnoughUserPlayPoints);
-		if( unavailableReason == 0 )
+		int unavailableReason = LevelMeta.CheckLevelAvailability( item.levelDetails, out playerScore, out played);
+		if( unavailableReason == (int)LevelMeta.AvailabilityCode.Available )
 		{
 			if (OnEntryClicked != null)
 				OnEntryClicked();

@@ -322,11 +322,11 @@ public class MenuMapUI : BaseWindow
 					
 					if (unlockLevel != null)
 					{
-                        int tempOuter;
-                        bool tempBool;
+                        int playerScore;
+                        bool played;
                         CantPlayLevelResults availability = (CantPlayLevelResults)LevelMeta.CheckLevelAvailability(unlockLevel, 
-                                                             out tempOuter, 
-                                                             out tempBool, 
+                                                             out playerScore, 
+                                                             out played, 
                                                              AccountManager.Instance.Arduousness);
 						bUnlocked = availability == CantPlayLevelResults.CAN_PLAY || availability == CantPlayLevelResults.HAS_PLAYED; // actually unlocked
 					}
