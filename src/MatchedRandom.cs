@@ -38,13 +38,13 @@ public static class MatchedRandom
 	/// </summary>
 	public static uint[] RandomSeed()
 	{
-		uint[] array = new uint[17];
+		uint[] seed = new uint[17];
 		for (int i = 0; i < 16; i++)
 		{
-			array[i] = (uint)(UnityEngine.Random.Range(0, 65536) | UnityEngine.Random.Range(0, 65536) << 16);
+			seed[i] = (uint)(UnityEngine.Random.Range(0, 65536) | UnityEngine.Random.Range(0, 65536) << 16);
 		}
-		array[16] = 0u;
-		return array;
+		seed[16] = 0u;
+		return seed;
 	}
 
 	/// <summary>
@@ -74,17 +74,17 @@ public static class MatchedRandom
 
 	public static uint WELLRNG512()
 	{
-		uint num = MatchedRandom.state[MatchedRandom.index];
-		uint num2 = MatchedRandom.state[MatchedRandom.index + 13u & 15u];
-		uint num3 = num ^ num2 ^ num << 16 ^ num2 << 15;
-		num2 = MatchedRandom.state[MatchedRandom.index + 9u & 15u];
-		num2 ^= num2 >> 11;
-		num = (MatchedRandom.state[MatchedRandom.index] = (num3 ^ num2));
-		uint num4 = num ^ (num << 5 & 3661901092u);
+		uint word = MatchedRandom.state[MatchedRandom.index];
+		uint tap = MatchedRandom.state[MatchedRandom.index + 13u & 15u];
+		uint mixed = word ^ tap ^ word << 16 ^ tap << 15;
+		tap = MatchedRandom.state[MatchedRandom.index + 9u & 15u];
+		tap ^= tap >> 11;
+		word = (MatchedRandom.state[MatchedRandom.index] = (mixed ^ tap));
+		uint tempered = word ^ (word << 5 & 3661901092u);
 		// Steps the index back by one, modulo 16: 0 becomes 15.
 		MatchedRandom.index = (MatchedRandom.index + 15u & 15u);
-		num = MatchedRandom.state[MatchedRandom.index];
-		MatchedRandom.state[MatchedRandom.index] = (num ^ num3 ^ num4 ^ num << 2 ^ num3 << 18 ^ num2 << 28);
+		word = MatchedRandom.state[MatchedRandom.index];
+		MatchedRandom.state[MatchedRandom.index] = (word ^ mixed ^ tempered ^ word << 2 ^ mixed << 18 ^ tap << 28);
 		return MatchedRandom.state[MatchedRandom.index];
 	}
 
@@ -94,13 +94,13 @@ public static class MatchedRandom
 	/// </summary>
 	public static int Range(int min, int max)
 	{
-		int num = max - min;
-		if (num <= 1)
+		int span = max - min;
+		if (span <= 1)
 		{
 			return min;
 		}
-		uint num2 = MatchedRandom.WELLRNG512() % (uint)num;
-		return min + (int)num2;
+		uint offset = MatchedRandom.WELLRNG512() % (uint)span;
+		return min + (int)offset;
 	}
 
 	public static void LogSeed()
@@ -129,18 +129,18 @@ public static class MatchedRandom
 
 	private static void TestPrintFive()
 	{
-		uint num = MatchedRandom.WELLRNG512();
-		uint num2 = MatchedRandom.WELLRNG512();
-		uint num3 = MatchedRandom.WELLRNG512();
-		uint num4 = MatchedRandom.WELLRNG512();
-		uint num5 = MatchedRandom.WELLRNG512();
+		uint first = MatchedRandom.WELLRNG512();
+		uint second = MatchedRandom.WELLRNG512();
+		uint third = MatchedRandom.WELLRNG512();
+		uint fourth = MatchedRandom.WELLRNG512();
+		uint fifth = MatchedRandom.WELLRNG512();
 		Debug.Log(string.Format("{0, 12}, {1, 12}, {2, 12}, {3, 12}, {4, 12}", new object[]
 		{
-			num,
-			num2,
-			num3,
-			num4,
-			num5
+			first,
+			second,
+			third,
+			fourth,
+			fifth
 		}));
 	}
 
@@ -180,26 +180,26 @@ public static class MatchedRandom
 	/// </summary>
 	public static void FromJSON(JSONObject json)
 	{
-		uint[] array = null;
+		uint[] seed = null;
 		if (json.type == JSONObject.Type.ARRAY && json.list.Count >= 17)
 		{
-			array = new uint[17];
-			int num = 0;
-			foreach (JSONObject current in json.list)
+			seed = new uint[17];
+			int count = 0;
+			foreach (JSONObject element in json.list)
 			{
-				if (current.type == JSONObject.Type.NUMBER && num < 17)
+				if (element.type == JSONObject.Type.NUMBER && count < 17)
 				{
-					array[num++] = (uint)(current.n + Mathf.Epsilon);
+					seed[count++] = (uint)(element.n + Mathf.Epsilon);
 				}
 			}
-			if (num < 17)
+			if (count < 17)
 			{
-				array = null;
+				seed = null;
 			}
 		}
-		if (array != null)
+		if (seed != null)
 		{
-			MatchedRandom.Seed(array);
+			MatchedRandom.Seed(seed);
 		}
 		else
 		{
