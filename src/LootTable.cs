@@ -104,27 +104,27 @@ public class LootTable
 	{
 		masterLootTableDictByHash = new Dictionary<int, LootTable>();
 		masterLootTableDictById = new Dictionary<int, LootTable>();
-		foreach (LootTable current in lootTables)
+		foreach (LootTable table in lootTables)
 		{
-			masterLootTableDictByHash[current.nameHash] = current;
-			masterLootTableDictById[current.tableId] = current;
+			masterLootTableDictByHash[table.nameHash] = table;
+			masterLootTableDictById[table.tableId] = table;
 		}
-		foreach (LootTable current2 in lootTables)
+		foreach (LootTable table in lootTables)
 		{
-			foreach (LootTable.TableEntry current3 in current2.alwaysEntries)
+			foreach (LootTable.TableEntry entry in table.alwaysEntries)
 			{
-				LootTable.SubTable subTable = current3 as LootTable.SubTable;
+				LootTable.SubTable subTable = entry as LootTable.SubTable;
 				if (subTable != null)
 				{
 					masterLootTableDictByHash.TryGetValue(subTable.tableName.GetHashCode(), out subTable.subTableRef);
 				}
 			}
-			foreach (LootTable.TableEntry current4 in current2.randomEntries)
+			foreach (LootTable.TableEntry entry in table.randomEntries)
 			{
-				LootTable.SubTable subTable2 = current4 as LootTable.SubTable;
-				if (subTable2 != null)
+				LootTable.SubTable subTable = entry as LootTable.SubTable;
+				if (subTable != null)
 				{
-					masterLootTableDictByHash.TryGetValue(subTable2.tableName.GetHashCode(), out subTable2.subTableRef);
+					masterLootTableDictByHash.TryGetValue(subTable.tableName.GetHashCode(), out subTable.subTableRef);
 				}
 			}
 		}
@@ -144,22 +144,22 @@ public class LootTable
 	/// </summary>
 	public static int GetLootTableIdByName(string name)
 	{
-		LootTable value;
-		if (LootTable.masterLootTableDictByHash.TryGetValue(name.GetHashCode(), out value) && value != null)
+		LootTable table;
+		if (LootTable.masterLootTableDictByHash.TryGetValue(name.GetHashCode(), out table) && table != null)
 		{
-			return value.tableId;
+			return table.tableId;
 		}
 		return -1;
 	}
 	public static List<LootTable.LootResult> RollLootTable(int tableId, int bonusMod = 0, int levelMod = 0)
 	{
-		List<LootTable.LootResult> list = new List<LootTable.LootResult>();
-		LootTable value;
-		if (LootTable.masterLootTableDictById.TryGetValue(tableId, out value) && value != null)
+		List<LootTable.LootResult> loot = new List<LootTable.LootResult>();
+		LootTable table;
+		if (LootTable.masterLootTableDictById.TryGetValue(tableId, out table) && table != null)
 		{
-			value.GenerateLoot(ref list, bonusMod, levelMod);
+			table.GenerateLoot(ref loot, bonusMod, levelMod);
 		}
-		return list;
+		return loot;
 	}
 	/// <summary>
 	/// Looks only at always-drop Item entries, not sub-tables. qty is the item's minimum, not a
@@ -167,12 +167,12 @@ public class LootTable
 	/// </summary>
 	public static int GetItemIdOfFirstLootEntryFromTable(int tableId, out int qty)
 	{
-		LootTable value;
-		if (LootTable.masterLootTableDictById.TryGetValue(tableId, out value) && value != null)
+		LootTable table;
+		if (LootTable.masterLootTableDictById.TryGetValue(tableId, out table) && table != null)
 		{
-			foreach (LootTable.TableEntry current in value.alwaysEntries)
+			foreach (LootTable.TableEntry entry in table.alwaysEntries)
 			{
-				LootTable.Item item = current as LootTable.Item;
+				LootTable.Item item = entry as LootTable.Item;
 				if (item != null)
 				{
 					qty = item.minGenerate;
@@ -189,27 +189,27 @@ public class LootTable
 	/// </summary>
 	public void AddLootToList(ref List<int> loot)
 	{
-		foreach (LootTable.TableEntry current in this.alwaysEntries)
+		foreach (LootTable.TableEntry entry in this.alwaysEntries)
 		{
-			current.AddLootToList(ref loot);
+			entry.AddLootToList(ref loot);
 		}
-		foreach (LootTable.TableEntry current2 in this.randomEntries)
+		foreach (LootTable.TableEntry entry in this.randomEntries)
 		{
-			current2.AddLootToList(ref loot);
+			entry.AddLootToList(ref loot);
 		}
 	}
 	public bool DoesDropItem(int itemId)
 	{
-		foreach (LootTable.TableEntry current in this.alwaysEntries)
+		foreach (LootTable.TableEntry entry in this.alwaysEntries)
 		{
-			if (current.DoesDropItem(itemId))
+			if (entry.DoesDropItem(itemId))
 			{
 				return true;
 			}
 		}
-		foreach (LootTable.TableEntry current2 in this.randomEntries)
+		foreach (LootTable.TableEntry entry in this.randomEntries)
 		{
-			if (current2.DoesDropItem(itemId))
+			if (entry.DoesDropItem(itemId))
 			{
 				return true;
 			}
@@ -223,51 +223,51 @@ public class LootTable
 	/// </summary>
 	public bool GenerateLoot(ref List<LootTable.LootResult> loot, int bonusMod = 0, int levelMod = 0)
 	{
-		foreach (LootTable.TableEntry current in alwaysEntries)
+		foreach (LootTable.TableEntry entry in alwaysEntries)
 		{
-			current.AddLootToList(ref loot, bonusMod, levelMod);
+			entry.AddLootToList(ref loot, bonusMod, levelMod);
 		}
-		int num = 0;
+		int remainingWeight = 0;
 		// Range excludes max, so the +1 makes maxGenerate inclusive. The count is capped because
 		// each entry can be picked only once.
-		int num2 = MatchedRandom.Range(this.minGenerate, this.maxGenerate + 1);
-		if (num2 > randomEntries.Count)
+		int pickCount = MatchedRandom.Range(this.minGenerate, this.maxGenerate + 1);
+		if (pickCount > randomEntries.Count)
 		{
-			num2 = randomEntries.Count;
+			pickCount = randomEntries.Count;
 		}
-		foreach (LootTable.TableEntry current2 in this.randomEntries)
+		foreach (LootTable.TableEntry entry in this.randomEntries)
 		{
-			current2.tmpUsed = false;
-			num += current2.GetWeightWithBonus(bonusMod, levelMod);
+			entry.tmpUsed = false;
+			remainingWeight += entry.GetWeightWithBonus(bonusMod, levelMod);
 		}
-		for (int i = 0; i < num2; i++)
+		for (int i = 0; i < pickCount; i++)
 		{
 			// Stops early once no unused entry has positive weight left.
-			if (num <= 0)
+			if (remainingWeight <= 0)
 			{
 				break;
 			}
 			// Walks the list subtracting unused weights. With weights 5, 3, 2 and a draw of 6: 6 ≥
 			// 5 leaves 1, then 1 < 3 picks the second entry. Used entries are skipped without
-			// subtracting, because their weight was already taken out of num.
-			int num3 = MatchedRandom.Range(0, num);
-			int num4 = 0;
-			LootTable.TableEntry tableEntry = this.randomEntries[num4];
+			// subtracting, because their weight was already taken out of remainingWeight.
+			int draw = MatchedRandom.Range(0, remainingWeight);
+			int entryIndex = 0;
+			LootTable.TableEntry tableEntry = this.randomEntries[entryIndex];
 			int weightWithBonus = tableEntry.GetWeightWithBonus(bonusMod, levelMod);
-			while (num3 >= weightWithBonus || tableEntry.tmpUsed)
+			while (draw >= weightWithBonus || tableEntry.tmpUsed)
 			{
 				if (!tableEntry.tmpUsed)
 				{
-					num3 -= weightWithBonus;
+					draw -= weightWithBonus;
 				}
-				num4++;
-				tableEntry = this.randomEntries[num4];
+				entryIndex++;
+				tableEntry = this.randomEntries[entryIndex];
 				weightWithBonus = tableEntry.GetWeightWithBonus(bonusMod, levelMod);
 			}
 			tableEntry.tmpUsed = true;
 			// Removing the picked weight keeps the next draw within the weights of the unused
 			// entries.
-			num -= weightWithBonus;
+			remainingWeight -= weightWithBonus;
 			tableEntry.AddLootToList(ref loot, bonusMod, levelMod);
 		}
 		return loot.Count > 0;
@@ -380,16 +380,16 @@ public class LootTable
 			// float error still counts as 3. Example: weight 10, bonusWeight 0.5 with bonusMod 3,
 			// and levelWeight 2 with levelMod 4 gives 10 + 1 + 8 = 19. A total of 0 or less gives
 			// 0. maxWeight caps the result only when it is positive.
-			int num = this.weight + (int)(this.bonusWeight * (float)bonusMod + 1E-05f) + (int)(this.levelWeight * (float)levelMod + 1E-05f);
-			if (num <= 0)
+			int total = this.weight + (int)(this.bonusWeight * (float)bonusMod + 1E-05f) + (int)(this.levelWeight * (float)levelMod + 1E-05f);
+			if (total <= 0)
 			{
 				return 0;
 			}
-			if (this.maxWeight > 0 && num > this.maxWeight)
+			if (this.maxWeight > 0 && total > this.maxWeight)
 			{
 				return this.maxWeight;
 			}
-			return num;
+			return total;
 		}
 		/// <summary>
 		/// Returns 0 when the base weight is already positive or a bonus cannot raise it. Example:
@@ -454,28 +454,28 @@ public class LootTable
 		}
 		public override void AddLootToList(ref List<LootTable.LootResult> loot, int bonusMod, int levelMod)
 		{
-			int num = 1;
+			int multiplier = 1;
 			// Each of these ids reads its own multiplier constant, and all other ids share one.
 			// The value 1 is passed as the fallback.
 			if (this.id == 1)
 			{
-				num = AccountManager.GetDesignConstantInt("XPQuantityLootMultiplier", num);
+				multiplier = AccountManager.GetDesignConstantInt("XPQuantityLootMultiplier", multiplier);
 			}
 			else if (this.id == 1001)
 			{
-				num = AccountManager.GetDesignConstantInt("GameMoneyQuantityLootMultiplier", num);
+				multiplier = AccountManager.GetDesignConstantInt("GameMoneyQuantityLootMultiplier", multiplier);
 			}
 			else if (this.id == 1501)
 			{
-				num = AccountManager.GetDesignConstantInt("PremiumMoneyQuantityLootMultiplier", num);
+				multiplier = AccountManager.GetDesignConstantInt("PremiumMoneyQuantityLootMultiplier", multiplier);
 			}
 			else
 			{
-				num = AccountManager.GetDesignConstantInt("ItemQuantityLootMultiplier", num);
+				multiplier = AccountManager.GetDesignConstantInt("ItemQuantityLootMultiplier", multiplier);
 			}
 			// Draws a quantity from min to max inclusive and multiplies it. Example: 2..4 with
 			// multiplier 3 gives 6, 9 or 12.
-			loot.Add(new LootTable.LootResult(this.id, MatchedRandom.Range(this.minGenerate, this.maxGenerate + 1) * num));
+			loot.Add(new LootTable.LootResult(this.id, MatchedRandom.Range(this.minGenerate, this.maxGenerate + 1) * multiplier));
 		}
 		public override void AddLootToList(ref List<int> loot)
 		{
@@ -530,8 +530,8 @@ public class LootTable
 				return;
 			}
 			// Each roll runs the sub-table's full GenerateLoot, including its always entries.
-			int num = MatchedRandom.Range(this.minGenerate, this.maxGenerate + 1);
-			for (int i = 0; i < num; i++)
+			int rollCount = MatchedRandom.Range(this.minGenerate, this.maxGenerate + 1);
+			for (int i = 0; i < rollCount; i++)
 			{
 				this.subTableRef.GenerateLoot(ref loot, bonusMod, levelMod);
 			}
