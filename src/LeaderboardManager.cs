@@ -57,32 +57,32 @@ public class LeaderboardManager : MonoBehaviour
 	/// </summary>
 	public static List<LeaderboardManager.LeaderboardMeta> GetLeaderboardsToDisplay(out List<string> levelKeysForBoards)
 	{
-		List<LeaderboardManager.LeaderboardMeta> list = new List<LeaderboardManager.LeaderboardMeta>();
-		List<string> list2 = new List<string>();
-		LeaderboardManager.LeaderboardMeta item = new LeaderboardManager.LeaderboardMeta(LeaderboardManager.LeaderboardType.CAMPAIGN, null, null);
-		list.Add(item);
-		foreach (EventManager.DisplayEvent current in EventManager.GetDisplayReadyEvents((int)EventManager.EventMode.NONE))
+		List<LeaderboardManager.LeaderboardMeta> boards = new List<LeaderboardManager.LeaderboardMeta>();
+		List<string> eventLevelKeys = new List<string>();
+		LeaderboardManager.LeaderboardMeta campaignBoard = new LeaderboardManager.LeaderboardMeta(LeaderboardManager.LeaderboardType.CAMPAIGN, null, null);
+		boards.Add(campaignBoard);
+		foreach (EventManager.DisplayEvent evt in EventManager.GetDisplayReadyEvents((int)EventManager.EventMode.NONE))
 		{
-			if (current.eventType == EventManager.EventMode.ENDLESS && current.IsInTimeWindow())
+			if (evt.eventType == EventManager.EventMode.ENDLESS && evt.IsInTimeWindow())
 			{
-				LeaderboardManager.LeaderboardMeta item2 = new LeaderboardManager.LeaderboardMeta(LeaderboardManager.LeaderboardType.ENDLESS, current.levelKey, current);
-				list.Add(item2);
-				list2.Add(current.levelKey);
+				LeaderboardManager.LeaderboardMeta endlessBoard = new LeaderboardManager.LeaderboardMeta(LeaderboardManager.LeaderboardType.ENDLESS, evt.levelKey, evt);
+				boards.Add(endlessBoard);
+				eventLevelKeys.Add(evt.levelKey);
 			}
 		}
-		foreach (EventManager.DisplayEvent current2 in EventManager.GetDisplayReadyEvents((int)EventManager.EventMode.NONE))
+		foreach (EventManager.DisplayEvent evt in EventManager.GetDisplayReadyEvents((int)EventManager.EventMode.NONE))
 		{
-			if (current2.eventType == EventManager.EventMode.CAMPAIGN_MAP && current2.IsInTimeWindow())
+			if (evt.eventType == EventManager.EventMode.CAMPAIGN_MAP && evt.IsInTimeWindow())
 			{
-				LeaderboardManager.LeaderboardMeta item3 = new LeaderboardManager.LeaderboardMeta(LeaderboardManager.LeaderboardType.DAILY_CHALLENGE, current2.levelKey, current2);
-				list.Add(item3);
-				list2.Add(current2.levelKey);
+				LeaderboardManager.LeaderboardMeta dailyChallengeBoard = new LeaderboardManager.LeaderboardMeta(LeaderboardManager.LeaderboardType.DAILY_CHALLENGE, evt.levelKey, evt);
+				boards.Add(dailyChallengeBoard);
+				eventLevelKeys.Add(evt.levelKey);
 			}
 		}
-		LeaderboardManager.LeaderboardMeta item4 = new LeaderboardManager.LeaderboardMeta(LeaderboardManager.LeaderboardType.RELAY, null, null);
-		list.Add(item4);
-		levelKeysForBoards = list2;
-		return list;
+		LeaderboardManager.LeaderboardMeta relayBoard = new LeaderboardManager.LeaderboardMeta(LeaderboardManager.LeaderboardType.RELAY, null, null);
+		boards.Add(relayBoard);
+		levelKeysForBoards = eventLevelKeys;
+		return boards;
 	}
 
 	/// <summary>
@@ -90,10 +90,10 @@ public class LeaderboardManager : MonoBehaviour
 	/// </summary>
 	public static List<LeaderboardManager.LeaderboardRewardRank> GetLeaderboardRewardsList(LeaderboardManager.LeaderboardType leaderboardType)
 	{
-		List<LeaderboardManager.LeaderboardRewardRank> result = null;
-		if (LeaderboardManager.leaderboardRewardsDict.TryGetValue(leaderboardType, out result))
+		List<LeaderboardManager.LeaderboardRewardRank> rewardsList = null;
+		if (LeaderboardManager.leaderboardRewardsDict.TryGetValue(leaderboardType, out rewardsList))
 		{
-			return result;
+			return rewardsList;
 		}
 		return null;
 	}
@@ -104,31 +104,31 @@ public class LeaderboardManager : MonoBehaviour
 	/// </summary>
 	public static LeaderboardManager.LeaderboardRewardRank GetLeaderboardRewardsForRank(LeaderboardManager.LeaderboardType leaderboardType, int rank, int leaderboardEntryCount)
 	{
-		int num = Mathf.FloorToInt((float)rank / (float)leaderboardEntryCount * 100f);
+		int percentile = Mathf.FloorToInt((float)rank / (float)leaderboardEntryCount * 100f);
 		LeaderboardManager.LeaderboardRewardRank leaderboardRewardRank = null;
 		List<LeaderboardManager.LeaderboardRewardRank> leaderboardRewardsList = LeaderboardManager.GetLeaderboardRewardsList(leaderboardType);
 		if (leaderboardRewardsList != null)
 		{
-			foreach (LeaderboardManager.LeaderboardRewardRank current in leaderboardRewardsList)
+			foreach (LeaderboardManager.LeaderboardRewardRank tier in leaderboardRewardsList)
 			{
-				if (current.rankPercent == -1)
+				if (tier.rankPercent == -1)
 				{
 					// A rank tier overrides any percentile tier. Once a rank tier has been chosen,
 					// later rank tiers are ignored and so are percentile tiers, so the first
 					// matching rank tier in file order wins.
 					if (leaderboardRewardRank == null || leaderboardRewardRank.rankPercent != -1)
 					{
-						if (rank >= current.rankMin && rank <= current.rankMax)
+						if (rank >= tier.rankMin && rank <= tier.rankMax)
 						{
-							leaderboardRewardRank = current;
+							leaderboardRewardRank = tier;
 						}
 					}
 				}
-				else if (leaderboardRewardRank == null || (leaderboardRewardRank.rankPercent != -1 && current.rankPercent < leaderboardRewardRank.rankPercent))
+				else if (leaderboardRewardRank == null || (leaderboardRewardRank.rankPercent != -1 && tier.rankPercent < leaderboardRewardRank.rankPercent))
 				{
-					if (num <= current.rankPercent)
+					if (percentile <= tier.rankPercent)
 					{
-						leaderboardRewardRank = current;
+						leaderboardRewardRank = tier;
 					}
 				}
 			}
@@ -144,23 +144,23 @@ public class LeaderboardManager : MonoBehaviour
 			return;
 		}
 		LeaderboardManager.leaderboardRewardsDataLoading = true;
-		string text = StaticDataManager.LoadDataFile("JALTARIA_LeaderboardRewards_DB.csv");
-		if (text == null)
+		string fileData = StaticDataManager.LoadDataFile("JALTARIA_LeaderboardRewards_DB.csv");
+		if (fileData == null)
 		{
 			// Removes the handler before adding it, so repeated calls subscribe only once.
-			StaticDataManager.OnDataReady -= new OnStaticDataManagerReady(LeaderboardManager.LoadLeaderboardRewardCallback);
-			StaticDataManager.OnDataReady += new OnStaticDataManagerReady(LeaderboardManager.LoadLeaderboardRewardCallback);
+			StaticDataManager.OnDataReady -= LeaderboardManager.LoadLeaderboardRewardCallback;
+			StaticDataManager.OnDataReady += LeaderboardManager.LoadLeaderboardRewardCallback;
 		}
 		else
 		{
-			LeaderboardManager.LoadLeaderboardRewardsDbFromString(text);
+			LeaderboardManager.LoadLeaderboardRewardsDbFromString(fileData);
 		}
 	}
 
 	public static void LoadLeaderboardRewardCallback()
 	{
 		// Unsubscribes itself, so the load runs once per data-ready signal.
-		StaticDataManager.OnDataReady -= new OnStaticDataManagerReady(LeaderboardManager.LoadLeaderboardRewardCallback);
+		StaticDataManager.OnDataReady -= LeaderboardManager.LoadLeaderboardRewardCallback;
 		LeaderboardManager.LoadLeaderboardRewardsDbFromString(StaticDataManager.LoadDataFile("JALTARIA_LeaderboardRewards_DB.csv"));
 	}
 
@@ -169,14 +169,14 @@ public class LeaderboardManager : MonoBehaviour
 		// Replaces the table wholesale rather than merging into it.
 		LeaderboardManager.leaderboardRewardsDict = new Dictionary<LeaderboardManager.LeaderboardType, List<LeaderboardManager.LeaderboardRewardRank>>();
 		LeaderboardRewardReader leaderboardRewardReader = new LeaderboardRewardReader(fileData);
-		List<LeaderboardRewardRecord> list = leaderboardRewardReader.Process();
-		foreach (LeaderboardRewardRecord current in list)
+		List<LeaderboardRewardRecord> records = leaderboardRewardReader.Process();
+		foreach (LeaderboardRewardRecord record in records)
 		{
 			LeaderboardManager.LeaderboardRewardRank leaderboardRewardRank = new LeaderboardManager.LeaderboardRewardRank();
-			int num = current.rank.IndexOf('%');
-			if (num >= 0)
+			int separatorIndex = record.rank.IndexOf('%');
+			if (separatorIndex >= 0)
 			{
-				string s = current.rank.Substring(0, num);
+				string s = record.rank.Substring(0, separatorIndex);
 				// On a parse failure TryParse writes 0, so the field becomes 0 rather than -1.
 				if (!int.TryParse(s, out leaderboardRewardRank.rankPercent))
 				{
@@ -185,33 +185,33 @@ public class LeaderboardManager : MonoBehaviour
 			}
 			else
 			{
-				num = current.rank.IndexOf('-');
-				if (num >= 0)
+				separatorIndex = record.rank.IndexOf('-');
+				if (separatorIndex >= 0)
 				{
-					string s = current.rank.Substring(0, num);
+					string s = record.rank.Substring(0, separatorIndex);
 					if (!int.TryParse(s, out leaderboardRewardRank.rankMin))
 					{
 						Debug.LogError("Failed to parse Leaderboard Reward Min Rank to an integer: " + s);
 					}
-					s = current.rank.Substring(num + 1);
+					s = record.rank.Substring(separatorIndex + 1);
 					if (!int.TryParse(s, out leaderboardRewardRank.rankMax))
 					{
 						Debug.LogError("Failed to parse Leaderboard Reward Max Rank to an integer: " + s);
 					}
 				}
-				else if (!int.TryParse(current.rank, out leaderboardRewardRank.rankMin))
+				else if (!int.TryParse(record.rank, out leaderboardRewardRank.rankMin))
 				{
-					Debug.LogError("Failed to parse Leaderboard Reward Rank to an integer: " + current.rank);
+					Debug.LogError("Failed to parse Leaderboard Reward Rank to an integer: " + record.rank);
 				}
 				else
 				{
 					leaderboardRewardRank.rankMax = leaderboardRewardRank.rankMin;
 				}
 			}
-			leaderboardRewardRank.rewards = current.rewards;
+			leaderboardRewardRank.rewards = record.rewards;
 			// Matches the leaderboard name to the enum ignoring case. An unknown name makes
 			// Enum.Parse throw.
-			LeaderboardManager.LeaderboardType key = (LeaderboardManager.LeaderboardType)((int)Enum.Parse(typeof(LeaderboardManager.LeaderboardType), current.leaderboard, true));
+			LeaderboardManager.LeaderboardType key = (LeaderboardManager.LeaderboardType)((int)Enum.Parse(typeof(LeaderboardManager.LeaderboardType), record.leaderboard, true));
 			if (!LeaderboardManager.leaderboardRewardsDict.ContainsKey(key))
 			{
 				LeaderboardManager.leaderboardRewardsDict.Add(key, new List<LeaderboardManager.LeaderboardRewardRank>());
