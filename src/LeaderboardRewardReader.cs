@@ -20,50 +20,49 @@ public class LeaderboardRewardReader : CsvReader
 	/// </summary>
 	public List<KeyValuePair<int, int>> ParseStringArray(string strArr)
 	{
-		List<KeyValuePair<int, int>> list = new List<KeyValuePair<int, int>>();
-		string[] array = strArr.Split(new char[]
+		List<KeyValuePair<int, int>> rewards = new List<KeyValuePair<int, int>>();
+		string[] pairs = strArr.Split(new char[]
 		{
 			'|'
 		});
-		string[] array2 = array;
-		for (int i = 0; i < array2.Length; i++)
+		for (int i = 0; i < pairs.Length; i++)
 		{
-			string text = array2[i];
-			string[] array3 = text.Split(new char[]
+			string pair = pairs[i];
+			string[] keyAndAmount = pair.Split(new char[]
 			{
 				':'
 			});
-			list.Add(new KeyValuePair<int, int>(int.Parse(array3[0]), (array3.Length != 2) ? 1 : int.Parse(array3[1])));
+			rewards.Add(new KeyValuePair<int, int>(int.Parse(keyAndAmount[0]), (keyAndAmount.Length != 2) ? 1 : int.Parse(keyAndAmount[1])));
 		}
-		return list;
+		return rewards;
 	}
 
 	public List<LeaderboardRewardRecord> Process()
 	{
-		List<LeaderboardRewardRecord> list = new List<LeaderboardRewardRecord>();
-		int num = 0;
+		List<LeaderboardRewardRecord> records = new List<LeaderboardRewardRecord>();
+		int rowIndex = 0;
 		while (!base.EOF)
 		{
-			string[] array = base.ReadRow();
+			string[] row = base.ReadRow();
 			// Row 0 is the header row and is skipped.
-			if (num != 0)
+			if (rowIndex != 0)
 			{
-				if (array != null && array.Length >= 1)
+				if (row != null && row.Length >= 1)
 				{
 					LeaderboardRewardRecord leaderboardRewardRecord = new LeaderboardRewardRecord();
-					leaderboardRewardRecord.leaderboard = array[0];
-					leaderboardRewardRecord.rank = array[1];
-					List<KeyValuePair<int, int>> list2 = this.ParseStringArray(array[2]);
-					foreach (KeyValuePair<int, int> current in list2)
+					leaderboardRewardRecord.leaderboard = row[0];
+					leaderboardRewardRecord.rank = row[1];
+					List<KeyValuePair<int, int>> rewards = this.ParseStringArray(row[2]);
+					foreach (KeyValuePair<int, int> reward in rewards)
 					{
 						// When a key repeats in one row, the later amount wins.
-						leaderboardRewardRecord.rewards[current.Key] = current.Value;
+						leaderboardRewardRecord.rewards[reward.Key] = reward.Value;
 					}
-					list.Add(leaderboardRewardRecord);
+					records.Add(leaderboardRewardRecord);
 				}
 			}
-			num++;
+			rowIndex++;
 		}
-		return list;
+		return records;
 	}
 }
