@@ -16,8 +16,8 @@ public static class LocalPushServer
 		protected void scheduleNotification(int secondsFromNow, string text, int badgeCount)
 		{
 			// The returned id is kept as a string so the next update can cancel it.
-			int item = EtceteraAndroid.scheduleNotification(new AndroidNotificationConfiguration((long)secondsFromNow, "Jetpack Fighter", text, null));
-			LocalPushServer.scheduledNotifications.Add(item.ToString());
+			int notificationId = EtceteraAndroid.scheduleNotification(new AndroidNotificationConfiguration(secondsFromNow, "Jetpack Fighter", text, null));
+			LocalPushServer.scheduledNotifications.Add(notificationId.ToString());
 		}
 	}
 
@@ -31,15 +31,15 @@ public static class LocalPushServer
 		{
 			// The delay covers the missing stamina times the recharge interval. For example, 3
 			// missing at 5 minutes gives 900 seconds.
-			float num = AccountManager.Instance.MaxStamina - AccountManager.Instance.Stamina;
+			float missingStamina = AccountManager.Instance.MaxStamina - AccountManager.Instance.Stamina;
 			// Nothing is scheduled at full stamina, and 0 is returned as the badge count.
-			if (num <= 0f)
+			if (missingStamina <= 0f)
 			{
 				return 0;
 			}
-			int num2 = (int)(60f * num * AccountManager.Instance.StaminaRechargeIntervalMinutes);
-			Debug.Log(string.Format("Scheduling stamina reminder in {0} seconds", num2));
-			base.scheduleNotification(num2, LocalizationManager.Instance.GetLocalizedString("stamina_full", string.Empty), 1);
+			int delaySeconds = (int)(60f * missingStamina * AccountManager.Instance.StaminaRechargeIntervalMinutes);
+			Debug.Log(string.Format("Scheduling stamina reminder in {0} seconds", delaySeconds));
+			base.scheduleNotification(delaySeconds, LocalizationManager.Instance.GetLocalizedString("stamina_full", string.Empty), 1);
 			return 1;
 		}
 	}
@@ -52,27 +52,27 @@ public static class LocalPushServer
 
 		public override int GeneratePushMessage(int prevBadgeCount)
 		{
-			int num = 0;
+			int reminderCount = 0;
 			if (EventManager.displayEventList != null)
 			{
-				foreach (EventManager.DisplayEvent current in EventManager.displayEventList)
+				foreach (EventManager.DisplayEvent evt in EventManager.displayEventList)
 				{
-					TimeSpan timeSpan = current.TimeTillActive();
+					TimeSpan timeSpan = evt.TimeTillActive();
 					// Only events that are not yet active get a reminder, one each, and the delay
 					// is truncated to whole seconds.
 					if (timeSpan.TotalSeconds > 0.0)
 					{
-						Debug.Log(string.Format("Scheduling event reminder for {0} in {1} seconds", LocalizationManager.Instance.GetLocalizedString(current.eventNameKey, string.Empty), timeSpan.TotalSeconds));
-						num++;
+						Debug.Log(string.Format("Scheduling event reminder for {0} in {1} seconds", LocalizationManager.Instance.GetLocalizedString(evt.eventNameKey, string.Empty), timeSpan.TotalSeconds));
+						reminderCount++;
 						string mes = LocalizationManager.Instance.GetFormattedLocalizedStringWithArgs("event_is_happening", "{0} event has started!", new object[]
 						{
-							LocalizationManager.Instance.GetLocalizedString(current.eventNameKey, string.Empty)
+							LocalizationManager.Instance.GetLocalizedString(evt.eventNameKey, string.Empty)
 						});
 						base.scheduleNotification((int)timeSpan.TotalSeconds, mes, 1);
 					}
 				}
 			}
-			return num;
+			return reminderCount;
 		}
 	}
 
@@ -84,30 +84,30 @@ public static class LocalPushServer
 	{
 		// Nothing is scheduled until the account exists and the notification-permission prompt has
 		// finished.
-		if (!((UnityEngine.Object)AccountManager.Instance == (UnityEngine.Object)null) && AccountManager.Instance.PushNotificationAskingState_Done)
+		if (AccountManager.Instance != null && AccountManager.Instance.PushNotificationAskingState_Done)
 		{
 			Debug.Log("UpdateAllPushServices");
-			int num = 0;
+			int cancelledCount = 0;
 			// Cancels everything and then each recorded id as well, then clears the list so it
 			// holds only ids from this pass.
 			EtceteraAndroid.cancelAllNotifications();
-			foreach (string current in LocalPushServer.scheduledNotifications)
+			foreach (string idText in LocalPushServer.scheduledNotifications)
 			{
 				int id;
-				if (int.TryParse(current, out id))
+				if (int.TryParse(idText, out id))
 				{
 					EtceteraAndroid.cancelNotification(id);
-					num++;
+					cancelledCount++;
 				}
 			}
-			Debug.Log("UpdateAllPushServices Android found " + num + " previously scheduled to cancel.");
+			Debug.Log("UpdateAllPushServices Android found " + cancelledCount + " previously scheduled to cancel.");
 			LocalPushServer.scheduledNotifications.Clear();
-			int num2 = 0;
+			int badgeCount = 0;
 			// The running total is passed to each service as prevBadgeCount. pushServices is
 			// assigned only in InitializePushServices, which must run first.
-			foreach (LocalPushServer.PushServiceBase current2 in LocalPushServer.pushServices)
+			foreach (LocalPushServer.PushServiceBase service in LocalPushServer.pushServices)
 			{
-				num2 += current2.GeneratePushMessage(num2);
+				badgeCount += service.GeneratePushMessage(badgeCount);
 			}
 			if (AccountManager.Instance != null)
 			{
