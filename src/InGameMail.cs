@@ -46,15 +46,15 @@ public static class InGameMail
 	/// </summary>
 	public static List<InGameMail.MailMessage> GetMail()
 	{
-		List<InGameMail.MailMessage> list = new List<InGameMail.MailMessage>();
-		foreach (InGameMail.MailMessage current in InGameMail.mailMessages)
+		List<InGameMail.MailMessage> visible = new List<InGameMail.MailMessage>();
+		foreach (InGameMail.MailMessage message in InGameMail.mailMessages)
 		{
-			if (current.messageType == InGameMail.InGameMailMessageType.NORMAL || current.messageType == InGameMail.InGameMailMessageType.PVP_RETALIATE || current.read != 0)
+			if (message.messageType == InGameMail.InGameMailMessageType.NORMAL || message.messageType == InGameMail.InGameMailMessageType.PVP_RETALIATE || message.read != 0)
 			{
-				list.Add(current);
+				visible.Add(message);
 			}
 		}
-		return list;
+		return visible;
 	}
 
 	/// <summary>
@@ -63,11 +63,11 @@ public static class InGameMail
 	public static InGameMail.MailMessage GetMessageByID(int msgID)
 	{
 		List<InGameMail.MailMessage> mail = InGameMail.GetMail();
-		foreach (InGameMail.MailMessage current in mail)
+		foreach (InGameMail.MailMessage message in mail)
 		{
-			if (current.messageID == msgID)
+			if (message.messageID == msgID)
 			{
-				return current;
+				return message;
 			}
 		}
 		return null;
@@ -76,10 +76,10 @@ public static class InGameMail
 	public static bool UnclaimedMailAvailable()
 	{
 		List<InGameMail.MailMessage> mail = InGameMail.GetMail();
-		foreach (InGameMail.MailMessage current in mail)
+		foreach (InGameMail.MailMessage message in mail)
 		{
 			// Uses the same visibility rule as GetMail and adds the unclaimed test.
-			if ((current.messageType == InGameMail.InGameMailMessageType.NORMAL || current.messageType == InGameMail.InGameMailMessageType.PVP_RETALIATE || current.read != 0) && !current.claimed)
+			if ((message.messageType == InGameMail.InGameMailMessageType.NORMAL || message.messageType == InGameMail.InGameMailMessageType.PVP_RETALIATE || message.read != 0) && !message.claimed)
 			{
 				return true;
 			}
@@ -119,7 +119,7 @@ public static class InGameMail
 				}
 			}
 		}
-		InGameMail.mailMessages.Sort(new Comparison<InGameMail.MailMessage>(InGameMail.MailCompareFunc));
+		InGameMail.mailMessages.Sort(InGameMail.MailCompareFunc);
 	}
 
 	/// <summary>
@@ -128,33 +128,33 @@ public static class InGameMail
 	/// </summary>
 	public static bool CheckForAlertMessage(InGameMail.InGameMailMessageType type, string key = null)
 	{
-		foreach (InGameMail.MailMessage current in InGameMail.mailMessages)
+		foreach (InGameMail.MailMessage message in InGameMail.mailMessages)
 		{
-			if (current.messageType != InGameMail.InGameMailMessageType.NORMAL && current.read == 0)
+			if (message.messageType != InGameMail.InGameMailMessageType.NORMAL && message.read == 0)
 			{
-				if (type == current.messageType)
+				if (type == message.messageType)
 				{
-					if (key == null || key == current.typeData)
+					if (key == null || key == message.typeData)
 					{
 						// Retaliation alerts are claimed right away, and the popup gets the
 						// message id through a scene variable.
-						if (current.messageType == InGameMail.InGameMailMessageType.PVP_RETALIATE)
+						if (message.messageType == InGameMail.InGameMailMessageType.PVP_RETALIATE)
 						{
-							current.ClaimMessage();
-							UIStateManager.Instance.PushSceneVar(UIStateManager.Instance.CurrentSceneName, "MailDisplayMessageID", current.messageID.ToString());
+							message.ClaimMessage();
+							UIStateManager.Instance.PushSceneVar(UIStateManager.Instance.CurrentSceneName, "MailDisplayMessageID", message.messageID.ToString());
 							UIStateManager.Instance.PushWindow(UIStateManager.Instance.CurrentSceneName, "RetaliatePopup");
 							return true;
 						}
 						// Messages with attachments are only marked read and handed to the open
 						// handlers, so claiming is left to whoever opens them.
-						if (current.attachments.Count > 0)
+						if (message.attachments.Count > 0)
 						{
-							current.ReadMessage();
-							current.Open();
+							message.ReadMessage();
+							message.Open();
 							return true;
 						}
-						current.ClaimMessage();
-						MenuUIManager.Instance.ShowMsgBox(InGameMail.GetMailMessageTextString(current), null, false);
+						message.ClaimMessage();
+						MenuUIManager.Instance.ShowMsgBox(InGameMail.GetMailMessageTextString(message), null, false);
 						return true;
 					}
 				}
@@ -171,18 +171,18 @@ public static class InGameMail
 	{
 		if (msg.localized)
 		{
-			string[] array = msg.message.Split(new string[]
+			string[] parts = msg.message.Split(new string[]
 			{
 				"%%"
 			}, StringSplitOptions.None);
-			if (array.Length > 1)
+			if (parts.Length > 1)
 			{
-				string[] array2 = new string[array.Length - 1];
-				for (int i = 1; i < array.Length; i++)
+				string[] args = new string[parts.Length - 1];
+				for (int i = 1; i < parts.Length; i++)
 				{
-					array2[i - 1] = array[i];
+					args[i - 1] = parts[i];
 				}
-				return LocalizationManager.Instance.GetFormattedLocalizedStringWithArgs(array[0], array[0], array2);
+				return LocalizationManager.Instance.GetFormattedLocalizedStringWithArgs(parts[0], parts[0], args);
 			}
 			return LocalizationManager.Instance.GetLocalizedString(msg.message, msg.message);
 		}
@@ -196,18 +196,18 @@ public static class InGameMail
 	{
 		if (msg.localized)
 		{
-			string[] array = msg.subject.Split(new string[]
+			string[] parts = msg.subject.Split(new string[]
 			{
 				"%%"
 			}, StringSplitOptions.None);
-			if (array.Length > 1)
+			if (parts.Length > 1)
 			{
-				string[] array2 = new string[array.Length - 1];
-				for (int i = 1; i < array.Length; i++)
+				string[] args = new string[parts.Length - 1];
+				for (int i = 1; i < parts.Length; i++)
 				{
-					array2[i - 1] = array[i];
+					args[i - 1] = parts[i];
 				}
-				return LocalizationManager.Instance.GetFormattedLocalizedStringWithArgs(array[0], array[0], array2);
+				return LocalizationManager.Instance.GetFormattedLocalizedStringWithArgs(parts[0], parts[0], args);
 			}
 			return LocalizationManager.Instance.GetLocalizedString(msg.subject, msg.subject);
 		}
@@ -251,33 +251,33 @@ public static class InGameMail
 			{
 				for (int i = 0; i < msgDict.list.Count; i++)
 				{
-					string text = msgDict.keys[i].ToLower();
-					JSONObject jSONObject = msgDict.list[i];
-					if (text == "messageid")
+					string key = msgDict.keys[i].ToLower();
+					JSONObject value = msgDict.list[i];
+					if (key == "messageid")
 					{
-						this.messageID = JsonUtils.ConvertToInteger(jSONObject, 0);
+						this.messageID = JsonUtils.ConvertToInteger(value, 0);
 					}
-					else if (text == "claimed")
+					else if (key == "claimed")
 					{
-						this.claimed = JsonUtils.ConvertToBool(jSONObject, false);
+						this.claimed = JsonUtils.ConvertToBool(value, false);
 					}
-					else if (text == "sentdate" && jSONObject.type == JSONObject.Type.STRING)
+					else if (key == "sentdate" && value.type == JSONObject.Type.STRING)
 					{
 						// AssumeUniversal treats a date without an offset as UTC.
-						this.sentdate = DateTime.Parse(jSONObject.str, null, DateTimeStyles.AssumeUniversal).ToUniversalTime();
+						this.sentdate = DateTime.Parse(value.str, null, DateTimeStyles.AssumeUniversal).ToUniversalTime();
 					}
-					else if (text == "claimeddate" && jSONObject.type == JSONObject.Type.STRING)
+					else if (key == "claimeddate" && value.type == JSONObject.Type.STRING)
 					{
-						this.claimeddate = DateTime.Parse(jSONObject.str, null, DateTimeStyles.AssumeUniversal).ToUniversalTime();
+						this.claimeddate = DateTime.Parse(value.str, null, DateTimeStyles.AssumeUniversal).ToUniversalTime();
 					}
-					else if (text == "subject")
+					else if (key == "subject")
 					{
 						try
 						{
 							// Subject, message and typeData arrive as Base64 of UTF-8 text. A
 							// decoding failure is logged and replaced, so one bad message does not
 							// stop the whole load.
-							this.subject = Encoding.UTF8.GetString(Convert.FromBase64String(JsonUtils.ConvertToString(jSONObject, null)));
+							this.subject = Encoding.UTF8.GetString(Convert.FromBase64String(JsonUtils.ConvertToString(value, null)));
 						}
 						catch (Exception message)
 						{
@@ -285,11 +285,11 @@ public static class InGameMail
 							this.subject = "Decoding Error";
 						}
 					}
-					else if (text == "message")
+					else if (key == "message")
 					{
 						try
 						{
-							this.message = Encoding.UTF8.GetString(Convert.FromBase64String(JsonUtils.ConvertToString(jSONObject, null)));
+							this.message = Encoding.UTF8.GetString(Convert.FromBase64String(JsonUtils.ConvertToString(value, null)));
 						}
 						catch (Exception message2)
 						{
@@ -297,23 +297,23 @@ public static class InGameMail
 							this.message = "An error occured decoding this message.";
 						}
 					}
-					else if (text == "read")
+					else if (key == "read")
 					{
-						this.read = (short)JsonUtils.ConvertToInteger(jSONObject, 0);
+						this.read = (short)JsonUtils.ConvertToInteger(value, 0);
 					}
-					else if (text == "messagetype")
+					else if (key == "messagetype")
 					{
-						this.messageType = (InGameMail.InGameMailMessageType)JsonUtils.ConvertToInteger(jSONObject, 0);
+						this.messageType = (InGameMail.InGameMailMessageType)JsonUtils.ConvertToInteger(value, 0);
 					}
-					else if (text == "localized")
+					else if (key == "localized")
 					{
-						this.localized = JsonUtils.ConvertToBool(jSONObject, false);
+						this.localized = JsonUtils.ConvertToBool(value, false);
 					}
-					else if (text == "typedata")
+					else if (key == "typedata")
 					{
 						try
 						{
-							this.typeData = JsonUtils.ConvertToString(jSONObject, null);
+							this.typeData = JsonUtils.ConvertToString(value, null);
 							if (this.typeData != null)
 							{
 								this.typeData = Encoding.UTF8.GetString(Convert.FromBase64String(this.typeData));
@@ -325,16 +325,16 @@ public static class InGameMail
 							this.typeData = null;
 						}
 					}
-					else if (text == "items" && jSONObject.type == JSONObject.Type.ARRAY)
+					else if (key == "items" && value.type == JSONObject.Type.ARRAY)
 					{
-						for (int j = 0; j < jSONObject.list.Count; j++)
+						for (int j = 0; j < value.list.Count; j++)
 						{
 							// Each item is an array [key, amount]. Entries that are not arrays or
 							// have fewer than two elements are skipped.
-							if (jSONObject.list[j].type == JSONObject.Type.ARRAY && jSONObject.list[j].list.Count >= 2)
+							if (value.list[j].type == JSONObject.Type.ARRAY && value.list[j].list.Count >= 2)
 							{
-								KeyValuePair<int, int> item = new KeyValuePair<int, int>(JsonUtils.ConvertToInteger(jSONObject.list[j].list[0], 0), JsonUtils.ConvertToInteger(jSONObject.list[j].list[1], 0));
-								this.attachments.Add(item);
+								KeyValuePair<int, int> attachment = new KeyValuePair<int, int>(JsonUtils.ConvertToInteger(value.list[j].list[0], 0), JsonUtils.ConvertToInteger(value.list[j].list[1], 0));
+								this.attachments.Add(attachment);
 							}
 						}
 					}
