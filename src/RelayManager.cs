@@ -16,62 +16,62 @@ public static class RelayManager
 
 		public RelayInstance(JSONObject json)
 		{
-			List<string> list = new List<string>();
+			List<string> levelKeyList = new List<string>();
 			for (int i = 0; i < json.list.Count; i++)
 			{
-				string text = json.keys[i];
-				JSONObject jSONObject = json.list[i];
-				if ("nameKey" == text)
+				string key = json.keys[i];
+				JSONObject value = json.list[i];
+				if ("nameKey" == key)
 				{
-					nameKey = JsonUtils.ConvertToString(jSONObject);
+					nameKey = JsonUtils.ConvertToString(value);
 				}
-				else if ("descKey" == text)
+				else if ("descKey" == key)
 				{
-					descKey = JsonUtils.ConvertToString(jSONObject);
+					descKey = JsonUtils.ConvertToString(value);
 				}
-				else if ("days" == text)
+				else if ("days" == key)
 				{
 					// The value is a comma list of DayOfWeek numbers, 0 = Sunday to 6 = Saturday,
 					// e.g. "1,3" for Monday and Wednesday.
-					string text2 = JsonUtils.ConvertToString(jSONObject);
-					string[] array = text2.Split(new char[1] { ',' });
-					daysAvailable = new DayOfWeek[array.Length];
-					int result = 0;
-					for (int j = 0; j < array.Length; j++)
+					string daysText = JsonUtils.ConvertToString(value);
+					string[] dayNumbers = daysText.Split(new char[1] { ',' });
+					daysAvailable = new DayOfWeek[dayNumbers.Length];
+					int day = 0;
+					for (int j = 0; j < dayNumbers.Length; j++)
 					{
 						// A bad entry is only logged and is still stored: 0 (Sunday) when TryParse
 						// fails, or the out-of-range number as given.
-						if (!int.TryParse(array[j], out result) || result < 0 || result > 6)
+						if (!int.TryParse(dayNumbers[j], out day) || day < 0 || day > (int)DayOfWeek.Saturday)
 						{
-							Debug.LogWarning("Relay mode days available parsing error on: " + text2);
+							Debug.LogWarning("Relay mode days available parsing error on: " + daysText);
 						}
-						daysAvailable[j] = (DayOfWeek)result;
+						daysAvailable[j] = (DayOfWeek)day;
 					}
 				}
-				else if (text.StartsWith("key"))
+				else if (key.StartsWith("key"))
 				{
-					int result2 = 0;
+					int keyNumber = 0;
 					// Key names are 1-based: "key3" fills levelKeys[2].
-					if (!int.TryParse(text.Substring(3, text.Length - 3), out result2))
+					if (!int.TryParse(key.Substring(3, key.Length - 3), out keyNumber))
 					{
-						Debug.LogWarning("Relay mode key num parsing error on: " + text);
+						Debug.LogWarning("Relay mode key num parsing error on: " + key);
 					}
 					else
 					{
 						// Gaps are padded with "missing": key1 and key3 alone give ["a",
 						// "missing", "c"].
-						while (list.Count < result2)
+						while (levelKeyList.Count < keyNumber)
 						{
-							list.Add("missing");
+							levelKeyList.Add("missing");
 						}
-						list[result2 - 1] = JsonUtils.ConvertToString(jSONObject);
+						levelKeyList[keyNumber - 1] = JsonUtils.ConvertToString(value);
 					}
 				}
 			}
 			// With no "keyN" fields, levelKeys stays null.
-			if (list.Count > 0)
+			if (levelKeyList.Count > 0)
 			{
-				levelKeys = list.ToArray();
+				levelKeys = levelKeyList.ToArray();
 			}
 		}
 
@@ -106,29 +106,29 @@ public static class RelayManager
 			}
 			for (int i = 0; i < json.list.Count; i++)
 			{
-				string text = json.keys[i];
-				JSONObject jSONObject = json.list[i];
-				if ("CharacterType" == text)
+				string key = json.keys[i];
+				JSONObject value = json.list[i];
+				if ("CharacterType" == key)
 				{
-					characterType = JsonUtils.ConvertToInteger(jSONObject);
+					characterType = JsonUtils.ConvertToInteger(value);
 				}
-				else if ("RelayModeID" == text)
+				else if ("RelayModeID" == key)
 				{
-					relayModeID = JsonUtils.ConvertToInteger(jSONObject);
+					relayModeID = JsonUtils.ConvertToInteger(value);
 				}
-				else if ("LevelKey" == text)
+				else if ("LevelKey" == key)
 				{
-					levelKey = JsonUtils.ConvertToString(jSONObject);
+					levelKey = JsonUtils.ConvertToString(value);
 				}
-				else if ("Score" == text)
+				else if ("Score" == key)
 				{
-					score = JsonUtils.ConvertToInteger(jSONObject);
+					score = JsonUtils.ConvertToInteger(value);
 				}
-				else if ("LastPlayedTime" == text)
+				else if ("LastPlayedTime" == key)
 				{
 					// AssumeUniversal reads a zone-less timestamp as UTC; ToUniversalTime turns
 					// the local-kind result of Parse back to UTC.
-					lastPlayedTime = DateTime.Parse(jSONObject.str, null, System.Globalization.DateTimeStyles.AssumeUniversal).ToUniversalTime();
+					lastPlayedTime = DateTime.Parse(value.str, null, System.Globalization.DateTimeStyles.AssumeUniversal).ToUniversalTime();
 				}
 			}
 		}
@@ -185,10 +185,9 @@ public static class RelayManager
 		{
 			foreach (RelayInstance relay in relayList)
 			{
-				string[] array = relay.levelKeys;
-				foreach (string text in array)
+				foreach (string legKey in relay.levelKeys)
 				{
-					if (text == levelKey)
+					if (legKey == levelKey)
 					{
 						return relay;
 					}
@@ -204,10 +203,10 @@ public static class RelayManager
 		if (!relayDataLoading)
 		{
 			relayDataLoading = true;
-			string text = StaticDataManager.LoadDataFile("relayDb.json");
+			string fileData = StaticDataManager.LoadDataFile("relayDb.json");
 			// A null result means the data file is not available yet, so parsing waits for
 			// OnDataReady.
-			if (text == null)
+			if (fileData == null)
 			{
 				// Removing before adding keeps exactly one subscription when this runs more than
 				// once.
@@ -216,7 +215,7 @@ public static class RelayManager
 			}
 			else
 			{
-				LoadRelayDbFromString(text);
+				LoadRelayDbFromString(fileData);
 			}
 		}
 	}
@@ -229,14 +228,14 @@ public static class RelayManager
 
 	public static void LoadRelayDbFromString(string fileData)
 	{
-		JSONObject jSONObject = new JSONObject(fileData, false);
+		JSONObject json = new JSONObject(fileData, false);
 		// The list is replaced before parsing, so a missing or non-array "RelayData" leaves it
 		// empty rather than null.
 		relayList = new List<RelayInstance>();
-		jSONObject = jSONObject.GetField("RelayData");
-		if (jSONObject != null && jSONObject.type == JSONObject.Type.ARRAY)
+		json = json.GetField("RelayData");
+		if (json != null && json.type == JSONObject.Type.ARRAY)
 		{
-			foreach (JSONObject item in jSONObject.list)
+			foreach (JSONObject item in json.list)
 			{
 				relayList.Add(new RelayInstance(item));
 			}
@@ -311,17 +310,17 @@ public static class RelayManager
 	/// </summary>
 	public static int GetCharacterForLevel(string levelKey)
 	{
-		int result = -1;
-		int num = -1;
+		int characterType = -1;
+		int bestScore = -1;
 		foreach (RelayLevelState relayLevelState in relayLevelStates)
 		{
-			if (relayLevelState.levelKey == levelKey && relayLevelState.IsCurrent() && relayLevelState.score > num)
+			if (relayLevelState.levelKey == levelKey && relayLevelState.IsCurrent() && relayLevelState.score > bestScore)
 			{
-				result = relayLevelState.characterType;
-				num = relayLevelState.score;
+				characterType = relayLevelState.characterType;
+				bestScore = relayLevelState.score;
 			}
 		}
-		return result;
+		return characterType;
 	}
 
 	/// <summary>
@@ -333,22 +332,21 @@ public static class RelayManager
 		RelayInstance currentRelayMode = GetCurrentRelayMode();
 		if (currentRelayMode != null && currentRelayMode.levelKeys.Length > 0)
 		{
-			int num = 0;
-			string[] array = currentRelayMode.levelKeys;
-			foreach (string levelKey in array)
+			int completedLegs = 0;
+			foreach (string levelKey in currentRelayMode.levelKeys)
 			{
 				if (IsLevelKeyComplete(levelKey))
 				{
-					num++;
+					completedLegs++;
 					continue;
 				}
 				break;
 			}
-			if (num >= currentRelayMode.levelKeys.Length)
+			if (completedLegs >= currentRelayMode.levelKeys.Length)
 			{
 				return -2;
 			}
-			return num;
+			return completedLegs;
 		}
 		return -1;
 	}
@@ -358,15 +356,14 @@ public static class RelayManager
 		RelayInstance currentRelayMode = GetCurrentRelayMode();
 		if (currentRelayMode != null && currentRelayMode.levelKeys.Length > 0)
 		{
-			int num = 0;
-			string[] array = currentRelayMode.levelKeys;
-			foreach (string text in array)
+			int legIndex = 0;
+			foreach (string legKey in currentRelayMode.levelKeys)
 			{
-				if (text == levelKey)
+				if (legKey == levelKey)
 				{
-					return num;
+					return legIndex;
 				}
-				num++;
+				legIndex++;
 			}
 		}
 		return -1;
@@ -381,7 +378,6 @@ public static class RelayManager
 			{
 				return true;
 			}
-			string[] array;
 			// The first leg has no predecessor, so it is gated by the level's own availability
 			// check at MAX_DIFF; 0 means available.
 			if (currentRelayMode.levelKeys[0] == levelKey)
@@ -389,17 +385,17 @@ public static class RelayManager
 				LevelDetails levelDetailsByKey = LevelLoader.GetLevelDetailsByKey(currentRelayMode.levelKeys[0], AccountManager.LevelDifficulty.MAX_DIFF);
 				if (levelDetailsByKey != null)
 				{
-					bool isLocked;
-					int daysUntilAvailable;
-					int num = LevelMeta.CheckLevelAvailability(levelDetailsByKey, out daysUntilAvailable, out isLocked, AccountManager.Instance.Arduousness);
-					if (num == 0)
+					bool played;
+					int playerScore;
+					int availability = LevelMeta.CheckLevelAvailability(levelDetailsByKey, out playerScore, out played, AccountManager.Instance.Arduousness);
+					if (availability == (int)LevelMeta.AvailabilityCode.Available)
 					{
 						return true;
 					}
 					// The not-available reason is shown only for the level the player selected.
 					if (levelKey == selectedLevelKey)
 					{
-						LevelMeta.ShowNotAvailableReason(num, levelDetailsByKey, AccountManager.Instance.Arduousness);
+						LevelMeta.ShowNotAvailableReason(availability, levelDetailsByKey, AccountManager.Instance.Arduousness);
 					}
 				}
 			}
@@ -410,9 +406,8 @@ public static class RelayManager
 				// not-found value -1 fail this test.
 				if (indexForLevelKeyInCurrentRelay < currentRelayMode.levelKeys.Length && indexForLevelKeyInCurrentRelay >= 0 && indexForLevelKeyInCurrentRelay - 1 >= 0)
 				{
-					array = currentRelayMode.levelKeys;
-					string levelKey2 = array[indexForLevelKeyInCurrentRelay - 1];
-					if (IsLevelKeyComplete(levelKey2))
+					string previousLegKey = currentRelayMode.levelKeys[indexForLevelKeyInCurrentRelay - 1];
+					if (IsLevelKeyComplete(previousLegKey))
 					{
 						return true;
 					}
@@ -424,8 +419,8 @@ public static class RelayManager
 
 	public static bool GetCharacterAvailableForCurrentRelay(int characterID, out RelayLevelState outRLS)
 	{
-		CharacterJaltaria value = null;
-		if (CharacterManager.Instance.characters.TryGetValue(characterID, out value) && value.IsUnlocked)
+		CharacterJaltaria character = null;
+		if (CharacterManager.Instance.characters.TryGetValue(characterID, out character) && character.IsUnlocked)
 		{
 			RelayInstance currentRelayMode = GetCurrentRelayMode();
 			if (currentRelayMode != null && currentRelayMode.levelKeys.Length > 0)
@@ -480,23 +475,22 @@ public static class RelayManager
 		RelayInstance currentRelayMode = GetCurrentRelayMode();
 		if (currentRelayMode != null && currentRelayMode.levelKeys.Length > 0)
 		{
-			int num = 0;
-			string[] array = currentRelayMode.levelKeys;
-			foreach (string text in array)
+			int totalScore = 0;
+			foreach (string levelKey in currentRelayMode.levelKeys)
 			{
 				Level.LevelStatus levelStatus = null;
-				if (IsLevelKeyComplete(text))
+				if (IsLevelKeyComplete(levelKey))
 				{
-					levelStatus = AccountManager.Instance.GetLevelStatusForLevel(text);
+					levelStatus = AccountManager.Instance.GetLevelStatusForLevel(levelKey);
 				}
 				// Sums the account's stored level scores for completed legs, not the scores held
 				// in relayLevelStates.
 				if (levelStatus != null && levelStatus.score > 1)
 				{
-					num += levelStatus.score;
+					totalScore += levelStatus.score;
 				}
 			}
-			return num;
+			return totalScore;
 		}
 		return -1;
 	}
