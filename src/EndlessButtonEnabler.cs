@@ -93,9 +93,9 @@ public class EndlessButtonEnabler : MonoBehaviour
 
         if (bRefresh) GetCurrentEndlessAndRefresh();
 
-        int availableCount;
-        bool isLocked;
-        var isAvailable = (currentEndlessEvent != null && level != null) && ((LevelMeta.AvailabilityCode)LevelMeta.CheckLevelAvailability(level, out availableCount, out isLocked, AccountManager.Instance.Arduousness) == LevelMeta.AvailabilityCode.Available);
+        int playerScore;
+        bool played;
+        var isAvailable = (currentEndlessEvent != null && level != null) && ((LevelMeta.AvailabilityCode)LevelMeta.CheckLevelAvailability(level, out playerScore, out played, AccountManager.Instance.Arduousness) == LevelMeta.AvailabilityCode.Available);
         if (isAvailable)
         {
             if (lockedIndicator != null)
@@ -244,9 +244,9 @@ public class EndlessButtonEnabler : MonoBehaviour
                 stockText.text = restockCount.ToString() + "/" + restockCount.ToString();
             }
 
-            int availableCount;
-            bool isLocked;
-            var availability = LevelMeta.CheckLevelAvailability(level, out availableCount, out isLocked, AccountManager.Instance.Arduousness);
+            int playerScore;
+            bool played;
+            var availability = LevelMeta.CheckLevelAvailability(level, out playerScore, out played, AccountManager.Instance.Arduousness);
             bool isAvailable = ((LevelMeta.AvailabilityCode)availability == LevelMeta.AvailabilityCode.Available);
             // Stock text is shown only for replayable levels that have a restock or play delay and
             // whose availability is not NotReady.

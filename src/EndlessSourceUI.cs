@@ -40,10 +40,10 @@ public class EndlessSourceUI : MonoBehaviour
     {
         if (theEvent != null && level != null)
         {
-            int availableCount;
-            bool isLocked;
+            int playerScore;
+            bool played;
 
-            LevelMeta.AvailabilityCode result = (LevelMeta.AvailabilityCode)LevelMeta.CheckLevelAvailability(level, out availableCount, out isLocked, arduousness);
+            LevelMeta.AvailabilityCode result = (LevelMeta.AvailabilityCode)LevelMeta.CheckLevelAvailability(level, out playerScore, out played, arduousness);
             var lockedByPrereq = (result == LevelMeta.AvailabilityCode.PrereqNotMet);
 
             // The go button needs the event to be in its time window and its prerequisite met.

@@ -206,11 +206,11 @@ public class RelayCharacterSelectPopup : BaseWindow
 	//assumes selected character
 	protected void DoLoadLevel()
 	{
-        int error;
-        bool bIsBlocking;
+        int playerScore;
+        bool played;
 		// Preconditions are level and CharacterManager.SelectedCharacter being non-null.
 		// HandleGoClick only calls this after checking both.
-		int code = LevelMeta.CheckLevelAvailability(level, out error, out bIsBlocking, AccountManager.Instance.Arduousness);
+		int code = LevelMeta.CheckLevelAvailability(level, out playerScore, out played, AccountManager.Instance.Arduousness);
 		if (code == (int)LevelMeta.AvailabilityCode.OK)
         {
 			// The popup closes before the load starts. On failure it stays open and the reason is

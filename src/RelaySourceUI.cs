@@ -35,11 +35,11 @@ public class RelaySourceUI : MonoBehaviour
 	{
 		if (relay != null && level != null)
 		{
-            int error;
-            bool bIsBlocking;
+            int playerScore;
+            bool played;
 			// Runs every frame. Only PrereqNotMet counts as locked; Go also requires the relay to
 			// be active today.
-			LevelMeta.AvailabilityCode availabilityCode = (LevelMeta.AvailabilityCode) LevelMeta.CheckLevelAvailability(level, out error, out bIsBlocking, arduousness);
+			LevelMeta.AvailabilityCode availabilityCode = (LevelMeta.AvailabilityCode) LevelMeta.CheckLevelAvailability(level, out playerScore, out played, arduousness);
 
 			bool isLocked = (availabilityCode == LevelMeta.AvailabilityCode.PrereqNotMet);
 
