@@ -420,15 +420,15 @@ public class LeaderboardWindow : FriendsListWindowBase
     public void OnClickRandomMatch()
     {
         int level_availability_code;
-        int availability_detail;
-        bool challenge_expired;
+        int player_score;
+        bool played;
 
         // Availability is checked against the max-difficulty details of the level. A code of 0
         // means the level can be played.
-        level_availability_code = LevelMeta.CheckLevelAvailability(LevelLoader.GetLevelDetailsByKey(levelKey, AccountManager.LevelDifficulty.MAX_DIFF), out availability_detail, out challenge_expired, AccountManager.Instance.Arduousness);
+        level_availability_code = LevelMeta.CheckLevelAvailability(LevelLoader.GetLevelDetailsByKey(levelKey, AccountManager.LevelDifficulty.MAX_DIFF), out player_score, out played, AccountManager.Instance.Arduousness);
 
         // To play another player's mission, the level needs to be have been unlocked
-        if (level_availability_code == 0)
+        if (level_availability_code == (int)LevelMeta.AvailabilityCode.Available)
         {
             // Set before the request, because the request sends this key.
             AccountManager.Instance.ChallengeLevelKey = levelKey;

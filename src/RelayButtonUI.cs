@@ -40,10 +40,10 @@ public class RelayButtonUI : MonoBehaviour
 			{
 				lockGroup.SetActive(false);
 				
-				int result;
-				bool isNewLevel;
-				int availability = LevelMeta.CheckLevelAvailability(levelDetails, out result, out isNewLevel, AccountManager.Instance.Arduousness);
-				if(availability == 1)
+				int playerScore;
+				bool played;
+				int availability = LevelMeta.CheckLevelAvailability(levelDetails, out playerScore, out played, AccountManager.Instance.Arduousness);
+				if(availability == (int)LevelMeta.AvailabilityCode.PrereqNotMet)
 				{
 					lockText.text = "--";
 					LevelDetails prereqLevelDetails = LevelLoader.GetLevelDetailsByKey(levelDetails.prereqKey, AccountManager.LevelDifficulty.MAX_DIFF);
@@ -82,7 +82,7 @@ public class RelayButtonUI : MonoBehaviour
 				}
 
 				// This runs last, so its material overrides the one set in the blocks above.
-				if(availability == 0)
+				if(availability == (int)LevelMeta.AvailabilityCode.Available)
 				{
 					relayButtonImage.color = unlockColor;
 					relayButtonImage.material = null; 
