@@ -249,7 +249,7 @@ public class AccountManager : MonoBehaviour {
 		LastVendorVisitTimesByVendor = new Dictionary<string, DateTime>();
 		DailyVisitTimeCookies = new Dictionary<string, DateTime>();
 
-		Screen.sleepTimeout = (int)UnityEngine.SleepTimeout.NeverSleep;
+		Screen.sleepTimeout = UnityEngine.SleepTimeout.NeverSleep;
 
 		// Tutorial tracking needs to load data so that it can be restored after a fresh download.
 		TutorialManager.LoadTutorialData();
@@ -1594,11 +1594,11 @@ public class AccountManager : MonoBehaviour {
 		
 		foreach ( LevelLoader.ZoneDetails zone in LevelLoader.Zones ) {
 			foreach ( LevelDetails level in zone.levels ) {
-				int diff = 0;
-				bool availableOnStartup = false;
+				int playerScore = 0;
+				bool played = false;
 				
 				for ( int i = 0; i < 3; i++ ) {
-					if ( LevelMeta.CheckLevelAvailability( level, out diff, out availableOnStartup, -1 ) == 0 ) {
+					if ( LevelMeta.CheckLevelAvailability( level, out playerScore, out played, -1 ) == (int)LevelMeta.AvailabilityCode.Available ) {
 						if ( level.levelNum > max[ i ] ) max[ i ] = level.levelNum;
 					}
 				}
