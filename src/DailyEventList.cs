@@ -76,15 +76,15 @@ public class DailyEventList : ListBase
 	{
 		selectedEvent = selectedEvt;
 		bool displayed = false;
-		int eventTypeIndex = 6;
+		int lookAheadDays = EventManager.NUM_DAYS_TO_DISPLAY_EVENT_EARLY;
 		List<EventManager.DisplayEvent> allCategoryList = null;
 		eventList = new List<EventManager.DisplayEvent>();
 
-		// Category indices 6 and 7 are tried in turn. The loop stops after the first category that
+		// Look-aheads of 6 and then 7 days are tried in turn. The loop stops after the first one that
 		// contributes a matching entry. A null filter accepts every event.
-		while (!displayed && eventTypeIndex < 8)
+		while (!displayed && lookAheadDays < 8)
 		{
-			allCategoryList = EventManager.GetDisplayReadyEvents(eventTypeIndex);
+			allCategoryList = EventManager.GetDisplayReadyEvents(lookAheadDays);
 			allCategoryList.Sort(CompareEvents);
 			foreach (EventManager.DisplayEvent evt in allCategoryList)
 			{
@@ -94,7 +94,7 @@ public class DailyEventList : ListBase
 					displayed = true;
 				}
 			}
-			eventTypeIndex += 1;
+			lookAheadDays += 1;
 		}
 
 		base.UpdateList();
