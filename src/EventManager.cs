@@ -130,8 +130,8 @@ public class EventAuthoring : MonoBehaviour, ISerializationCallbackReceiver {
 	{
 		// Unknown keys are ignored, and fields whose key is absent keep their current values.
 		for(int i=0;i<json.list.Count;++i){
-			string key = (string)json.keys[i];
-			JSONObject jsonObject = (JSONObject)json.list[i];
+			string key = json.keys[i];
+			JSONObject jsonObject = json.list[i];
 			
 			if(key == "eventNameKey") {
 				eventNameKey = JsonUtils.ConvertToString(jsonObject, null);
@@ -160,8 +160,8 @@ public class EventAuthoring : MonoBehaviour, ISerializationCallbackReceiver {
 			else if(key == "designConstantOverrides" && jsonObject.type == JSONObject.Type.OBJECT) {
 				// Entries are merged into the existing overrides, which are not cleared first.
 				for(int k=0;k<jsonObject.list.Count;++k){
-					string dKey = (string)jsonObject.keys[k];
-					JSONObject dJsonObject = (JSONObject)jsonObject.list[k];								
+					string dKey = jsonObject.keys[k];
+					JSONObject dJsonObject = jsonObject.list[k];								
 					designConstantOverrides[dKey] = JsonUtils.ConvertToString(dJsonObject, null);
 				}
 			} 
@@ -249,8 +249,8 @@ public static class EventManager {
 			name = _name;
 						
 			for(int i=0;i<json.list.Count;++i){
-				string key = (string)json.keys[i];
-				JSONObject jsonObject = (JSONObject)json.list[i];
+				string key = json.keys[i];
+				JSONObject jsonObject = json.list[i];
 
 				if(key == "eventNameKey") {
 					eventNameKey = JsonUtils.ConvertToString(jsonObject, null);
@@ -278,8 +278,8 @@ public static class EventManager {
 				}
 				else if(key == "designConstantOverrides" && jsonObject.type == JSONObject.Type.OBJECT) {
 					for(int k=0;k<jsonObject.list.Count;++k){
-						string dKey = (string)jsonObject.keys[k];
-						JSONObject dJsonObject = (JSONObject)jsonObject.list[k];								
+						string dKey = jsonObject.keys[k];
+						JSONObject dJsonObject = jsonObject.list[k];								
 						designConstantOverrides[dKey] = JsonUtils.ConvertToString(dJsonObject, null);
 					}
 				} 
@@ -645,8 +645,8 @@ public static class EventManager {
 		// Each top-level key becomes the event name. File order is kept, and that order decides
 		// which global event wins.
 		for (int i = 0;i < eventData.list.Count; i++){
-			string key = (string)eventData.keys[i];
-			JSONObject dataJson = (JSONObject)eventData.list[i];
+			string key = eventData.keys[i];
+			JSONObject dataJson = eventData.list[i];
 			displayEventList.Add(new EventManager.DisplayEvent(key, dataJson));
 		}
 

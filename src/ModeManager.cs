@@ -289,8 +289,8 @@ public abstract class ModeManager : MonoBehaviour
 
 		for(int i=0;i<JSONatom.list.Count;i++)
 		{
-			string key = (string)JSONatom.keys[i].ToLower();
-			JSONObject val = (JSONObject)JSONatom.list[i];
+			string key = JSONatom.keys[i].ToLower();
+			JSONObject val = JSONatom.list[i];
 
 			if(key == "characters")
 			{
