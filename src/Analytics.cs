@@ -89,14 +89,14 @@ public static class Analytics
 	public static void AddCharacterAndLevelStats(JSONObject entry, LevelDetails level, CharacterJaltaria character)
 	{
 		string pet = "None";
-		// Equipment slot 7 is read as the pet. A shorter array or an unknown id leaves "None".
-		if (character != null && character.EquippedIds.Length > 7)
+		// The PET slot is read as the pet. A shorter array or an unknown id leaves "None".
+		if (character != null && character.EquippedIds.Length > (int)EquipSlot.PET)
 		{
-			LootItem pe = LootItem.GetItemById(character.EquippedIds[7]);
+			LootItem pe = LootItem.GetItemById(character.EquippedIds[(int)EquipSlot.PET]);
 			
 			if (pe != null)
 			{
-				pet = pe.name.ToString();
+				pet = pe.name;
 			}
 		}
 		
@@ -122,13 +122,13 @@ public static class Analytics
     public static void AddCharacterAndLevelStats(GameEvent ddnaEvent, LevelDetails level, CharacterJaltaria character)
 	{
 		string pet = "None";
-		if (character != null && character.EquippedIds.Length > 7)
+		if (character != null && character.EquippedIds.Length > (int)EquipSlot.PET)
 		{
-			LootItem pe = LootItem.GetItemById(character.EquippedIds[7]);
+			LootItem pe = LootItem.GetItemById(character.EquippedIds[(int)EquipSlot.PET]);
 			
 			if (pe != null)
 			{
-				pet = pe.name.ToString();
+				pet = pe.name;
 			}
 		}
 		
