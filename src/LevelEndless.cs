@@ -278,24 +278,24 @@ public class LevelEndless : Level
 	{
 		// A negative door index is treated as a right-facing door.
 		DoorDirection doorDirection = ((doorIndex >= 0) ? segment.doorways[doorIndex].doorDirection : DoorDirection.RIGHT);
-		string[] array = null;
+		string[] segmentNames = null;
 		switch (doorDirection)
 		{
 		case DoorDirection.RIGHT:
 		default:
-			array = rightLevelSegmentNames;
+			segmentNames = rightLevelSegmentNames;
 			break;
 		case DoorDirection.UP:
-			array = upLevelSegmentNames;
+			segmentNames = upLevelSegmentNames;
 			break;
 		case DoorDirection.DOWN:
-			array = downLevelSegmentNames;
+			segmentNames = downLevelSegmentNames;
 			break;
 		}
 		// An empty list spawns nothing, and no callback fires.
-		if (array != null && array.Length > 0)
+		if (segmentNames != null && segmentNames.Length > 0)
 		{
-			SpawnRandomLevelSegment(ref array, existingSegments, callback);
+			SpawnRandomLevelSegment(ref segmentNames, existingSegments, callback);
 		}
 	}
 
@@ -308,21 +308,21 @@ public class LevelEndless : Level
 		}
 		numCheckpointsSpawned++;
 		DoorDirection doorDirection = ((doorIndex >= 0) ? previousSegment.doorways[doorIndex].doorDirection : DoorDirection.RIGHT);
-		string[] array = null;
+		string[] checkpointSegmentNames = null;
 		switch (doorDirection)
 		{
 		case DoorDirection.RIGHT:
 		default:
-			array = rightCheckpointSegmentNames;
+			checkpointSegmentNames = rightCheckpointSegmentNames;
 			break;
 		case DoorDirection.UP:
-			array = upCheckpointSegmentNames;
+			checkpointSegmentNames = upCheckpointSegmentNames;
 			break;
 		case DoorDirection.DOWN:
-			array = downCheckpointSegmentNames;
+			checkpointSegmentNames = downCheckpointSegmentNames;
 			break;
 		}
-		if (array == null || array.Length <= 0)
+		if (checkpointSegmentNames == null || checkpointSegmentNames.Length <= 0)
 		{
 			return false;
 		}
@@ -331,7 +331,7 @@ public class LevelEndless : Level
 		checkpointWeight = 0;
 		checkpointTurnDegrees = 0;
 		LootManager.Instance.AdvanceEndlessLevelBotLevel(CheckpointBonusBotLevel);
-		SpawnRandomLevelSegment(ref array, null, callback);
+		SpawnRandomLevelSegment(ref checkpointSegmentNames, null, callback);
 		return true;
 	}
 
@@ -340,28 +340,28 @@ public class LevelEndless : Level
 		// Set before spawning, so PlayerEnteredCameraVolume requests nothing more after this call.
 		endSegmentSpawned = true;
 		DoorDirection doorDirection = ((doorIndex >= 0) ? previousSegment.doorways[doorIndex].doorDirection : DoorDirection.RIGHT);
-		string[] array = null;
+		string[] endSegmentNames = null;
 		switch (doorDirection)
 		{
 		case DoorDirection.RIGHT:
 		default:
-			array = rightEndSegmentNames;
+			endSegmentNames = rightEndSegmentNames;
 			break;
 		case DoorDirection.UP:
-			array = upEndSegmentNames;
+			endSegmentNames = upEndSegmentNames;
 			break;
 		case DoorDirection.DOWN:
-			array = downEndSegmentNames;
+			endSegmentNames = downEndSegmentNames;
 			break;
 		}
-		if (array == null || array.Length <= 0)
+		if (endSegmentNames == null || endSegmentNames.Length <= 0)
 		{
 			return false;
 		}
 		previousSegments = new List<string>();
 		checkpointWeight = 0;
 		checkpointTurnDegrees = 0;
-		SpawnRandomLevelSegment(ref array, null, callback);
+		SpawnRandomLevelSegment(ref endSegmentNames, null, callback);
 		return true;
 	}
 
@@ -384,22 +384,22 @@ public class LevelEndless : Level
 				segmentNames = levelSegmentNamesArrayForMask;
 			}
 		}
-		string text;
+		string segmentName;
 		// At least one candidate must be outside existingSegments, or this loop never ends.
 		do
 		{
-			int num = localRand.Next(0, segmentNames.Length);
-			text = segmentNames[num];
+			int index = localRand.Next(0, segmentNames.Length);
+			segmentName = segmentNames[index];
 		}
-		while (existingSegments != null && existingSegments.Contains(text));
-		text = GetMergedLevelSegmentName(text);
-		currentLevelSegmentName = text;
+		while (existingSegments != null && existingSegments.Contains(segmentName));
+		segmentName = GetMergedLevelSegmentName(segmentName);
+		currentLevelSegmentName = segmentName;
 		// spawnedSegmentCount is passed as the callback index, then incremented.
-		levelSegmentFactory.SpawnLevelSegment(zoneName, text, callback, spawnedSegmentCount++);
+		levelSegmentFactory.SpawnLevelSegment(zoneName, segmentName, callback, spawnedSegmentCount++);
 		segmentsSinceTurn++;
 		if (existingSegments != null)
 		{
-			existingSegments.Add(text);
+			existingSegments.Add(segmentName);
 			for (; existingSegments.Count > 0 && existingSegments.Count >= segmentsBeforeRepeat; existingSegments.RemoveAt(0))
 			{
 			}
@@ -408,23 +408,23 @@ public class LevelEndless : Level
 
 	private string[] GetLevelSegmentNamesArrayForMask(LevelSegmentGroups mask)
 	{
-		List<string> list = new List<string>();
+		List<string> segmentNames = new List<string>();
 		// Walks single bits from 1 up to 134217728. Every set bit must map to a group with a
 		// non-null array, because AddRange throws on null.
-		uint num = 1u;
+		uint bit = 1u;
 		while (true)
 		{
-			if (((uint)mask & num) > 0)
+			if (((uint)mask & bit) > 0)
 			{
-				list.AddRange(GetLevelSegmentNamesForGroup((LevelSegmentGroups)num));
+				segmentNames.AddRange(GetLevelSegmentNamesForGroup((LevelSegmentGroups)bit));
 			}
-			if (num == 134217728)
+			if (bit == 134217728)
 			{
 				break;
 			}
-			num <<= 1;
+			bit <<= 1;
 		}
-		return list.ToArray();
+		return segmentNames.ToArray();
 	}
 
 	private string[] GetLevelSegmentNamesForGroup(LevelSegmentGroups group)
@@ -464,9 +464,9 @@ public class LevelEndless : Level
 			if (!levelSegmentNamesArrayForMask.Contains(previousSegments[previousSegments.Count - 1]) && levelSegmentNamesArrayForMask.Length > 0)
 			{
 				nextLevelSegmentName = currentLevelSegmentName;
-				string text = levelSegmentNamesArrayForMask[localRand.Next(0, levelSegmentNamesArrayForMask.Length)];
-				previousSegments.Add(text);
-				return text;
+				string groupSegmentName = levelSegmentNamesArrayForMask[localRand.Next(0, levelSegmentNamesArrayForMask.Length)];
+				previousSegments.Add(groupSegmentName);
+				return groupSegmentName;
 			}
 		}
 		return null;
@@ -474,11 +474,11 @@ public class LevelEndless : Level
 
 	protected override int RemoveLeadingSegments(int index)
 	{
-		int num = base.RemoveLeadingSegments(index);
+		int removedCount = base.RemoveLeadingSegments(index);
 		// Keeps spawnedSegmentCount relative to the loaded window, so the index comparison in
 		// PlayerEnteredCameraVolume still holds.
-		spawnedSegmentCount -= num;
-		return num;
+		spawnedSegmentCount -= removedCount;
+		return removedCount;
 	}
 
 	protected override void PlayerEnteredCameraVolume(int index)
@@ -589,7 +589,7 @@ public class LevelEndless : Level
 
 	public static bool GotTimeStar(LevelDetails level, ScoredLevelStatus levelStatus)
 	{
-		return Mathf.Ceil(levelStatus.timeRemainingOrElapsed) >= (float)level.starTimeRequirement;
+		return Mathf.Ceil(levelStatus.timeRemainingOrElapsed) >= level.starTimeRequirement;
 	}
 
 	public override bool GotLevelCompletionStar()
