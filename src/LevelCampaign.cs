@@ -61,11 +61,11 @@ public class LevelCampaign : Level
 
 	protected override int RemoveLeadingSegments(int index)
 	{
-		int num = base.RemoveLeadingSegments(index);
+		int removedCount = base.RemoveLeadingSegments(index);
 		// Keeps firstSegmentIndex pointing at the name of loadedSegments[0] after leading segments
 		// are dropped.
-		firstSegmentIndex += num;
-		return num;
+		firstSegmentIndex += removedCount;
+		return removedCount;
 	}
 
 	protected override void PlayerEnteredCameraVolume(int index)
@@ -82,12 +82,13 @@ public class LevelCampaign : Level
 		}
 		else
 		{
-			// num counts the names from firstSegmentIndex up to those already requested. With
-			// first 0 and next 3, num is 3, and entering index 1 requests name 3.
-			int num = nextSegmentIndex - firstSegmentIndex;
-			if (nextSegmentIndex < levelSegmentNames.Length && index + 2 >= num)
+			// requestedCount counts the names from firstSegmentIndex up to those already
+			// requested. With first 0 and next 3, requestedCount is 3, and entering index 1
+			// requests name 3.
+			int requestedCount = nextSegmentIndex - firstSegmentIndex;
+			if (nextSegmentIndex < levelSegmentNames.Length && index + 2 >= requestedCount)
 			{
-				SpawnLevelSegment(nextSegmentIndex, OnLevelSegmentSpawned, num);
+				SpawnLevelSegment(nextSegmentIndex, OnLevelSegmentSpawned, requestedCount);
 				nextSegmentIndex++;
 			}
 		}
@@ -123,7 +124,7 @@ public class LevelCampaign : Level
 
 	public static bool GotTimeStar(LevelDetails level, ScoredLevelStatus levelStatus)
 	{
-		return Mathf.Ceil(levelStatus.timeRemainingOrElapsed) <= (float)level.starTimeRequirement;
+		return Mathf.Ceil(levelStatus.timeRemainingOrElapsed) <= level.starTimeRequirement;
 	}
 
 	public static bool GotLevelCompletionStar(LevelDetails level, ScoredLevelStatus levelStatus)
@@ -170,12 +171,11 @@ public class LevelCampaign : Level
 	public override string GetLevelSegmentStringForHash()
 	{
 		// The names are concatenated in order, so reordering them changes the hash string.
-		string text = string.Empty;
-		string[] array = levelSegmentNames;
-		foreach (string text2 in array)
+		string segmentString = string.Empty;
+		foreach (string segmentName in levelSegmentNames)
 		{
-			text += text2;
+			segmentString += segmentName;
 		}
-		return text;
+		return segmentString;
 	}
 }
