@@ -239,8 +239,8 @@ public class LevelDetails : System.IComparable<LevelDetails>
 		// The design constant is a comma list with one price per purchase, and the last price
 		// repeats. For "50,100,200", buy counts 0, 1 and 5 cost 50, 100 and 200. A negative count
 		// indexes out of range, and a non-integer entry makes int.Parse throw.
-		string[] array = defaultValue.Split(',');
-		return int.Parse(array[Mathf.Min(restockBuyCount, array.Length - 1)]);
+		string[] prices = defaultValue.Split(',');
+		return int.Parse(prices[Mathf.Min(restockBuyCount, prices.Length - 1)]);
 	}
 
 	public int CompareTo(LevelDetails other)
@@ -259,12 +259,12 @@ public class LevelDetails : System.IComparable<LevelDetails>
 			return 0;
 		}
 		// CurrentLevelNums is indexed by the difficulty's enum value.
-		int num = AccountManager.Instance.CurrentLevelNums[(int)difficulty];
-		int priority = GetPriority(other, num);
-		int priority2 = GetPriority(this, num);
+		int currentLevelNum = AccountManager.Instance.CurrentLevelNums[(int)difficulty];
+		int otherPriority = GetPriority(other, currentLevelNum);
+		int thisPriority = GetPriority(this, currentLevelNum);
 		// Within a difficulty, levels closer to the current level number sort first. At equal
 		// distance the higher number wins: with current 5, level 6 sorts before level 4.
-		if (priority == priority2)
+		if (otherPriority == thisPriority)
 		{
 			if (other.levelNum <= levelNum)
 			{
@@ -272,7 +272,7 @@ public class LevelDetails : System.IComparable<LevelDetails>
 			}
 			return 1;
 		}
-		return priority - priority2;
+		return otherPriority - thisPriority;
 	}
 
 	private static int GetPriority(LevelDetails level, int currentLevel)
