@@ -299,7 +299,7 @@ public abstract class Level : MonoBehaviour
 	{
 		// The checkpoint event is static, so the handler is removed here to stop calls into a
 		// destroyed level.
-		Checkpoint.OnCheckpointEnterEvent -= new OnCheckpointEnterDelegate(OnCheckpointEnterHandler);
+		Checkpoint.OnCheckpointEnterEvent -= OnCheckpointEnterHandler;
 		// Instance is cleared only when it is this level, so a newer level's Instance is left in
 		// place.
 		if(Instance == this)
@@ -333,7 +333,7 @@ public abstract class Level : MonoBehaviour
 		// The door set loads before segments are spawned. It is read from the merged prefab named
 		// after DoorSetName.
 		yield return Instance.StartCoroutine(bl.LoadAssetFromBundles(DoorSetName + "_Merged.prefab",0.1f));
-		levelDoorSet = ((Transform)bl.assetTransform).gameObject.GetComponent<DoorSet>();
+		levelDoorSet = bl.assetTransform.gameObject.GetComponent<DoorSet>();
 		
 		// Both flags are cleared before spawning starts. A spawn that finishes synchronously
 		// through OnAllInitialLevelSegmentsSpawned therefore keeps its flag set.
@@ -346,8 +346,8 @@ public abstract class Level : MonoBehaviour
 		
 		// Removing the handler before adding it keeps a single subscription if this runs more than
 		// once.
-		Checkpoint.OnCheckpointEnterEvent -= new OnCheckpointEnterDelegate(OnCheckpointEnterHandler);
-		Checkpoint.OnCheckpointEnterEvent += new OnCheckpointEnterDelegate(OnCheckpointEnterHandler);
+		Checkpoint.OnCheckpointEnterEvent -= OnCheckpointEnterHandler;
+		Checkpoint.OnCheckpointEnterEvent += OnCheckpointEnterHandler;
 		
 		GameManager.Instance.OnGameStateChanged += OnGameStateChanged;
 		
@@ -847,7 +847,7 @@ public abstract class Level : MonoBehaviour
 					// Keys are matched case-insensitively and unknown keys are ignored. A missing
 					// key keeps the field's default.
 					string key = json.keys[i].ToLower();
-					JSONObject val = (JSONObject)json.list[i];
+					JSONObject val = json.list[i];
 					if(key == "levelkey")
 					{
 						levelKey = JsonUtils.ConvertToString(val,null);
@@ -1040,7 +1040,7 @@ public abstract class Level : MonoBehaviour
 					for(int i = 0;i < json.list.Count;i++)
 					{
 						string key = json.keys[i].ToLower();
-						JSONObject val = (JSONObject)json.list[i];
+						JSONObject val = json.list[i];
 						if(key == "score")
 						{
 							score = JsonUtils.ConvertToInteger(val,-1);
