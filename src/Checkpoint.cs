@@ -39,11 +39,11 @@ public class Checkpoint : MonoBehaviour
 	{
 		add
 		{
-			checkpointEnterHandlers = (OnCheckpointEnterDelegate)Delegate.Combine(checkpointEnterHandlers, value);
+			checkpointEnterHandlers += value;
 		}
 		remove
 		{
-			checkpointEnterHandlers = (OnCheckpointEnterDelegate)Delegate.Remove(checkpointEnterHandlers, value);
+			checkpointEnterHandlers -= value;
 		}
 	}
 
@@ -77,7 +77,7 @@ public class Checkpoint : MonoBehaviour
 				// A random clip is played at the world origin.
 				AudioSource.PlayClipAtPoint(soundEffects[UnityEngine.Random.Range(0, soundEffects.Length)], Vector3.zero);
 			}
-			if ((bool)spawnLocation)
+			if (spawnLocation)
 			{
 				// This assumes the Player-tagged collider carries a PlayerController.
 				obj.GetComponent<PlayerController>().spawnLocation = spawnLocation;
@@ -91,9 +91,9 @@ public class Checkpoint : MonoBehaviour
 				lightFXInst = (VfxManager)UnityEngine.Object.Instantiate(lightFx, Vector3.zero, Quaternion.identity);
 				lightFXInst.StartFx(0f, base.transform, null);
 			}
-			// Time is added only when GameMode is not 0 and the game is RUNNING. Handlers still
-			// receive missionTimerAdd either way.
-			if (Level.Instance.GameMode != 0 && GameManager.Instance.CurrentGameState == GameManager.GameState.RUNNING)
+			// Time is added only when GameMode is not CAMPAIGN and the game is RUNNING. Handlers
+			// still receive missionTimerAdd either way.
+			if (Level.Instance.GameMode != GameMode.CAMPAIGN && GameManager.Instance.CurrentGameState == GameManager.GameState.RUNNING)
 			{
 				GameManager.Instance.MissionTimer += missionTimerAdd;
 			}
