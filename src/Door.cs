@@ -60,7 +60,7 @@ public class Door : Activatable
 				// the first colliderList.Length entries.
 				colliderStateList.Add(colliderList[i].enabled);
 			}
-			if ((bool)GetComponent<Collider>())
+			if (GetComponent<Collider>())
 			{
 				oldColliderState = GetComponent<Collider>().enabled;
 			}
@@ -87,7 +87,7 @@ public class Door : Activatable
 					doorAnimateTimer += Time.deltaTime;
 					// Clamping stops overshoot on the last frame. For example, with
 					// doorAnimateTime 0.3 and a timer of 0.15, the door sits halfway.
-					Vector3 localPosition = Vector3.Lerp(originalPos, openPosition, Mathf.Clamp01(doorAnimateTimer / doorAnimateTime));
+					Vector3 openingPos = Vector3.Lerp(originalPos, openPosition, Mathf.Clamp01(doorAnimateTimer / doorAnimateTime));
 					if (doorAnimateTimer >= doorAnimateTime)
 					{
 						// Finishing the move clears isActivated, so Update stops moving the door.
@@ -95,20 +95,20 @@ public class Door : Activatable
 						isDone = true;
 						currentState = DoorState.Opened;
 					}
-					base.transform.localPosition = localPosition;
+					base.transform.localPosition = openingPos;
 				}
 			}
 			else if (!isAnimated)
 			{
 				doorAnimateTimer += Time.deltaTime;
-				Vector3 localPosition2 = Vector3.Lerp(originalPos, closedPosition, Mathf.Clamp01(doorAnimateTimer / doorAnimateTime));
+				Vector3 closingPos = Vector3.Lerp(originalPos, closedPosition, Mathf.Clamp01(doorAnimateTimer / doorAnimateTime));
 				if (doorAnimateTimer >= doorAnimateTime)
 				{
 					isActivated = false;
 					isDone = true;
 					currentState = DoorState.Closed;
 				}
-				base.transform.localPosition = localPosition2;
+				base.transform.localPosition = closingPos;
 			}
 		}
 	}
@@ -144,7 +144,7 @@ public class Door : Activatable
 				colliderList[i].enabled = !(currentState == DoorState.Opened);
 			}
 		}
-		if (disableTriggerOnActivate && (bool)GetComponent<Collider>())
+		if (disableTriggerOnActivate && GetComponent<Collider>())
 		{
 			GetComponent<Collider>().enabled = false;
 		}
@@ -172,7 +172,7 @@ public class Door : Activatable
 				colliderList[i].enabled = colliderStateList[i];
 			}
 			currentState = oldState;
-			if ((bool)GetComponent<Collider>())
+			if (GetComponent<Collider>())
 			{
 				GetComponent<Collider>().enabled = oldColliderState;
 			}
