@@ -101,29 +101,29 @@ public class FallingTrap : AdvancedTrap
 			// Velocity runs along world up, and negative values fall. With gravityScale 1 from
 			// rest, it reaches -9.8 after 1 s, capped at plus or minus maxVelocity.
 			currentVelocity = Mathf.Clamp(currentVelocity + gravityScale * -9.8f * Time.deltaTime, 0f - maxVelocity, maxVelocity);
-			Vector3 position = base.transform.position;
+			Vector3 startPos = base.transform.position;
 			base.transform.position += Vector3.up * currentVelocity * Time.deltaTime;
-			Vector3 position2 = base.transform.position;
-			float distance = Vector3.Distance(position, position2);
+			Vector3 endPos = base.transform.position;
+			float distance = Vector3.Distance(startPos, endPos);
 			// No collision is checked until collisionDelay has elapsed.
 			if (!(collisionDelayTimer <= 0f))
 			{
 				collisionDelayTimer -= Time.deltaTime;
 			}
-			else if (Physics.SphereCast(position, collisionRadius, -Vector3.up, out var hitInfo, distance, collisionLayerMask))
+			else if (Physics.SphereCast(startPos, collisionRadius, -Vector3.up, out var hitInfo, distance, collisionLayerMask))
 			{
 				if (impactFxPrefab != null)
 				{
 					Transform instance = WeaponBase.FxPool.Spawn(impactFxPrefab.transform, hitInfo.point, Quaternion.LookRotation(hitInfo.normal));
-					VfxManager component = instance.GetComponent<VfxManager>();
-					component.StartFx(0f, null, WeaponBase.FxPool);
+					VfxManager impactVfx = instance.GetComponent<VfxManager>();
+					impactVfx.StartFx(0f, null, WeaponBase.FxPool);
 				}
 				Deactivate();
 				// After impact, a parent Spawnable, if present, is destroyed with a delay.
-				Spawnable componentInParent = GetComponentInParent<Spawnable>();
-				if (componentInParent != null)
+				Spawnable spawnable = GetComponentInParent<Spawnable>();
+				if (spawnable != null)
 				{
-					componentInParent.DelayedDestroy();
+					spawnable.DelayedDestroy();
 				}
 			}
 		}
