@@ -27,18 +27,18 @@ public class AdvancedTrap : Trap
 			{
 				// This runs after the weapon is parented, so the search also covers the new
 				// weapon's children. The first WeaponVolume found gets the override.
-				WeaponVolume componentInChildren = transform.GetComponentInChildren<WeaponVolume>();
-				if (componentInChildren != null)
+				WeaponVolume weaponVolume = transform.GetComponentInChildren<WeaponVolume>();
+				if (weaponVolume != null)
 				{
-					componentInChildren.OverrideWeaponVolume(volumeForWeapon);
+					weaponVolume.OverrideWeaponVolume(volumeForWeapon);
 				}
 			}
 			if (knockbackPlane != null)
 			{
-				BufKnockback componentInChildren2 = transform.GetComponentInChildren<BufKnockback>();
-				if (componentInChildren2 != null)
+				BufKnockback knockback = transform.GetComponentInChildren<BufKnockback>();
+				if (knockback != null)
 				{
-					componentInChildren2.knockbackPlane = knockbackPlane;
+					knockback.knockbackPlane = knockbackPlane;
 				}
 			}
 		}

@@ -28,10 +28,10 @@ public class BeamUpdater : MonoBehaviour
 		{
 			// Without an assigned LineRenderer, one is requested from the factory. Nothing is
 			// drawn until HandleSpawn supplies it.
-			GameObjectFactory component = gameObject.GetComponent<GameObjectFactory>();
-			if (component != null)
+			GameObjectFactory factory = gameObject.GetComponent<GameObjectFactory>();
+			if (factory != null)
 			{
-				component.RequestSpawn(HandleSpawn);
+				factory.RequestSpawn(HandleSpawn);
 			}
 		}
 		if (beamEffectPrefab != null)
@@ -100,8 +100,8 @@ public class BeamUpdater : MonoBehaviour
 		if (beamToUpdate != null)
 		{
 			beamToUpdate.gameObject.SetActive(false);
-			GameObjectFactory component = base.gameObject.GetComponent<GameObjectFactory>();
-			if (component != null)
+			GameObjectFactory factory = base.gameObject.GetComponent<GameObjectFactory>();
+			if (factory != null)
 			{
 				// The deferred cleanup runs on GameManager, so it does not depend on this object
 				// staying active. A reset with instant set cleans up at once.
@@ -111,7 +111,7 @@ public class BeamUpdater : MonoBehaviour
 				}
 				else
 				{
-					component.CleanUp();
+					factory.CleanUp();
 				}
 			}
 			beamToUpdate = null;
