@@ -18,21 +18,21 @@ public class CountdownLabel : MonoBehaviour
 	{
 		// Any state other than RUNNING counts as counting down. countdownStarted latches the first
 		// time this is seen.
-		bool flag = GameManager.Instance.CurrentGameState != GameManager.GameState.RUNNING;
-		if (this.countdownStarted || flag)
+		bool countingDown = GameManager.Instance.CurrentGameState != GameManager.GameState.RUNNING;
+		if (this.countdownStarted || countingDown)
 		{
 			this.countdownStarted = true;
-			if (flag)
+			if (countingDown)
 			{
 				// Rounded up, so 2.3 seconds left shows 3. The animation and voice fire once per
 				// whole number.
-				int num = Mathf.CeilToInt(GameManager.Instance.CountdownTime);
-				if (num != this.displayedTime)
+				int secondsLeft = Mathf.CeilToInt(GameManager.Instance.CountdownTime);
+				if (secondsLeft != this.displayedTime)
 				{
-					this.displayedTime = num;
+					this.displayedTime = secondsLeft;
 					if (this.countdownImg != null)
 					{
-						if (num <= 3)
+						if (secondsLeft <= 3)
 						{
 							this.countdownImg.gameObject.SetActive(true);
 							switch (this.displayedTime)
@@ -87,9 +87,9 @@ public class CountdownLabel : MonoBehaviour
 		}
 		if (this.GoText != null)
 		{
-			this.GoText.SetActive(this.displayGo && !flag);
+			this.GoText.SetActive(this.displayGo && !countingDown);
 		}
-		base.gameObject.SetActive(flag);
+		base.gameObject.SetActive(countingDown);
 	}
 
 	private void OnGameStateChanged(GameManager.GameState oldState, GameManager.GameState newState)
