@@ -16,18 +16,18 @@ public class ComboCounter : HUDElement
 		{
 			// Popups that share a sound prefab also share one instance of it, keyed by that
 			// prefab.
-			Dictionary<SoundCue, SoundCue> dictionary = new Dictionary<SoundCue, SoundCue>();
+			Dictionary<SoundCue, SoundCue> soundInstances = new Dictionary<SoundCue, SoundCue>();
 			for (int i = 0; i < this.comboPopups.Length; i++)
 			{
 				if (this.comboPopups[i].sound != null)
 				{
-					if (!dictionary.ContainsKey(this.comboPopups[i].sound))
+					if (!soundInstances.ContainsKey(this.comboPopups[i].sound))
 					{
-						dictionary[this.comboPopups[i].sound] = (UnityEngine.Object.Instantiate(this.comboPopups[i].sound, Vector3.zero, Quaternion.identity) as SoundCue);
-						dictionary[this.comboPopups[i].sound].transform.parent = base.transform;
-						dictionary[this.comboPopups[i].sound].transform.localPosition = Vector3.zero;
+						soundInstances[this.comboPopups[i].sound] = (UnityEngine.Object.Instantiate(this.comboPopups[i].sound, Vector3.zero, Quaternion.identity) as SoundCue);
+						soundInstances[this.comboPopups[i].sound].transform.parent = base.transform;
+						soundInstances[this.comboPopups[i].sound].transform.localPosition = Vector3.zero;
 					}
-					this.comboPopups[i].soundInst = dictionary[this.comboPopups[i].sound];
+					this.comboPopups[i].soundInst = soundInstances[this.comboPopups[i].sound];
 				}
 			}
 		}
@@ -83,8 +83,8 @@ public class ComboCounter : HUDElement
 								// While the toasty controller is enabled and reports this tier as
 								// reached, the popup sound is skipped. The popup animation still
 								// plays.
-								bool flag = this.toastyController != null && this.toastyController.IsToastyEnabled && this.toastyController.ComboTierReached(i);
-								if (!flag && this.comboPopups[i].soundInst != null)
+								bool toastyTierReached = this.toastyController != null && this.toastyController.IsToastyEnabled && this.toastyController.ComboTierReached(i);
+								if (!toastyTierReached && this.comboPopups[i].soundInst != null)
 								{
 									this.comboPopups[i].soundInst.Play();
 								}
@@ -99,18 +99,18 @@ public class ComboCounter : HUDElement
 				// count of 1247 also shows 247.
 				this.tensDigit.enabled = (newCount >= 10);
 				this.hundredsDigit.enabled = (newCount >= 100);
-				int num = newCount % 10;
-				int num2 = newCount % 100 / 10;
-				int num3 = newCount % 1000 / 100;
-				this.onesDigit.sprite = this.digitSprites[num];
-				this.onesDigitLeftHalf.sprite = this.digitSprites[num];
-				this.onesDigitRightHalf.sprite = this.digitSprites[num];
-				this.tensDigit.sprite = this.digitSprites[num2];
-				this.tensDigitLeftHalf.sprite = this.digitSprites[num2];
-				this.tensDigitRightHalf.sprite = this.digitSprites[num2];
-				this.hundredsDigit.sprite = this.digitSprites[num3];
-				this.hundredsDigitLeftHalf.sprite = this.digitSprites[num3];
-				this.hundredsDigitRightHalf.sprite = this.digitSprites[num3];
+				int ones = newCount % 10;
+				int tens = newCount % 100 / 10;
+				int hundreds = newCount % 1000 / 100;
+				this.onesDigit.sprite = this.digitSprites[ones];
+				this.onesDigitLeftHalf.sprite = this.digitSprites[ones];
+				this.onesDigitRightHalf.sprite = this.digitSprites[ones];
+				this.tensDigit.sprite = this.digitSprites[tens];
+				this.tensDigitLeftHalf.sprite = this.digitSprites[tens];
+				this.tensDigitRightHalf.sprite = this.digitSprites[tens];
+				this.hundredsDigit.sprite = this.digitSprites[hundreds];
+				this.hundredsDigitLeftHalf.sprite = this.digitSprites[hundreds];
+				this.hundredsDigitRightHalf.sprite = this.digitSprites[hundreds];
 			}
 		}
 		else if (this.displayedCount >= this.minimumComboCount)
