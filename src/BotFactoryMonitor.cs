@@ -33,40 +33,40 @@ public class BotFactoryMonitor : EventMonitor
 		// example, Equal with amount 3 fires only on the third death, while Greater_Equal fires on
 		// the third and on every later one.
 		deathCount++;
-		bool flag = false;
+		bool conditionMet = false;
 		if (Operator == OPERATORS.Equal)
 		{
 			if (deathCount == amount)
 			{
-				flag = true;
+				conditionMet = true;
 			}
 		}
 		else if (Operator == OPERATORS.Greater)
 		{
 			if (deathCount > amount)
 			{
-				flag = true;
+				conditionMet = true;
 			}
 		}
 		else if (Operator == OPERATORS.Less)
 		{
 			if (deathCount < amount)
 			{
-				flag = true;
+				conditionMet = true;
 			}
 		}
 		else if (Operator == OPERATORS.Greater_Equal)
 		{
 			if (deathCount >= amount)
 			{
-				flag = true;
+				conditionMet = true;
 			}
 		}
 		else if (Operator == OPERATORS.Less_Equal && deathCount <= amount)
 		{
-			flag = true;
+			conditionMet = true;
 		}
-		if (flag)
+		if (conditionMet)
 		{
 			// This notifies this GameObject as well as every listed activator.
 			SendMessage("Activate", SendMessageOptions.DontRequireReceiver);
