@@ -211,20 +211,20 @@ public class CameraVolume : MonoBehaviour
 
         // World half-extents: size times own localScale, rotated, then made positive. The result
         // is exact only for rotations in 90 degree steps.
-        Vector3 gabbo = volume.size;
-        gabbo.x *= 0.5f * volume.transform.localScale.x;
-        gabbo.y *= 0.5f * volume.transform.localScale.y;
-        gabbo.z *= 0.5f * volume.transform.localScale.z;
-        gabbo = volume.transform.rotation * gabbo;
+        Vector3 halfExtents = volume.size;
+        halfExtents.x *= 0.5f * volume.transform.localScale.x;
+        halfExtents.y *= 0.5f * volume.transform.localScale.y;
+        halfExtents.z *= 0.5f * volume.transform.localScale.z;
+        halfExtents = volume.transform.rotation * halfExtents;
 
-        gabbo.x = Mathf.Abs(gabbo.x);
-        gabbo.y = Mathf.Abs(gabbo.y);
-        gabbo.z = Mathf.Abs(gabbo.z);
+        halfExtents.x = Mathf.Abs(halfExtents.x);
+        halfExtents.y = Mathf.Abs(halfExtents.y);
+        halfExtents.z = Mathf.Abs(halfExtents.z);
 
-        Vector3 centralGabbo = volume.transform.rotation * volume.center + volume.transform.position;
-        Vector3 maxGabbo = centralGabbo + gabbo;
+        Vector3 worldCenter = volume.transform.rotation * volume.center + volume.transform.position;
+        Vector3 worldMax = worldCenter + halfExtents;
 
-        Vector3 minGabbo = centralGabbo - gabbo;
+        Vector3 worldMin = worldCenter - halfExtents;
 
         Vector3 outputCorrectionVec = Vector3.zero;
 
@@ -243,14 +243,14 @@ public class CameraVolume : MonoBehaviour
             if (cameraConstraintType == CameraConstraintType.Z_Plane)
             {
                 //calculate camera width based on distance from camera to goal pos
-                cameraWidth = CalculateCameraWidthAtViewVolumeSurface(Mathf.Abs(centralGabbo.z - goalPos.z) - gabbo.z);
+                cameraWidth = CalculateCameraWidthAtViewVolumeSurface(Mathf.Abs(worldCenter.z - goalPos.z) - halfExtents.z);
 
                 if (constrainLeft || constrainRight)
                 {
                     //doesn't need to correct constraints
-                    if (viewWidth * cameraWidth >= gabbo.x)
+                    if (viewWidth * cameraWidth >= halfExtents.x)
                     {
-                        outputCorrectionVec.x = centralGabbo.x - goalPos.x;
+                        outputCorrectionVec.x = worldCenter.x - goalPos.x;
                     }
                     else
                     {
@@ -258,7 +258,7 @@ public class CameraVolume : MonoBehaviour
                         if ((cameraConstraintInverted && constrainRight) ||
                             (!cameraConstraintInverted && constrainLeft))
                         {
-                            float dist = goalPos.x - minGabbo.x;
+                            float dist = goalPos.x - worldMin.x;
                             if (dist < viewWidth * cameraWidth)
                             {
                                 // Example: min 0, goal 3 and half view 5 give +2 toward max.
@@ -269,7 +269,7 @@ public class CameraVolume : MonoBehaviour
                         if ((cameraConstraintInverted && constrainLeft) ||
                             (!cameraConstraintInverted && constrainRight))
                         {
-                            float dist = maxGabbo.x - goalPos.x;
+                            float dist = worldMax.x - goalPos.x;
                             if (dist < viewWidth * cameraWidth)
                             {
                                 correctionRight = dist - viewWidth * cameraWidth;
@@ -278,7 +278,7 @@ public class CameraVolume : MonoBehaviour
                         // When both edges push, the view is centred instead.
                         if (correctionRight != 0 && correctionLeft != 0)
                         {
-                            outputCorrectionVec.x = centralGabbo.x - goalPos.x;
+                            outputCorrectionVec.x = worldCenter.x - goalPos.x;
                         }
                         else
                         {
@@ -291,20 +291,20 @@ public class CameraVolume : MonoBehaviour
             }
             else if (cameraConstraintType == CameraConstraintType.X_Plane)
             {
-                cameraWidth = CalculateCameraWidthAtViewVolumeSurface(Mathf.Abs(centralGabbo.x - goalPos.x) - gabbo.x);
+                cameraWidth = CalculateCameraWidthAtViewVolumeSurface(Mathf.Abs(worldCenter.x - goalPos.x) - halfExtents.x);
 
                 if (constrainLeft || constrainRight)
                 {
-                    if (viewWidth * cameraWidth >= gabbo.z)
+                    if (viewWidth * cameraWidth >= halfExtents.z)
                     {
-                        outputCorrectionVec.z = centralGabbo.z - goalPos.z;
+                        outputCorrectionVec.z = worldCenter.z - goalPos.z;
                     }
                     else
                     {
                         if ((cameraConstraintInverted && constrainRight) ||
                             (!cameraConstraintInverted && constrainLeft))
                         {
-                            float dist = goalPos.z - minGabbo.z;
+                            float dist = goalPos.z - worldMin.z;
                             if (dist < viewWidth * cameraWidth)
                             {
                                 correctionLeft = viewWidth * cameraWidth - dist;
@@ -314,7 +314,7 @@ public class CameraVolume : MonoBehaviour
                         if ((cameraConstraintInverted && constrainLeft) ||
                             (!cameraConstraintInverted && constrainRight))
                         {
-                            float dist = maxGabbo.z - goalPos.z;
+                            float dist = worldMax.z - goalPos.z;
                             if (dist < viewWidth * cameraWidth)
                             {
                                 correctionRight = dist - viewWidth * cameraWidth;
@@ -322,7 +322,7 @@ public class CameraVolume : MonoBehaviour
                         }
                         if (correctionRight != 0 && correctionLeft != 0)
                         {
-                            outputCorrectionVec.z = centralGabbo.z - goalPos.z;
+                            outputCorrectionVec.z = worldCenter.z - goalPos.z;
                         }
                         else
                         {
@@ -337,16 +337,16 @@ public class CameraVolume : MonoBehaviour
         {
             // cameraWidth is half the visible height, because fieldOfView is vertical. viewHeight
             // and viewWidth scale it per axis.
-            if (viewHeight * cameraWidth >= gabbo.y)
+            if (viewHeight * cameraWidth >= halfExtents.y)
             {
-                outputCorrectionVec.y = centralGabbo.y - goalPos.y;
+                outputCorrectionVec.y = worldCenter.y - goalPos.y;
             }
             else
             {
 
                 if (constrainTop)
                 {
-                    float dist = maxGabbo.y - goalPos.y;
+                    float dist = worldMax.y - goalPos.y;
                     if (dist < viewHeight * cameraWidth)
                     {
                         correctionTop = dist - viewHeight * cameraWidth;
@@ -355,7 +355,7 @@ public class CameraVolume : MonoBehaviour
 
                 if (constrainBottom)
                 {
-                    float dist = goalPos.y - minGabbo.y;
+                    float dist = goalPos.y - worldMin.y;
                     if (dist < viewHeight * cameraWidth)
                     {
                         correctionBottom = viewHeight * cameraWidth - dist;
@@ -363,7 +363,7 @@ public class CameraVolume : MonoBehaviour
                 }
                 if (correctionTop != 0 && correctionBottom != 0)
                 {
-                    outputCorrectionVec.y = centralGabbo.y - goalPos.y;
+                    outputCorrectionVec.y = worldCenter.y - goalPos.y;
                 }
                 else
                 {
