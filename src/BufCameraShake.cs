@@ -32,19 +32,19 @@ public class BufCameraShake : BufBase
 
 			if ("maxDistance" == key)
 			{
-				maxDistance = (float)temp.n;
+				maxDistance = temp.n;
 			}
 			else if ("intensity" == key)
 			{
-				intensity = (float)temp.n;
+				intensity = temp.n;
 			}
 			else if ("decay" == key)
 			{
-				decay = (float)temp.n;
+				decay = temp.n;
 			}
 			else if ("interval" == key)
 			{
-				interval = (float)temp.n;
+				interval = temp.n;
 			}
 		}
 	}

@@ -29,8 +29,8 @@ public abstract class BufCustomFloat : BufBase
 
         for (int i = 0; i < bufJSON.list.Count; ++i)
         {
-            string key = (string)bufJSON.keys[i];
-            JSONObject field = (JSONObject)bufJSON.list[i];
+            string key = bufJSON.keys[i];
+            JSONObject field = bufJSON.list[i];
             switch (key)
             {
                 case "value":

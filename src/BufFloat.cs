@@ -29,8 +29,8 @@ public class BufFloat : BufBase
 
         for (int i = 0; i < bufJSON.list.Count; ++i)
         {
-            string key = (string)bufJSON.keys[i];
-            JSONObject field = (JSONObject)bufJSON.list[i];
+            string key = bufJSON.keys[i];
+            JSONObject field = bufJSON.list[i];
             switch (key)
             {
                 case "op":
@@ -38,7 +38,7 @@ public class BufFloat : BufBase
                     break;
 
                 case "value":
-                    value = (float)field.n;
+                    value = field.n;
                     break;
 
                 case "perLevel":

@@ -84,8 +84,8 @@ public class BufGroupTriggered : BufGroup
 		
 		for (int i = 0; i < jsonBufGroup.list.Count; i++)
 		{
-			string jsonKey = (string)jsonBufGroup.keys[i];
-			JSONObject jsonVal = (JSONObject)jsonBufGroup.list[i];
+			string jsonKey = jsonBufGroup.keys[i];
+			JSONObject jsonVal = jsonBufGroup.list[i];
 
 			if ("applyStatName" == jsonKey)
 			{

@@ -74,8 +74,8 @@ public class BufInt : BufBase
 
         for(int i = 0; i < bufJSON.list.Count; i++)
         {
-            string jsonKey = (string)bufJSON.keys[i];
-            JSONObject jsonVal = (JSONObject)bufJSON.list[i];
+            string jsonKey = bufJSON.keys[i];
+            JSONObject jsonVal = bufJSON.list[i];
 
             if("op" == jsonKey)
             {
@@ -91,11 +91,11 @@ public class BufInt : BufBase
             }
             else if("valueMod" == jsonKey)
             {
-                valueMod = (float)jsonVal.n;
+                valueMod = jsonVal.n;
             }
             else if("perLevelMod" == jsonKey)
             {
-                perLevelMod = (float)jsonVal.n;
+                perLevelMod = jsonVal.n;
             }
         }
 	}

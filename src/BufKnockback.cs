@@ -53,16 +53,16 @@ public class BufKnockback : BufCustomFloat
 
         for(int i = 0; i < bufJSON.list.Count; i++)
         {
-            string jsonKey = (string)bufJSON.keys[i];
-            JSONObject jsonVal = (JSONObject)bufJSON.list[i];
+            string jsonKey = bufJSON.keys[i];
+            JSONObject jsonVal = bufJSON.list[i];
 
             if("horizontalModifier" == jsonKey)
             {
-                horizontalModifier = (float)jsonVal.n;
+                horizontalModifier = jsonVal.n;
             }
             else if("verticalModifier" == jsonKey)
             {
-                verticalModifier = (float)jsonVal.n;
+                verticalModifier = jsonVal.n;
             }
             else if("clearVelocity" == jsonKey)
             {
@@ -82,11 +82,11 @@ public class BufKnockback : BufCustomFloat
             }
             else if("fallOffMinRange" == jsonKey)
             {
-                fallOffMinRange = (float)jsonVal.n;
+                fallOffMinRange = jsonVal.n;
             }
             else if("fallOffMaxRange" == jsonKey)
             {
-                fallOffMaxRange = (float)jsonVal.n;
+                fallOffMaxRange = jsonVal.n;
             }
             else if("invertFallOff" == jsonKey)
             {

@@ -51,19 +51,19 @@ public class BufTimeDilation : BufBase
 			
 			if ( key == "timeScale" )
 			{
-				timeScale = (float)val.n;
+				timeScale = val.n;
 			}
 			else if ( key == "duration" )
 			{
-				duration = (float)val.n;
+				duration = val.n;
 			}
 			else if ( key == "rampInTime" )
 			{
-				rampInTime = (float)val.n;
+				rampInTime = val.n;
 			}
 			else if ( key == "rampOutTime" )
 			{
-				rampOutTime = (float)val.n;
+				rampOutTime = val.n;
 			}
 			else if ( key == "rampInStyle" )
 			{
