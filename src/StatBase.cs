@@ -841,7 +841,7 @@ public abstract class StatBase : MonoBehaviour, ISerializationCallbackReceiver {
 			maxValue = _maxValue;
 			// The max stat's event keeps a reference to this object for as long as the
 			// subscription lasts.
-			maxValue.OnStatChanged += new OnStatIntValueChangedHandler(MaxValueChanged);
+			maxValue.OnStatChanged += MaxValueChanged;
 		}
 		
 		/// <summary>
