@@ -1,8 +1,7 @@
 /// <summary>
 /// Equipment slots of a character. CharacterJaltaria's equipped-id arrays are indexed by these
 /// values, so the order is the order of those arrays; COUNT equals EquipableJaltaria.MaxSlots.
-/// The code fixes some of them: slots 0 and 1 are the jet and super jet (Equipable's event buf
-/// locations), 2 is the weapon (CharacterPreviewAnchor) and 7 the pet (Analytics).
+/// MenuPetsUI indexes them with LootItem.LootType.PET, which must keep PET's value.
 /// </summary>
 public enum EquipSlot
 {

@@ -39,9 +39,9 @@ public class Equipable : MonoBehaviour {
 
         EventManager.BufLocations equipLoc = EventManager.BufLocations.UNKNOWN;
         // Only slots 0 and 1 have an event buf location; other slots spawn no event bufs.
-        if (targetSlot == 0) {
+        if (targetSlot == (int)EquipSlot.JETPACK) {
             equipLoc = EventManager.BufLocations.PLAYER_JET;
-        } else if (targetSlot == 1) {
+        } else if (targetSlot == (int)EquipSlot.JETPACK_SUPER) {
             equipLoc = EventManager.BufLocations.PLAYER_SUPER_JET;
         }
 

@@ -186,7 +186,7 @@ public class EquipableJaltaria : Equipable
 		{
 			case EquipableType.ANNOUNCER_VOICE_PACK:
 			{
-				return targetSlot == 0;
+				return targetSlot == (int)GlobalEquipSlot.ANNOUNCER_VOICE_PACK;
 			}
 		}
 		return false;
