@@ -92,8 +92,8 @@ public class LevelMeta : MonoBehaviour
     /// </summary>
     public static event LevelMetaEvent OnLevelMetaLoadLevel
     {
-        add => onLevelMetaLoadLevel = (LevelMetaEvent)System.Delegate.Combine(onLevelMetaLoadLevel, value);
-        remove => onLevelMetaLoadLevel = (LevelMetaEvent)System.Delegate.Remove(onLevelMetaLoadLevel, value);
+        add => onLevelMetaLoadLevel += value;
+        remove => onLevelMetaLoadLevel -= value;
     }
 
     public LevelLoader.ZoneDetails Zone { get { return zone; } }
@@ -388,7 +388,7 @@ public class LevelMeta : MonoBehaviour
 		EventManager.DisplayEvent evt = EventManager.GetEventForLevelkey(level.key, false);
         if (evt != null)
         {
-            if (!evt.ShouldDisplay(6) || !evt.IsInTimeWindow())
+            if (!evt.ShouldDisplay(EventManager.NUM_DAYS_TO_DISPLAY_EVENT_EARLY) || !evt.IsInTimeWindow())
             {
                 return (int)AvailabilityCode.EventNotActive;
             }
