@@ -61,7 +61,7 @@ public class LevelMetaLoadLevelListener : MonoBehaviour
         }
         else if (quest.type == DailyQuests.DailyQuestType.COMPLETE_ENDLESS)
         {
-            List<EventManager.DisplayEvent> displayReadyEvents = EventManager.GetDisplayReadyEvents(6);
+            List<EventManager.DisplayEvent> displayReadyEvents = EventManager.GetDisplayReadyEvents(EventManager.NUM_DAYS_TO_DISPLAY_EVENT_EARLY);
             // Events are tried in CompareEvents order. The first in-window endless event whose
             // level resolves decides the outcome, whether or not that level is available.
             displayReadyEvents.Sort(DailyEventList.CompareEvents);
