@@ -711,14 +711,14 @@ public class MissionPreviewPanelUI : BaseWindow
     }
 
     /// <summary>
-    /// Status 0 from the availability check means the level can be played.
+    /// Status Available from the availability check means the level can be played.
     /// </summary>
     protected bool CanPlayLevel()
     {
-        int _availabilityValue;
-        bool _staminaAlreadyReserved;
-        int status = LevelMeta.CheckLevelAvailability(level, out _availabilityValue, out _staminaAlreadyReserved, AccountManager.Instance.Arduousness);
-        if (status == 0)
+        int playerScore;
+        bool played;
+        int status = LevelMeta.CheckLevelAvailability(level, out playerScore, out played, AccountManager.Instance.Arduousness);
+        if (status == (int)LevelMeta.AvailabilityCode.Available)
         {
             return true;
         }
@@ -732,19 +732,19 @@ public class MissionPreviewPanelUI : BaseWindow
     {
         if (level != null)
         {
-            int _availabilityValue;
-            bool _staminaAlreadyReserved;
-            // Availability is checked again at click time. 0 closes this window and loads the
-            // level with a zone derived from it. 6 opens the stamina menu when one is set. Any
-            // other code is explained by ShowNotAvailableReason.
-            int status = LevelMeta.CheckLevelAvailability(level, out _availabilityValue, out _staminaAlreadyReserved, AccountManager.Instance.Arduousness);
-            if (status == 0)
+            int playerScore;
+            bool played;
+            // Availability is checked again at click time. Available closes this window and loads
+            // the level with a zone derived from it. NotEnoughStamina opens the stamina menu when
+            // one is set. Any other code is explained by ShowNotAvailableReason.
+            int status = LevelMeta.CheckLevelAvailability(level, out playerScore, out played, AccountManager.Instance.Arduousness);
+            if (status == (int)LevelMeta.AvailabilityCode.Available)
             {
                 OnClose();
                 zone = LevelLoader.GetZoneDetailsFromLevel(level);
                 LevelLoader.LoadLevel(zone, level, CharacterManager.Instance.SelectedCharacter);
             }
-            else if (status == 6 && notEnoughStaminaMenu != null)
+            else if (status == (int)LevelMeta.AvailabilityCode.NotEnoughStamina && notEnoughStaminaMenu != null)
             {
                 OnClose();
                 notEnoughStaminaMenu.Open();
