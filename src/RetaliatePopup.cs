@@ -158,7 +158,7 @@ public class RetaliatePopup : BaseWindow {
                     }
                 }
 
-                StatItemJaltaria myItem = InventoryManager.GetItemById( myCharType.EquippedIds[2] );
+                StatItemJaltaria myItem = InventoryManager.GetItemById( myCharType.EquippedIds[(int)EquipSlot.WEAPON] );
                 if(myItem != null && myLootIconInst == null && myLootIconFrame != null && ToolTipManager.Instance.lootIconPrefab != null) {
                     GameObject lootIcon = (GameObject) Instantiate(ToolTipManager.Instance.lootIconPrefab);
                     myLootIconInst = lootIcon.GetComponent<LootIcon>();
@@ -221,20 +221,20 @@ public class RetaliatePopup : BaseWindow {
             if (expiredText != null) { expiredText.text = LocalizationManager.Instance.GetLocalizedString("retaliate_mission_expired", "Mission Expired!"); }
         }
         else if (levelDetails != null) {
-            int reason;
-            bool passedStatCheck;
+            int playerScore;
+            bool played;
             //check allow rematch params
-            notAvailableReason = LevelMeta.CheckLevelAvailability(levelDetails, out reason, out passedStatCheck, AccountManager.Instance.Arduousness);
+            notAvailableReason = LevelMeta.CheckLevelAvailability(levelDetails, out playerScore, out played, AccountManager.Instance.Arduousness);
 
             if (retaliateButton != null) {
-                retaliateButton.gameObject.SetActive(notAvailableReason == 0);
+                retaliateButton.gameObject.SetActive(notAvailableReason == (int)LevelMeta.AvailabilityCode.Available);
             }
 
-            if (expiredGroup != null) { expiredGroup.gameObject.SetActive(notAvailableReason != 0); }
+            if (expiredGroup != null) { expiredGroup.gameObject.SetActive(notAvailableReason != (int)LevelMeta.AvailabilityCode.Available); }
 
             // expiredText is only rewritten when there is a reason to show, so an available level
             // keeps the text already in the prefab.
-            if (expiredText != null && notAvailableReason != 0) {
+            if (expiredText != null && notAvailableReason != (int)LevelMeta.AvailabilityCode.Available) {
                 expiredText.text = LevelMeta.GetNotAvailableReason(notAvailableReason, levelDetails, AccountManager.Instance.Arduousness);
             }
         }
@@ -281,12 +281,12 @@ public class RetaliatePopup : BaseWindow {
     /// was drawn then shows its reason instead of starting a rematch.
     /// </summary>
     public void OnClickRetaliate() {
-        int level;
-        bool passedStatCheck;
+        int playerScore;
+        bool played;
         //get allow rematch params
-        notAvailableReason = LevelMeta.CheckLevelAvailability(levelDetails, out level, out passedStatCheck, AccountManager.Instance.Arduousness);
+        notAvailableReason = LevelMeta.CheckLevelAvailability(levelDetails, out playerScore, out played, AccountManager.Instance.Arduousness);
 
-        if (notAvailableReason == 0) {
+        if (notAvailableReason == (int)LevelMeta.AvailabilityCode.Available) {
 
             // The request reads the opponent id and level key back from AccountManager. The
             // callback may then overwrite the id with one found in the reply.
