@@ -85,11 +85,11 @@ public class DifficultyPanelUI : MonoBehaviour
     {   
         if(lvlD != null)
         {           
-            int explanation;
-            bool showTime;
+            int playerScore;
+            bool played;
             // Availability is rechecked every frame so the panel follows changes without
-            // reopening. Only reason 1 marks the panel locked here.
-            notAvailabilityReason = LevelMeta.CheckLevelAvailability(lvlD, out explanation, out showTime, difficultyLevelValue);
+            // reopening. Only PrereqNotMet marks the panel locked here.
+            notAvailabilityReason = LevelMeta.CheckLevelAvailability(lvlD, out playerScore, out played, difficultyLevelValue);
 
             LevelDetails.ArduousnessEntry arduousnessEntry;
             // A difficulty with no arduousness entry is shown as locked unless this panel is
@@ -98,7 +98,7 @@ public class DifficultyPanelUI : MonoBehaviour
 
             if (normalDifficulty || unlocked)
             {
-                if (notAvailabilityReason == 1)
+                if (notAvailabilityReason == (int)LevelMeta.AvailabilityCode.PrereqNotMet)
                 {
                     LevelDetails prereq = null;
 
@@ -147,13 +147,13 @@ public class DifficultyPanelUI : MonoBehaviour
     {
         if (lvlD != null)
         {
-            int explanation;
-            bool showTime;
+            int playerScore;
+            bool played;
             // Availability is checked again on click instead of reusing the value from the last
-            // frame. Only reason 1 blocks selection.
-            notAvailabilityReason = LevelMeta.CheckLevelAvailability(lvlD, out explanation, out showTime, difficultyLevelValue);
+            // frame. Only PrereqNotMet blocks selection.
+            notAvailabilityReason = LevelMeta.CheckLevelAvailability(lvlD, out playerScore, out played, difficultyLevelValue);
 
-            if (notAvailabilityReason != 1)
+            if (notAvailabilityReason != (int)LevelMeta.AvailabilityCode.PrereqNotMet)
             {
                 // The chosen difficulty is stored before pushing the preview window so the preview
                 // reads it. ChallengeMode picks which preview opens.
@@ -176,9 +176,9 @@ public class DifficultyPanelUI : MonoBehaviour
 
     public void OnLockedClick()
     {
-        int explanation;
-        bool showTime;
-        notAvailabilityReason = LevelMeta.CheckLevelAvailability(lvlD, out explanation, out showTime, difficultyLevelValue);
+        int playerScore;
+        bool played;
+        notAvailabilityReason = LevelMeta.CheckLevelAvailability(lvlD, out playerScore, out played, difficultyLevelValue);
 
         if (lvlD != null)
         {
