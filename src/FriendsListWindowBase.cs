@@ -279,9 +279,9 @@ public class FriendsListWindowBase : BaseWindow
         byte[] ghostModeData = System.Convert.FromBase64String(response.GetField("ghostData").str);
         // FileMode.Create replaces any existing file, and FileShare.None blocks other opens while
         // writing.
-        using (Stream riffSystemStream = new FileStream(Level.GetChallengeGhostModeFilename(), FileMode.Create, FileAccess.Write, FileShare.None))
+        using (Stream ghostFileStream = new FileStream(Level.GetChallengeGhostModeFilename(), FileMode.Create, FileAccess.Write, FileShare.None))
         {
-            BinaryWriter s = new BinaryWriter(riffSystemStream);
+            BinaryWriter s = new BinaryWriter(ghostFileStream);
             s.Write(ghostModeData);
             s.Flush();
             s.Close();
