@@ -34,11 +34,11 @@ public abstract class BufCustomFloat : BufBase
             switch (key)
             {
                 case "value":
-                    value = (float)(field.n + Mathf.Epsilon);
+                    value = field.n + Mathf.Epsilon;
                     break;
 
                 case "perLevel":
-                    perLevel = (float)(field.n + Mathf.Epsilon);
+                    perLevel = field.n + Mathf.Epsilon;
                     break;
             }
         }

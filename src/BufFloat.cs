@@ -42,7 +42,7 @@ public class BufFloat : BufBase
                     break;
 
                 case "perLevel":
-                    perLevel = (float)(field.n + Mathf.Epsilon);
+                    perLevel = field.n + Mathf.Epsilon;
                     break;
             }
         }

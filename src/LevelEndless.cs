@@ -429,8 +429,7 @@ public class LevelEndless : Level
 
 	private string[] GetLevelSegmentNamesForGroup(LevelSegmentGroups group)
 	{
-		LevelSegmentGroups levelSegmentGroups = group;
-		switch (levelSegmentGroups)
+		switch (group)
 		{
 		case LevelSegmentGroups.Group1:
 			return levelSegmentGroup1Names;

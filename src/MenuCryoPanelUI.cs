@@ -126,7 +126,7 @@ public class MenuCryoPanelUI : BaseWindow
         }
 
         // Unregistered in OnDestroy.
-        AccountManager.Instance.AddAccountLoadedCallback(new OnAccount(OnAccountLoaded), true);
+        AccountManager.Instance.AddAccountLoadedCallback(OnAccountLoaded, true);
     }
 
     protected void OnEnable()
@@ -179,7 +179,7 @@ public class MenuCryoPanelUI : BaseWindow
     {
         if (AccountManager.Instance != null)
         {
-            AccountManager.Instance.RemoveAccountLoadedCallback(new OnAccount(this.OnAccountLoaded));
+            AccountManager.Instance.RemoveAccountLoadedCallback(this.OnAccountLoaded);
         }
 
         this.characterList.OnSelected -= this.OnCharacterSelected;
