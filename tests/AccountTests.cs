@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -389,13 +390,17 @@ public class AccountTests
 		// the stock the server answers, before a buy (a later reply would show the slot unbought)
 		GameStart.Until(() => !ClientRequests.Instance.IsWaitingOnResponses());
 		Assert.Equal(DateTime.Now.Date, Account.LastVisitToParticularVendor("vendor_gunsmith").Date);
-		VendorManager.VendorItem slot = VendorManager.GetVendorById("vendor_gunsmith").inventory[0];
+		List<VendorManager.VendorItem> stock = VendorManager.GetVendorById("vendor_gunsmith").inventory;
+		// the stock is random: a slot the new account's money covers (its price is the count times the item's)
+		int index = stock.FindIndex(x => x.count * (x.useGameMoney ? InventoryManager.GetItemById(x.itemId).gamePrice.IntValue
+			: InventoryManager.GetItemById(x.itemId).premiumPrice.IntValue) <= (x.useGameMoney ? Account.GameMoney : Account.PremiumMoney));
+		VendorManager.VendorItem slot = stock[index];
 		LootItem item = InventoryManager.GetItemById(slot.itemId).LootItem;
-		Assert.Equal(Text(item.nameKey, item.name) + " x" + slot.count, window.stockText.text.Split('\n')[0]);
+		Assert.Equal(Text(item.nameKey, item.name) + " x" + slot.count, window.stockText.text.Split('\n')[index]);
 		int held = Account.GetInventoryQuantityByItemId(slot.itemId);
-		window.HandleBuyClick(0);
+		window.HandleBuyClick(index);
 		GameStart.Until(() => Account.GetInventoryQuantityByItemId(slot.itemId) == held + slot.count);
-		Assert.Equal(string.Empty, window.stockText.text.Split('\n')[0]);
+		Assert.Equal(string.Empty, window.stockText.text.Split('\n')[index]);
 		window.HandleRefreshClick();
 		GameStart.Until(() => !ClientRequests.Instance.IsWaitingOnResponses());
 		Assert.Equal(new[] { "GetVendorInventory", "PurchaseItemFromVendor", "RefreshVendor" }, GameStart.Server.Commands.Skip(before).Where(c => c.Contains("Vendor")));
