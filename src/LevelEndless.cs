@@ -306,7 +306,6 @@ public class LevelEndless : Level
 		{
 			return SpawnRandomEndSegment(previousSegment, doorIndex, callback);
 		}
-		numCheckpointsSpawned++;
 		DoorDirection doorDirection = ((doorIndex >= 0) ? previousSegment.doorways[doorIndex].doorDirection : DoorDirection.RIGHT);
 		string[] checkpointSegmentNames = null;
 		switch (doorDirection)
@@ -326,6 +325,7 @@ public class LevelEndless : Level
 		{
 			return false;
 		}
+		numCheckpointsSpawned++;
 		// A checkpoint resets repeat history, weight and turn balance for the next stretch.
 		previousSegments = new List<string>();
 		checkpointWeight = 0;
