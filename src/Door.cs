@@ -40,8 +40,8 @@ public class Door : Activatable
 	protected override void Start()
 	{
 		base.Start();
-		// Only non-animated doors are placed and snapshotted here. ResetRuntime restores from this
-		// snapshot.
+		// Only non-animated doors are placed and their colliders snapshotted here. Every door's state
+		// and trigger are snapshotted. ResetRuntime restores from this snapshot.
 		if (!isAnimated)
 		{
 			if (currentState == DoorState.Opened)
@@ -60,12 +60,12 @@ public class Door : Activatable
 				// the first colliderList.Length entries.
 				colliderStateList.Add(colliderList[i].enabled);
 			}
-			if (GetComponent<Collider>())
-			{
-				oldColliderState = GetComponent<Collider>().enabled;
-			}
-			oldState = currentState;
 		}
+		if (GetComponent<Collider>())
+		{
+			oldColliderState = GetComponent<Collider>().enabled;
+		}
+		oldState = currentState;
 	}
 
 	public override void Init()
