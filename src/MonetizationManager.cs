@@ -463,7 +463,11 @@ public class Crafter
         Dictionary<int, int> required = new Dictionary<int, int>();
         Stack<string> visited = new Stack<string>();
 
-        CollectTotalComponentsRequiredToCraft(recipe, 1, ref required, visited);
+        // A component that stock and sub-recipes can't cover means none can be crafted.
+        if (!CollectTotalComponentsRequiredToCraft(recipe, 1, ref required, visited))
+        {
+            return 0;
+        }
         int recipeItemId = GetRecipeItemID(recipe.id);
 
         //Check for Deficits

@@ -407,7 +407,8 @@ public class MetaTests
 
 	// The crafting rules: CanCraftRecipe checks one level and the gold (cost times count);
 	// CanCraftRecipeRecursive also counts what sub-recipes can make from the stock (the power
-	// cell from 2 scrap), for the count asked, as GetMaxNumberCraftable does.
+	// cell from 2 scrap), for the count asked, as GetMaxNumberCraftable does (none when the
+	// stock can't cover one).
 	[Fact]
 	public void CraftingCountsGoldAndWhatSubRecipesCanMake()
 	{
@@ -427,6 +428,7 @@ public class MetaTests
 		Assert.True(Recursive(blaster, 1));
 		Hold(3001, 4);
 		Assert.False(Recursive(blaster, 1));
+		Assert.Equal(0, Crafter.GetMaxNumberCraftable(blaster));
 		Hold(3001, 10);
 		Assert.Equal(2, Crafter.GetMaxNumberCraftable(blaster));
 		Assert.True(Recursive(blaster, 2));
