@@ -7,8 +7,11 @@ public class NoneListToggle : MonoBehaviour {
 	// Update is called once per frame
 	private void Update() {
 		if (listParent != null) {
-			// Active only while the list parent has no children, serving as the empty-list marker.
-			gameObject.SetActive((listParent.childCount <= 0));
+			// Its children, the empty-list marker, are active only while the list parent has no
+			// children. This object stays active, so Update keeps checking.
+			foreach (Transform marker in transform) {
+				marker.gameObject.SetActive((listParent.childCount <= 0));
+			}
 		}
 	}
 }

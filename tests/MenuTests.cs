@@ -333,6 +333,25 @@ public class MenuTests
 		Assert.Contains(EngineHost.Log, x => x.Contains("Autorun BUTTON_SELECT: CampaignLevelButton1"));
 	}
 
+	// A list's empty marker hides while the list has rows and shows again once they are gone.
+	[Fact]
+	public void AnEmptyListsMarkerShowsAgainOnceItsRowsAreGone()
+	{
+		ToMenu();
+		RectTransform list = new GameObject("List").AddComponent<RectTransform>();
+		NoneListToggle toggle = new GameObject("None").AddComponent<NoneListToggle>();
+		toggle.listParent = list;
+		GameObject label = new GameObject("NoneLabel");
+		label.transform.SetParent(toggle.transform, false);
+		GameObject row = new GameObject("Row");
+		row.transform.SetParent(list, false);
+		EngineHost.RunFrames(1);
+		Assert.False(label.activeInHierarchy);
+		UnityEngine.Object.Destroy(row);
+		EngineHost.RunFrames(2);
+		Assert.True(label.activeInHierarchy);
+	}
+
 	// The HUD's map button opens the map, which asks the server for the friends'
 	// progress; its mission hacks list every level, and Go loads the selected one.
 	[Fact]
