@@ -127,6 +127,8 @@ public class Autorun : MonoBehaviour
 				case AutorunCommandType.PLAY_GHOST_MODE:
 					// find the GhostMode replay filename for the current level
 					Debug.Log("Going into Ghost Mode play!");
+					// Advances, so a later trigger doesn't add another replay controller.
+					++progressIndex;
 					PlayerController pc = GameManager.Instance.Player;
 					Level level = GameManager.Instance.level;
 					if (pc != null && level != null) {
