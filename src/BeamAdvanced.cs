@@ -79,8 +79,8 @@ public class BeamAdvanced : BeamBase {
                 StatCharacter character = beamBlueprint[i].collider.GetComponentInParent<StatCharacter>();
                 if (doDamage && character != null) {
                     
-                    // Hits whose bounds centre lies behind the fire point are skipped. A character
-                    // is hit once per collider that the cast finds.
+                    // Hits whose bounds centre lies behind the fire point are skipped. Each collider
+                    // the cast finds is a hit; DidWeaponHit's maxHitsPerFire caps those on one character.
                     float angleToHit = Vector3.Angle(directionToCheck, (beamBlueprint[i].collider.bounds.center - transform.position).normalized);
                     if (angleToHit < 90) { 
                         weapon.NotifyShot(0);

@@ -190,7 +190,9 @@ public class MenuManager : ModeManager
 			return true;	
 		}
 		
-		//Otherwise, swipes are allowed if no vertical menu is up or if that menu is not taking the swipe...
+		// Otherwise, while a 3D menu is current the player (hidden behind it) gets only a swipe the menu
+		// takes; one it declines is kept from the player, so it can't dash into another menu's volume.
+		// With no menu current, a swipe over the UI is kept from the player.
 		if(MenuManager.Instance.CurrentMenu != null)
 		{
 			if(!HandleSwipe(swipeDirection))
